@@ -1,0 +1,94 @@
+using CaltaTo.BLL;
+using CaltaTo.Model;
+using CaltaTo.Utils;
+using CaltaTo.Utils.Axinfodll;
+using CaltaTo.Utils.Logger;
+using Stylet;
+using System;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace CaltaTo.Pages
+{
+    /// <summary>
+    /// StandardCoursewareInfoView.xaml 的交互逻辑
+    /// </summary>
+    public partial class StandardCoursewareInfoView : UserControl
+    {
+        private static StandardCoursewareInfoView _instance = null;
+        private static object _Lock = new object();
+        public static StandardCoursewareInfoView GetInstance()
+        {
+            if (_instance == null)
+            {
+                lock (_Lock)
+                {
+                    _instance = new StandardCoursewareInfoView();
+                }
+            }
+            return _instance;
+        }
+
+        
+        public static bool IsLoaded { get; set; }
+        public StandardCoursewareInfoView()
+        {
+            _instance = this;
+            InitializeComponent();
+        }
+
+        public void InitBrowser()
+        {
+        }
+
+        public void SetAdress(string url)
+        {
+            // Anything not starting with "http" (https included) is taken as relative to the root
+            // directory.
+            if (!url.StartsWith("http"))
+            {
+                url = EnvironmentHelper.GetRootDir() + url;
+            }
+            // isProduction is sent as 1 or 0, not True or False.
+            string param = $"port={WebSocketManager.Port}&token={RoomInfo.Token}&roomId={RoomInfo.RoomNo}&userId={RoomInfo.UserId}&isProduction={(RoomInfo.IsProduction ? 1 : 0)}";
+            // An address that already has a query gets the session parameters appended with "&",
+            // so its own parameters are kept.
+            if (url.Contains("?"))
+            {
+                url = url + "&" + param;
+            }
+            else
+            {
+                url = url + "?" + param;
+            }
+            // Only the logged copy hides the token; the returned-to-nobody url still carries it. A
+            // null or empty token skips Replace, which throws on an empty search string.
+            string logUrl = string.IsNullOrEmpty(RoomInfo.Token) ? url : url.Replace(RoomInfo.Token, "******");
+            LogHelper.Info("跳转链接：" + logUrl);
+        }
+
+        public void ExecuteJavascript(string js)
+        {
+        }
+
+        public void ShowDevTools()
+        {
+
+        }
+
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            // IsLoaded is static, so InitBrowser runs once per process even if the control is
+            // loaded again.
+            if (!IsLoaded)
+            {
+                InitBrowser();
+                IsLoaded = true;
+            }
+        }
+        public void SetCefSize(double width, double height) 
+        {
+        }
+    }
+}
