@@ -1,0 +1,62 @@
+// Stand-in for Stylet: IWindowManager and WindowManager. The view of XViewModel is the type
+// named XView in the view model's assembly; it gets the view model as its DataContext and
+// closes when the view model's RequestClose runs.
+using System;
+using System.Linq;
+using System.Windows;
+
+namespace Stylet
+{
+    public interface IWindowManager
+    {
+        void ShowWindow(object viewModel);
+        bool? ShowDialog(object viewModel);
+    }
+
+    public class WindowManager : IWindowManager
+    {
+        public void ShowWindow(object viewModel)
+        {
+            CreateWindow(viewModel).Show();
+        }
+
+        public bool? ShowDialog(object viewModel)
+        {
+            return CreateWindow(viewModel).ShowDialog();
+        }
+
+        public static Type LocateView(Type viewModelType)
+        {
+            string name = viewModelType.Name;
+            if (name.EndsWith("ViewModel"))
+                name = name.Substring(0, name.Length - "Model".Length);
+            Type viewType = viewModelType.Assembly.GetTypes()
+                .FirstOrDefault(t => t.Name == name && typeof(UIElement).IsAssignableFrom(t));
+            if (viewType == null)
+                throw new InvalidOperationException("No view named " + name + " for " + viewModelType.FullName);
+            return viewType;
+        }
+
+        private Window CreateWindow(object viewModel)
+        {
+            var element = (UIElement)Activator.CreateInstance(LocateView(viewModel.GetType()));
+            Window window = element as Window ?? new Window { Content = element, SizeToContent = SizeToContent.WidthAndHeight };
+            if (element is FrameworkElement view)
+                view.DataContext = viewModel;
+            window.DataContext = viewModel;
+            if (viewModel is Screen screen)
+            {
+                screen.Parent = window;
+                screen.AttachView(element);
+                screen.closeRequested = result =>
+                {
+                    if (result.HasValue && System.Windows.Interop.ComponentDispatcher.IsThreadModal)
+                        window.DialogResult = result;
+                    window.Close();
+                };
+                window.Closed += (s, e) => screen.Closed();
+            }
+            return window;
+        }
+    }
+}
