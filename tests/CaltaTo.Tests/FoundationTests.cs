@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using CaltaTo.Utils;
+using Launcher;
+using Xunit;
+
+namespace CaltaTo.Tests
+{
+    [CollectionDefinition("Foundation", DisableParallelization = true)]
+    public class FoundationCollection
+    {
+    }
+
+    /// <summary>
+    /// The launch link, the ini file, the launcher pipe and the request signature.
+    /// </summary>
+    [Collection("Foundation")]
+    public class FoundationTests
+    {
+        [Fact]
+        public void LaunchLinkFillsTheArgumentsAndTheSavedOnesOverrideThem()
+        {
+            Argument.Args.Clear();
+            Argument.SetParameter("caltato://live?Operation=login&role=TEACHER&userName=%E8%80%81%E5%B8%88&roomId=2001&token=a%2Bb=");
+
+            Assert.Equal("login", Argument.Args["Operation"] as string);
+            Assert.Equal("TEACHER", (string)Argument.Args.Where(w => w.Key == "role").FirstOrDefault().Value);
+            Assert.Equal("老师", (string)Argument.Args["userName"]);
+            Assert.Equal("a+b=", (string)Argument.Args["token"]);
+
+            // App then merges the arguments that were saved in the ini before an update.
+            Argument.DeserializeArgs("{\"roomId\":\"3003\"}");
+            Assert.Equal("3003", (string)Argument.Args["roomId"]);
+            Assert.Equal("login", (string)Argument.Args["Operation"]);
+        }
+
+        [Fact]
+        public void LaunchLinkWithoutQueryAddsNoArguments()
+        {
+            Argument.Args.Clear();
+            Argument.SetParameter("caltato://live");
+            Assert.Empty(Argument.Args);
+        }
+
+        [Fact]
+        public void IniValuesRoundTripAndADeletedSectionIsGone()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "caltato-ini-" + Guid.NewGuid().ToString("N"));
+            IniHelper.IniPath = Path.Combine(folder, "LiveConfig.ini");
+            try
+            {
+                Assert.Equal("", IniHelper.Ini_Read("userInfo", "userName"));
+                IniHelper.Ini_Write("userInfo", "userName", "老师");
+                IniHelper.Ini_Write("Argument", "Argument", "{\"roomId\":\"2001\"}");
+                IniHelper.Ini_Write("userInfo", "userId", "1001");
+                IniHelper.Ini_Write("userInfo", "userName", "Teacher");
+
+                Assert.Equal("Teacher", IniHelper.Ini_Read("userInfo", "userName"));
+                Assert.Equal("1001", IniHelper.Ini_Read("userInfo", "userId"));
+                Assert.Equal("{\"roomId\":\"2001\"}", IniHelper.Ini_Read("Argument", "Argument"));
+
+                IniHelper.Ini_Del_Section("Argument");
+                Assert.Equal("", IniHelper.Ini_Read("Argument", "Argument"));
+                Assert.Equal("1001", IniHelper.Ini_Read("userInfo", "userId"));
+                Assert.DoesNotContain("[Argument]", File.ReadAllText(IniHelper.IniPath));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void PipeMessagesPassBothWaysBetweenClientAndLauncher()
+        {
+            var pipeName = "CaltaToTest" + Guid.NewGuid().ToString("N");
+            var atLauncher = new BlockingCollection<string>();
+            var atClient = new BlockingCollection<string>();
+            var launcher = new LauncherServer(pipeName);
+            launcher.Received += atLauncher.Add;
+            launcher.Start();
+            PipeClent.ConnectWait = TimeSpan.FromSeconds(10);
+            PipeInfo.LivingRoomClient = new PipeClent(pipeName, atClient.Add);
+
+            ProcessManager.SendLauncherMsg();
+            Assert.True(atLauncher.TryTake(out var first, TimeSpan.FromSeconds(10)));
+            Assert.True(atLauncher.TryTake(out var second, TimeSpan.FromSeconds(10)));
+            Assert.Equal("ShowWindow", JsonConverter.Deserialize<PipeMessage>(first).Action);
+            Assert.Equal("HideCover", JsonConverter.Deserialize<PipeMessage>(second).Action);
+
+            Assert.True(launcher.Send(JsonConverter.Serialize(new PipeMessage { Moudle = "LoginViewModel", Action = "ShowHint", MsgData = "来自启动器" })));
+            Assert.True(atClient.TryTake(out var reply, TimeSpan.FromSeconds(10)));
+            var message = JsonConverter.Deserialize<PipeMessage>(reply);
+            Assert.Equal("LoginViewModel", message.Moudle);
+            Assert.Equal("来自启动器", message.MsgData);
+        }
+
+        [Fact]
+        public void RequestSignatureIsTheMd5OfContentAndKey()
+        {
+            MD5Encrypt.Key = "caltato-sign-key";
+            Assert.Equal("0073a0f4235efe571d13b02d8e3cd350", MD5Encrypt.Sign("roomId=2001&userId=1001"));
+            Assert.Equal("295af37e05883c040eecdba5a3cba9e8", MD5Encrypt.Encrypt("老师"));
+        }
+    }
+}
