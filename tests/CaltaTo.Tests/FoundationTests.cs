@@ -48,6 +48,7 @@ namespace CaltaTo.Tests
         public void IniValuesRoundTripAndADeletedSectionIsGone()
         {
             var folder = Path.Combine(Path.GetTempPath(), "caltato-ini-" + Guid.NewGuid().ToString("N"));
+            var iniPath = IniHelper.IniPath;
             IniHelper.IniPath = Path.Combine(folder, "LiveConfig.ini");
             try
             {
@@ -68,6 +69,7 @@ namespace CaltaTo.Tests
             }
             finally
             {
+                IniHelper.IniPath = iniPath;
                 Directory.Delete(folder, true);
             }
         }
@@ -81,10 +83,12 @@ namespace CaltaTo.Tests
             var launcher = new LauncherServer(pipeName);
             launcher.Received += atLauncher.Add;
             launcher.Start();
+            var connectWait = PipeClent.ConnectWait;
             PipeClent.ConnectWait = TimeSpan.FromSeconds(10);
             PipeInfo.LivingRoomClient = new PipeClent(pipeName, atClient.Add);
 
             ProcessManager.SendLauncherMsg();
+            PipeClent.ConnectWait = connectWait;
             Assert.True(atLauncher.TryTake(out var first, TimeSpan.FromSeconds(10)));
             Assert.True(atLauncher.TryTake(out var second, TimeSpan.FromSeconds(10)));
             Assert.Equal("ShowWindow", JsonConverter.Deserialize<PipeMessage>(first).Action);
