@@ -79,14 +79,14 @@ namespace CaltaTo.Pages
                         return;
                     }
                     //将图谱信息添加到列表中
-                    Courseware courseware = CoursewareListViewModel.GetInstance().CoursewareList.FirstOrDefault(w => w.coursewareType == CoursewareFileType.AI_ATLAS);
+                    Courseware courseware = CoursewareListViewModel.GetInstance().CoursewareList.FirstOrDefault(w => w.coursewareType == CoursewareFileType.Kit);
                     // An existing AI_ATLAS entry is reused, so repeated refreshes update one entry
                     // instead of adding duplicates.
                     if (courseware == null)
                     {
                         courseware = new Courseware
                         {
-                            coursewareType = CoursewareFileType.AI_ATLAS,
+                            coursewareType = CoursewareFileType.Kit,
                             descript = "图谱课件"
                         };
                         // A new atlas entry goes to the top of the courseware list.

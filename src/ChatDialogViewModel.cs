@@ -276,13 +276,13 @@ namespace CaltaTo.Pages
                     {
                         case "ListItem"://聊天消息列表上下文菜单
                             // System messages get no menu at all.
-                            if (msgSelectItem.MsgType == MsgType.系统消息) return;
+                            if (msgSelectItem.MsgType == MsgType.System) return;
                             rightMenu.Add(new ControlModel.MenuItem() { Header = "回复", Tag = nameof(MsgHandlerType.ReplyMsg) });
                             //群成员
                             var member = RoomInfo.MemberDictionary.GetMember(msgSelectItem.UserId);
                             // Reply is always offered. Mute entries are added only for a known
                             // member whose role is not 普通成员, and only when the permission is held.
-                            if (member == null || member.Role == MemberRoles.普通成员) return;
+                            if (member == null || member.Role == MemberRoles.Student) return;
                             //禁言权限
                             if (PermissionExtend.HasPermission(Const.PermissionList, PermissionType.PrivateChatMessag))
                             {
@@ -366,7 +366,7 @@ namespace CaltaTo.Pages
             //发送清屏IM消息
             IMManager.SendingClearMsg();
             //找到历史信息按钮，保留历史消息记录
-            msgList.Remove(msgList.Where(w => w.MsgType == MsgType.历史消息).FirstOrDefault());
+            msgList.Remove(msgList.Where(w => w.MsgType == MsgType.History).FirstOrDefault());
             Task.Run(() =>
             {
                 //隐藏聊天区消息
@@ -381,7 +381,7 @@ namespace CaltaTo.Pages
                     var com = CommunicateViewModel.GetInstance();
                     Message newMsg = new Message();
                     newMsg.Tag = "History";
-                    newMsg.MsgType = MsgType.历史消息;
+                    newMsg.MsgType = MsgType.History;
                     newMsg.UserId = RoomInfo.UserId;
                     com.AddMessage(newMsg);
                 }), System.Windows.Threading.DispatcherPriority.Normal);
@@ -392,8 +392,8 @@ namespace CaltaTo.Pages
         {
             var mainMessageList = CommunicateViewModel.GetInstance().msgList;
             //找到历史信息按钮，保留历史消息记录
-            msgList.Remove(msgList.Where(w => w.MsgType == MsgType.历史消息).FirstOrDefault());
-            mainMessageList.Remove(mainMessageList.Where(w => w.MsgType == MsgType.历史消息).FirstOrDefault());
+            msgList.Remove(msgList.Where(w => w.MsgType == MsgType.History).FirstOrDefault());
+            mainMessageList.Remove(mainMessageList.Where(w => w.MsgType == MsgType.History).FirstOrDefault());
 
             Task.Run(() =>
             {

@@ -317,15 +317,15 @@ namespace CaltaTo.Pages
                             {
                                 foreach (var item in courseware.ExamList)
                                 {
-                                    item.PublishStatus = ExamPublishStatus.ENDED;
+                                    item.PublishStatus = ExamPublishStatus.End;
                                     item.SerialNumber = multiExamSerialNumber;
                                     var existItem = ExamViewModel.GetInstance().ExaminationList.Where(w => w.TopicId == item.TopicId && w.PaperId == item.PaperId).FirstOrDefault();
                                     if (existItem != null)
                                     {
-                                        existItem.PublishStatus = ExamPublishStatus.ENDED;
+                                        existItem.PublishStatus = ExamPublishStatus.End;
                                     }
                                 }
-                                courseware.PublishStatus = ExamPublishStatus.ENDED;
+                                courseware.PublishStatus = ExamPublishStatus.End;
                             }, DispatcherPriority.Normal);
                             // The command tells receivers how answering ended: 5 after a manual
                             // stop, 0 after a timeout.
@@ -432,7 +432,7 @@ namespace CaltaTo.Pages
                 case WhiteboardType.MultiExam://多屏随堂测试
                     // Only a PUBLISHED courseware counts as still running. Any other status hides
                     // the remaining time.
-                    IsExamOver = !(tab.BaseInfo.ToExamCourseware().PublishStatus == ExamPublishStatus.PUBLISHED);
+                    IsExamOver = !(tab.BaseInfo.ToExamCourseware().PublishStatus == ExamPublishStatus.Published);
                     CanOverExam = true;
                     if (BrowserClientManager.IsBrowserWindowExist("daldenix-测试"))
                     {

@@ -219,7 +219,7 @@ namespace CaltaTo.Pages
                                         member.Name = "[助教]" + onlineMember.userName;
                                         break;
 
-                                    case MemberRoles.NormalStudent:
+                                    case MemberRoles.Student:
                                         member.Name = onlineMember.userName;
                                         break;
                                 }
@@ -303,7 +303,7 @@ namespace CaltaTo.Pages
                             sectionStudents.Insert(Math.Min(1, sectionStudents.Count), member);
                             break;
 
-                        case MemberRoles.NormalStudent:
+                        case MemberRoles.Student:
                             sectionStudents.Add(member);
                             break;
 
@@ -358,10 +358,10 @@ namespace CaltaTo.Pages
                 else
                 {
                     //学生
-                    member.Role = MemberRoles.NormalStudent;
+                    member.Role = MemberRoles.Student;
                 }
             }
-            if (member.Role != MemberRoles.NormalStudent)
+            if (member.Role != MemberRoles.Student)
                 return;
 
             var str = string.Empty;
@@ -438,18 +438,18 @@ namespace CaltaTo.Pages
             // Clearing hides messages instead of removing them. Only history headers stay visible.
             foreach (Message message in msgList)
             {
-                if (message.MsgType != MsgType.HistoryHeader)
+                if (message.MsgType != MsgType.History)
                 {
                     message.Visibility = false;
                 }
             }
             // At most one history header is ever added, and later clears reuse it.
-            if (!msgList.Any(w=>w.MsgType == MsgType.HistoryHeader))
+            if (!msgList.Any(w=>w.MsgType == MsgType.History))
             {
                 Message message = new Message
                 {
                     Tag = "History",
-                    MsgType = MsgType.HistoryHeader,
+                    MsgType = MsgType.History,
                     UserId = RoomInfo.UserId
                 };
                 AddMessage(message);

@@ -96,7 +96,7 @@ namespace CaltaTo.Pages
                             }
 
                             // "1" marks a muted student; ResumeUserCallBack sets "2".
-                            member.ShutUp = "1";
+                            member.IsShutup = true;
                             MemberOperation.AddOrUpdateMember(member);
                             // The member is changed in place, so the list is refreshed to redraw
                             // it.
@@ -142,7 +142,7 @@ namespace CaltaTo.Pages
 
                             // "2" marks speaking as allowed again, undoing the "1" from
                             // GagUserCallBack.
-                            member.ShutUp = "2";
+                            member.IsShutup = false;
                             MemberOperation.AddOrUpdateMember(member);
                             NormalStudentList.Refresh();
 

@@ -255,7 +255,7 @@ namespace CaltaTo.Pages
                 }
                 else if (Const.AssistantList.ContainsKey(user.Key))
                 {
-                    member.Role = MemberRoles.TeachAssistant;
+                    member.Role = MemberRoles.Assistant;
                     member.MemberType = MemberType.TeachAssistant;
                     if (user.Value.StartsWith("[助教]"))
                     {
@@ -306,7 +306,7 @@ namespace CaltaTo.Pages
                                     case MemberRoles.Teacher:
                                         NormalStudentList.Insert(0, member);
                                         break;
-                                    case MemberRoles.TeachAssistant:
+                                    case MemberRoles.Assistant:
                                         NormalStudentList.Insert(1, member);
                                         break;
                                     case MemberRoles.Student:

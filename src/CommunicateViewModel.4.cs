@@ -33,7 +33,7 @@ namespace CaltaTo.Pages
                             rightMenu.Add(new ControlModel.MenuItem { Header = "语音连麦", Tag = "RequestAudioConnect" });
                             rightMenu.Add(new ControlModel.MenuItem { Header = "视频连麦", Tag = "RequestVideoConnect" });
                         }
-                        else if (member.Role == MemberRoles.teacher)
+                        else if (member.Role == MemberRoles.Teacher)
                         {
                             MemberRightMenuDisplay = false; 
                         }
@@ -339,7 +339,7 @@ namespace CaltaTo.Pages
                         MediaControlViewModel.GetInstance().OpenMic();
                     ShowMultiConnectWindow(() => { MultiConnectView.GetInstance().UpdateConnecInfo(member.ID, ConnectStatus.AudioConnecting); MultiConnectView.GetInstance().AudioOn(member.ID); });
                 }
-                else if (ConnectInfo.Disconnects.Any(w => w.userId == member.ID))
+                else if (ConnectInfo.Disconnects.Any(w => w.UserId == member.ID))
                 {
                     MainViewModel.GetInstance().ShowConnectToast($"不可连接 已由老师断开连麦：{member.ConnectType.ToString()} {member.ConnectStatus.ToString()} {member.ID}");
                     TimerHelper.SetTimeOut(2, () => { ConnectInfo.SetConnectStatus(member, ConnectStatus.CanConnect, ConnectType.None); IMManager.SendMultiConnectBroadcastMsg(); });

@@ -85,11 +85,11 @@ namespace CaltaTo.Pages
                             // A student whose video comes on while not in the allow, invite or
                             // connecting lists is set back to None, and the multi-connect state is
                             // broadcast again.
-                            if (!ConnectInfo.Allow.Any(w => w.userId == userId))
+                            if (!ConnectInfo.Allow.Any(w => w.UserId == userId))
                             {
-                                if (!ConnectInfo.Invites.Any(w => w.userId == userId))
+                                if (!ConnectInfo.Invites.Any(w => w.UserId == userId))
                                 {
-                                    if (!ConnectInfo.Connecting.Any(w => w.userId == userId))
+                                    if (!ConnectInfo.Connecting.Any(w => w.UserId == userId))
                                     {
                                         ConnectInfo.SetConnectStatus(member, ConnectStatus.None);
                                         IMManager.SendMultiConnectBroadcastMsg();
@@ -317,9 +317,9 @@ namespace CaltaTo.Pages
                     // The coin item needs coins enabled (CanSendZXCoin == 1) and a student with an
                     // ID. The header shows the per-click amount, for example "+5" when
                     // SingleZXCoinCount is 5.
-                    if (RoomInfo.ZXCoin.CanSendZXCoin == 1 && memberSelectItem.ID!= null && memberSelectItem.Role == MemberRoles.Student)
+                    if (RoomInfo.CydeZo.CanSendZXCoin == 1 && memberSelectItem.ID!= null && memberSelectItem.Role == MemberRoles.Student)
                     {
-                        rightMenu.Add(new MenuItem { Header = "智学币 +" + RoomInfo.ZXCoin.SingleZXCoinCount, Tag = "AddZXCoin" });
+                        rightMenu.Add(new MenuItem { Header = "智学币 +" + RoomInfo.CydeZo.SingleZXCoinCount, Tag = "AddZXCoin" });
                     }
 
                     if (PermissionExtend.HasPermission(Const.PermissionList, PermissionType.CanForbidSpeak) && memberSelectItem.Role == MemberRoles.Student)
@@ -393,9 +393,9 @@ namespace CaltaTo.Pages
 
                             }
                             // No coin item for one's own messages or for assistants' messages.
-                            if (msgSelectItem.UserId != RoomInfo.UserId && RoomInfo.ZXCoin.CanSendZXCoin == 1 && !Const.AssistantList.ContainsKey(msgSelectItem.UserId))
+                            if (msgSelectItem.UserId != RoomInfo.UserId && RoomInfo.CydeZo.CanSendZXCoin == 1 && !Const.AssistantList.ContainsKey(msgSelectItem.UserId))
                             {
-                                rightMenu.Add(new MenuItem { Header = "智学币 +" + RoomInfo.ZXCoin.SingleZXCoinCount, Tag = "AddZXCoin" });
+                                rightMenu.Add(new MenuItem { Header = "智学币 +" + RoomInfo.CydeZo.SingleZXCoinCount, Tag = "AddZXCoin" });
                             }
 
                             break;

@@ -34,7 +34,7 @@ namespace CaltaTo.Pages
                         if (memberSelectItem != null)
                         {
                             LogHelper.Info("互动操作：置顶学生 " + memberSelectItem.Name);
-                            SetMemberStatus(memberSelectItem, MemberStatus.TOP);
+                            SetMemberStatus(memberSelectItem, MemberStatus.Top);
                         }
                         break;
 
@@ -42,7 +42,7 @@ namespace CaltaTo.Pages
                         if (memberSelectItem != null)
                         {
                             LogHelper.Info("互动操作：取消学生置顶 " + memberSelectItem.Name);
-                            CancelMemberStatus(memberSelectItem, MemberStatus.TOP);
+                            CancelMemberStatus(memberSelectItem, MemberStatus.Top);
                         }
                         break;
 
@@ -322,7 +322,7 @@ namespace CaltaTo.Pages
                     return;
                 }
                 Message addMsg = new Message();
-                addMsg.MsgType = MsgType.SystemMsg;
+                addMsg.MsgType = MsgType.System;
                 addMsg.UserId = RoomInfo.UserId;
                 if (!IsGroupBanSpeech)
                 {

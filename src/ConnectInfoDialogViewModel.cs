@@ -247,7 +247,7 @@ namespace CaltaTo.Pages
                         // broadcasts only if that reset succeeds.
                         this.ConnectInfoType = ConnectInfoType.BUSY;
 
-                        if (ConnectInfo.SetConnectStatus(Member, ConnectStatus.NONE, Member.ConnectType))
+                        if (ConnectInfo.SetConnectStatus(Member, ConnectStatus.None, Member.ConnectType))
                         {
                             IMManager.SendConnectionBroadcastMsg(Member.ConnectType);
                         }
@@ -295,7 +295,7 @@ namespace CaltaTo.Pages
                 case ConnectInfoType.INVITE:
                     {
                         //设置连线状态
-                        if (ConnectInfo.SetConnectStatus(Member, ConnectStatus.NONE, Member.ConnectType))
+                        if (ConnectInfo.SetConnectStatus(Member, ConnectStatus.None, Member.ConnectType))
                         {
                             //发送广播消息
                             IMManager.SendConnectionBroadcastMsg(Member.ConnectType);
@@ -333,7 +333,7 @@ namespace CaltaTo.Pages
                 //如果是确定
                 case ConnectInfoType.ALLOWING:
                     {
-                        if (ConnectInfo.SetConnectStatus(Member, ConnectStatus.NONE, Member.ConnectType))
+                        if (ConnectInfo.SetConnectStatus(Member, ConnectStatus.None, Member.ConnectType))
                         {
                             GetInstance().Close();
                         }

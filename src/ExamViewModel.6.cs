@@ -41,7 +41,7 @@ namespace CaltaTo.Pages
                             // msgData is dynamic, so a Submit message without actionData.answers
                             // throws at runtime here. Only choice questions count correct answers,
                             // judged by the first answer's status being 1.
-                            if (msgData.actionData.answers[0].status == 1 && examination.ExamCategory == ExamCategory.选择)
+                            if (msgData.actionData.answers[0].status == 1 && examination.ExamCategory == (int)ExamCategory.Common)
                             {
                                 examination.Static.CorrectCount++;
                             }
@@ -80,10 +80,10 @@ namespace CaltaTo.Pages
             {
                 switch (examination.ExamCategory)
                 {
-                    case ExamCategory.选择:
+                    case (int)ExamCategory.Common:
                         examination.TopicNumber = ExaminationList.Where(w => w.TopicId == examination.TopicId).FirstOrDefault().TopicNumber;
                         break;
-                    case ExamCategory.口播:
+                    case (int)ExamCategory.Oral:
                         examination.TopicNumber = OralList.Where(w => w.TopicId == examination.TopicId).FirstOrDefault().TopicNumber;
                         break;
                 }

@@ -33,7 +33,7 @@ namespace CaltaTo.Pages
                 {
                     // Only unpublished or published questions with IsSubject false are ticked; the
                     // rest are left as they were.
-                    if (item.PublishStatus == ExamPublishStatus.UnPublished || item.PublishStatus == ExamPublishStatus.Published)
+                    if (item.PublishStatus == ExamPublishStatus.UnPublish || item.PublishStatus == ExamPublishStatus.Published)
                     {
                         if (!item.IsSubject)
                         {

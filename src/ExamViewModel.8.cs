@@ -62,7 +62,7 @@ namespace CaltaTo.Pages
 
                     switch (publishStatus)
                     {
-                        case ExamPublishStatus.PUBLISHING:
+                        case ExamPublishStatus.Publishing:
                             ShowMultiExamCourseware(tab);
                             // 发题任务存在时，发布考试
                             CommonExamControlViewModel.GetInstance().PublishingTab = tab;

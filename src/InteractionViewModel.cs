@@ -942,7 +942,7 @@ namespace CaltaTo.Pages
         {
             get {
                 // Only the value 1 enables red packets; any other value hides the entry.
-                if (RoomInfo.ZXCoin.CanSendZXCoin == 1)
+                if (RoomInfo.CydeZo.CanSendZXCoin == 1)
                 {
                     return true;
                 }

@@ -96,10 +96,10 @@ namespace CaltaTo.Pages
             }
             switch (WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type)
             {
-                case WhiteboardType.IMG:
+                case WhiteboardType.Image:
                     WhiteBoardViewModel.GetInstance(null).GoToLastPage();
                     break;
-                case WhiteboardType.VIDEO:
+                case WhiteboardType.Video:
                     PocketPlayerManager.Backward();
                     break;
                 default:

@@ -165,10 +165,10 @@ namespace CaltaTo.Pages
             }
 
             // Both the Update and the plain properties receive the same result and name.
-            SystemHardWareCheckViewModel.GetInstance().IsMicQualifiedUpdate = ret ? DeviceQualifiedType.Qualified : DeviceQualifiedType.UnQualified;
+            SystemHardWareCheckViewModel.GetInstance().IsMicQualifiedUpdate = ret ? DeviceQualifiedType.qualified : DeviceQualifiedType.unqualified;
             SystemHardWareCheckViewModel.GetInstance().MicNameUpdate = devName;
 
-            SystemHardWareCheckViewModel.GetInstance().IsMicQualified = ret ? DeviceQualifiedType.Qualified : DeviceQualifiedType.UnQualified;
+            SystemHardWareCheckViewModel.GetInstance().IsMicQualified = ret ? DeviceQualifiedType.qualified : DeviceQualifiedType.unqualified;
             SystemHardWareCheckViewModel.GetInstance().MicName = devName;
             // The test is stopped before closing. The hardware check dialog is then shown only if
             // it is not already visible.

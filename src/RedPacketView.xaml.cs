@@ -125,7 +125,7 @@ namespace CaltaTo.Pages
             RedPacketViewModel.GetInstance().IsShowSelectedSmallClassNumber = false;
             RedPacketViewModel.GetInstance().EnableSmallClassList(false);
             // Sending to the whole class is disabled when no whole-class sends remain.
-            if (RoomInfo.ZXCoin.LastFullClassCount == "0")
+            if (RoomInfo.CydeZo.LastFullClassCount == "0")
             {
                 RedPacketViewModel.GetInstance().ConfirmRedPacketStatus = false;
             }
@@ -185,7 +185,7 @@ namespace CaltaTo.Pages
                     RedPacketViewModel.GetInstance().FirstSmallClassName = firstSmallClassName;
                     // Convert.ToInt32 turns null into 0 and throws on non-numeric text. Sending is
                     // enabled only while small-class sends remain.
-                    if (Convert.ToInt32(RoomInfo.ZXCoin.LastSmallClassCount) == 0)
+                    if (Convert.ToInt32(RoomInfo.CydeZo.LastSmallClassCount) == 0)
                     {
                         RedPacketViewModel.GetInstance().ConfirmRedPacketStatus = false;
                     }
@@ -218,7 +218,7 @@ namespace CaltaTo.Pages
                 RedPacketViewModel.GetInstance().FirstSmallClassName = firstSmallClassName;
                 int count = RedPacketViewModel.GetInstance().SmallClassSelected.Count;
                 RedPacketViewModel.GetInstance().SelectedSmallClassNumber = "+" + Convert.ToString(count);
-                if (Convert.ToInt32(RoomInfo.ZXCoin.LastSmallClassCount) == 0)
+                if (Convert.ToInt32(RoomInfo.CydeZo.LastSmallClassCount) == 0)
                 {
                     RedPacketViewModel.GetInstance().ConfirmRedPacketStatus = false;
                 }

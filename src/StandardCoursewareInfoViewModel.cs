@@ -283,7 +283,7 @@ namespace CaltaTo.Pages
 
             var paperId = page.PaperId;
 
-            string queryUrl = $"{H5Resources.WorkTest}?publishStatus={(int)page.PublishStatus}&paperId={paperId}";
+            string queryUrl = $"{H5Resources.WorkTest}?publishStatus={page.PublishStatus}&paperId={paperId}";
 
             if (!string.IsNullOrEmpty(page.SerialNumber))
             {
@@ -558,7 +558,7 @@ namespace CaltaTo.Pages
         {
             // The page counter is made visible only when the selected whiteboard is standard
             // courseware. The total is written in every case.
-            if (WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type == WhiteboardType.Standard_Courseware)
+            if (WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type == WhiteboardType.StandardCourseware)
             {
                 WhiteBoardViewModel.GetInstance(null).CoursewarePageInfoDisplay = true;
             }
@@ -577,7 +577,7 @@ namespace CaltaTo.Pages
 
         public void UpdateCurrentIndex()
         {
-            if (WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type == WhiteboardType.Standard_Courseware)
+            if (WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type == WhiteboardType.StandardCourseware)
             {
                 WhiteBoardViewModel.GetInstance(null).CoursewarePageInfoDisplay = true;
             }

@@ -252,7 +252,7 @@ namespace CaltaTo.Pages
                     {
                         CoursewareListViewModel.GetInstance().CoursewareList.Insert(0, new Courseware()
                         {
-                            coursewareType = CoursewareFileType.H5,
+                            coursewareType = CoursewareFileType.standard,
                             descript = "标准化课件",
                             fileId = "StandardCourseware",
                         });

@@ -159,13 +159,13 @@ namespace CaltaTo.Pages
             }
             // The video link is moved to STOP and then to NONE. The broadcast is sent only when
             // the STOP call returns true.
-            if (ConnectInfo.SetConnectStatus(member, ConnectStatus.STOP, ConnectType.VIDEO))
+            if (ConnectInfo.SetConnectStatus(member, ConnectStatus.STOP, ConnectType.Video))
             {
-                IMManager.SendConnectionBroadcastMsg(ConnectType.VIDEO);
+                IMManager.SendConnectionBroadcastMsg(ConnectType.Video);
             }
             // The quality reset and RequestClose happen only when the NONE call returns true;
             // otherwise the dialog stays open.
-            if (ConnectInfo.SetConnectStatus(member, ConnectStatus.NONE, ConnectType.VIDEO))
+            if (ConnectInfo.SetConnectStatus(member, ConnectStatus.None, ConnectType.Video))
             {
 
                 member.IsNetworkQualityDisplay = false;

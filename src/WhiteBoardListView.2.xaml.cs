@@ -93,13 +93,13 @@ namespace CaltaTo.Pages
                 LogHelper.Info($"添加课件到腾讯白板：设置对应白板信息{Utils.JsonConverter.Serialize(pageInfo.Whiteboard)}");
                 LogHelper.Info($"添加课件到腾讯白板：请求服务器保存白板信息");
                 var body = Utils.JsonConverter.Serialize(new { id = pageInfo.BaseInfo.ToCourseware().id });
-                HttpRequest.addWhiteBoard(pageInfo.BaseInfo.ToCourseware().whiteboardList[0], pageInfo.PageName, WhiteboardType.Coursewrare, body, () =>
+                HttpRequest.addWhiteBoard(pageInfo.BaseInfo.ToCourseware().whiteboardList[0], pageInfo.PageName, WhiteboardType.Courseware, body, () =>
                 {
                     LogHelper.Info($"添加课件到腾讯白板：请求服务器保存白板信息，保存完毕");
                     // The callback reads selectedItem, not pageInfo. The view follows whichever
                     // tab is selected when the server answers, which may not be the courseware
                     // just added.
-                    if (selectedItem.Whiteboard.Type == WhiteboardType.Coursewrare)
+                    if (selectedItem.Whiteboard.Type == WhiteboardType.Courseware)
                     {
                         if (!string.IsNullOrEmpty(selectedItem.BaseInfo.ToCourseware().fileId))
                         {
@@ -204,7 +204,7 @@ namespace CaltaTo.Pages
             var currentPage = tabList.FirstOrDefault(w => w.Whiteboard.PageId == selectedItem.Whiteboard.PageId);
             switch (deletePage.Whiteboard.Type)
             {
-                case WhiteboardType.Coursewrare:
+                case WhiteboardType.Courseware:
                     {
                         MainViewModel.GetInstance().ShowConfirm("是否确定关闭文档？", () =>
                         {
@@ -303,7 +303,7 @@ namespace CaltaTo.Pages
                             // pageID is the board to switch to after the deletion, not the board
                             // being deleted. Later checks override earlier ones.
                             var pageID = selectedItem.Whiteboard.PageId;
-                            if (selectedItem.Whiteboard.Type == WhiteboardType.Coursewrare)
+                            if (selectedItem.Whiteboard.Type == WhiteboardType.Courseware)
                             {
                                 pageID = selectedItem.BaseInfo.ToCourseware().whiteboardList[0];
                             }
@@ -315,7 +315,7 @@ namespace CaltaTo.Pages
                             // currentPage was captured before the dialog opened. If it is
                             // courseware, its first board wins and the selection is pinned back to
                             // it.
-                            if (currentPage.Whiteboard.Type == WhiteboardType.Coursewrare)
+                            if (currentPage.Whiteboard.Type == WhiteboardType.Courseware)
                             {
                                 pageID = currentPage.BaseInfo.ToCourseware().whiteboardList.FirstOrDefault();
                                 selectedItem = currentPage;
@@ -556,7 +556,7 @@ namespace CaltaTo.Pages
                         case WhiteboardType.Whiteboard:
                             WhiteBoardViewModel.GetInstance().ActiveNormalWhiteboard(selectedItem);
                             break;
-                        case WhiteboardType.Coursewrare://课件
+                        case WhiteboardType.Courseware://课件
                             WhiteBoardViewModel.GetInstance().ActiveCoursewareBoard(selectedItem);
                             break;
                         case WhiteboardType.StandardSingleTextExam:

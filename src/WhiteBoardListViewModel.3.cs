@@ -187,7 +187,7 @@ namespace CaltaTo.Pages
                             PageName = _dialog.SafeFileNames[i],
                             CreateTime = timeStamp,
                             UploadProgress = 0,
-                            UploadStatus = CoursewareUploadStatus.Waitting,
+                            UploadStatus = CoursewareUploadStatus.WaitUpload,
                             Whiteboard = new Whiteboard { Type = WhiteboardType.Courseware, PageId = timeStamp.ToString() },
                             BaseInfo = new Courseware { type = type }
                         };
@@ -254,7 +254,7 @@ namespace CaltaTo.Pages
                             {
                                 CoursewareUploadStatus.Uploading,
                                 CoursewareUploadStatus.Transfering,
-                                CoursewareUploadStatus.UploadFail
+                                CoursewareUploadStatus.UploadFailed
                             }.Contains(w.UploadStatus)))
                         {
                             // Uploads the queue head, which may be an earlier file rather than one

@@ -175,7 +175,7 @@ namespace CaltaTo.Pages
 
             SetCoursewareTabInfo(tab);
             // Uploaded stops the load-timeout alert from firing for this tab.
-            tab.UploadStatus = CoursewareUploadStatus.Uploaded;
+            tab.UploadStatus = CoursewareUploadStatus.UploadSuccess;
 
             RemoveFromUploadingList(tab.CreateTime);
 

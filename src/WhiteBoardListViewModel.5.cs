@@ -31,7 +31,7 @@ namespace CaltaTo.Pages
             LogHelper.Info($"发题状态 {examination.PublishStatus}");
             switch (examination.PublishStatus)
             {
-                case ExamPublishStatus.Unpublished: //未发题
+                case ExamPublishStatus.UnPublish: //未发题
                     pageId = WhiteboardManager.AddExamWhiteboard(examination, package);
                     LogHelper.Info($"添加课件成功 {pageId}");
                     //把白板和题目的关系传给服务器

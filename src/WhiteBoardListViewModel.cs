@@ -297,14 +297,14 @@ namespace CaltaTo.Pages
             if (!string.IsNullOrEmpty(pageId) && tabList.Count != 0)
             {
                 selectedIndex = GetTabIndex(pageId);
-                if (tabList[selectedIndex].Whiteboard.Type == WhiteboardType.COURSEWARE)
+                if (tabList[selectedIndex].Whiteboard.Type == WhiteboardType.Courseware)
                 {
                     Whiteboard temp = new Whiteboard(pageId);
                     WhiteboardManager.SetScale(WhiteBoardViewModel.GetInstance().Scalesize);
                     // The saved page position is used only when the page id has a non-zero index
                     // and an open courseware tab has the same FileId; otherwise the deck starts on
                     // its first page.
-                    if (temp.Index != 0 && tabList.Find(WhiteboardType.COURSEWARE).Where(w => w.BaseInfo != null && w.BaseInfo.ToCourseware().fileId == temp.FileId).Count() > 0)
+                    if (temp.Index != 0 && tabList.Find(WhiteboardType.Courseware).Where(w => w.BaseInfo != null && w.BaseInfo.ToCourseware().fileId == temp.FileId).Count() > 0)
                     {
                         WhiteBoardViewModel.GetInstance().CoursewarePageIndex = temp.Index;
                         // Whiteboard.Index is one-based and currentIndex is zero-based, so page 3
@@ -348,7 +348,7 @@ namespace CaltaTo.Pages
                 {
                     foreach (var item in tabList)
                     {
-                        if (item.BaseInfo != null && item.BaseInfo.InfoType == WhiteboardType.COURSEWARE)
+                        if (item.BaseInfo != null && item.BaseInfo.InfoType == WhiteboardType.Courseware)
                         {
                             if (item.BaseInfo.ToCourseware().whiteboardList.Contains(currentId))
                             {
@@ -447,7 +447,7 @@ namespace CaltaTo.Pages
                         },
                         Whiteboard = new Whiteboard(wbList[0])
                         {
-                            Type = WhiteboardType.COURSEWARE,
+                            Type = WhiteboardType.Courseware,
                             Name = item.descript
                         }
                     };
@@ -459,7 +459,7 @@ namespace CaltaTo.Pages
                 // applies to the tab whose page list holds the saved whiteBoardId.
                 foreach (CoursewareData item in recoverData.result.coursewares)
                 {
-                    TabPage tabPage = tabList.Find(WhiteboardType.COURSEWARE).Where(w => w.BaseInfo.ToCourseware().whiteboardList.Contains(item.whiteBoardId)).FirstOrDefault();
+                    TabPage tabPage = tabList.Find(WhiteboardType.Courseware).Where(w => w.BaseInfo.ToCourseware().whiteboardList.Contains(item.whiteBoardId)).FirstOrDefault();
                     if (tabPage != null)
                     {
                         tabPage.BaseInfo.ToCourseware().currentIndex = item.currentIndex.ToInt32();

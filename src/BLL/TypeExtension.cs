@@ -5,7 +5,7 @@ using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using CaltaTo.Model;
-using Newtonsoft.Json;
+using CaltaTo.Utils;
 
 namespace CaltaTo.BLL
 {
@@ -90,13 +90,13 @@ namespace CaltaTo.BLL
         /// <summary>Local time of a unix time in milliseconds.</summary>
         public static DateTime ToDateTime(this long unixMilliseconds)
         {
-            return DateTimeOffset.FromUnixTimeMilliseconds(unixMilliseconds).LocalDateTime;
+            return TimeConversion.ToDateTime(unixMilliseconds);
         }
 
         /// <summary>Local time of a unix time in milliseconds.</summary>
         public static DateTime ToDateTime(this double unixMilliseconds)
         {
-            return ((long)unixMilliseconds).ToDateTime();
+            return TimeConversion.ToDateTime(unixMilliseconds);
         }
 
         /// <summary>The time written in the text (e.g. "2024-05-01 08:30:00"), or DateTime.MinValue.</summary>
@@ -108,30 +108,19 @@ namespace CaltaTo.BLL
         /// <summary>JSON of the object.</summary>
         public static string Serialize(this object obj)
         {
-            return JsonConvert.SerializeObject(obj);
+            return JsonConverter.Serialize(obj);
         }
 
         /// <summary>The object the JSON describes, or the default for null or broken JSON.</summary>
         public static T Deserialize<T>(this string json)
         {
-            if (string.IsNullOrEmpty(json))
-            {
-                return default(T);
-            }
-            try
-            {
-                return JsonConvert.DeserializeObject<T>(json);
-            }
-            catch (JsonException)
-            {
-                return default(T);
-            }
+            return JsonConverter.Deserialize<T>(json);
         }
 
-        /// <summary>The JSON object as a dynamic object read with ["key"], or null.</summary>
+        /// <summary>The JSON object as nested dictionaries read with ["key"], or null.</summary>
         public static dynamic ToDictionary(this string json)
         {
-            return json.Deserialize<dynamic>();
+            return JsonConverter.ToDictionary(json);
         }
 
         /// <summary>The dictionary's pairs as KeyValues, in order; null stays null.</summary>

@@ -410,7 +410,7 @@ namespace CaltaTo
             switch (Const.Role)
             {
                 case "TEACHER":
-                    Const.InstanceName = InstanceType.TeaTeacher.ToString();
+                    Const.InstanceName = "CaltaToTeacherClient";
                     Const.AppTtile = "智学网校教师端";
                     PermissionExtend.AddPermission(Const.PermissionList, PermissionType.Laser, true);
                     PermissionExtend.AddPermission(Const.PermissionList, PermissionType.DrawingTools, true);
@@ -422,7 +422,7 @@ namespace CaltaTo
                     LogHelper.Info("初始化：客户端配置为教师端，拥有全部权限");
                     break;
                 case "ASSISTANT":
-                    Const.InstanceName = InstanceType.TeaAssistant.ToString();
+                    Const.InstanceName = "CaltaToAsistanceClient";
                     PermissionExtend.AddPermission(Const.PermissionList, PermissionType.Speak, true);
                     Const.AppTtile = "智学网校助教端";
                     LogHelper.Info("初始化：客户端配置为助教端，拥有禁言权限");

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Configuration;
+using CaltaTo.BLL;
 
 namespace CaltaTo.Model
 {
@@ -125,7 +125,7 @@ namespace CaltaTo.Model
     {
         private static string Server(bool production)
         {
-            string address = ConfigurationManager.AppSettings[production ? "ServerAdress" : "TestServerAdress"] ?? "";
+            string address = ConfigHelper.GetAppConfig(production ? "ServerAdress" : "TestServerAdress") ?? "";
             return address.EndsWith("/") ? address : address + "/";
         }
 
