@@ -1,0 +1,164 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using CaltaTo.BLL;
+using CaltaTo.Model;
+using CaltaTo.Utils;
+using WhiteboardSdk;
+using Xunit;
+
+namespace CaltaTo.Tests
+{
+    public class WhiteboardTests
+    {
+        [Fact]
+        public void AnAddedFileMakesItsPagesAndTurnsThem()
+        {
+            TEuBoardWrapper.CreateBoardController();
+            string fileId = WhiteboardManager.AddTranscodeFile("http://127.0.0.1:5080/doc/index.html", "lesson.pptx", "1024x768", 3);
+            List<string> pages = WhiteboardManager.GetFileBoardList(fileId);
+            Assert.Equal(3, pages.Count);
+            var files = JsonConverter.Deserialize<List<BoardFileInfo>>(WhiteboardManager.GetFileInfoList());
+            Assert.Equal(fileId, files.Single(f => f.DownloadUrl == "http://127.0.0.1:5080/doc/index.html").FileId);
+
+            WhiteboardManager.UpdateBoards();
+            Assert.Equal(pages, WhiteboardManager.CoursewareBoards.Where(w => w.FileId == fileId).OrderBy(w => w.TimeStamp).Select(w => w.PageId));
+
+            WhiteboardManager.SwitchFile(fileId, pages[0], -1);
+            Assert.Equal(fileId, WhiteboardManager.GetCurrentFile());
+            WhiteboardManager.SwitchPage(pages[1], 1);
+            Assert.Equal(2, WhiteboardManager.GetPageIndex(WhiteboardManager.GetCurrentPage()));
+            // A page has one animation step, so the next step is the next page; the last page stays.
+            WhiteboardManager.NextStep();
+            WhiteboardManager.NextStep();
+            Assert.Equal(pages[2], WhiteboardManager.GetCurrentPage());
+            WhiteboardManager.PrevStep();
+            Assert.Equal(pages[1], WhiteboardManager.GetCurrentPage());
+
+            WhiteboardManager.RemoveFile(fileId);
+            Assert.Empty(WhiteboardManager.GetFileBoardList(fileId));
+            Assert.Equal("#DEFAULT", WhiteboardManager.GetCurrentPage());
+        }
+
+        [Fact]
+        public void UndoAndRedoActOnTheDrawnStrokes()
+        {
+            TEuBoardWrapper.CreateBoardController();
+            BoardController board = TEuBoardWrapper.Controller;
+            string pageId = WhiteboardManager.AddWhiteboard(string.Empty);
+            WhiteboardManager.SwitchPage(pageId, 0);
+            WhiteboardManager.SetDrawEnable(true);
+            WhiteboardManager.SetToolType(1);
+            WhiteboardManager.SetBrushColor(3);
+            board.Draw(new Point(0, 0), new Point(10, 10));
+            board.Draw(new Point(50, 50), new Point(60, 60));
+            List<Stroke> strokes = board.GetBoard(pageId).Strokes;
+
+            WhiteboardManager.Undo();
+            Assert.Single(strokes);
+            WhiteboardManager.Redo();
+            Assert.Equal(2, strokes.Count);
+            Assert.All(strokes, s => Assert.Equal(3, s.Color));
+
+            WhiteboardManager.ClearDraws();
+            Assert.Empty(strokes);
+            WhiteboardManager.Undo();
+            Assert.Equal(2, strokes.Count);
+
+            // A new stroke after an undo drops what could have been redone.
+            WhiteboardManager.Undo();
+            board.Draw(new Point(50, 50));
+            WhiteboardManager.Redo();
+            Assert.Equal(2, strokes.Count);
+
+            // Rectangle selection, then clearing only the selected strokes.
+            WhiteboardManager.SetToolType(13);
+            board.Draw(new Point(-1, -1), new Point(20, 20));
+            WhiteboardManager.ClearDraws(false, true);
+            Assert.Equal(new[] { 50.0 }, strokes.Select(s => s.Points[0].X));
+        }
+
+        [Fact]
+        public void DeletingABoardGoesToTheTargetOrReportsTheError()
+        {
+            TEuBoardWrapper.CreateBoardController();
+            string first = WhiteboardManager.AddWhiteboard(string.Empty);
+            string second = WhiteboardManager.AddWhiteboard(string.Empty);
+            WhiteboardManager.SwitchPage(second, 0);
+            string error = null;
+            bool deleted = false;
+
+            WhiteboardManager.DeleteWhiteboard(first, second, () => deleted = true, e => error = e);
+            Assert.True(deleted);
+            Assert.Equal(first, WhiteboardManager.GetCurrentPage());
+            Assert.DoesNotContain(second, WhiteboardManager.GetFileBoardList("#DEFAULT"));
+
+            WhiteboardManager.DeleteWhiteboard(first, second, () => Assert.Fail("deleted twice"), e => error = e);
+            Assert.NotNull(error);
+        }
+
+        [Fact]
+        public void AnUploadReportsItsProgressAndTheFilesAddress()
+        {
+            string localPath = WriteFile(200 * 1024);
+            string key = Path.GetFileNameWithoutExtension(localPath);
+            var percents = new List<int>();
+            string address = null;
+            bool ok = false;
+            using (var done = new ManualResetEventSlim())
+            {
+                CosUpload.onUploadProgress = (k, percent) => { if (k == key) percents.Add(percent); };
+                CosUpload.onUploadComplete = (k, succ, msg) => { ok = succ; address = msg; done.Set(); };
+                CosUpload.Upload(localPath, key);
+                Assert.True(done.Wait(TimeSpan.FromSeconds(10)));
+            }
+
+            Assert.True(ok);
+            Assert.Equal(0, percents.First());
+            Assert.Equal(100, percents.Last());
+            string stored = new Uri(address).LocalPath;
+            Assert.Equal(File.ReadAllBytes(localPath), File.ReadAllBytes(stored));
+            File.Delete(localPath);
+            File.Delete(stored);
+        }
+
+        [Fact]
+        public void ACancelledUploadLeavesNoObjectAndReportsNoResult()
+        {
+            string localPath = WriteFile(1024 * 1024);
+            string key = Path.GetFileNameWithoutExtension(localPath);
+            bool completed = false;
+            using (var started = new ManualResetEventSlim())
+            {
+                CosUpload.onUploadProgress = (k, percent) =>
+                {
+                    if (percent > 0 && !started.IsSet)
+                    {
+                        CosUpload.CancelUpload();
+                        started.Set();
+                    }
+                };
+                CosUpload.onUploadComplete = (k, succ, msg) => completed = true;
+                CosUpload.Upload(localPath, key);
+                Assert.True(started.Wait(TimeSpan.FromSeconds(10)));
+            }
+
+            string stored = Path.Combine(CosStorage.ObjectStorage.FromSetting().Folder, Path.GetFileName(localPath));
+            Assert.True(SpinWait.SpinUntil(() => !File.Exists(stored), TimeSpan.FromSeconds(10)));
+            Thread.Sleep(200);
+            Assert.False(completed);
+            File.Delete(localPath);
+        }
+
+        private static string WriteFile(int size)
+        {
+            string path = Path.Combine(Path.GetTempPath(), "caltato-upload-" + Guid.NewGuid().ToString("N") + ".pdf");
+            var bytes = new byte[size];
+            new Random(size).NextBytes(bytes);
+            File.WriteAllBytes(path, bytes);
+            return path;
+        }
+    }
+}
