@@ -7,16 +7,7 @@ namespace CaltaTo.Model
     /// <summary>A page of the interactive whiteboard.</summary>
     public class Whiteboard
     {
-        public Whiteboard()
-        {
-        }
-
-        public Whiteboard(string pageId)
-        {
-            PageId = pageId;
-        }
-
-        public Whiteboard(string pageId, WhiteboardType type)
+        public Whiteboard(string pageId = null, WhiteboardType type = WhiteboardType.Whiteboard)
         {
             PageId = pageId;
             Type = type;
