@@ -292,7 +292,7 @@ namespace CaltaTo.Pages
 
         public void RefreshExamInfo(ExamCourseware exam)
         {
-            BrowserClientManager.ShowBrowser("示例课堂-测试", false, false);
+            BrowserClientManager.ShowBrowser("daldenix-测试", false, false);
         }
     }
 }

@@ -277,8 +277,8 @@ namespace CaltaTo.Pages
             else
             {
                 BrowserClientManager.CloseWindow("智学网校-点名详情");
-                BrowserClientManager.CloseWindow("智学网校-小班PK");
-                BrowserClientManager.CloseWindow("智学网校-测试");
+                BrowserClientManager.CloseWindow("daldenix-小班PK");
+                BrowserClientManager.CloseWindow("daldenix-测试");
                 BrowserClientManager.CloseWindow("智学网校-试卷");
                 BrowserClientManager.CloseWindow("智学网校-投票");
             }

@@ -205,7 +205,7 @@ namespace CaltaTo.Pages
         /// <param name="socketData"></param>
         public void CloseWindow(SocketData socketData)
         {
-            BrowserClientManager.ShowBrowser("试卷", false);
+            BrowserClientManager.ShowBrowser("智学网校-试卷", false);
         }
 
         public void StartTestPaperTimer()

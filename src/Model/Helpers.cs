@@ -116,42 +116,4 @@ namespace CaltaTo.Model
             return memberDictionary.TryGetValue(userId, out var member) ? member : null;
         }
     }
-
-    /// <summary>
-    /// Addresses of the H5 pages the client shows; they are served by the backend whose address
-    /// App.config gives (ServerAdress, or TestServerAdress for a test room).
-    /// </summary>
-    public static class H5Resources
-    {
-        private static string Server(bool production)
-        {
-            string address = ConfigHelper.GetAppConfig(production ? "ServerAdress" : "TestServerAdress") ?? "";
-            return address.EndsWith("/") ? address : address + "/";
-        }
-
-        private static string Page(string path)
-        {
-            return Server(RoomInfo.IsProduction) + "h5/" + path;
-        }
-
-        public static string MultiExamAnswer => Page("multiExam/answer");
-        public static string MultiExamStatic => Page("multiExam/statics");
-        public static string MultiRank => Page("multiExam/rank");
-        public static string OriginRank => Page("exam/rank");
-        public static string TestPaper => Page("testPaper/publish");
-        public static string TestPaperStatics => Page("testPaper/statics");
-        public static string StudentVote => Page("vote/result");
-        public static string StudentStartVote => Page("vote/start");
-        public static string NotSignupStudentList => Page("callOver/notSignup");
-        public static string EnterRoomTest => Page("standard/enterRoomTest");
-        public static string WorkTest => Page("standard/workTest");
-        public static string SmallClassPK => Page("smallClassPK");
-
-        /// <summary>Praise page of the small classes: {0} PK id, {1} page, {2} page size, {3} token.</summary>
-        public static string SmallClassPraiseList => Server(false) + "h5/praise/smallClass?pkId={0}&page={1}&pageSize={2}&token={3}";
-        public static string SmallClassPraiseListProduction => Server(true) + "h5/praise/smallClass?pkId={0}&page={1}&pageSize={2}&token={3}";
-        /// <summary>Praise page of the best students: as above, and {4} the room.</summary>
-        public static string ExcellentStudentPraiseList => Server(false) + "h5/praise/students?pkId={0}&page={1}&pageSize={2}&token={3}&roomId={4}";
-        public static string ExcellentStudentPraiseListProduction => Server(true) + "h5/praise/students?pkId={0}&page={1}&pageSize={2}&token={3}&roomId={4}";
-    }
 }

@@ -1,0 +1,221 @@
+// Stand-in for one player of the audio/video SDK's media engine. It decodes nothing: it keeps the
+// opened file, its state, position and a duration derived from the file's size, moves the position
+// on a timer while playing and raises the SDK's player events by name.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+
+namespace PlayerEngine
+{
+    public enum TrackState
+    {
+        Stopped,
+        Playing,
+        Paused
+    }
+
+    /// <summary>
+    /// The SDK event names one player raises; a null name is an event the SDK has not got.
+    /// </summary>
+    public class TrackEventNames
+    {
+        public string Started;
+        public string Progress;
+        public string Paused;
+        public string Resumed;
+        public string Stopped;
+        public string Complete;
+    }
+
+    public class MediaTrack
+    {
+        /// <summary>
+        /// The fake duration counts the file as 128 kbit/s, 16 bytes a millisecond.
+        /// </summary>
+        public const long BytesPerMillisecond = 16;
+
+        /// <summary>
+        /// How often the position moves and a progress event is raised.
+        /// </summary>
+        public const int TickMilliseconds = 100;
+
+        private readonly object sync = new object();
+        private readonly TrackEventNames names;
+        private readonly Action<string, IDictionary<string, string>> raise;
+        private readonly Timer timer;
+        private DateTime lastTick;
+
+        public MediaTrack(TrackEventNames names, Action<string, IDictionary<string, string>> raise)
+        {
+            this.names = names;
+            this.raise = raise;
+            timer = new Timer(Tick);
+        }
+
+        public string Path { get; private set; }
+        public TrackState State { get; private set; }
+        public long Position { get; private set; }
+        public long Duration { get; private set; }
+        public int Volume { get; set; } = 100;
+        public bool Mute { get; set; }
+        public bool VideoEnabled { get; set; } = true;
+
+        /// <summary>
+        /// Opens a file and stops what was playing. Returns 0, or -1 when the file is missing.
+        /// </summary>
+        public int Open(string path)
+        {
+            if (string.IsNullOrEmpty(path) || !File.Exists(path))
+            {
+                return -1;
+            }
+            lock (sync)
+            {
+                StopTimer();
+                Path = path;
+                Duration = Math.Max(1, new FileInfo(path).Length / BytesPerMillisecond);
+                Position = 0;
+                State = TrackState.Stopped;
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// Plays the opened file from the current position, or from the start when it is at the end.
+        /// </summary>
+        public int Play()
+        {
+            long duration;
+            lock (sync)
+            {
+                if (Path == null)
+                {
+                    return -1;
+                }
+                if (Position >= Duration)
+                {
+                    Position = 0;
+                }
+                State = TrackState.Playing;
+                StartTimer();
+                duration = Duration;
+            }
+            Raise(names.Started, new Dictionary<string, string> { { "duration", duration.ToString() } });
+            return 0;
+        }
+
+        public void Pause()
+        {
+            lock (sync)
+            {
+                if (State != TrackState.Playing)
+                {
+                    return;
+                }
+                StopTimer();
+                State = TrackState.Paused;
+            }
+            Raise(names.Paused, new Dictionary<string, string>());
+        }
+
+        public void Resume()
+        {
+            lock (sync)
+            {
+                if (State != TrackState.Paused)
+                {
+                    return;
+                }
+                State = TrackState.Playing;
+                StartTimer();
+            }
+            Raise(names.Resumed, new Dictionary<string, string>());
+        }
+
+        public void Stop()
+        {
+            lock (sync)
+            {
+                if (State == TrackState.Stopped)
+                {
+                    return;
+                }
+                StopTimer();
+                State = TrackState.Stopped;
+                Position = 0;
+            }
+            Raise(names.Stopped, new Dictionary<string, string> { { "reason", "stop" } });
+        }
+
+        /// <summary>
+        /// Moves to a position in milliseconds; a position at or past the end completes a playing file.
+        /// </summary>
+        public void Seek(long position)
+        {
+            lock (sync)
+            {
+                if (Path == null)
+                {
+                    return;
+                }
+                Position = Math.Max(0, Math.Min(position, Duration));
+                if (State == TrackState.Playing)
+                {
+                    lastTick = DateTime.UtcNow;
+                }
+            }
+            Tick(null);
+        }
+
+        private void Tick(object state)
+        {
+            long position;
+            long duration;
+            bool complete;
+            lock (sync)
+            {
+                if (State != TrackState.Playing)
+                {
+                    return;
+                }
+                DateTime now = DateTime.UtcNow;
+                Position = Math.Min(Duration, Position + (long)(now - lastTick).TotalMilliseconds);
+                lastTick = now;
+                position = Position;
+                duration = Duration;
+                complete = Position >= Duration;
+                if (complete)
+                {
+                    StopTimer();
+                    State = TrackState.Stopped;
+                }
+            }
+            var values = new Dictionary<string, string> { { "progress", position.ToString() }, { "duration", duration.ToString() } };
+            Raise(names.Progress, values);
+            if (complete)
+            {
+                Raise(names.Complete, new Dictionary<string, string> { { "reason", "complete" } });
+            }
+        }
+
+        private void StartTimer()
+        {
+            lastTick = DateTime.UtcNow;
+            timer.Change(TickMilliseconds, TickMilliseconds);
+        }
+
+        private void StopTimer()
+        {
+            timer.Change(Timeout.Infinite, Timeout.Infinite);
+        }
+
+        private void Raise(string name, IDictionary<string, string> values)
+        {
+            if (name != null)
+            {
+                raise(name, values);
+            }
+        }
+    }
+}
