@@ -15,45 +15,8 @@ namespace CaltaTo.Pages
     /// Screen behind the discussion page; it keeps one bound list per member state, alongside the
     /// room-wide records in RoomInfo.MemberDictionary.
     /// </summary>
-    public class CommunicateViewModel : Stylet.Screen
+    public partial class CommunicateViewModel : Stylet.Screen
     {
-        /// <summary>
-        /// 讨论区标题
-        /// </summary>
-        public string DiscussTabTitle { get; set; }
-        /// <summary>
-        /// 小班集合
-        /// </summary>
-        public List<SmallClass> SmallClassList { get; set; }
-
-        public SmallClass ActiveSmallClass { get; set; }
-
-
-        /// <summary>
-        /// 普通成员列表
-        /// </summary>
-        public ObservableCollection<Member> NormalStudentList { get; set; }
-        /// <summary>
-        /// 置顶成员列表
-        /// </summary>
-        public ObservableCollection<Member> SetTopStudentList { get; set; }
-        /// <summary>
-        /// 请求连线成员列表
-        /// </summary>
-        public ObservableCollection<Member> RequestConnectStudentList { get; set; }
-        /// <summary>
-        /// 连线中成员列表
-        /// </summary>
-        public ObservableCollection<Member> ConnectingStudentList { get; set; }
-        /// <summary>
-        /// 禁言成员列表
-        /// </summary>
-        public ObservableCollection<Member> ShutupStudentList { get; set; }
-        /// <summary>
-        /// 搜索中的成员列表
-        /// </summary>
-        public ObservableCollection<Member> memberSearchList { get; set; }
-
         /// <summary>
         /// Connection sync message: actionData.userId picks the member and a truthy
         /// actionData.status means connected. Users not in the room dictionary are ignored.

@@ -13,22 +13,6 @@ namespace CaltaTo.Pages
     partial class ExamViewModel
     {
         /// <summary>
-        /// 选中的列表 key为paper_id
-        /// </summary>
-        private Dictionary<string, List<string>> ExamListSelected = new Dictionary<string, List<string>>();
-
-
-        /// <summary>
-        /// 口语 试题包列表
-        /// </summary>
-        public ObservableCollection<ExamPackage> OralPackageList { get; } = new ObservableCollection<ExamPackage>();
-
-        /// <summary>
-        /// 获得作业列表
-        /// </summary>
-        public List<ExamPackage> PackageList { get; set; } = new List<ExamPackage>();
-
-        /// <summary>
         /// 获得作业列表
         /// </summary>
         public void GetOralPackageList()
