@@ -11,7 +11,6 @@ using CaltaTo.BLL;
 using CaltaTo.DAL;
 using CaltaTo.Model;
 using CaltaTo.Utils;
-using CaltaTo.Utils.LocalMedia;
 using CaltaTo.Utils.Logger;
 using Stylet;
 

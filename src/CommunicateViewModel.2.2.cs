@@ -3,19 +3,14 @@ using System.Windows;
 using System.Windows.Threading;
 using CaltaTo.BLL;
 using CaltaTo.Model;
-using CaltaTo.Views.Dialogs;
 using CaltaTo.Utils;
 using CaltaTo.Utils.Logger;
 using CaltaTo.CustomControl;
-using CaltaTo.Utils.API;
-using CaltaTo.Utils.Extension;
 using CaltaTo.DAL;
 using System.Windows.Controls;
 using CaltaTo.Client;
 using CaltaTo.Pages;
-using Noear.HttpSocketLib;
 using System.Windows.Interop;
-using SocketGM;
 
 namespace CaltaTo.Pages
 {

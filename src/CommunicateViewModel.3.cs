@@ -114,7 +114,7 @@ namespace CaltaTo.Pages
                         break;
                     // Normal and other states have no tab of their own, so they are only logged.
                     default:
-                        Logger.LogHelper.Error("SetMemberStatus 未知状态：" + status.ToString());
+                        Utils.Logger.LogHelper.Error("SetMemberStatus 未知状态：" + status.ToString());
                         break;
                 }
             }, DispatcherPriority.Normal);
@@ -167,7 +167,7 @@ namespace CaltaTo.Pages
                         ShutupStudentList.Remove(member);
                         break;
                     default:
-                        Logger.LogHelper.Error("CancelMemberStatus 未知状态：" + status.ToString());
+                        Utils.Logger.LogHelper.Error("CancelMemberStatus 未知状态：" + status.ToString());
                         break;
                 }
             }, DispatcherPriority.Normal);
@@ -184,7 +184,7 @@ namespace CaltaTo.Pages
             Guid id = default(Guid);
             MutexLock.MutexExec(MutexLock.GetFilePathMutexKey(id.ToString()), () =>
             {
-                Logger.LogHelper.Info(string.Format("添加成员开始：{0}", JsonConverter.Serialize(user)));
+                Utils.Logger.LogHelper.Info(string.Format("添加成员开始：{0}", JsonConverter.Serialize(user)));
                 // Without user data nothing is added and the method returns null.
                 dynamic userData = user.Data != null ? JsonConverter.ToDictionary(user.Data) : null;
                 if (userData == null)
@@ -282,7 +282,7 @@ namespace CaltaTo.Pages
                         }, DispatcherPriority.Normal);
                     }
                 }
-                Logger.LogHelper.Info(string.Format("添加成员完成：{0}", JsonConverter.Serialize(user)));
+                Utils.Logger.LogHelper.Info(string.Format("添加成员完成：{0}", JsonConverter.Serialize(user)));
             });
             return result;
         }
@@ -316,7 +316,7 @@ namespace CaltaTo.Pages
                 }
             }
             // The exit is logged even for users that were not in the dictionary.
-            Logger.LogHelper.Info(string.Format("成员列表：[{0}]退出了教室", user.Value));
+            Utils.Logger.LogHelper.Info(string.Format("成员列表：[{0}]退出了教室", user.Value));
         }
 
         /// <summary>

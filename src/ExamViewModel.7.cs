@@ -7,18 +7,10 @@ using System.Windows.Threading;
 using CaltaTo.BLL;
 using CaltaTo.Model;
 using CaltaTo.Pages;
-using CaltaTo.PageContainer.WhiteBoardPages.Sketchpad;
 using CaltaTo.Utils;
 using CaltaTo.Utils.Logger;
 using Stylet;
-using CaltaTo.Utils.ConfigrationFile;
-using CaltaTo.BLL.DataSync;
 using static CaltaTo.BLL.ExamCourseware;
-using CaltaTo.BLL.DataSync.WhiteBoardDataSync;
-using CaltaTo.Utils.Security;
-using CaltaTo.PageContainer.WhiteBoardPages.Boards;
-using CaltaTo.PageContainer.ToolPages;
-using CaltaTo.BLL.PodInteractions;
 
 namespace CaltaTo.Pages
 {

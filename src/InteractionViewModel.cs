@@ -1,7 +1,6 @@
 using CaltaTo.BLL;
 using CaltaTo.DAL;
 using CaltaTo.Model;
-using CaltaTo.Model.Const;
 using CaltaTo.Utils.Logger;
 using Sentry;
 using Stylet;

@@ -1,10 +1,7 @@
 using CaltaTo.BLL;
 using CaltaTo.Model;
 using CaltaTo.Utils;
-using CaltaTo.Utils.Const;
-using CaltaTo.Utils.Convert;
 using CaltaTo.Utils.Logger;
-using CaltaTo.Utils.Web;
 using Sentry;
 using System.Drawing;
 using System.Drawing.Imaging;

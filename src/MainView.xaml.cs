@@ -17,7 +17,6 @@ using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Threading;
 using CaltaTo.BLL;
-using CaltaTo.Logic;
 using CaltaTo.Model;
 using CaltaTo.Utils;
 using CaltaTo.Utils.Logger;
@@ -26,7 +25,6 @@ using Brushes = System.Windows.Media.Brushes;
 using Button = System.Windows.Controls.Button;
 using DragDrop = System.Windows.DragDrop;
 using Image = System.Windows.Controls.Image;
-using MessageBox = CaltaTo.Logic.MessageBox;
 using Panel = System.Windows.Controls.Panel;
 using Point = System.Drawing.Point;
 using Rectangle = System.Drawing.Rectangle;
@@ -34,12 +32,8 @@ using UserControl = System.Windows.Controls.UserControl;
 using Window = System.Windows.Window;
 using System.Security.Cryptography;
 using System.Drawing.Drawing2D;
-using CaltaTo.BLL.HttpRequestAPI;
-using CaltaTo.DAL.CSRedis;
-using CaltaTo.DAL.SQLite;
 using ContextMenu = System.Windows.Controls.ContextMenu;
 using MenuItem = System.Windows.Controls.MenuItem;
-using CaltaTo.resource.customcontrols;
 using System.Web;
 
 #pragma warning disable 1591

@@ -1,6 +1,4 @@
-using CaltaTo.Manager;
 using CaltaTo.Model;
-using CaltaTo.Pages.CourseLivePageViewModel;
 using CaltaTo.Utils;
 using Stylet;
 using StyletIoC;

@@ -7,8 +7,6 @@ using System.Windows.Threading;
 using CaltaTo.Utils;
 using CaltaTo.Utils.Logger;
 using Stylet;
-using CaltaTo.Pages.Student;
-using CaltaTo.Pages.Pusher;
 using ControlModel;
 
 namespace CaltaTo.Pages
@@ -129,7 +127,7 @@ namespace CaltaTo.Pages
                                     ShowToast($"学生{member?.Name}关闭麦克或摄像头失败，请重新连麦");
                                     break;
                                 default:
-                                    Logger.LogHelper.Error("学生连麦异常 异常类型：" + msgDic["actionData"]["exceptionType"]);
+                                    Utils.Logger.LogHelper.Error("学生连麦异常 异常类型：" + msgDic["actionData"]["exceptionType"]);
                                     break;
                             }
 

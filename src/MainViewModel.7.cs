@@ -1,12 +1,8 @@
-using AutoUpdater;
-using Banner;
 using ControlModel;
 using CaltaTo.BLL;
 using CaltaTo.DAL;
 using CaltaTo.Model;
-using CaltaTo.Pages.CloseableToast;
 using CaltaTo.Utils;
-using CaltaTo.Utils.Helper;
 using CaltaTo.Utils.Logger;
 using Stylet;
 using System;

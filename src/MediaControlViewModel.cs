@@ -273,7 +273,7 @@ namespace CaltaTo.Pages
                     // if opening fails.
                     MainViewModel.GetInstance().EnableCustomVideoCapture(false);
 
-                    Logger.LogHelper.Info("打开摄像头");
+                    Utils.Logger.LogHelper.Info("打开摄像头");
                     // 当组只有一个摄像头时，直接打开
                     SdkManager.SwitchCamera(cameraList[0]);
                     if (!SdkManager.OpenCamera(true))
@@ -295,7 +295,7 @@ namespace CaltaTo.Pages
             catch (Exception ex)
             {
                 // Failures are only logged; the teacher sees no alert from this path.
-                Logger.LogHelper.Error(string.Format("媒体操作：打开摄像头失败OpenCamera->Exception:{0} ", ex.ToString()));
+                Utils.Logger.LogHelper.Error(string.Format("媒体操作：打开摄像头失败OpenCamera->Exception:{0} ", ex.ToString()));
             }
         }
 
@@ -311,7 +311,7 @@ namespace CaltaTo.Pages
                 IsOpenCamera = true;
                 SdkManager.SwitchCamera(keyValue.Key);
                 phoneCmrActived = SdkManager.OpenCamera(true);
-                Logger.LogHelper.Info("打开摄像头");
+                Utils.Logger.LogHelper.Info("打开摄像头");
                 MainViewModel.GetInstance().vedioPanelVisible = true;
             }
             else if (keyValue.Data == "Mic")
@@ -337,7 +337,7 @@ namespace CaltaTo.Pages
         {
             // Toggles the flag first, then passes the new state to the SDK.
             IsOpenMic = !IsOpenMic;
-            Logger.LogHelper.Info("打开麦克");
+            Utils.Logger.LogHelper.Info("打开麦克");
             SdkManager.OpenMic(IsOpenMic);
         }
 

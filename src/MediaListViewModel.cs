@@ -311,11 +311,11 @@ namespace CaltaTo.Pages
                       if (!string.IsNullOrEmpty(msg))
                       {
                           MainViewModel.GetInstance().ShowAlert($"添加文件失败：{msg}");
-                          Logger.LogHelper.Error($"添加文件失败：{msg}");
+                          Utils.Logger.LogHelper.Error($"添加文件失败：{msg}");
                           return;
                       }
                       else
-                          Logger.LogHelper.Error($"添加文件成功：{fileList.Serialize()}");
+                          Utils.Logger.LogHelper.Error($"添加文件成功：{fileList.Serialize()}");
                       fileList.ForEach(item => MediaList.Add(item));
                   }));
             });
@@ -329,7 +329,7 @@ namespace CaltaTo.Pages
             {
                 List<MediaFile> list = new List<MediaFile>();
                 list.Add(MediaSelectItem);
-                Logger.LogHelper.Info($"删除多媒体文件：{list.Serialize()}");
+                Utils.Logger.LogHelper.Info($"删除多媒体文件：{list.Serialize()}");
                 // The store reports how many files it removed. The row leaves the visible list
                 // only when that count is above zero.
                 int val = MediaFileAccesser.RemoveMediaList(list, msg =>
@@ -341,7 +341,7 @@ namespace CaltaTo.Pages
                 });
                 if (val > 0)
                 {
-                    Logger.LogHelper.Info($"删除多媒体文件成功 个数：{val}");
+                    Utils.Logger.LogHelper.Info($"删除多媒体文件成功 个数：{val}");
                     foreach (var item in list)
                     {
                         MediaList.Remove(item);
@@ -349,7 +349,7 @@ namespace CaltaTo.Pages
                 }
                 else
                 {
-                    Logger.LogHelper.Error($"删除多媒体文件失败");
+                    Utils.Logger.LogHelper.Error($"删除多媒体文件失败");
                 }
                 // The context menu closes whether or not the delete succeeded.
                 MediaListView.GetInstance().RightMenu.IsOpen = false;

@@ -1,18 +1,7 @@
 using CaltaTo.BLL;
-using CaltaTo.BLL.DataDealHandler;
-using CaltaTo.BLL.Logger;
-using CaltaTo.BLL.Modules.Talking;
-using CaltaTo.BLL.Socket;
 using CaltaTo.Model;
-using CaltaTo.Model.Enums;
-using CaltaTo.ModuleCourse;
 using CaltaTo.Pages.Dialog;
-using CaltaTo.Properties.Langs;
 using CaltaTo.Utils;
-using CaltaTo.Utils.Windows;
-using CaltaTo.Utils.WPFConverter;
-using CaltaTo.Utils.WPFStyle;
-using CaltaTo.ViewModel.Student;
 
 using Microsoft.Win32;
 

@@ -1,6 +1,5 @@
 using CaltaTo.BLL;
 using CaltaTo.Model;
-using CaltaTo.Utils.Common;
 using CaltaTo.Utils.Logger;
 using Stylet;
 using System;
@@ -8,8 +7,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using static CaltaTo.BLL.TypeExtension;
-using static CaltaTo.BLL.UIComponent;
 
 namespace CaltaTo.Pages
 {

@@ -8,13 +8,8 @@ namespace CaltaTo.Pages
     using CaltaTo.BLL;
     using CaltaTo.Utils;
     using CaltaTo.Utils.Logger;
-    using CaltaTo.Pages.Module.HkMeeting;
     using CaltaTo.Model;
     using Stylet;
-    using CaltaTo.Model.BLL;
-    using CaltaTo.Model.Beauty;
-    using CaltaTo.BLL.LiveRtm;
-    using CaltaTo.BLL.WXWorkSDK;
 
     /// <summary>
     /// MicDetectiveView

@@ -14,7 +14,6 @@ namespace CaltaTo.Pages
     using CaltaTo.Model;
     using CaltaTo.Utils.Logger;
     using Stylet;
-    using CaltaTo.Pages.Module.HkMeeting;
 
     /// <summary>
     /// MultiConnectView

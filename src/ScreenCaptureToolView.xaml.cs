@@ -1,4 +1,3 @@
-using CaltaTo.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,5 @@
 using CaltaTo.BLL;
 using CaltaTo.Model;
-using CaltaTo.MyPages;
 using System.Collections.Concurrent;
 using System.Windows;
 using System.Windows.Controls;
@@ -29,11 +28,8 @@ using System.Windows.Media.Effects;
 using System.Windows.Media.Animation;
 using CaltaTo.Pages;
 using ComboBox = System.Windows.Controls.ComboBox;
-using CaltaTo.Images;
-using CaltaTo.Properties;
 using CaltaTo.Utils;
 using System.Web;
-using static CaltaTo.Utils.HardwareInfo;
 using CaltaTo.Pages.Dialog;
 
 namespace CaltaTo.Pages

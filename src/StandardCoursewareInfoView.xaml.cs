@@ -1,7 +1,6 @@
 using CaltaTo.BLL;
 using CaltaTo.Model;
 using CaltaTo.Utils;
-using CaltaTo.Utils.Axinfodll;
 using CaltaTo.Utils.Logger;
 using Stylet;
 using System;

@@ -231,7 +231,7 @@ namespace CaltaTo.Pages
             }
             catch (Exception ex)
             {
-                Logger.LogHelper.Warn("WebSocket消息处理异常 信息：" + JsonConverter.Serialize(socketData) + "异常信息：" + ex.ToString());
+                Utils.Logger.LogHelper.Warn("WebSocket消息处理异常 信息：" + JsonConverter.Serialize(socketData) + "异常信息：" + ex.ToString());
             }
         }
 
@@ -426,7 +426,7 @@ namespace CaltaTo.Pages
                 catch (Exception ex)
                 {
 
-                    Logger.LogHelper.Error("测试题计时器发生错误 信息：" + ex.Message);
+                    Utils.Logger.LogHelper.Error("测试题计时器发生错误 信息：" + ex.Message);
                 }
             };
             timer.Enabled = true;

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using CaltaTo.BLL;
-using CaltaTo.DAL.LocalData;
 using CaltaTo.Model;
 using Stylet;
 using CaltaTo.Utils.Logger;

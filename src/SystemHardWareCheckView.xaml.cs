@@ -4,7 +4,6 @@ using CaltaTo.Utils;
 using System.Windows;
 using System.Windows.Input;
 using Stylet;
-using CaltaTo.Model.Enum;
 
 namespace CaltaTo.Pages
 {

@@ -1,6 +1,5 @@
 using CaltaTo.BLL;
 using CaltaTo.Model;
-using CaltaTo.Model.Api.Request;
 using CaltaTo.Utils;
 using CaltaTo.Utils.Logger;
 using Stylet;

@@ -1,10 +1,7 @@
 using CaltaTo.BLL;
-using CaltaTo.Files;
-using CaltaTo.HTTP;
 using CaltaTo.Model;
 using CaltaTo.Utils;
 using CaltaTo.Utils.Logger;
-using CaltaTo.Utils.Pinyin;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -2,7 +2,6 @@ using CaltaTo.BLL;
 using CaltaTo.DAL;
 using CaltaTo.Model;
 using CaltaTo.Utils;
-using CaltaTo.Utils.Env;
 using CaltaTo.Utils.Logger;
 using Stylet;
 using System;

@@ -3,9 +3,7 @@ namespace CaltaTo.Pages
     using CaltaTo.BLL;
     using CaltaTo.DAL;
     using CaltaTo.Model;
-    using CaltaTo.Pages.Dialogs;
     using CaltaTo.Utils;
-    using CaltaTo.Utils.Helpers;
     using CaltaTo.Utils.Logger;
     using Stylet;
     using System;

@@ -1,7 +1,5 @@
 using CaltaTo.BLL;
-using CaltaTo.BLL.Uploader;
 using CaltaTo.Model;
-using CaltaTo.Model.Systems;
 using CaltaTo.Model.UserActions;
 using CaltaTo.Pages;
 using CaltaTo.Utils;
