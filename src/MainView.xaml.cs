@@ -167,7 +167,7 @@ namespace CaltaTo.Pages
         {
             base.OnSourceInitialized(e);
             IntPtr windowHandle = new System.Windows.Interop.WindowInteropHelper(this).Handle;
-            CaltaTo.BLL.WindowInteropHelper.RegisterHotKey(windowHandle, HOTKEYID_Up, MOD_ALT, 33);
+            RegisterHotKey(windowHandle, HOTKEYID_Up, MOD_ALT, 33);
             // Hotkeys need a window handle, so they are registered here, the first point where the
             // HWND exists. These are Ctrl with the arrow keys.
             RegisterHotKey(windowHandle, HOTKEYID_Up, MOD_CONTROL, (uint)VirtualKey.UP);

@@ -61,6 +61,8 @@ namespace CaltaTo.Pages
             }
         }
 
+        public enum MainWindowSizeStatus { NormalMouseLeave, MaxMouseLeave, NormalMouseEnter, MaxMouseEnter }
+
         public int mainWindowSizeStatus
         {
             get { return _mainWindowSizeStatus; }
