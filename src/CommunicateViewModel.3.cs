@@ -15,45 +15,8 @@ namespace CaltaTo.Pages
     /// Screen behind the discussion page; it keeps one bound list per member state, alongside the
     /// room-wide records in RoomInfo.MemberDictionary.
     /// </summary>
-    public class CommunicateViewModel : Stylet.Screen
+    public partial class CommunicateViewModel : Stylet.Screen
     {
-        /// <summary>
-        /// 讨论区标题
-        /// </summary>
-        public string DiscussTabTitle { get; set; }
-        /// <summary>
-        /// 小班集合
-        /// </summary>
-        public List<SmallClass> SmallClassList { get; set; }
-
-        public SmallClass ActiveSmallClass { get; set; }
-
-
-        /// <summary>
-        /// 普通成员列表
-        /// </summary>
-        public ObservableCollection<Member> NormalStudentList { get; set; }
-        /// <summary>
-        /// 置顶成员列表
-        /// </summary>
-        public ObservableCollection<Member> SetTopStudentList { get; set; }
-        /// <summary>
-        /// 请求连线成员列表
-        /// </summary>
-        public ObservableCollection<Member> RequestConnectStudentList { get; set; }
-        /// <summary>
-        /// 连线中成员列表
-        /// </summary>
-        public ObservableCollection<Member> ConnectingStudentList { get; set; }
-        /// <summary>
-        /// 禁言成员列表
-        /// </summary>
-        public ObservableCollection<Member> ShutupStudentList { get; set; }
-        /// <summary>
-        /// 搜索中的成员列表
-        /// </summary>
-        public ObservableCollection<Member> memberSearchList { get; set; }
-
         /// <summary>
         /// Connection sync message: actionData.userId picks the member and a truthy
         /// actionData.status means connected. Users not in the room dictionary are ignored.
@@ -151,7 +114,7 @@ namespace CaltaTo.Pages
                         break;
                     // Normal and other states have no tab of their own, so they are only logged.
                     default:
-                        Logger.LogHelper.Error("SetMemberStatus 未知状态：" + status.ToString());
+                        Utils.Logger.LogHelper.Error("SetMemberStatus 未知状态：" + status.ToString());
                         break;
                 }
             }, DispatcherPriority.Normal);
@@ -204,7 +167,7 @@ namespace CaltaTo.Pages
                         ShutupStudentList.Remove(member);
                         break;
                     default:
-                        Logger.LogHelper.Error("CancelMemberStatus 未知状态：" + status.ToString());
+                        Utils.Logger.LogHelper.Error("CancelMemberStatus 未知状态：" + status.ToString());
                         break;
                 }
             }, DispatcherPriority.Normal);
@@ -221,7 +184,7 @@ namespace CaltaTo.Pages
             Guid id = default(Guid);
             MutexLock.MutexExec(MutexLock.GetFilePathMutexKey(id.ToString()), () =>
             {
-                Logger.LogHelper.Info(string.Format("添加成员开始：{0}", JsonConverter.Serialize(user)));
+                Utils.Logger.LogHelper.Info(string.Format("添加成员开始：{0}", JsonConverter.Serialize(user)));
                 // Without user data nothing is added and the method returns null.
                 dynamic userData = user.Data != null ? JsonConverter.ToDictionary(user.Data) : null;
                 if (userData == null)
@@ -319,7 +282,7 @@ namespace CaltaTo.Pages
                         }, DispatcherPriority.Normal);
                     }
                 }
-                Logger.LogHelper.Info(string.Format("添加成员完成：{0}", JsonConverter.Serialize(user)));
+                Utils.Logger.LogHelper.Info(string.Format("添加成员完成：{0}", JsonConverter.Serialize(user)));
             });
             return result;
         }
@@ -353,7 +316,7 @@ namespace CaltaTo.Pages
                 }
             }
             // The exit is logged even for users that were not in the dictionary.
-            Logger.LogHelper.Info(string.Format("成员列表：[{0}]退出了教室", user.Value));
+            Utils.Logger.LogHelper.Info(string.Format("成员列表：[{0}]退出了教室", user.Value));
         }
 
         /// <summary>
