@@ -1,0 +1,494 @@
+// Stand-in for the outside classroom SDK: the audio/video side. It holds a few named mics,
+// speakers and cameras, what is captured and published, the remote views, the volume and
+// mic-test timers, screen sharing, mixing and the speed test, and raises the events that follow.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using System.Threading;
+
+namespace ClassroomSdk
+{
+    public enum DeviceType
+    {
+        Unknown = -1,
+        Mic = 0,
+        Speaker = 1,
+        Camera = 2
+    }
+
+    public enum DeviceState
+    {
+        Add = 0,
+        Remove = 1,
+        Active = 2
+    }
+
+    public enum StreamType
+    {
+        Main = 0,
+        Sub = 1
+    }
+
+    public sealed class Device
+    {
+        public string Id { get; internal set; }
+        public string Name { get; internal set; }
+        public DeviceType Type { get; internal set; }
+        /// <summary>Input level 0..100 (mics).</summary>
+        public int Level { get; internal set; }
+
+        internal Device Copy()
+        {
+            return (Device)MemberwiseClone();
+        }
+    }
+
+    /// <summary>One stream's place in the mixed picture.</summary>
+    public sealed class MixLayout
+    {
+        public string UserId { get; set; }
+        public StreamType Stream { get; set; }
+        public int X { get; set; }
+        public int Y { get; set; }
+        public int Width { get; set; }
+        public int Height { get; set; }
+    }
+
+    public static partial class Classroom
+    {
+        private static readonly List<Device> devices = new List<Device>
+        {
+            new Device { Id = "mic-builtin", Name = "Built-in Microphone", Type = DeviceType.Mic },
+            new Device { Id = "mic-headset", Name = "USB Headset Microphone", Type = DeviceType.Mic },
+            new Device { Id = "spk-builtin", Name = "Built-in Speakers", Type = DeviceType.Speaker },
+            new Device { Id = "spk-headset", Name = "USB Headset", Type = DeviceType.Speaker },
+            new Device { Id = "cam-integrated", Name = "Integrated Camera", Type = DeviceType.Camera },
+            new Device { Id = "cam-usb", Name = "USB Camera", Type = DeviceType.Camera },
+        };
+        private static readonly Dictionary<DeviceType, string> currentDevices = new Dictionary<DeviceType, string>
+        {
+            { DeviceType.Mic, "mic-builtin" },
+            { DeviceType.Speaker, "spk-builtin" },
+            { DeviceType.Camera, "cam-integrated" },
+        };
+        private static readonly Dictionary<string, int> remoteViews = new Dictionary<string, int>();
+        private static readonly Dictionary<string, int> remoteVolumes = new Dictionary<string, int>();
+        private static readonly List<MixLayout> mixLayouts = new List<MixLayout>();
+        private static readonly Dictionary<string, string> experimentalApis = new Dictionary<string, string>();
+        private static readonly Dictionary<string, string> mediaFiles = new Dictionary<string, string>();
+        private static string cameraInUse;
+        private static string micInUse;
+        private static bool micMuted;
+        private static bool noiseSuppression;
+        private static bool systemLoopback;
+        private static bool customCapture;
+        private static long customFrames;
+        private static int localView;
+        private static string encoderParam;
+        private static int? screenSource;
+        private static int rttMs = 40;
+        private static int lossPercent;
+        private static Timer volumeTimer;
+        private static Timer micTestTimer;
+
+        public static bool IsMicMuted { get { lock (sync) { return micMuted; } } }
+        public static bool IsNoiseSuppression { get { lock (sync) { return noiseSuppression; } } }
+        public static bool IsSystemLoopback { get { lock (sync) { return systemLoopback; } } }
+        public static long CustomFramesSent { get { lock (sync) { return customFrames; } } }
+        public static int LocalView { get { lock (sync) { return localView; } } }
+        public static string EncoderParam { get { lock (sync) { return encoderParam; } } }
+        /// <summary>The source being shared (window handle, or 0 for the screen), or null.</summary>
+        public static int? ScreenSource { get { lock (sync) { return screenSource; } } }
+
+        public static List<Device> GetDevices(DeviceType type)
+        {
+            lock (sync) { return devices.Where(d => d.Type == type).Select(d => d.Copy()).ToList(); }
+        }
+
+        public static Device GetCurrentDevice(DeviceType type)
+        {
+            lock (sync) { return FindDevice(CurrentId(type))?.Copy(); }
+        }
+
+        public static int SelectDevice(DeviceType type, string deviceId)
+        {
+            lock (sync)
+            {
+                var device = FindDevice(deviceId);
+                if (device == null || device.Type != type)
+                    return ErrorCode.DeviceNotFound;
+                currentDevices[type] = deviceId;
+                // A running capture moves over to the newly chosen device.
+                if (type == DeviceType.Camera && cameraInUse != null)
+                    cameraInUse = deviceId;
+                if (type == DeviceType.Mic && micInUse != null)
+                    micInUse = deviceId;
+            }
+            RaiseDevice(deviceId, type, DeviceState.Active);
+            return ErrorCode.Ok;
+        }
+
+        /// <summary>Whether a capture runs on the device.</summary>
+        public static bool IsDeviceActive(string deviceId)
+        {
+            lock (sync) { return deviceId != null && (deviceId == cameraInUse || deviceId == micInUse); }
+        }
+
+        public static bool IsCameraOpen { get { lock (sync) { return cameraInUse != null; } } }
+        public static bool IsMicOpen { get { lock (sync) { return micInUse != null; } } }
+
+        public static int StartCamera()
+        {
+            int code;
+            lock (sync)
+            {
+                var camera = FindDevice(CurrentId(DeviceType.Camera));
+                code = camera == null ? ErrorCode.NoDevice : ErrorCode.Ok;
+                if (camera != null)
+                    cameraInUse = camera.Id;
+            }
+            Raise("OnOpenCamera", CodeFields(code));
+            return code;
+        }
+
+        public static int StopCamera()
+        {
+            lock (sync) { cameraInUse = null; }
+            Raise("OnCloseCamera", CodeFields(ErrorCode.Ok));
+            return ErrorCode.Ok;
+        }
+
+        public static int StartMic()
+        {
+            int code;
+            lock (sync)
+            {
+                var mic = FindDevice(CurrentId(DeviceType.Mic));
+                code = mic == null ? ErrorCode.NoDevice : ErrorCode.Ok;
+                if (mic != null)
+                {
+                    micInUse = mic.Id;
+                    micMuted = false;
+                }
+            }
+            Raise("OnOpenMic", CodeFields(code));
+            return code;
+        }
+
+        public static int StopMic()
+        {
+            lock (sync) { micInUse = null; }
+            Raise("OnCloseMic", CodeFields(ErrorCode.Ok));
+            return ErrorCode.Ok;
+        }
+
+        /// <summary>Keeps capturing but sends silence while muted.</summary>
+        public static void MuteMic(bool mute)
+        {
+            lock (sync) { micMuted = mute; }
+        }
+
+        public static void EnableNoiseSuppression(bool enable)
+        {
+            lock (sync) { noiseSuppression = enable; }
+        }
+
+        public static void EnableSystemAudioLoopback(bool enable)
+        {
+            lock (sync) { systemLoopback = enable; }
+        }
+
+        /// <summary>Raises onUserVoiceVolume every intervalMs; 0 stops it.</summary>
+        public static void SetVolumeEvaluation(int intervalMs)
+        {
+            lock (sync)
+            {
+                volumeTimer?.Dispose();
+                volumeTimer = intervalMs > 0 ? new Timer(_ => RaiseVolumes(), null, intervalMs, intervalMs) : null;
+            }
+        }
+
+        /// <summary>Raises OnTestMicVolume with the current mic's level every intervalMs.</summary>
+        public static int StartMicTest(int intervalMs)
+        {
+            lock (sync)
+            {
+                if (FindDevice(CurrentId(DeviceType.Mic)) == null)
+                    return ErrorCode.NoDevice;
+                if (intervalMs <= 0)
+                    return ErrorCode.InvalidParameter;
+                micTestTimer?.Dispose();
+                micTestTimer = new Timer(_ => RaiseMicTest(), null, intervalMs, intervalMs);
+            }
+            return ErrorCode.Ok;
+        }
+
+        public static void StopMicTest()
+        {
+            lock (sync)
+            {
+                micTestTimer?.Dispose();
+                micTestTimer = null;
+            }
+        }
+
+        public static bool IsMicTesting { get { lock (sync) { return micTestTimer != null; } } }
+
+        public static void SetLocalView(int hwnd)
+        {
+            lock (sync) { localView = hwnd; }
+        }
+
+        public static void SetVideoEncoderParam(int width, int height, int fps, int kbps)
+        {
+            lock (sync) { encoderParam = width + "x" + height + "@" + fps + "/" + kbps + "kbps"; }
+        }
+
+        public static void EnableCustomVideoCapture(bool enable)
+        {
+            lock (sync) { customCapture = enable; }
+        }
+
+        /// <summary>Takes one BGRA frame of the custom capture.</summary>
+        public static int SendCustomVideoFrame(byte[] bgra, int width, int height)
+        {
+            lock (sync)
+            {
+                if (!customCapture)
+                    return ErrorCode.CustomCaptureOff;
+                if (bgra == null || width <= 0 || height <= 0 || bgra.Length != width * height * 4)
+                    return ErrorCode.InvalidParameter;
+                int code = CheckInRoom();
+                if (code == ErrorCode.Ok)
+                    customFrames++;
+                return code;
+            }
+        }
+
+        /// <summary>Shares a window (its handle) or, with 0, the screen as the sub stream.</summary>
+        public static int StartScreenCapture(int source)
+        {
+            lock (sync)
+            {
+                int code = CheckInRoom();
+                if (code == ErrorCode.Ok)
+                    screenSource = source;
+                return code;
+            }
+        }
+
+        public static int StopScreenCapture()
+        {
+            lock (sync)
+            {
+                if (screenSource == null)
+                    return ErrorCode.NotCapturing;
+                screenSource = null;
+            }
+            Raise("OnScreenCaptureStoped", new Dictionary<string, string> { { "reason", "0" } });
+            return ErrorCode.Ok;
+        }
+
+        public static int StartRemoteView(string user, StreamType stream, int hwnd)
+        {
+            lock (sync)
+            {
+                int code = CheckInRoom();
+                if (code == ErrorCode.Ok && string.IsNullOrEmpty(user))
+                    code = ErrorCode.InvalidParameter;
+                if (code == ErrorCode.Ok)
+                    remoteViews[user + "/" + stream] = hwnd;
+                return code;
+            }
+        }
+
+        public static int StopRemoteView(string user, StreamType stream)
+        {
+            lock (sync)
+            {
+                int code = CheckInRoom();
+                if (code == ErrorCode.Ok)
+                    remoteViews.Remove(user + "/" + stream);
+                return code;
+            }
+        }
+
+        /// <summary>The window a remote stream is drawn in, or null.</summary>
+        public static int? GetRemoteView(string user, StreamType stream)
+        {
+            lock (sync) { return remoteViews.TryGetValue(user + "/" + stream, out int hwnd) ? hwnd : (int?)null; }
+        }
+
+        public static int SetMixTranscoding(IList<MixLayout> layouts)
+        {
+            lock (sync)
+            {
+                int code = CheckInRoom();
+                if (code == ErrorCode.Ok && (layouts == null || layouts.Count == 0))
+                    code = ErrorCode.InvalidParameter;
+                if (code == ErrorCode.Ok)
+                {
+                    mixLayouts.Clear();
+                    mixLayouts.AddRange(layouts);
+                }
+                return code;
+            }
+        }
+
+        public static List<MixLayout> MixLayouts { get { lock (sync) { return mixLayouts.ToList(); } } }
+
+        /// <summary>Takes {"api": name, "params": {...}} and keeps the params under the name.</summary>
+        public static int CallExperimentalApi(string json)
+        {
+            try
+            {
+                using (var doc = JsonDocument.Parse(json))
+                {
+                    if (!doc.RootElement.TryGetProperty("api", out JsonElement api) || api.ValueKind != JsonValueKind.String)
+                        return ErrorCode.InvalidParameter;
+                    string parameters = doc.RootElement.TryGetProperty("params", out JsonElement p) ? p.GetRawText() : "{}";
+                    lock (sync) { experimentalApis[api.GetString()] = parameters; }
+                    return ErrorCode.Ok;
+                }
+            }
+            catch (JsonException)
+            {
+                return ErrorCode.InvalidParameter;
+            }
+        }
+
+        public static string GetExperimentalApi(string api)
+        {
+            lock (sync) { return experimentalApis.TryGetValue(api, out string p) ? p : null; }
+        }
+
+        /// <summary>Measures the network as it stands and raises onSpeedTest.</summary>
+        public static int StartSpeedTest(int sdkAppId, string user, string sig)
+        {
+            int rtt, loss;
+            lock (sync)
+            {
+                if (sdkAppId == 0 || string.IsNullOrEmpty(user) || string.IsNullOrEmpty(sig) || expiredSigs.Contains(sig))
+                    return ErrorCode.InvalidParameter;
+                rtt = rttMs;
+                loss = lossPercent;
+            }
+            Raise("onSpeedTest", new Dictionary<string, string>
+            {
+                { "userId", user },
+                { "rtt", rtt.ToString() },
+                { "upLostRate", (loss / 100.0).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) },
+                { "downLostRate", (loss / 100.0).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) },
+                { "quality", Quality(rtt, loss).ToString() },
+            });
+            return ErrorCode.Ok;
+        }
+
+        /// <summary>Starts the whiteboard in the given window; it needs a joined classroom.</summary>
+        public static int InitBoard(int hwnd)
+        {
+            int code;
+            lock (sync) { code = CheckInRoom(); }
+            if (code != ErrorCode.Ok)
+            {
+                Raise("OnTEBError", new Dictionary<string, string> { { "code", code.ToString() }, { "msg", ErrorCode.Describe(code) } });
+                return code;
+            }
+            Raise("OnTEBInit", new Dictionary<string, string> { { "hwnd", hwnd.ToString() } });
+            Raise("OnTEBHistroyDataSyncCompleted", null);
+            return code;
+        }
+
+        /// <summary>
+        /// Probe of a local media file as JSON of strings; "" when the file does not exist. A file
+        /// described through ClassroomRemote.DescribeMediaFile gives its video figures, any other
+        /// file only its size.
+        /// </summary>
+        public static string GetMediaFileInfo(string path)
+        {
+            if (string.IsNullOrEmpty(path) || !File.Exists(path))
+                return "";
+            lock (sync)
+            {
+                if (mediaFiles.TryGetValue(Path.GetFullPath(path), out string info))
+                    return info;
+            }
+            return JsonSerializer.Serialize(new Dictionary<string, string>
+            {
+                { "fileSize", new FileInfo(path).Length.ToString() },
+                { "videoWidth", "0" },
+                { "videoHeight", "0" },
+                { "videoFps", "0" },
+            });
+        }
+
+        /// <summary>1 best .. 6 down, from round trip and loss.</summary>
+        internal static int Quality(int rtt, int loss)
+        {
+            if (rtt >= 1000 || loss >= 50) return 6;
+            if (rtt >= 400 || loss >= 20) return 5;
+            if (rtt >= 200 || loss >= 10) return 4;
+            if (rtt >= 100 || loss >= 5) return 3;
+            if (rtt >= 50 || loss >= 1) return 2;
+            return 1;
+        }
+
+        private static string CurrentId(DeviceType type)
+        {
+            return currentDevices.TryGetValue(type, out string id) ? id : null;
+        }
+
+        private static Device FindDevice(string deviceId)
+        {
+            return devices.FirstOrDefault(d => d.Id == deviceId);
+        }
+
+        private static Dictionary<string, string> CodeFields(int code)
+        {
+            return new Dictionary<string, string> { { "retCode", code.ToString() }, { "errMsg", code == 0 ? "" : ErrorCode.Describe(code) } };
+        }
+
+        internal static void RaiseDevice(string deviceId, DeviceType type, DeviceState state)
+        {
+            Raise("OnDevicePluginInOut", new Dictionary<string, string>
+            {
+                { "deviceId", deviceId },
+                { "type", ((int)type).ToString() },
+                { "state", ((int)state).ToString() },
+            });
+        }
+
+        private static void RaiseVolumes()
+        {
+            int local;
+            string voiceList;
+            lock (sync)
+            {
+                var mic = micInUse == null || micMuted ? null : FindDevice(micInUse);
+                local = mic?.Level ?? 0;
+                voiceList = KeyValueJson(remoteVolumes.Select(v => new KeyValuePair<string, string>(v.Key, v.Value.ToString())));
+            }
+            Raise("onUserVoiceVolume", new Dictionary<string, string> { { "voiceQuality", local.ToString() }, { "voiceList", voiceList } });
+        }
+
+        private static void RaiseMicTest()
+        {
+            int level;
+            lock (sync)
+            {
+                if (micTestTimer == null)
+                    return;
+                level = FindDevice(CurrentId(DeviceType.Mic))?.Level ?? 0;
+            }
+            Raise("OnTestMicVolume", new Dictionary<string, string> { { "volume", level.ToString() } });
+        }
+
+        /// <summary>A list of {Key, Value} objects, the shape in which list fields travel in events.</summary>
+        internal static string KeyValueJson(IEnumerable<KeyValuePair<string, string>> pairs)
+        {
+            return JsonSerializer.Serialize(pairs.Select(p => new Dictionary<string, string> { { "Key", p.Key }, { "Value", p.Value } }));
+        }
+    }
+}
