@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
-using System.Threading;
 
 namespace CaltaTo.Utils
 {
@@ -32,6 +31,16 @@ namespace CaltaTo.Utils
         [return: MarshalAs(UnmanagedType.Bool)]
         private static extern bool GetSystemTimes(out long idleTime, out long kernelTime, out long userTime);
 
+        private static readonly object cpuLock = new object();
+        private static long lastIdle;
+        private static long lastKernel;
+        private static long lastUser;
+
+        static DeviceInfoHelper()
+        {
+            GetSystemTimes(out lastIdle, out lastKernel, out lastUser);
+        }
+
         /// <summary>Installed physical memory in bytes.</summary>
         public static long PhysicalMemory
         {
@@ -44,15 +53,23 @@ namespace CaltaTo.Utils
             return new DriveInfo(Path.GetPathRoot(Environment.SystemDirectory)).AvailableFreeSpace;
         }
 
-        /// <summary>System-wide CPU use in percent, measured over half a second.</summary>
+        /// <summary>
+        /// System-wide CPU use in percent since the previous call (the first call: since the
+        /// class was first used), so the UI thread never waits for a sample.
+        /// </summary>
         public static double GetSystemCpuRate()
         {
-            GetSystemTimes(out long idle1, out long kernel1, out long user1);
-            Thread.Sleep(500);
-            GetSystemTimes(out long idle2, out long kernel2, out long user2);
-            // Kernel time includes idle time.
-            long total = (kernel2 - kernel1) + (user2 - user1);
-            return total <= 0 ? 0 : (total - (idle2 - idle1)) * 100.0 / total;
+            lock (cpuLock)
+            {
+                GetSystemTimes(out long idle, out long kernel, out long user);
+                // Kernel time includes idle time.
+                long total = (kernel - lastKernel) + (user - lastUser);
+                long busy = total - (idle - lastIdle);
+                lastIdle = idle;
+                lastKernel = kernel;
+                lastUser = user;
+                return total <= 0 ? 0 : busy * 100.0 / total;
+            }
         }
 
         /// <summary>Physical memory in use, in bytes.</summary>

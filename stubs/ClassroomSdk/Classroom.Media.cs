@@ -200,7 +200,7 @@ namespace ClassroomSdk
             lock (sync) { systemLoopback = enable; }
         }
 
-        /// <summary>Raises onUserVoiceVolume every intervalMs; 0 stops it.</summary>
+        /// <summary>Raises onUserVoiceVolume every intervalMs while in a classroom; 0 stops it.</summary>
         public static void SetVolumeEvaluation(int intervalMs)
         {
             lock (sync)
@@ -466,6 +466,9 @@ namespace ClassroomSdk
             string voiceList;
             lock (sync)
             {
+                // Volumes are those of the joined classroom's streams.
+                if (room == null)
+                    return;
                 var mic = micInUse == null || micMuted ? null : FindDevice(micInUse);
                 local = mic?.Level ?? 0;
                 voiceList = KeyValueJson(remoteVolumes.Select(v => new KeyValuePair<string, string>(v.Key, v.Value.ToString())));
