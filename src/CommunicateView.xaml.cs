@@ -261,6 +261,15 @@ namespace CaltaTo.Pages
             isMsgScrolling = true;
         }
 
+        private void MessegeList_ScrollChanged(object sender, ScrollChangedEventArgs e)
+        {
+            // Scrolling to the bottom by hand reads the unread messages, as following the end does.
+            if (e.ExtentHeight - e.ViewportHeight - e.VerticalOffset <= 1d)
+            {
+                CommunicateViewModel.GetInstance().newMsgCount = 0;
+            }
+        }
+
         private void MessegeList_SourceUpdated(object sender, DataTransferEventArgs e)
         {
             MessegeSourceUpdated(false);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
 using CaltaTo.BLL;
@@ -16,6 +17,9 @@ namespace CaltaTo.Pages
 {
     public partial class CommunicateViewModel
     {
+        // The room's members by id, split by whether they are online now.
+        private Dictionary<string, Member> OnlineStudentList => RoomInfo.MemberDictionary.Where(w => w.Value.IsOnline).ToDictionary(w => w.Key, w => w.Value);
+        private Dictionary<string, Member> OfflineStudentList => RoomInfo.MemberDictionary.Where(w => !w.Value.IsOnline).ToDictionary(w => w.Key, w => w.Value);
 
         /// <summary>
         /// Handles the server's reply to removing students. On success, each key is dropped from

@@ -59,6 +59,7 @@ namespace CaltaTo.Pages
                 LogHelper.Info("右键菜单无连麦" + Const.PermissionList.Serialize());
             }
         }
+        private DateTime afb;
         DateTime ExecRightMenuClickTime//右键菜单操作 时间点
         {
             get

@@ -265,6 +265,7 @@ namespace CaltaTo.Pages
             CommunicateView.GetInstance().RightMenu.IsOpen = false;
         }
 
+        private int afc;
         private int WaitMicTime
         {
             get { return afc; }

@@ -384,7 +384,7 @@ namespace CaltaTo.Pages
         public void PlayAudio(object source)
         {
             // While the shared media tool shows a non-audio file, student recordings cannot start.
-            if (MediaPlayerViewModel.GetInstance().MediaToolDisplay && PocketPlayerManager.File.Type != ResourceType.AUDIO)
+            if (MediaPlayerViewModel.GetInstance().MediaToolDisplay && PocketPlayerManager.File.Type != (long)PocketPlayMediaType.Audio)
             {
                 MainViewModel.GetInstance().ShowAlert("请先关闭正在播放的多媒体音频");
                 return;

@@ -60,5 +60,18 @@ namespace CaltaTo.Pages
         }
       }), DispatcherPriority.Normal);
     }
+
+    private void OnGroupShutupImMsgSent(bool isGroupBanSpeech)
+    {
+      // Once the group is told, the chat shows the notice and takes the new state, as the chat's
+      // own mute switch does.
+      DispatcherManager.BeginInvoke((Action) (() =>
+      {
+        CommunicateViewModel chat = CommunicateViewModel.GetInstance();
+        chat.AddMessage(new Message() { MsgType = MsgType.System, UserId = RoomInfo.UserId, SubText = "全员禁言已开启" });
+        chat.IsGroupBanSpeech = !isGroupBanSpeech;
+        chat.MessegeSourceUpdated(true);
+      }), DispatcherPriority.Normal);
+    }
   }
 }

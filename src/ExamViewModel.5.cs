@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System.Timers;
 using CaltaTo.BLL;
 using CaltaTo.Model;
+using CaltaTo.Utils;
 using CaltaTo.Utils.Logger;
 using Stylet;
 using System.Linq.Expressions;

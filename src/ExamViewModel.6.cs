@@ -228,6 +228,7 @@ namespace CaltaTo.Pages
             get { return ExaminationList.Any(w => w.IsMultiSelected); }
         }
 
+        private bool ayq;
         public bool IsManulEnd
         {
             get { return ayq; }
@@ -239,6 +240,7 @@ namespace CaltaTo.Pages
             }
         }
 
+        private long ayr;
         public long PublishTotalTime
         {
             get { return ayr; }
@@ -250,6 +252,7 @@ namespace CaltaTo.Pages
             }
         }
 
+        private bool ays;
         private bool _IsMultiSelectedAll
         {
             get { return ays; }

@@ -125,7 +125,7 @@ namespace CaltaTo.Pages
             {
 
             },
-            subText: socketData.GetParam("subText"), height: 300);
+            subText: socketData.GetParam("subText"), Width: 300);
         }
     }
 }

@@ -59,7 +59,7 @@ namespace CaltaTo.Pages
                                 // 被拒绝连麦
                                 DispatcherManager.BeginInvoke(new Action(() =>
                                 {
-                                    CloseWindow(nameof(MessageWindow));
+                                    CloseWindow("MessageWindow");
 
                                     var msgBoxInfo = new MessageBoxInfo()
                                     {

@@ -89,7 +89,7 @@ namespace CaltaTo.Pages
             if (Const.Role == "ASSISTANT") return;
             // A video file that is currently open takes precedence over the selected whiteboard's
             // type.
-            if (PocketPlayerManager.File.Type == FileType.Video)
+            if (PocketPlayerManager.File.Type == (long)PocketPlayMediaType.Video)
             {
                 PocketPlayerManager.Backward();
                 return;

@@ -220,11 +220,11 @@ namespace CaltaTo.Pages
         public void SetToolDisplay() {
             switch (PocketPlayerManager.File.Type)
             {
-                case MediaType.Audio:
+                case (long)PocketPlayMediaType.Audio:
                     TopHeight = 15;
                     CoverViewModel.GetInstance().VideoCoverDisplay = false;
                     break;
-                case MediaType.Video:
+                case (long)PocketPlayMediaType.Video:
                     CoverViewModel.GetInstance().VideoCoverDisplay = true;
                     TopHeight = 0;
                     break;

@@ -105,7 +105,7 @@ namespace CaltaTo.Pages
                 {
                     member.ConnectEndTime = DateTime.Now;
                     //加入到旧成员列表
-                    CommunicateViewModel.GetInstance().RemoveMemberFromTab(member);
+                    CommunicateViewModel.GetInstance().RemoveMemberFromTab(member, MemberStatus.Connecting);
                 }
 
                 if (this.ConnectList.Count == 0)

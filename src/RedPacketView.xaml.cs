@@ -243,18 +243,18 @@ namespace CaltaTo.Pages
         /// </summary>
         private void SelectTwoZXCoin_Checked(object sender, RoutedEventArgs e)
         {
-            RedPacketViewModel.GetInstance().ZXCoinNumber = 2;
+            RedPacketViewModel.GetInstance().CydeZoNumber = 2;
         }
 
         private void SelectThreeZXCoin_Checked(object sender, RoutedEventArgs e)
         {
-            RedPacketViewModel.GetInstance().ZXCoinNumber = 3;
+            RedPacketViewModel.GetInstance().CydeZoNumber = 3;
 
         }
 
         private void SelectFiveZXCoin_Checked(object sender, RoutedEventArgs e)
         {
-            RedPacketViewModel.GetInstance().ZXCoinNumber = 5;
+            RedPacketViewModel.GetInstance().CydeZoNumber = 5;
         }
 
         private void LeaveMessageTextBox_LostFocus(object sender, RoutedEventArgs e)

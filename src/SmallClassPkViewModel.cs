@@ -379,7 +379,7 @@ namespace CaltaTo.Pages
             WhiteBoardViewModel.GetInstance().CoursewarePageInfoDisplay = true;
             WhiteBoardViewModel.GetInstance().AnimationControlDisplay = false;
             WhiteBoardViewModel.GetInstance().UploadingDisplay = false;
-            WhiteBoardView.GetInstance().SwitchWhiteBoardArea();
+            WhiteBoardView.GetInstance().SwitchWhiteBoardArea(false);
             CoverViewModel.GetInstance().VideoCoverDisplay = false;
             CoverViewModel.GetInstance().StandardCoursewareExamInfoDisplay = false;
             WhiteboardManager.SwitchPage(activePage.Whiteboard.PageId);

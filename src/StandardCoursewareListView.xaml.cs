@@ -44,7 +44,7 @@ namespace CaltaTo.Pages
                 double offset = PageScroll.VerticalOffset;
                 Point scrollTopPoint = new Point(0, offset);
                 //将ListBox内容的滚动坐标转换为相对ListBox的坐标
-                Point pointInScroll = PageControl.ItemContainerGenerator.ContainerFromIndex(index).TransformToVisual(PageScroll).Transform(scrollTopPoint);
+                Point pointInScroll = ((Visual)PageControl.ItemContainerGenerator.ContainerFromIndex(index)).TransformToVisual(PageScroll).Transform(scrollTopPoint);
                 //获得要移动的坐标
                 double toVerticalOffset = pointInScroll.Y - offset;
                 // 判断距离（头部需要留白40，底部需要留白100）

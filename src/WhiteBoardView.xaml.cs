@@ -438,6 +438,15 @@ namespace CaltaTo.Pages
         /// 设置白板总宽度
         /// </summary>
         /// <param name="width"></param>
+        public void SetBoardBorder()
+        {
+            // The panels fill the board area again, so that CalculateBoardSize fits them to 4:3
+            // from the whole area rather than from their last size.
+            ControlModel.WinInfo total = GetTotalSize();
+            SetDynamicPanelWidth(total.Width);
+            SetDynamicPanelHeight(total.Height);
+        }
+
         public void SetDynamicPanelWidth(int width)
         {
             // Both native panels always share one size, so switching between whiteboard and video

@@ -251,12 +251,6 @@ namespace CaltaTo.Model
         PLAY
     }
 
-    /// <summary>Media file type as stored in MediaFile.Type (1 is a video).</summary>
-    public enum FileType
-    {
-        Video = 1
-    }
-
     public enum MediaPlayerStatus
     {
         Idle,
@@ -402,12 +396,6 @@ namespace CaltaTo.Model
 
     /// <summary>Media file type as stored in MediaFile.Type.</summary>
     public enum PocketPlayMediaType
-    {
-        Audio = 0,
-        Video = 1
-    }
-
-    public enum MediaType
     {
         Audio = 0,
         Video = 1
