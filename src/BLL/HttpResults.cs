@@ -25,6 +25,6 @@ namespace CaltaTo.BLL
 
     public class ZxUserInfo
     {
-        public string bindUserIds { get; set; }
+        public List<string> bindUserIds { get; set; }
     }
 }

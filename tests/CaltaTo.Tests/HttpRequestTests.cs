@@ -1,0 +1,273 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using Backend;
+using CaltaTo.BLL;
+using CaltaTo.Model;
+using CaltaTo.Utils.Http;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace CaltaTo.Tests
+{
+    [CollectionDefinition("Backend", DisableParallelization = true)]
+    public class BackendCollection
+    {
+    }
+
+    /// <summary>HttpRequest and the managers as the view models call them, against the backend stand-in.</summary>
+    [Collection("Backend")]
+    public class HttpRequestTests : IDisposable
+    {
+        private readonly BackendServer server = new BackendServer();
+        private int authExpired;
+
+        public HttpRequestTests()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            server.Start(port);
+            LiveHttpRequestUtil.UpdateGlobalInfo("token-1", "2001", "1001", $"http://127.0.0.1:{port}/", () => authExpired++);
+        }
+
+        public void Dispose()
+        {
+            server.Stop();
+        }
+
+        /// <summary>Starts a call and waits (at most 5 s) for the value its callback hands over.</summary>
+        private static T Wait<T>(Action<Action<T>> call)
+        {
+            var done = new TaskCompletionSource<T>();
+            call(value => done.TrySetResult(value));
+            Assert.True(done.Task.Wait(5000), "no callback within 5 s");
+            return done.Task.Result;
+        }
+
+        [Fact]
+        public void TeacherInitCopiesTheRoomOntoRoomInfoAndTheClassStatusIsSent()
+        {
+            server.Seed(RequestUrl.TeacherInit, JObject.Parse("{roomStatus: 1, teacherId: 't-9', isLockScreen: true, cydeZo: {fullClassCountLimit: '6'}}"));
+            int status = Wait<int>(done => HttpRequest.teacherInit(done, err => done(-100)));
+
+            Assert.Equal(1, status);
+            Assert.Equal("t-9", RoomInfo.TeacherId);
+            Assert.True(RoomInfo.IsLockScreen);
+            Assert.Equal("6", RoomInfo.CydeZo.FullClassCountLimit);
+
+            Assert.True(Wait<bool>(done => HttpRequest.SendClassStatus("STREAM", () => done(true), () => done(false))));
+            Assert.Equal("STREAM", (string)server.Requests(RequestUrl.ClassStatus).Single()["status"]);
+        }
+
+        [Fact]
+        public void MembersAndChatAreReadAsTheCommunicationPanelReadsThem()
+        {
+            server.Seed(RequestUrl.OnlineUsers, JArray.Parse("[{userId: 's1', userName: 'Ann', containsTag: 1, plat: 'ios'}]"));
+            server.Seed(RequestUrl.HandUpShutUp, JObject.Parse("{shutUpUsers: [{userId: 's2', userName: 'Bob', zxUserInfo: {bindUserIds: ['z1']}}]}"));
+            server.Seed(RequestUrl.NickNames, JArray.Parse("[{userId: 's3', userName: 'Cy', containsTag: 0, plat: 'pc'}]"));
+            server.Seed(RequestUrl.ChatHistory, JArray.Parse("[{id: 7, account: 's1', accountName: 'Ann', roleType: '1', content: 'hi', extension: {isMVP: 1}}]"));
+
+            List<MemberData> online = Wait<List<MemberData>>(done => HttpRequest.getOnlineUsersPage(done, () => done(null)));
+            Assert.Equal(("s1", 1, "ios"), (online.Single().userId, online.Single().containsTag, online.Single().plat));
+            var shutUp = Wait<HandUpShutUpList>(done => HttpRequest.getHandUpShutUp(done)).shutUpUsers.Single();
+            Assert.Equal(("s2", "z1"), (shutUp.userId, shutUp.zxUserInfo.bindUserIds.Single()));
+
+            List<KeyValue> users = null;
+            HttpRequest.getUserNickNames(new List<string> { "s3" }, found => users = found);
+            Assert.Equal(("s3", "Cy"), (users.Single().Key, users.Single().Value));
+            Assert.Contains("\"plat\":\"pc\"", users.Single().Data);
+
+            dynamic history = HttpRequest.GetChatMsg(-1, new List<string>());
+            foreach (var item in history)
+            {
+                Assert.Equal(7, Convert.ToInt32(item.id));
+                Assert.True(item.roleType == "1" && item.extension.isMVP == 1);
+                string subText = item.content + " ";
+                Assert.Equal("hi ", subText);
+            }
+        }
+
+        [Fact]
+        public void CoinsAndRedPacketsHandTheWholeAnswerToTheCallback()
+        {
+            server.Seed(RequestUrl.AwardCoin, JObject.Parse("{code: '1', msg: 'ok', integral: '5', teacherSendCnt: '9'}"));
+            server.Seed(RequestUrl.RedPacketWords, JObject.Parse("{suggest: 'pass'}"));
+
+            dynamic award = Wait<object>(done => HttpRequest.AwardStudentZXCoin((ok, data) => done(ok ? data : null), "s1"));
+            string code = award["result"]["code"];
+            string surplus = award["result"]["teacherSendCnt"];
+            Assert.Equal(("1", "9"), (code, surplus));
+            Assert.Equal("s1", (string)server.Requests(RequestUrl.AwardCoin).Single()["userId"]);
+
+            object check = Wait<object>(done => HttpRequest.CheckRedPacketSendWords("恭喜", (ok, info) => done(ok ? info : null)));
+            Assert.Equal("pass", Convert.ToString(((dynamic)check)["result"]["suggest"]));
+        }
+
+        [Fact]
+        public void QuestionsAreListedPublishedAndCounted()
+        {
+            server.Seed(RequestUrl.Papers, JObject.Parse("{totalPages: 3, topPaperList: [], paperList: [{paperId: 'p1', paperName: 'Unit 1'}]}"));
+            server.Seed(RequestUrl.TopicResult, JObject.Parse("{participates: 20, submits: 12, corrects: 9}"));
+            server.SeedFailure(RequestUrl.TopicPush, HttpRequest.TopicAnsweringCode, "已有题目作答中", JObject.Parse("{serialNumber: 'S-5'}"));
+
+            dynamic papers = HttpRequest.GetPapers(10, 1, err => { });
+            Assert.Equal(3, (int)papers["totalPages"]);
+            foreach (var item in papers["paperList"]) Assert.True(item["paperId"] == "p1" && item["missing"] == null);
+
+            var question = new Examination { PaperId = "p1", TopicId = "t1" };
+            HttpRequest.getTopicCourseResult("p1", "t1", question, err => { });
+            Assert.Equal((20, 12, 9), (question.Static.MemberJoin, question.Static.SubmitedCount, question.Static.CorrectCount));
+
+            var error = Wait<Dictionary<string, string>>(done => HttpRequest.pushTopic("p1", "t1", 20, 60, "Unit 1", 1, false, () => done(null), done));
+            Assert.Equal(("7509", "已有题目作答中", "S-5"), (error["errorCode"], error["errorInfo"], error["serialNumber"]));
+        }
+
+        [Fact]
+        public void UploadedCoursewareIsListedUntilRemoved()
+        {
+            dynamic added = HttpRequest.AddCourseware("{\"name\": \"lesson.pptx\", \"roomNo\": \"2001\", \"type\": 1}");
+            string id = added["id"];
+            Assert.False(string.IsNullOrEmpty(id));
+
+            Courseware listed = HttpRequest.RequestCoursewareInfo().result.Single();
+            Assert.Equal((id, 1), (listed.id, listed.type));
+
+            server.Seed(RequestUrl.CoursewareTranscode, JObject.Parse("{status: 'done', h5Url: 'http://127.0.0.1/doc', pages: 3, resolution: '1024x768'}"));
+            string transcoded = Wait<string>(done => HttpRequest.GetCoursewareTransferResult(id, (ok, msg) => done(ok ? msg : null)));
+            Assert.Equal(3, (int)JObject.Parse(transcoded)["pages"]);
+
+            Assert.True(Wait<bool>(done => HttpRequest.RemoveCourseware(id, () => done(true), err => done(false))));
+            Assert.Empty(HttpRequest.RequestCoursewareInfo().result);
+        }
+
+        [Fact]
+        public void AiExercisesAreLoadedAndPagedThroughTheManager()
+        {
+            server.Seed(RequestUrl.AiWorkTopics, JArray.Parse("[{paperId: 'a1', serialNumber: 'n1', publishStatus: 1}, {paperId: 'a2'}]"));
+            server.Seed(RequestUrl.AiRecommendTaskStatus, 1);
+
+            var exercises = new ObservableCollection<AiExercise>(Wait<List<AiExercise>>(done => HttpRequest.getWorkTopicList(done, err => done(null))));
+            Assert.Equal(AiExerisePublishStatus.Publish, exercises[0].PublishStatus);
+            Assert.Equal(1, HttpRequest.getAiStudyRecommendTaskStatus());
+
+            var shown = new List<string>();
+            int scrolledTo = -1;
+            AiExerciseManager.SetAdress = page => shown.Add(page.PaperId);
+            AiExerciseManager.ScrollToIndex = index => scrolledTo = index;
+            AiExerciseManager.SwitchToPage(exercises[0], true, page => AiExerciseManager.SetSelected(exercises));
+            AiExerciseManager.GoToNext(exercises, true, page => AiExerciseManager.SetSelected(exercises));
+            AiExerciseManager.GoToNext(exercises, true, page => shown.Add("past the end"));
+
+            Assert.Equal(new[] { "a1", "a2" }, shown);
+            Assert.Equal((exercises[1], 1), (AiExerciseManager.ActivePage, scrolledTo));
+        }
+
+        [Fact]
+        public void StandardCoursewarePagesLoadTheirFileThenShowTheirBoards()
+        {
+            TEuBoardWrapper.CreateBoardController();
+            var doc = new StandardCoursewarePage { PageNo = 1, Type = "h5Doc", PageData = "{courseware: {id: 'c1', h5Url: 'http://127.0.0.1/doc', resolution: '1024x768', maxPage: 2}, index: 1}" };
+            var test = new StandardCoursewarePage { PageNo = 2, Type = "class_in_test", PageData = "{paperId: 'p1', h5Url: 'http://127.0.0.1/test'}" };
+            var pages = new ObservableCollection<StandardCoursewarePage> { doc, test };
+            StandardCoursewarePage shown = null, addressed = null;
+            StandardCoursewareManager.SetAdress = page => addressed = page;
+            StandardCoursewareManager.SetCoursewarePageRelation = page => page.WhiteBoardId = WhiteboardManager.GetFileBoardList(page.FileId)[0];
+
+            // The first show adds the courseware's file; its file-added event shows the page again.
+            StandardCoursewareManager.SwitchToPage(doc, true, page => shown = page);
+            Assert.Null(shown);
+            Assert.Same(doc, StandardCoursewareManager.LoadingFileList.Single(p => p.FileId == doc.FileId));
+            StandardCoursewareManager.LoadingFileList.Remove(doc);
+            StandardCoursewareManager.SwitchToPage(doc, true, page => shown = page);
+            Assert.Equal((doc, doc.WhiteBoardId), (shown, WhiteboardManager.GetCurrentPage()));
+
+            StandardCoursewareManager.GoToNext(pages, true, page => shown = page);
+            Assert.Equal((test, test, "p1"), (shown, addressed, StandardCoursewareManager.ToExamPageData(test.PageData).PaperId));
+            Assert.Equal(test.WhiteBoardId, WhiteboardManager.GetCurrentPage());
+        }
+
+        [Fact]
+        public void AFailureCodeReachesTheErrorCallbackWithItsMessage()
+        {
+            server.SeedFailure(RequestUrl.Heartbeat, 500, "直播间不存在");
+            server.SeedFailure(RequestUrl.VoteStop, 500, "投票已结束");
+            server.SeedFailure(RequestUrl.PkStart, HttpRequest.VotingCode, "当前已有投票进行中", JObject.Parse("{voteId: 'v-3'}"));
+
+            Assert.Equal("直播间不存在", Wait<string>(done => HttpRequest.liveHeartbeat(done)));
+            object info = Wait<object>(done => HttpRequest.StopVote((ok, data) => done(ok ? null : data), "v-1"));
+            Assert.Equal("投票已结束", ((dynamic)info)["errorInfo"]);
+
+            // A running vote also asks the UI to stop it.
+            var stopped = Wait<string>(done =>
+            {
+                CommonBLL.GetInstance().StopVoteAction = (voteId, msg) => done(voteId + ":" + msg);
+                HttpRequest.startSmclassPK((ok, data) => { });
+            });
+            Assert.Equal("v-3:当前已有投票进行中", stopped);
+        }
+
+        [Fact]
+        public void AnExpiredSessionCallsTheAuthExpiredCallbackOnceAndNoErrorCallback()
+        {
+            int errors = 0;
+            server.SeedFailure(RequestUrl.AppConfig, HttpRequest.AuthExpiredCode, "鉴权已过期");
+            Assert.Null(HttpRequest.getAppConfig(err => errors++));
+            Assert.Null(HttpRequest.getAppConfig(err => errors++));
+
+            Assert.Equal((1, 0), (authExpired, errors));
+        }
+
+        [Fact]
+        public void UserActionsArePostedToPosturl()
+        {
+            UserActionManager.posturl = RequestUrl.adress + "useraction/report";
+            UserActionManager.StartAnswerSheet("1001", "c-1", "l-1", 1, 2);
+
+            SpinWait.SpinUntil(() => server.Requests("useraction/report").Count > 0, 5000);
+            var report = server.Requests("useraction/report").Single();
+            Assert.Equal(("StartAnswerSheet", "c-1", 2), ((string)report["eventType"], (string)report["courseId"], (int)report["values"]["optType"]));
+        }
+
+        [Fact]
+        public void MembersAreCountedOnceAndPaged()
+        {
+            RoomInfo.MemberDictionary.Clear();
+            RoomInfo.OnlineCount = 0;
+            for (int i = 0; i < MemberOperation.PageSize + 1; i++)
+                Assert.True(MemberOperation.UpdateMember(new Member { ID = "m" + i, Role = MemberRoles.Student, EnterClassTime = DateTime.Now.AddSeconds(i) }));
+            Assert.False(MemberOperation.UpdateMember(new Member { ID = "m0" }));
+            Assert.Same(RoomInfo.MemberDictionary["m1"], MemberOperation.OfflineMember("m1"));
+            MemberOperation.OfflineMember("m1");
+            Assert.Equal(MemberOperation.PageSize, RoomInfo.OnlineCount);
+
+            var list = new ObservableCollection<Member>();
+            MemberOperation.RefreshCurrentPage(list);
+            Assert.Equal(ListItemType.NextPage, list.Last().ListItemType);
+            bool switched = false;
+            MemberOperation.ShowNextPage(list, s => switched = s);
+            Assert.True(switched);
+            Assert.Equal(new ListItemType[] { ListItemType.PrevPage, 0 }, list.Select(m => m.ListItemType));
+
+            // A member who leaves twice is dropped and uncounted once.
+            var last = list[1];
+            MemberOperation.RemoveMember(last, list);
+            MemberOperation.RemoveMember(last, list);
+            Assert.Equal((1, MemberOperation.PageSize - 1), (list.Count, RoomInfo.OnlineCount));
+        }
+
+        [Fact]
+        public void VolumeAndRoundTripBecomeLevels()
+        {
+            var common = CommonBLL.GetInstance();
+            Assert.Equal(new[] { 0, 1, 1, 2, 5, 0 }, new[] { "0", "1", "20", "21", "100", "" }.Select(common.CalVoliceVolume));
+            Assert.Equal(new[] { 0, 1, 3, 4, 5, 5 }, new[] { "50", "51", "300", "500", "501", "x" }.Select(common.CalTestNetWorkNum));
+        }
+    }
+}
