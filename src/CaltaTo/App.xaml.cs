@@ -1,5 +1,6 @@
 using CaltaTo.BLL;
 using CaltaTo.Model;
+using CaltaTo.Model.Systems;
 using CaltaTo.Model.UserActions;
 using CaltaTo.Pages;
 using CaltaTo.Utils;
@@ -7,6 +8,7 @@ using CaltaTo.Utils.Http;
 using CaltaTo.Utils.Logger;
 using Microsoft.Win32;
 using Sentry;
+using Stylet;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -52,6 +54,7 @@ namespace CaltaTo
                 switch (Argument.Args["Operation"] as string)
                 {
                     case "detectDevice":
+                        ShowLoginView();
                         break;
                     case "login":
                         SetSplashScreen(e);
@@ -79,6 +82,7 @@ namespace CaltaTo
                         LogHelper.Info("初始化：检测当前系统盘占用");
                         CheckUsageOfSystemDisk();
                         SplashScreen.Close(TimeSpan.FromSeconds(0));
+                        ShowLoginView();
                         break;
                     case "checkUpdate":
                         CheckUpdate();
@@ -94,6 +98,17 @@ namespace CaltaTo
                 ShowError(ex.Message);
                 LogHelper.Error(ex.ToString());
             }
+        }
+
+        /// <summary>
+        /// Opens LoginView with LoginViewModel, made with the program's WindowManager; the view's
+        /// Loaded runs the model's WindowsLoaded, which logs in or, for detectDevice, checks the
+        /// devices.
+        /// </summary>
+        private void ShowLoginView()
+        {
+            IWindowManager windowManager = new WindowManager();
+            windowManager.ShowWindow(LoginViewModel.GetInstance(windowManager));
         }
 
         public void SetDatabase()

@@ -49,7 +49,7 @@ namespace CaltaTo.Utils.Logger
             }
             if (string.IsNullOrEmpty(logFilePath))
             {
-                logFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "CaltaTo");
+                logFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.DoNotVerify), "CaltaTo");
             }
             return Path.Combine(logFilePath, DateTime.Now.ToString("yyyyMMdd"));
         }
