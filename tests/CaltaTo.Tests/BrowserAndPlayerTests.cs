@@ -7,7 +7,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Net.WebSockets;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -137,12 +136,11 @@ namespace CaltaTo.Tests
             var positions = new ConcurrentQueue<long>();
             // The SDK's events come back as MainViewModel.ListenerCallBack hands them on: by name to
             // the PocketPlayerManager method that MainViewModel's handler of that name calls.
-            FieldInfo listener = typeof(SdkManager).GetField("listener", BindingFlags.NonPublic | BindingFlags.Static);
-            listener.SetValue(null, (Action<string>)(json =>
+            SdkManager.InitTicSdk(json =>
             {
                 List<KeyValue> retList = JsonConverter.Deserialize<Dictionary<string, string>>(json).ToKeyValueList();
                 typeof(PocketPlayerManager).GetMethod(retList.FindValue("Action"), new[] { typeof(List<KeyValue>) })?.Invoke(null, new object[] { retList });
-            }));
+            }, (module, code, msg) => { });
             PocketPlayerManager.UpdateUI = name =>
             {
                 shown.Enqueue(name);
@@ -182,7 +180,6 @@ namespace CaltaTo.Tests
             }
             finally
             {
-                listener.SetValue(null, null);
                 PocketPlayerManager.UpdateUI = null;
                 File.Delete(path);
             }
