@@ -19,8 +19,8 @@ namespace CaltaTo.Pages
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            // Closes by name: editing this literal changes which bubble the button closes.
-            BubbleViewModel.CloseBubble("课程提醒");
+            // Clearing the flag closes the bubble by name, so a later hint can open it again.
+            ClassStatusHintViewModel.GetInstance().ClassStatusHintDisplay = false;
         }
     }
 }

@@ -232,7 +232,7 @@ namespace CaltaTo.Pages
                 {
                     // The expanded content width is 190 and the collapsed width is 0. In both
                     // cases the white board's IsRightTabExpand flag is updated first and its
-                    // animation runs after that.
+                    // expand or collapse animation runs after that.
                     ExpandContentWidth = 190;
                     WhiteBoardViewModel.GetInstance().IsRightTabExpand = true;
                     WhiteBoardView.GetInstance().RightTabExpandAnimation();
@@ -241,7 +241,7 @@ namespace CaltaTo.Pages
                 {
                     ExpandContentWidth = 0;
                     WhiteBoardViewModel.GetInstance().IsRightTabExpand = false;
-                    WhiteBoardView.GetInstance().RightTabExpandAnimation();
+                    WhiteBoardView.GetInstance().RightTabCollapsedAnimation();
                 }
                 this.NotifyOfPropertyChange(() => IsExpand);//隐装更新布局
                 OnPropertyChanged(nameof(IsExpand)); //静态前端布局更新

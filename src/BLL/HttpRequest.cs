@@ -117,10 +117,10 @@ namespace CaltaTo.BLL
             return reply.Ok;
         }
 
-        /// <summary>Posts and waits: the result, or null after err got the message.</summary>
+        /// <summary>Posts and waits: the result, or null after err got the message or when the result is null.</summary>
         private static JToken Fetch(string route, object payload, Action<string> err = null)
         {
-            return Try(route, payload, out JToken result, err) ? result : null;
+            return Try(route, payload, out JToken result, err) && result?.Type != JTokenType.Null ? result : null;
         }
 
         /// <summary>

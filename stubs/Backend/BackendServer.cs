@@ -16,7 +16,9 @@ namespace Backend
     /// Answers POST /{route}. Every body is recorded under its route. The answer's result is, in
     /// this order: a failure seeded for the route ({code, msg, result}), a result seeded for it,
     /// the route's collection (courseware and whiteboards: add/modify store the body, remove drops
-    /// it, list returns them), the server's clock for common/timestamp, else null.
+    /// it, list returns them), the server's clock for common/timestamp, else null. The seeded room
+    /// of room/teacherInit carries the roomStatus of the last room/classStatus received: ACTIVATE
+    /// 1 (created), STREAM 2 (live), CLOSE 3 (closed, to be created again).
     /// Test routes: __seed {route, result} or {route, code, msg, result}; __requests?route=;
     /// __reset.
     /// </summary>
@@ -39,6 +41,7 @@ namespace Backend
         private readonly Dictionary<string, JObject> failures = new Dictionary<string, JObject>();
         private readonly Dictionary<string, List<JObject>> collections = new Dictionary<string, List<JObject>>();
         private int nextId = 1;
+        private string classStatus;
         private HttpListener listener;
 
         public void Start(int port)
@@ -62,6 +65,13 @@ namespace Backend
                 failures.Remove(route);
                 results[route] = result;
             }
+        }
+
+        /// <summary>Seeds every route of a JSON file {route: result, ...}.</summary>
+        public void SeedFile(string path)
+        {
+            foreach (var route in JObject.Parse(File.ReadAllText(path)).Properties())
+                Seed(route.Name, route.Value);
         }
 
         /// <summary>The route answers code and msg (and result) from now on.</summary>
@@ -118,7 +128,7 @@ namespace Backend
                 case "__reset":
                     lock (gate)
                     {
-                        requests.Clear(); results.Clear(); failures.Clear(); collections.Clear();
+                        requests.Clear(); results.Clear(); failures.Clear(); collections.Clear(); classStatus = null;
                     }
                     return Envelope(null);
             }
@@ -126,12 +136,21 @@ namespace Backend
             {
                 if (!requests.ContainsKey(route)) requests[route] = new List<JToken>();
                 requests[route].Add(body);
+                if (route == "room/classStatus") classStatus = (string)body?["status"];
                 if (failures.TryGetValue(route, out JObject failure)) return (JObject)failure.DeepClone();
-                if (results.TryGetValue(route, out JToken result)) return Envelope(result?.DeepClone());
+                if (results.TryGetValue(route, out JToken result)) return Envelope(route == "room/teacherInit" ? WithRoomStatus(result) : result?.DeepClone());
                 if (collectionRoutes.TryGetValue(route, out var target)) return Envelope(Collection(target.Kind, target.Collection, target.Key, body as JObject));
                 if (route == "common/timestamp") return Envelope(DateTimeOffset.Now.ToUnixTimeMilliseconds());
                 return Envelope(null);
             }
+        }
+
+        private JToken WithRoomStatus(JToken room)
+        {
+            var answer = room?.DeepClone();
+            int status = Array.IndexOf(new[] { "ACTIVATE", "STREAM", "CLOSE" }, classStatus) + 1;
+            if (answer is JObject fields && status > 0) fields["roomStatus"] = status;
+            return answer;
         }
 
         private JToken Collection(string kind, string name, string key, JObject body)

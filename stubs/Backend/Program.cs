@@ -1,5 +1,6 @@
 // Stand-in for the classroom backend server: starts BackendServer on the port of src/App.config's
-// ServerAdress (or the port given as the first argument) until Ctrl+C.
+// ServerAdress (or the port given as the first argument) until Ctrl+C, seeded from
+// stubs/Backend/seed.json (the session and the room that the login reads).
 using System;
 using System.IO;
 using System.Linq;
@@ -15,6 +16,8 @@ namespace Backend
             int port = args.Length > 0 ? int.Parse(args[0]) : ConfiguredPort(Path.Combine("src", "App.config"));
             var server = new BackendServer();
             server.Start(port);
+            string seed = Path.Combine("stubs", "Backend", "seed.json");
+            if (File.Exists(seed)) server.SeedFile(seed);
             Console.WriteLine($"Backend stand-in listening on http://127.0.0.1:{port}/ (Ctrl+C stops it)");
             using (var stop = new ManualResetEventSlim())
             {
