@@ -200,7 +200,7 @@ namespace CaltaTo
                 LogHelper.Info("接受到服务端消息" + msg);
                 MutexLock.MutexExec(MutexLock.GetFilePathMutexKey(new Guid().ToString()), () =>
                 {
-                    OnPipeServerMessage(msg);
+                    DispatcherManager.Invoke(() => OnPipeServerMessage(msg));
                 });
             });
         }
