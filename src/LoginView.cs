@@ -167,8 +167,8 @@ namespace CaltaTo.Pages
         private void Window_Closed(object sender, EventArgs e)
         {
             ProcessManager.KillProgress("CaltaTo");
-            // Only in a live session does the live room get asked to show its window again.
-            if (Model.Const.InvokeType == Model.InvokeType.Living)
+            // Only when the launcher started the client is it asked to show its window again.
+            if (Model.Const.InvokeType == Model.InvokeType.CreateByLauncher)
                 PipeInfo.LivingRoomClient.SendMessage(JsonConverter.Serialize(new PipeMessage { Moudle = "MainWindow",Action="ShowWindow" }));
         }
 

@@ -729,10 +729,10 @@ namespace CaltaTo.Pages
                         () =>
                         {
                             Application.Current.Shutdown();
-                            // In Invoke mode the pipe client is told to show its main window and
+                            // When started by the launcher, it is told to show its main window and
                             // hide its cover. These messages are sent from the same callback after
                             // Shutdown has been requested.
-                            if (Const.InvokeType == InvokeType.Invoke)
+                            if (Const.InvokeType == InvokeType.CreateByLauncher)
                             {
                                 PipeInfo.LivingRoomClient.SendMessage(JsonConverter.Serialize<PipeMessage>(new PipeMessage()
                                 {

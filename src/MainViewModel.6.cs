@@ -64,10 +64,10 @@ namespace CaltaTo.Pages
                 Opcity = 0,
             };
             // ShowDialog is modal, so the process is killed only after the alert is acknowledged.
-            // In ClassScheduler mode the scheduler window is reshown through the pipe first.
+            // When started by the launcher, its window is reshown through the pipe first.
             windowManager.ShowDialog(new MessageViewModel(info, new Action(() =>
             {
-                if(Const.InvokeType == InvokeType.ClassScheduler)
+                if(Const.InvokeType == InvokeType.CreateByLauncher)
                 PipeInfo.LivingRoomClient.SendMessage(JsonConverter.Serialize(new PipeMessage
                 {
                     Moudle = "MainWindow",
@@ -361,9 +361,9 @@ namespace CaltaTo.Pages
                             // callback.
                             DispatcherManager.BeginInvoke(new Action(() =>
                             {
-                                // In ClassScheduler mode the scheduler window is shown again over
-                                // the pipe before this process tears down.
-                                if (Const.InvokeType == InvokeType.ClassScheduler)
+                                // When the launcher started the client, its window is shown again
+                                // over the pipe before this process tears down.
+                                if (Const.InvokeType == InvokeType.CreateByLauncher)
                                     PipeInfo.LivingRoomClient.SendMessage(JsonConverter.Serialize(new PipeMessage
                                     {
                                         Moudle = "MainWindow",
@@ -495,7 +495,7 @@ namespace CaltaTo.Pages
                     HttpRequest.toggleLinkMic(false);
                 }
 
-                if (Const.InvokeType == InvokeType.ClassScheduler)
+                if (Const.InvokeType == InvokeType.CreateByLauncher)
                     PipeInfo.LivingRoomClient.SendMessage(JsonConverter.Serialize(new PipeMessage
                     {
                         Moudle = "MainWindow",

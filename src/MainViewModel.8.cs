@@ -200,9 +200,9 @@ namespace CaltaTo.Pages
         /// </summary>
         public void HideLauncherWindow()
         {
-            // Only the Mini launcher listens for these pipe messages; in other launch modes
+            // Only the launcher listens for these pipe messages; when it didn't start the client,
             // nothing is sent.
-            if (Const.InvokeType == InvokeType.Mini)
+            if (Const.InvokeType == InvokeType.CreateByLauncher)
             {
                 PipeInfo.LivingRoomClient.SendMessage(new PipeMessage { Moudle = "MainWindow", Action = "HideWindow" }.Serialize());
             }
@@ -212,7 +212,7 @@ namespace CaltaTo.Pages
         /// </summary>
         public void HideLauncherCover()
         {
-            if (Const.InvokeType == InvokeType.Mini)
+            if (Const.InvokeType == InvokeType.CreateByLauncher)
             {
                 PipeInfo.LivingRoomClient.SendMessage(new PipeMessage { Moudle = "MainWindow", Action = "HideCover" }.Serialize());
             }
@@ -223,7 +223,7 @@ namespace CaltaTo.Pages
         /// </summary>
         public void EnterRoom()
         {
-            if (Const.InvokeType == InvokeType.Mini)
+            if (Const.InvokeType == InvokeType.CreateByLauncher)
             {
                 PipeInfo.LivingRoomClient.SendMessage(new PipeMessage { Moudle = "MainWindow", Action = "EnterRoom" }.Serialize());
             }
@@ -270,9 +270,9 @@ namespace CaltaTo.Pages
         #region 多开时关闭浏览器
         public void CloseBrowser()
         {
-            // Outside Mini mode the whole browser process is ended; in Mini mode only windows with
-            // these exact titles are closed.
-            if (Const.InvokeType != InvokeType.Mini)
+            // Unless the launcher started the client, the whole browser process is ended; otherwise
+            // only windows with these exact titles are closed.
+            if (Const.InvokeType != InvokeType.CreateByLauncher)
                 BrowserClientManager.KillProcess();
             else
             {

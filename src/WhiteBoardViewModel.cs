@@ -427,9 +427,8 @@ namespace CaltaTo.Pages
             //保持管道连接
             MainViewModel.GetInstance().timer.Elapsed += new ElapsedEventHandler((object s, ElapsedEventArgs e) =>
             {
-                // Sends a keep-alive every second, but only when the app was started over the
-                // pipe.
-                if (Const.InvokeType == InvokeType.Pipe)
+                // Sends a keep-alive every second, but only when the launcher started the app.
+                if (Const.InvokeType == InvokeType.CreateByLauncher)
                 {
                     PipeInfo.LivingRoomClient.SendMessage(JsonConverter.Serialize(new PipeMessage { Moudle = "MainWindow", Action = "KeepClientAlive" }));
                 }

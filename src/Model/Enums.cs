@@ -3,12 +3,7 @@ namespace CaltaTo.Model
     /// <summary>How the client was started; 0 (no name) is a plain start.</summary>
     public enum InvokeType
     {
-        CreateByLauncher = 1,
-        Living,
-        Invoke,
-        ClassScheduler,
-        Mini,
-        Pipe
+        CreateByLauncher = 1
     }
 
     /// <summary>Kind of client; its name is the single-instance mutex name of the student client.</summary>
