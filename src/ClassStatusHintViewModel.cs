@@ -78,7 +78,7 @@ namespace CaltaTo.Pages
                 _ClassStatusHint = value;
                 // The countdown only shows while the whiteboard reports a recess. The check
                 // happens only when the hint text changes, not on later status changes.
-                if (WhiteBoardViewModel.GetInstance().RecordStatus == RecordStatus.InRecess)
+                if (WhiteBoardViewModel.GetInstance().RecordStatus == RecordStatus.BreakingClassed)
                 {
                     TimerDisplay = true;
                 }
@@ -206,7 +206,7 @@ namespace CaltaTo.Pages
             // Elapsed runs on a thread-pool thread, not the UI thread.
             currentRestTimer.Elapsed += (s, e) =>
             {
-                if (AppStatus.RecordStatus == RecordStatus.InRecess)
+                if (AppStatus.RecordStatus == RecordStatus.BreakingClassed)
                 {
                     var span = DateTime.Now - Const.ClassRestStartTime;
                     // Hours are folded into minutes, so the text is always minutes:seconds. For

@@ -477,7 +477,7 @@ namespace CaltaTo.Pages
                 {
                     // Plain whiteboard and frame tabs have no animation steps, so the step
                     // notification is ignored for them.
-                    case WhiteboardType.Whiteboard:
+                    case WhiteboardType.NormalWhiteboard:
                         break;
                     case WhiteboardType.Frame:
                         break;

@@ -296,7 +296,8 @@ namespace CaltaTo.Pages
                         });
                         break;
                     }
-                case WhiteboardType.Whiteboard:
+                case WhiteboardType.NormalWhiteboard:
+                case WhiteboardType.Analysis:
                     {
                         MainViewModel.GetInstance().ShowConfirm("是否删除文档？", () =>
                         {
@@ -323,7 +324,7 @@ namespace CaltaTo.Pages
 
                             // Tabs named "图谱课件" are only removed from the strip. No SDK board is
                             // deleted for them.
-                            if (selectedItem.Whiteboard.Name == "图谱课件")
+                            if (deletePage.Whiteboard.Name == "图谱课件")
                             {
                                 tabList.Remove(tabList.Where(w => w.Whiteboard.PageId == pageId).FirstOrDefault());
                                 SetTabWith();
@@ -372,8 +373,8 @@ namespace CaltaTo.Pages
                         });
                         break;
                     }
-                case WhiteboardType.StandardSingleTextExam:
-                case WhiteboardType.StandardMultipleTextExam:
+                case WhiteboardType.Examination:
+                case WhiteboardType.Oral:
                     {
                         // An exam being answered cannot be closed. This check runs before the
                         // confirmation, so no dialog is shown.
@@ -429,7 +430,7 @@ namespace CaltaTo.Pages
                         });
                         break;
                     }
-                case WhiteboardType.Media:
+                case WhiteboardType.Video:
                     {
                         MainViewModel.GetInstance().ShowConfirm("是否确定关闭视频播放器?", () =>
                         {
@@ -460,7 +461,7 @@ namespace CaltaTo.Pages
                         }, null, "", 300, "确定", "取消");
                         break;
                     }
-                case WhiteboardType.StandardExam:
+                case WhiteboardType.WhiteboardMultiExam:
                     {
                         if (deletePage.BaseInfo.ToExamCourseware().PublishStatus == ExamPublishStatus.Publishing)
                         {
@@ -501,7 +502,7 @@ namespace CaltaTo.Pages
                         }, null, "", 300, "确定", "取消");
                         break;
                     }
-                case WhiteboardType.AiKownledgeAtlas:
+                case WhiteboardType.AiStudy:
                     {
                         // The knowledge atlas tab can never be closed from here.
                         MainViewModel.GetInstance().ShowAlert("AI训练营知识图谱禁止关闭");
@@ -510,7 +511,7 @@ namespace CaltaTo.Pages
                 case WhiteboardType.AiStudyPlan:
                     // Study plan tabs ignore close requests silently.
                     break;
-                case WhiteboardType.KamtPk:
+                case WhiteboardType.表扬榜:
                     {
                         MainViewModel.GetInstance().ShowConfirm("是否确定关闭表扬榜?", () =>
                         {
@@ -553,17 +554,18 @@ namespace CaltaTo.Pages
                     }
                     switch (selectedItem.Whiteboard.Type)
                     {
-                        case WhiteboardType.Whiteboard:
+                        case WhiteboardType.NormalWhiteboard:
+                        case WhiteboardType.Analysis:
                             WhiteBoardViewModel.GetInstance().ActiveNormalWhiteboard(selectedItem);
                             break;
                         case WhiteboardType.Courseware://课件
                             WhiteBoardViewModel.GetInstance().ActiveCoursewareBoard(selectedItem);
                             break;
-                        case WhiteboardType.StandardSingleTextExam:
-                        case WhiteboardType.StandardMultipleTextExam:
+                        case WhiteboardType.Examination:
+                        case WhiteboardType.Oral:
                             ExamViewModel.GetInstance().ActiveExamTab(selectedItem);
                             break;
-                        case WhiteboardType.Media:
+                        case WhiteboardType.Video:
                             MediaPlayerViewModel.GetInstance().ActiveVideoTab();
                             break;
                         case WhiteboardType.StandardCourseware:
@@ -572,13 +574,13 @@ namespace CaltaTo.Pages
                         case WhiteboardType.AiExercise:
                             AiExeriseListViewModel.GetInstance().ActiveAiExerciseTab(selectedItem);
                             break;
-                        case WhiteboardType.AiKownledgeAtlas:
+                        case WhiteboardType.AiStudy:
                             AiStudyPanelViewModel.GetInstance().ActiveAiStudyAtlasTab(selectedItem);
                             break;
-                        case WhiteboardType.StandardExam:
+                        case WhiteboardType.WhiteboardMultiExam:
                             ExamViewModel.GetInstance().ActiveMultiExamTab(selectedItem);
                             break;
-                        case WhiteboardType.KamtPk:
+                        case WhiteboardType.表扬榜:
                             SmallClassPkViewModel.GetInstance().ActiveCustomCoursewareTab(selectedItem);
                             break;
                     }

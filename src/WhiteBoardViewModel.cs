@@ -937,20 +937,19 @@ namespace CaltaTo.Pages
             {
                 switch (WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type)
                 {
-                    case WhiteboardType.PptWhiteboard:
-                    case WhiteboardType.PdfWhiteboard:
+                    case WhiteboardType.Courseware:
                         WhiteBoardListViewModel.GetInstance().UpdatePage(-1);
                         break;
-                    case WhiteboardType.StandardWhiteboard:
+                    case WhiteboardType.StandardCourseware:
                         StandardCoursewareListViewModel.GetInstance().GoToStandardCoursewarePrevPage();
                         break;
-                    case WhiteboardType.AiExam:
+                    case WhiteboardType.AiExercise:
                         AiExeriseListViewModel.GetInstance().GoToAiExercisePrevPage();
                         break;
-                    case WhiteboardType.PlayTestPaper:
+                    case WhiteboardType.WhiteboardMultiExam:
                         ExamViewModel.GetInstance().GotoPrevPage();
                         break;
-                    case WhiteboardType.PlayQuestionBank:
+                    case WhiteboardType.表扬榜:
                         SmallClassPkViewModel.GetInstance().GotoPrevPage();
                         break;
                     default:
@@ -996,20 +995,19 @@ namespace CaltaTo.Pages
                 Console.WriteLine(WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type);
                 switch (WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type)
                 {
-                    case WhiteboardType.PptWhiteboard:
-                    case WhiteboardType.PdfWhiteboard:
+                    case WhiteboardType.Courseware:
                         WhiteBoardListViewModel.GetInstance().UpdatePage(1);
                         break;
-                    case WhiteboardType.StandardWhiteboard:
+                    case WhiteboardType.StandardCourseware:
                         StandardCoursewareListViewModel.GetInstance().GoToStandardCoursewareNextPage();
                         break;
-                    case WhiteboardType.AiExam:
+                    case WhiteboardType.AiExercise:
                         AiExeriseListViewModel.GetInstance().GoToAiExerciseNextPage();
                         break;
-                    case WhiteboardType.PlayTestPaper:
+                    case WhiteboardType.WhiteboardMultiExam:
                         ExamViewModel.GetInstance().GotoNextPage();
                         break;
-                    case WhiteboardType.PlayQuestionBank:
+                    case WhiteboardType.表扬榜:
                         SmallClassPkViewModel.GetInstance().GotoNextPage();
                         break;
                     default:
@@ -1085,7 +1083,7 @@ namespace CaltaTo.Pages
             var maps = new Dictionary<string, int>();
             if (SettingInfoViewModel.GetInstance().ScaleStatus)
             {
-                if (WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type == WhiteboardType.StandardWhiteboard)
+                if (WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type == WhiteboardType.StandardCourseware)
                 {
                     // The standard courseware file key is the FileId of the first page whose
                     // FileId is neither "#DEFAULT" nor null. At least one such page is needed.
@@ -1157,22 +1155,23 @@ namespace CaltaTo.Pages
                         List<string> boards = new List<string>();
                         switch (tab.Whiteboard.Type)
                         {
-                            case WhiteboardType.BmpWhiteboard:
+                            case WhiteboardType.NormalWhiteboard:
                                 if (tab.Whiteboard.PageId == boardId)
                                 {
                                     boards.Add(boardId);
                                 }
                                 break;
-                            case WhiteboardType.PptWhiteboard:
+                            case WhiteboardType.Courseware:
                                 boards = tab.BaseInfo.ToCourseware().whiteboardList;
                                 break;
-                            case WhiteboardType.PlayTestPaper:
+                            case WhiteboardType.WhiteboardMultiExam:
                                 boards = tab.BaseInfo.ToExamCourseware().ExamList.Select(w => w.PageId).ToList();
                                 break;
-                            case WhiteboardType.PlayQuestionBank:
+                            case WhiteboardType.表扬榜:
                                 boards = tab.BaseInfo.ToCustomCourseware().WhiteboardList.Select(w => w.PageId).ToList();
                                 break;
-                            case WhiteboardType.VteMp4:
+                            case WhiteboardType.Examination:
+                            case WhiteboardType.Oral:
                                 Console.WriteLine(JsonConverter.Serialize(tab));
                                 boards.Add(boardId);
                                 break;
@@ -1213,7 +1212,7 @@ namespace CaltaTo.Pages
                 // Single-page mode touches only the current board's entry and keeps other pages'
                 // scales in the same file or tab.
                 string boardId = WhiteboardManager.GetCurrentPage();
-                if (WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type == WhiteboardType.StandardWhiteboard)
+                if (WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type == WhiteboardType.StandardCourseware)
                 {
                     file = StandardCoursewareListViewModel.GetInstance().StandardCoursewarePages
                    .Where(w => w.FileId != "#DEFAULT" && w.FileId != null).FirstOrDefault().FileId;
@@ -1285,24 +1284,23 @@ namespace CaltaTo.Pages
             // line after the switch sets the page index for every tab type.
             switch (WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type)
             {
-                case WhiteboardType.PptWhiteboard:
-                case WhiteboardType.PdfWhiteboard:
+                case WhiteboardType.Courseware:
                     var tabList = WhiteBoardListViewModel.GetInstance().selectedItem;
                     tabList.BaseInfo.ToCourseware().currentIndex = pageIndex;
 
                     CoursewarePageIndex = pageIndex + 1;
                     WhiteboardManager.SwitchPage(tabList.BaseInfo.ToCourseware().GetPageId(pageIndex), 1);
                     break;
-                case WhiteboardType.StandardWhiteboard:
+                case WhiteboardType.StandardCourseware:
                     StandardCoursewareListViewModel.GetInstance().SwitchPage(pageIndex);
                     break;
-                case WhiteboardType.AiExam:
+                case WhiteboardType.AiExercise:
                     AiExeriseListViewModel.GetInstance().SwitchPage(pageIndex);
                     break;
-                case WhiteboardType.PlayTestPaper:
+                case WhiteboardType.WhiteboardMultiExam:
                     ExamViewModel.GetInstance().SwitchPage(pageIndex);
                     break;
-                case WhiteboardType.PlayQuestionBank:
+                case WhiteboardType.表扬榜:
                     SmallClassPkViewModel.GetInstance().SwitchPage(pageIndex);
                     break;
                 default:
@@ -1700,7 +1698,7 @@ namespace CaltaTo.Pages
                 string boardId = retList.FindValue("boardId");
                 //标准课件列表-查找绘图区域
                 if (WhiteBoardListViewModel.GetInstance().selectedItem != null
-                    && WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type == WhiteboardType.StandardWhiteboard)
+                    && WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type == WhiteboardType.StandardCourseware)
                 {
                     // For standard courseware, the callback's fileId is swapped for the same
                     // first-real-FileId key that SetScale writes, so the lookup finds the stored
@@ -1730,31 +1728,32 @@ namespace CaltaTo.Pages
                     {
                         switch (tabPage.Whiteboard.Type)
                         {
-                            case WhiteboardType.PlayTestPaper:
+                            case WhiteboardType.WhiteboardMultiExam:
                                 if (tabPage.BaseInfo.ToExamCourseware().ExamList.Where(w => w.PageId == boardId).FirstOrDefault() != null)
                                 {
                                     target = tabPage;
                                 }
                                 break;
-                            case WhiteboardType.BmpWhiteboard:
+                            case WhiteboardType.NormalWhiteboard:
                                 if (tabPage.Whiteboard.PageId == boardId)
                                 {
                                     target = tabPage;
                                 }
                                 break;
-                            case WhiteboardType.PptWhiteboard:
+                            case WhiteboardType.Courseware:
                                 if (tabPage.BaseInfo.ToCourseware().whiteboardList.Contains(boardId))
                                 {
                                     target = tabPage;
                                 }
                                 break;
-                            case WhiteboardType.PlayQuestionBank:
+                            case WhiteboardType.表扬榜:
                                 if (tabPage.BaseInfo.ToCustomCourseware().WhiteboardList.Where(w => w.PageId == boardId).FirstOrDefault() != null)
                                 {
                                     target = tabPage;
                                 }
                                 break;
-                            case WhiteboardType.VteMp4:
+                            case WhiteboardType.Examination:
+                            case WhiteboardType.Oral:
                                 if (tabPage.Whiteboard.PageId == boardId)
                                 {
                                     target = tabPage;
@@ -1788,7 +1787,7 @@ namespace CaltaTo.Pages
                 // Page numbering uses the fileId from the callback, not the substituted one above.
                 if (retList.FindValue("fileId") != "#DEFAULT")
                 {
-                    if (WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type == WhiteboardType.StandardWhiteboard)
+                    if (WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type == WhiteboardType.StandardCourseware)
                     {
                         // Standard courseware keeps its own page numbering and skips the update
                         // below.
@@ -1796,7 +1795,7 @@ namespace CaltaTo.Pages
                     }
                     //即课件翻页
                     int index = WhiteboardManager.GetPageIndex(retList.FindValue("boardId"));
-                    TabPage current = WhiteBoardListViewModel.GetInstance().tabList.Find(WhiteboardType.PptWhiteboard).Where(w => w.BaseInfo.ToCourseware().fileId == retList.FindValue("fileId")).FirstOrDefault();
+                    TabPage current = WhiteBoardListViewModel.GetInstance().tabList.Find(WhiteboardType.Courseware).Where(w => w.BaseInfo.ToCourseware().fileId == retList.FindValue("fileId")).FirstOrDefault();
                     if (current != null)
                     {
                         // GetPageIndex is treated as 1-based while currentIndex is 0-based. An
@@ -1812,7 +1811,7 @@ namespace CaltaTo.Pages
                     // Background entries are one-shot. Each is applied once and then removed from
                     // the list.
                     KeyValue temp = Model.Const.WhiteboardBackgroundList.Find((w) => w.Key == retList.FindValue("boardId"));
-                    if (temp == null && WhiteBoardListViewModel.GetInstance().selectedItem != null && WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type == WhiteboardType.StandardWhiteboard)
+                    if (temp == null && WhiteBoardListViewModel.GetInstance().selectedItem != null && WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type == WhiteboardType.StandardCourseware)
                     {
                         //获取模板url
                         string url = StandardCoursewareManager.ToExamPageData(StandardCoursewareListViewModel.GetInstance().StandardCoursewarePages.Where(w => w.WhiteBoardId == retList.FindValue("boardId")).FirstOrDefault().PageData).H5Url;
@@ -1861,10 +1860,9 @@ namespace CaltaTo.Pages
             {            
                 switch (WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type)
                 {
-                    case WhiteboardType.PptWhiteboard:
-                    case WhiteboardType.PdfWhiteboard:
+                    case WhiteboardType.Courseware:
                         break;
-                    case WhiteboardType.StandardWhiteboard:
+                    case WhiteboardType.StandardCourseware:
                         var page = StandardCoursewareManager.ActivePage;
                         //每页最后一个动画时，下一步=下一页
                         if (page.AnimationData.CurrentIndex + 1 == page.AnimationData.TotalIndex)
@@ -1895,10 +1893,9 @@ namespace CaltaTo.Pages
             {
                 switch (WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type)
                 {
-                    case WhiteboardType.PptWhiteboard:
-                    case WhiteboardType.PdfWhiteboard:
+                    case WhiteboardType.Courseware:
                         break;
-                    case WhiteboardType.StandardWhiteboard:
+                    case WhiteboardType.StandardCourseware:
                         var page = StandardCoursewareManager.ActivePage;
                         // The book pages back on the same last-step test, CurrentIndex + 1 ==
                         // TotalIndex. Otherwise only the SDK step runs.
@@ -2020,12 +2017,12 @@ namespace CaltaTo.Pages
         public void SetBottomPanel()
         {
             //根据白板类型，设定底部工具区的状态
-            var whiteboardType = WhiteboardType.BmpWhiteboard;
+            var whiteboardType = WhiteboardType.NormalWhiteboard;
             // With no selected tab the panel is treated as a plain whiteboard and collapsed.
             var current = WhiteBoardListViewModel.GetInstance().selectedItem;
             if (current == null)
             {
-                whiteboardType = WhiteboardType.BmpWhiteboard;
+                whiteboardType = WhiteboardType.NormalWhiteboard;
             }
             else
             {
@@ -2034,19 +2031,20 @@ namespace CaltaTo.Pages
 
             switch (whiteboardType)
             {
-                case WhiteboardType.BmpWhiteboard:
-                case WhiteboardType.PptWhiteboard:
-                case WhiteboardType.PlayQuestionBank:
+                case WhiteboardType.NormalWhiteboard:
+                case WhiteboardType.Analysis:
+                case WhiteboardType.Courseware:
+                case WhiteboardType.表扬榜:
                     this.BottomPanelControl = null;
                     //底部面板折叠动画
                     SwitchBottomPanenlDisplay(false);
                     break;
-                case WhiteboardType.SimpleChoice:
-                case WhiteboardType.VteMp4:
+                case WhiteboardType.Examination:
+                case WhiteboardType.Oral:
                     SwitchBottomPanenlDisplay(true);
                     this.BottomPanelControl = ExamInfoViewModel.GetInstance();
                     break;
-                case WhiteboardType.MineralRocksSample:
+                case WhiteboardType.Video:
                     SwitchBottomPanenlDisplay(true);
                     this.BottomPanelControl = MediaPlayerViewModel.GetInstance();
                     break;
@@ -2054,7 +2052,7 @@ namespace CaltaTo.Pages
                     SwitchBottomPanenlDisplay(true);
                     this.BottomPanelControl = AiStudyPanelViewModel.GetInstance();
                     break;
-                case WhiteboardType.PlayTestPaper:
+                case WhiteboardType.WhiteboardMultiExam:
                     SwitchBottomPanenlDisplay(true);
                     this.BottomPanelControl = CommonExamControlViewModel.GetInstance();
                     break;

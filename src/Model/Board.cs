@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Stylet;
 
 namespace CaltaTo.Model
@@ -7,10 +8,21 @@ namespace CaltaTo.Model
     /// <summary>A page of the interactive whiteboard.</summary>
     public class Whiteboard
     {
-        public Whiteboard(string pageId = null, WhiteboardType type = WhiteboardType.Whiteboard)
+        /// <summary>
+        /// A page by id; a page the program already knows (WhiteboardManager.AllBoards) lends its
+        /// file, page number, time and, unless a type is given, its tab type.
+        /// </summary>
+        public Whiteboard(string pageId = null, WhiteboardType? type = null)
         {
             PageId = pageId;
-            Type = type;
+            Whiteboard known = pageId == null ? null : CaltaTo.BLL.WhiteboardManager.AllBoards.FirstOrDefault(w => w.PageId == pageId);
+            if (known != null)
+            {
+                FileId = known.FileId;
+                Index = known.Index;
+                TimeStamp = known.TimeStamp;
+            }
+            Type = type ?? known?.Type ?? WhiteboardType.Whiteboard;
         }
 
         public string PageId { get; set; }
@@ -89,8 +101,8 @@ namespace CaltaTo.Model
             set { if (width != value) { width = value; NotifyOfPropertyChange(); } }
         }
 
-        private CoursewareUploadStatus uploadStatus = CoursewareUploadStatus.UploadSuccess;
-        /// <summary>Upload state of a file tab; other tabs count as uploaded.</summary>
+        private CoursewareUploadStatus uploadStatus = CoursewareUploadStatus.UploadReady;
+        /// <summary>Upload state of a file tab; a tab not uploaded in this class is ready (closing it hides, not deletes, its courseware).</summary>
         public CoursewareUploadStatus UploadStatus
         {
             get { return uploadStatus; }
