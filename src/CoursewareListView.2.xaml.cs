@@ -208,6 +208,7 @@ namespace CaltaTo.Pages
                          if (coursewares == null)
                          {
                              MainViewModel.GetInstance().ShowAlert("课件列表更新失败，请重试");
+                             IsRefreshingList = false;
 
                              return;
                          }
@@ -653,11 +654,12 @@ namespace CaltaTo.Pages
             //发送删除请求
             MainViewModel.GetInstance().ShowConfirm("是否确定删除课件?", () =>
             {
-                HttpRequest.RemoveCourseware(SelectedCourseware.id.ToString(),
+                var selected = SelectedCourseware;
+                HttpRequest.RemoveCourseware(selected.id.ToString(),
                     () =>
                     {
                         //成功之后 删除本地文件和记录
-                        int findCount = CoursewareAccesser.RemoveCourseware(SelectedCourseware, msg =>
+                        int findCount = CoursewareAccesser.RemoveCourseware(selected, msg =>
                         {
                             if (!string.IsNullOrEmpty(msg))
                             {
@@ -667,29 +669,33 @@ namespace CaltaTo.Pages
                         if (findCount > 0)
                         {
                             LogHelper.Info("删除课件文件成功个数：" + findCount);
-                            CoursewareList.Remove(SelectedCourseware);
                         }
                         else
                         {
-                            LogHelper.Error("删除课件文件失败,课件id: " + SelectedCourseware.id);
+                            LogHelper.Error("删除课件文件失败,课件id: " + selected.id);
                         }
+                        // The answer comes off the UI thread: the list and the toast change on the dispatcher.
+                        DispatcherManager.BeginInvoke(() =>
+                        {
+                            CoursewareList.Remove(selected);
+                            MainViewModel.GetInstance().ShowCloseableToast("课件删除成功", "删除课件成功提醒");
+                        }, DispatcherPriority.Normal);
+                        TimerHelper.SetTimeOut(3, () =>
+                                                  {
+                                                      DispatcherManager.BeginInvoke(() =>
+                                                                                    {
+                                                                                        MainViewModel.GetInstance().CloseCloseableToast("删除课件成功提醒");
+                                                                                    }, DispatcherPriority.Normal);
+                                                  });
+                        // Resyncs the list and cache with the server after the delete.
+                        UpdateList();
                     },
                     errMsg =>
                     {
                         LogHelper.Error("从服务端删除课件失败" + errMsg);
                         MainViewModel.GetInstance().ShowAlert("网络异常，请重试");
                     });
-                LogHelper.Info("删除课件：" + JsonConverter.Serialize(SelectedCourseware, null));
-                MainViewModel.GetInstance().ShowCloseableToast("课件删除成功", "删除课件成功提醒");
-                TimerHelper.SetTimeOut(3, () =>
-                                          {
-                                              DispatcherManager.BeginInvoke(() =>
-                                                                            {
-                                                                                MainViewModel.GetInstance().CloseCloseableToast("删除课件成功提醒");
-                                                                            }, DispatcherPriority.Normal);
-                                          });
-                // Resyncs the list and cache with the server after the delete request.
-                UpdateList();
+                LogHelper.Info("删除课件：" + JsonConverter.Serialize(selected, null));
                 // Closes the right-click menu the delete was started from.
                 CoursewareListView.GetInstance().RightMenu.IsOpen = false;
 

@@ -177,8 +177,8 @@ namespace CaltaTo.Pages
                         // file name, so it must differ between files.
                         long timeStamp = TimeConversion.ToUnixDateTime(DateTime.Now);
                         LogHelper.Info($"课件上传：开始上传课件 名称：{localPath} 时间戳：{timeStamp}");
-                        // If the key is already queued it is bumped by one, and only once.
-                        if (RoomInfo.UploadingFileList.Select(w => w.Key).ToList().Contains(timeStamp.ToString()))//时间戳重复，进行时间戳自增
+                        // While the key is already queued it is bumped by one.
+                        while (RoomInfo.UploadingFileList.Select(w => w.Key).ToList().Contains(timeStamp.ToString()))//时间戳重复，进行时间戳自增
                         {
                             timeStamp++;
                         }

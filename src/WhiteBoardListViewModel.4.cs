@@ -35,6 +35,10 @@ namespace CaltaTo.Pages
                         // failure alert.
                         DeleteTab(timeStamp);
                         RemoveFromUploadingList(timeStamp);
+                        if (RoomInfo.UploadingFileList.Any())
+                        {
+                            CosUpload.Upload(RoomInfo.UploadingFileList[0].Value, RoomInfo.UploadingFileList[0].Key);
+                        }
                     });
                     return;
                 }
@@ -173,8 +177,8 @@ namespace CaltaTo.Pages
             }
 
             SetCoursewareTabInfo(tab);
-            // Uploaded stops the load-timeout alert from firing for this tab.
-            tab.UploadStatus = CoursewareUploadStatus.UploadSuccess;
+            // Ready (loaded) stops the load-timeout alert from firing for this tab.
+            tab.UploadStatus = CoursewareUploadStatus.UploadReady;
 
             RemoveFromUploadingList(tab.CreateTime);
 
@@ -189,7 +193,7 @@ namespace CaltaTo.Pages
                 }
             });
             //队列中如果还有待上传的文件，继续上传
-            if (tabList.Any(w => w.UploadStatus == CoursewareUploadStatus.Uploading))
+            if (tabList.Any(w => w.UploadStatus == CoursewareUploadStatus.WaitUpload))
             {
                 LogHelper.Info("课中上传：队列中还有待上传文件");
 

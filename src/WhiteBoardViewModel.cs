@@ -1400,7 +1400,7 @@ namespace CaltaTo.Pages
         /// </summary>
         public void Redo()
         {
-            LogHelper.Info("白板操作：撤销");
+            LogHelper.Info("白板操作：重做");
             WhiteboardManager.Redo();
         }
         /// <summary>
@@ -1408,7 +1408,7 @@ namespace CaltaTo.Pages
         /// </summary>
         public void Undo()
         {
-            LogHelper.Info("白板操作：重做");
+            LogHelper.Info("白板操作：撤销");
             WhiteboardManager.Undo();
         }
         /// <summary>
@@ -1897,9 +1897,9 @@ namespace CaltaTo.Pages
                         break;
                     case WhiteboardType.StandardCourseware:
                         var page = StandardCoursewareManager.ActivePage;
-                        // The book pages back on the same last-step test, CurrentIndex + 1 ==
-                        // TotalIndex. Otherwise only the SDK step runs.
-                        if (page.AnimationData.CurrentIndex + 1 == page.AnimationData.TotalIndex)
+                        // On the first animation step the book pages back. Otherwise only the
+                        // SDK step runs.
+                        if (page.AnimationData.CurrentIndex == 0)
                         {
                             StandardCoursewareListViewModel.GetInstance().GoToStandardCoursewarePrevPage();
                         }
