@@ -269,7 +269,7 @@ namespace CaltaTo.Pages
             switch (item[0])
             {
                 case "1"://右键选择的是消息内容或者昵称时
-                    CommunicateView.GetInstance().isMsgScrolling = false;
+                    ChatDialogView.GetInstance().isMsgScrolling = false;
                     MemberRightMenuDisplay = true;
                     switch (item[1])
                     {
@@ -280,10 +280,10 @@ namespace CaltaTo.Pages
                             //群成员
                             var member = RoomInfo.MemberDictionary.GetMember(msgSelectItem.UserId);
                             // Reply is always offered. Mute entries are added only for a known
-                            // member whose role is not 普通成员, and only when the permission is held.
-                            if (member == null || member.Role == MemberRoles.Student) return;
+                            // student, and only when the permission is held.
+                            if (member == null || member.Role != MemberRoles.Student) return;
                             //禁言权限
-                            if (PermissionExtend.HasPermission(Const.PermissionList, PermissionType.PrivateChatMessag))
+                            if (PermissionExtend.HasPermission(Const.PermissionList, PermissionType.CanForbidSpeak))
                             {
                                 // Only one entry is added, matching the member's current mute
                                 // state.
@@ -354,7 +354,7 @@ namespace CaltaTo.Pages
                 }));
             }
             // This sits outside the try, so the menu closes even when the action failed.
-            CommunicateView.GetInstance().RightMenu.IsOpen = false;
+            ChatDialogView.GetInstance().RightMenu.IsOpen = false;
         }
         /// <summary>
         /// 清屏

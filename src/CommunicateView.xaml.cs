@@ -102,7 +102,7 @@ namespace CaltaTo.Pages
             {
                 CommunicateViewModel.GetInstance().ChatBoxVisible = false;
             }
-            MessegeList.SelectedIndex = MessegeList.Items.Count;
+            MessegeList.SelectedIndex = MessegeList.Items.Count - 1;
             ChatBox.Focus();
             // Focus is requested again at Background priority, so keyboard focus lands on ChatBox
             // after the tab switch has finished.
@@ -196,9 +196,10 @@ namespace CaltaTo.Pages
                 RightMenu.Tag = new List<string> { "1", "ListItem" };
                 MsgRightMenuSeprator.Visibility = Visibility.Visible;
             }
-            if (sender.GetType().Name != "ListBoxItem")
+            // Members only: no menu for the teacher or assistants, nor for other roles.
+            if (member != null)
             {
-                MemberRoles role = (((ListBoxItem)sender).DataContext as Member).Role;
+                MemberRoles role = member.Role;
                 if (role == MemberRoles.Teacher || role == MemberRoles.Assistant)
                 {
                     RightMenu.IsOpen = false;

@@ -95,10 +95,12 @@ namespace CaltaTo.Pages
                     // A member who becomes connected also leaves the request list, so one member
                     // is never shown in both.
                     case MemberStatus.Connecting:
+                    case MemberStatus.Speak:
                         ConnectingStudentList.AddItem(member);
                         RequestConnectStudentList.Remove(member);
                         break;
                     case MemberStatus.RequestConnect:
+                    case MemberStatus.Raise:
                         // Marked members are passed position 0 and the rest use AddItem's default.
                         if (member.IsMarked)
                         {
@@ -110,6 +112,8 @@ namespace CaltaTo.Pages
                         }
                         break;
                     case MemberStatus.Shutup:
+                    case MemberStatus.ShutupTab:
+                    case MemberStatus.TemporaryBanSpeech:
                         ShutupStudentList.AddItem(member);
                         break;
                     // Normal and other states have no tab of their own, so they are only logged.
@@ -158,13 +162,21 @@ namespace CaltaTo.Pages
                         SetTopStudentList.Remove(member);
                         break;
                     case MemberStatus.Connecting:
+                    case MemberStatus.Speak:
+                    case MemberStatus.Connect:
                         ConnectingStudentList.Remove(member);
                         break;
                     case MemberStatus.RequestConnect:
+                    case MemberStatus.Raise:
                         RequestConnectStudentList.Remove(member);
                         break;
                     case MemberStatus.Shutup:
+                    case MemberStatus.ShutupTab:
                         ShutupStudentList.Remove(member);
+                        break;
+                    // An offline member stays listed; the list is redrawn to show it.
+                    case MemberStatus.OnlineTab:
+                        NormalStudentList.Refresh();
                         break;
                     default:
                         Utils.Logger.LogHelper.Error("CancelMemberStatus 未知状态：" + status.ToString());

@@ -90,6 +90,7 @@ namespace CaltaTo.Pages
                         int sequence = int.Parse(msgSelectItem.MsgSeq);
                         IMManager.SendWithDrawMsg(new List<string>() { msgSelectItem.MsgSeq }, new List<string>() { msgSelectItem.MsgUniqueId });
                         LogHelper.Info(string.Format("撤回 {0} 聊天内容：{1}", msgSelectItem.UserName, msgSelectItem.SubText));
+                        ChatDialogViewModel.GetInstance().msgList.Remove(msgSelectItem);
                         msgList.Remove(msgSelectItem);
                         HttpRequest.WithDrawMsg(sequence);
                         break;
@@ -126,6 +127,7 @@ namespace CaltaTo.Pages
                             {
                                 var main = MainViewModel.GetInstance();
                                 main.ShowAlert("该学生已离线，请与其他学生连麦");
+                                break;
                             }
 
                             ExecConnectOperation(b.Tag.ToString(), member);
@@ -292,7 +294,7 @@ namespace CaltaTo.Pages
                 {
                     waitMemberSelectItem.IsWaitMic = false;
                     IMManager.SendingCloseMicMsg(waitMemberSelectItem.ID);
-                    CancelMemberStatus(memberSelectItem, waitMemberSelectItem.Status);
+                    CancelMemberStatus(waitMemberSelectItem, waitMemberSelectItem.Status);
                     IMManager.SendAllowRequestMicMsg(ConnectInfo.IsAllowConnect);
                     // Detaching the handler together with the reset to 5 makes the countdown run
                     // once per wait; the next wait has to attach the handler again.

@@ -1052,10 +1052,10 @@ namespace CaltaTo.Pages
 				chatMsg = "";
 			}
 
-			// The result callback is empty, so the outcome of the send is not handled here.
+			// The result goes to SendGroupTextMsg: echo on success, masked resend, reconnect.
 			IMManager.SendGroupTextMsg(SendingMsg, (code, operatertype, content) =>
 			{
-
+				SendGroupTextMsg(code, operatertype, smallClassCode, smallClassName);
 			});
 		}
 		#endregion

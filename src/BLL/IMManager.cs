@@ -46,7 +46,7 @@ namespace CaltaTo.BLL
         private const string AiStudyStart = "CMD$V1$AI_STUDY_START";
 
         #region 聊天
-        /// <summary>Sends a chat line to the group; the group echoes it to the message callback.</summary>
+        /// <summary>Sends a chat line to the group; the callback gets the result, and the sender echoes it.</summary>
         public static void SendGroupTextMsg(string msg, Action<int, string, string> callback)
         {
             SdkManager.SendGroupText(msg, (code, desc, content) =>

@@ -1,6 +1,6 @@
 // Stand-in for the outside classroom SDK: the IM side. Group messages go into the joined
-// classroom's group with a sequence number and a unique id; the group hands each text message
-// back to the sender's message listener as its echo. One-to-one messages are kept as sent.
+// classroom's group with a sequence number and a unique id; the other members get them, not the
+// sender, who learns the result from the send callback. One-to-one messages are kept as sent.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -95,7 +95,6 @@ namespace ClassroomSdk
         private static void SendGroup(string data, bool custom, Action<int, string, ImMessage> done)
         {
             ImMessage message = null;
-            Action<string, string, string, string> echo = null;
             int code;
             lock (sync)
             {
@@ -106,13 +105,10 @@ namespace ClassroomSdk
                 {
                     message = AddToGroup(userId, data, custom);
                     sent.Add(message);
-                    if (!custom)
-                        echo = messageListener;
                 }
             }
             Log(SdkModule.Im, (custom ? "group custom" : "group text") + " -> " + code);
             done?.Invoke(code, ErrorCode.Describe(code), message);
-            echo?.Invoke(message.FromUserId, message.Data, message.Seq, message.UniqueId);
         }
 
         /// <summary>Called under the lock with a joined room.</summary>

@@ -77,9 +77,12 @@ namespace Stylet.Xaml
             {
                 object target = FindTarget(sender as DependencyObject, method, out MethodInfo info);
                 ParameterInfo[] parameters = info.GetParameters();
+                // Arguments of another kind than the method takes (a plain EventArgs for a
+                // RoutedEventArgs parameter, as Popup.Opened gives) are passed as null.
+                object arg = parameters.Length > 0 && parameters[parameters.Length - 1].ParameterType.IsInstanceOfType(e) ? e : null;
                 object[] args = parameters.Length == 0 ? new object[0]
-                    : parameters.Length == 1 ? new object[] { e }
-                    : new object[] { sender, e };
+                    : parameters.Length == 1 ? new object[] { arg }
+                    : new object[] { sender, arg };
                 info.Invoke(target, args);
             }
         }

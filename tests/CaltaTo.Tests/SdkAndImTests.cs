@@ -120,7 +120,7 @@ namespace CaltaTo.Tests
         }
 
         [Fact]
-        public void GroupTextComesBackThroughTheMessageCallback()
+        public void GroupTextFromOthersComesThroughTheMessageCallback()
         {
             Start(true);
             var received = new List<string[]>();
@@ -130,11 +130,11 @@ namespace CaltaTo.Tests
             IMManager.SendGroupTextMsg("{\"msg\":\"hello\"}", (code, operatertype, content) => sendCode = code);
             ClassroomRemote.SendGroupText("s3003", "{\"msg\":\"hi\"}");
 
+            // The sender learns the result from the callback; only others' messages arrive.
             Assert.Equal(0, sendCode);
-            Assert.Equal(new[] { "t1001", "s3003" }, received.Select(r => r[0]));
-            Assert.Equal("{\"msg\":\"hello\"}", received[0][1]);
+            Assert.Equal(new[] { "s3003" }, received.Select(r => r[0]));
+            Assert.Equal("{\"msg\":\"hi\"}", received[0][1]);
             Assert.False(string.IsNullOrEmpty(received[0][2]) || string.IsNullOrEmpty(received[0][3]));
-            Assert.NotEqual(received[0][2], received[1][2]);
         }
 
         /// <summary>Sends one command and hands the group's copy back in as MainViewModel.3 receives it.</summary>
