@@ -50,9 +50,16 @@ namespace Stylet
                 screen.AttachView(element);
                 screen.closeRequested = result =>
                 {
-                    if (result.HasValue && System.Windows.Interop.ComponentDispatcher.IsThreadModal)
-                        window.DialogResult = result;
-                    window.Close();
+                    try
+                    {
+                        if (result.HasValue && System.Windows.Interop.ComponentDispatcher.IsThreadModal)
+                            window.DialogResult = result;
+                        window.Close();
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        // Asked from the window's own Closing handler: it is closing already.
+                    }
                 };
                 window.Closed += (s, e) => screen.Closed();
             }
