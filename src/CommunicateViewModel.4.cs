@@ -211,7 +211,7 @@ namespace CaltaTo.Pages
             {
                 LogHelper.Info("IM操作：教师关闭连麦 " + operation + member.Name);
                 // Closing makes two transitions. Disallowed is broadcast, then the reset to
-                // CanConnect with Video type is not broadcast here.
+                // CanConnect with no type is not broadcast here.
                 if (ConnectInfo.SetConnectStatus(member, ConnectStatus.Disallowed, ConnectType.None))
                 {
                     IMManager.SendMultiConnectBroadcastMsg();
@@ -221,7 +221,7 @@ namespace CaltaTo.Pages
                 }
                 // Network quality is hidden and the view marked Down only when this reset is
                 // accepted.
-                if (ConnectInfo.SetConnectStatus(member, ConnectStatus.CanConnect, ConnectType.Video))
+                if (ConnectInfo.SetConnectStatus(member, ConnectStatus.CanConnect, ConnectType.None))
                 {
                     member.IsNetworkQualityDisplay = false;
                     MainViewModel.GetInstance().CloseCloseableToast("连麦提醒");
@@ -250,7 +250,7 @@ namespace CaltaTo.Pages
                 return;
             if (msgData["actionData"]["isCancel"])
             {
-                LogHelper.Info("学生举手 " + member.Name);
+                LogHelper.Info("学生取消举手 " + member.Name);
                 // A member already at Allow is left untouched by this message.
                 if (member.ConnectStatus==ConnectStatus.Allow)
                 {
@@ -264,7 +264,7 @@ namespace CaltaTo.Pages
             }
             else
             {
-                LogHelper.Info("学生取消举手 " + member.Name);
+                LogHelper.Info("学生举手 " + member.Name);
                 // A refused transition leaves the raise status unchanged and shows a toast.
                 if (ConnectInfo.SetConnectStatus(member, ConnectStatus.ApplyingAudio, ConnectType.None))
                 {
