@@ -22,13 +22,16 @@ namespace CaltaTo.Pages
 
         public ObservableCollection<Member> notSignupList { get; set; } = new ObservableCollection<Member>();
 
-        public bool isCallOver { get; set; } = false;
-        public bool isShowResult { get; set; } = false;
-        public bool isShowAllNotSignupList { get; set; } = false;
-        public int totalCount { get; set; } = 0;
-        public int notSignupCount { get; set; } = 0;
-        public string arrivalRate { get; set; }
-        public string CalloverTime { get; set; }
+        private bool _isCallOver, _isShowResult, _isShowAllNotSignupList;
+        private int _totalCount, _notSignupCount;
+        private string _arrivalRate, _CalloverTime;
+        public bool isCallOver { get => _isCallOver; set { _isCallOver = value; NotifyOfPropertyChange(); } }
+        public bool isShowResult { get => _isShowResult; set { _isShowResult = value; NotifyOfPropertyChange(); } }
+        public bool isShowAllNotSignupList { get => _isShowAllNotSignupList; set { _isShowAllNotSignupList = value; NotifyOfPropertyChange(); } }
+        public int totalCount { get => _totalCount; set { _totalCount = value; NotifyOfPropertyChange(); } }
+        public int notSignupCount { get => _notSignupCount; set { _notSignupCount = value; NotifyOfPropertyChange(); } }
+        public string arrivalRate { get => _arrivalRate; set { _arrivalRate = value; NotifyOfPropertyChange(); } }
+        public string CalloverTime { get => _CalloverTime; set { _CalloverTime = value; NotifyOfPropertyChange(); } }
 
         private CallOverBtnInfo callOverBtn = CalloverPopViewModel.GetInstance().callOverBtn;
 
@@ -140,8 +143,8 @@ namespace CaltaTo.Pages
             notSignupCount -= 1;
             //统计报到率
             double per = callOverBtn.CallOverNum * 1.0 / callOverBtn.TotalNum * 100;
-            // Exactly zero is shown as "0%" rather than "0.00%".
-            if (per != 0)
+            // Zero, or no total (NaN), is shown as "0%" rather than "0.00%".
+            if (per > 0)
             {
                 var d = string.Format("{0:N2}", per) + "%";
                 arrivalRate = d;
@@ -169,7 +172,7 @@ namespace CaltaTo.Pages
                 callOverBtn.TotalNum = total;
                 //统计报到率
                 double per = callOverBtn.CallOverNum * 1.0 / callOverBtn.TotalNum * 100;
-                if (per != 0)
+                if (per > 0)
                 {
                     var d = string.Format("{0:N2}", per) + "%";
                     arrivalRate = d;

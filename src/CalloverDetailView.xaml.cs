@@ -125,6 +125,7 @@ namespace CaltaTo.Pages
         /// </summary>
         public void CloseWindow()
         {
+            BrowserClientManager.CloseWindow("智学网校-点名详情");
             this.Close();
         }
     }

@@ -206,8 +206,9 @@ namespace CaltaTo.Model
 
         /// <summary>When the last roll call started; a new one waits 60 seconds.</summary>
         public DateTime PrevCallOverTime { get; set; }
-        public int CallOverNum { get; set; }
-        public int TotalNum { get; set; }
+        private int callOverNum, totalNum;
+        public int CallOverNum { get { return callOverNum; } set { callOverNum = value; NotifyOfPropertyChange(); } }
+        public int TotalNum { get { return totalNum; } set { totalNum = value; NotifyOfPropertyChange(); } }
         /// <summary>Seconds left of the running roll call.</summary>
         public double time { get; set; }
 
