@@ -280,11 +280,12 @@ namespace CaltaTo.Pages
             DispatcherManager.BeginInvoke(() =>
             {
                 var vm = WhiteBoardListViewModel.GetInstance();
-                // If a praise tab is already open it is only selected. The PraiseTab just
-                // generated is not added, so the open tab keeps its earlier pages.
+                // If a praise tab is already open it is only selected, and it becomes PraiseTab,
+                // so the open tab keeps its earlier pages and GotoPraiseList selects a listed tab.
                 TabPage myTabPage = vm.tabList.FirstOrDefault(w => w.PageName == "表扬榜");
                 if (myTabPage != null)
                 {
+                    PraiseTab = myTabPage;
                     vm.selectedItem = myTabPage;
                     return;
                 }
@@ -346,7 +347,7 @@ namespace CaltaTo.Pages
                         i,
                         pageSize,
                         RoomInfo.Token);
-                    board.Type = WhiteboardType. 表扬榜;
+                    board.Type = WhiteboardType.PlayQuestionBank;
                     Whiteboard w = board;
                     customCourseware.WhiteboardList.Add(w);
                 }
@@ -360,7 +361,7 @@ namespace CaltaTo.Pages
                         pageSize,
                         RoomInfo.Token,
                         RoomInfo.RoomNo);
-                    board.Type = WhiteboardType.表扬榜;
+                    board.Type = WhiteboardType.PlayQuestionBank;
                     Whiteboard w = board;
                     customCourseware.WhiteboardList.Add(w);
                 }
@@ -368,7 +369,7 @@ namespace CaltaTo.Pages
             customCourseware.CurrentIndex = 0;
             // The tab opens on page 0, matching CurrentIndex.
             praiseBoardTab.Whiteboard = new Whiteboard(customCourseware.GetPageId(0));
-            praiseBoardTab.Whiteboard.Type = WhiteboardType.表扬榜;
+            praiseBoardTab.Whiteboard.Type = WhiteboardType.PlayQuestionBank;
             praiseBoardTab.BaseInfo = customCourseware;
             return praiseBoardTab;
         }

@@ -567,7 +567,7 @@ namespace CaltaTo.Pages
 
         public void UpdateAiExerciseTotalPageCount()
         {
-            if (WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type == WhiteboardType.AI_Exercise_Courseware)
+            if (WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type == WhiteboardType.AiExercise)
             {
                 WhiteBoardViewModel.GetInstance(null).CoursewarePageInfoDisplay = true;
             }
@@ -587,7 +587,7 @@ namespace CaltaTo.Pages
 
         public void UpdateAiExerciseCurrentIndex()
         {
-            if (WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type == WhiteboardType.AI_Exercise_Courseware)
+            if (WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type == WhiteboardType.AiExercise)
             {
                 WhiteBoardViewModel.GetInstance(null).CoursewarePageInfoDisplay = true;
             }

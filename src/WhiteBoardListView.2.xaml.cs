@@ -501,6 +501,7 @@ namespace CaltaTo.Pages
                         }, null, "", 300, "确定", "取消");
                         break;
                     }
+                case WhiteboardType.AiStudy:
                 case WhiteboardType.AiKownledgeAtlas:
                     {
                         // The knowledge atlas tab can never be closed from here.
@@ -510,7 +511,7 @@ namespace CaltaTo.Pages
                 case WhiteboardType.AiStudyPlan:
                     // Study plan tabs ignore close requests silently.
                     break;
-                case WhiteboardType.KamtPk:
+                case WhiteboardType.PlayQuestionBank:
                     {
                         MainViewModel.GetInstance().ShowConfirm("是否确定关闭表扬榜?", () =>
                         {
@@ -572,13 +573,14 @@ namespace CaltaTo.Pages
                         case WhiteboardType.AiExercise:
                             AiExeriseListViewModel.GetInstance().ActiveAiExerciseTab(selectedItem);
                             break;
+                        case WhiteboardType.AiStudy:
                         case WhiteboardType.AiKownledgeAtlas:
                             AiStudyPanelViewModel.GetInstance().ActiveAiStudyAtlasTab(selectedItem);
                             break;
                         case WhiteboardType.StandardExam:
                             ExamViewModel.GetInstance().ActiveMultiExamTab(selectedItem);
                             break;
-                        case WhiteboardType.KamtPk:
+                        case WhiteboardType.PlayQuestionBank:
                             SmallClassPkViewModel.GetInstance().ActiveCustomCoursewareTab(selectedItem);
                             break;
                     }

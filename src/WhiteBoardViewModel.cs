@@ -944,7 +944,7 @@ namespace CaltaTo.Pages
                     case WhiteboardType.StandardWhiteboard:
                         StandardCoursewareListViewModel.GetInstance().GoToStandardCoursewarePrevPage();
                         break;
-                    case WhiteboardType.AiExam:
+                    case WhiteboardType.AiExercise:
                         AiExeriseListViewModel.GetInstance().GoToAiExercisePrevPage();
                         break;
                     case WhiteboardType.PlayTestPaper:
@@ -1003,7 +1003,7 @@ namespace CaltaTo.Pages
                     case WhiteboardType.StandardWhiteboard:
                         StandardCoursewareListViewModel.GetInstance().GoToStandardCoursewareNextPage();
                         break;
-                    case WhiteboardType.AiExam:
+                    case WhiteboardType.AiExercise:
                         AiExeriseListViewModel.GetInstance().GoToAiExerciseNextPage();
                         break;
                     case WhiteboardType.PlayTestPaper:
@@ -1296,7 +1296,7 @@ namespace CaltaTo.Pages
                 case WhiteboardType.StandardWhiteboard:
                     StandardCoursewareListViewModel.GetInstance().SwitchPage(pageIndex);
                     break;
-                case WhiteboardType.AiExam:
+                case WhiteboardType.AiExercise:
                     AiExeriseListViewModel.GetInstance().SwitchPage(pageIndex);
                     break;
                 case WhiteboardType.PlayTestPaper:
