@@ -99,9 +99,9 @@ namespace CaltaTo.Pages
                     courseware.h5Url = atlasResult[0]["h5Url"];
                     // The whiteboard list is replaced only when a whiteBoardId is present.
                     // Otherwise the entry keeps its previous list.
-                    if (!string.IsNullOrEmpty(atlasResult[0]["whiteBoardId"])) {
+                    if (!string.IsNullOrEmpty((string)atlasResult[0]["whiteBoardId"])) {
                         List<string> tmpWhiteBoardIdList = new List<string>();
-                        tmpWhiteBoardIdList.Add(atlasResult[0]["whiteBoardId"]);
+                        tmpWhiteBoardIdList.Add((string)atlasResult[0]["whiteBoardId"]);
                         courseware.whiteboardList = tmpWhiteBoardIdList;
                     }
                 }

@@ -502,6 +502,7 @@ namespace CaltaTo.Pages
                         break;
                     }
                 case WhiteboardType.AiStudy:
+                case WhiteboardType.Analysis:
                 case WhiteboardType.AiKownledgeAtlas:
                     {
                         // The knowledge atlas tab can never be closed from here.
@@ -574,6 +575,7 @@ namespace CaltaTo.Pages
                             AiExeriseListViewModel.GetInstance().ActiveAiExerciseTab(selectedItem);
                             break;
                         case WhiteboardType.AiStudy:
+                        case WhiteboardType.Analysis:
                         case WhiteboardType.AiKownledgeAtlas:
                             AiStudyPanelViewModel.GetInstance().ActiveAiStudyAtlasTab(selectedItem);
                             break;
