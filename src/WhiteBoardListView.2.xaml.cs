@@ -511,7 +511,7 @@ namespace CaltaTo.Pages
                 case WhiteboardType.AiStudyPlan:
                     // Study plan tabs ignore close requests silently.
                     break;
-                case WhiteboardType.表扬榜:
+                case WhiteboardType.PlayQuestionBank:
                     {
                         MainViewModel.GetInstance().ShowConfirm("是否确定关闭表扬榜?", () =>
                         {
@@ -580,7 +580,7 @@ namespace CaltaTo.Pages
                         case WhiteboardType.WhiteboardMultiExam:
                             ExamViewModel.GetInstance().ActiveMultiExamTab(selectedItem);
                             break;
-                        case WhiteboardType.表扬榜:
+                        case WhiteboardType.PlayQuestionBank:
                             SmallClassPkViewModel.GetInstance().ActiveCustomCoursewareTab(selectedItem);
                             break;
                     }

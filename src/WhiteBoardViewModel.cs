@@ -948,7 +948,7 @@ namespace CaltaTo.Pages
                     case WhiteboardType.WhiteboardMultiExam:
                         ExamViewModel.GetInstance().GotoPrevPage();
                         break;
-                    case WhiteboardType.表扬榜:
+                    case WhiteboardType.PlayQuestionBank:
                         SmallClassPkViewModel.GetInstance().GotoPrevPage();
                         break;
                     default:
@@ -1006,7 +1006,7 @@ namespace CaltaTo.Pages
                     case WhiteboardType.WhiteboardMultiExam:
                         ExamViewModel.GetInstance().GotoNextPage();
                         break;
-                    case WhiteboardType.表扬榜:
+                    case WhiteboardType.PlayQuestionBank:
                         SmallClassPkViewModel.GetInstance().GotoNextPage();
                         break;
                     default:
@@ -1166,7 +1166,7 @@ namespace CaltaTo.Pages
                             case WhiteboardType.WhiteboardMultiExam:
                                 boards = tab.BaseInfo.ToExamCourseware().ExamList.Select(w => w.PageId).ToList();
                                 break;
-                            case WhiteboardType.表扬榜:
+                            case WhiteboardType.PlayQuestionBank:
                                 boards = tab.BaseInfo.ToCustomCourseware().WhiteboardList.Select(w => w.PageId).ToList();
                                 break;
                             case WhiteboardType.Examination:
@@ -1299,7 +1299,7 @@ namespace CaltaTo.Pages
                 case WhiteboardType.WhiteboardMultiExam:
                     ExamViewModel.GetInstance().SwitchPage(pageIndex);
                     break;
-                case WhiteboardType.表扬榜:
+                case WhiteboardType.PlayQuestionBank:
                     SmallClassPkViewModel.GetInstance().SwitchPage(pageIndex);
                     break;
                 default:
@@ -1745,7 +1745,7 @@ namespace CaltaTo.Pages
                                     target = tabPage;
                                 }
                                 break;
-                            case WhiteboardType.表扬榜:
+                            case WhiteboardType.PlayQuestionBank:
                                 if (tabPage.BaseInfo.ToCustomCourseware().WhiteboardList.Where(w => w.PageId == boardId).FirstOrDefault() != null)
                                 {
                                     target = tabPage;
@@ -2033,7 +2033,7 @@ namespace CaltaTo.Pages
                 case WhiteboardType.NormalWhiteboard:
                 case WhiteboardType.Analysis:
                 case WhiteboardType.Courseware:
-                case WhiteboardType.表扬榜:
+                case WhiteboardType.PlayQuestionBank:
                     this.BottomPanelControl = null;
                     //底部面板折叠动画
                     SwitchBottomPanenlDisplay(false);
