@@ -773,6 +773,7 @@ namespace CaltaTo.Pages
                         timer.Interval = TimeSpan.FromSeconds(3);
                         timer.Tick += (sender, e) =>
                         {
+                            timer.Stop();
                             this.RequestClose();
                         };
                         timer.Start();
@@ -785,6 +786,7 @@ namespace CaltaTo.Pages
                         timer.Interval = TimeSpan.FromSeconds(2);
                         timer.Tick += (sender, e) =>
                         {
+                            timer.Stop();
                             this.RequestClose();
                         };
                         timer.Start();
@@ -864,16 +866,15 @@ namespace CaltaTo.Pages
                     CaltaTo.Utils.Logger.LogHelper.Error("ok button error " + ex.ToString());
                 }
             }
-            // With a Stylet parent the dialog closes through RequestClose. Otherwise the window
-            // named "MessageWindow" is hidden, and HideWindow also runs CancelEvent, so on that
-            // path CancelEvent follows OkEvent.
+            // With a Stylet parent the dialog closes through RequestClose. Otherwise this
+            // dialog's own window, named "MessageWindow", is closed.
             if (this.Parent != null)
             {
                 base.RequestClose(null);
             }
             else
             {
-                HideWindow("MessageWindow");
+                CloseWindow("MessageWindow");
             }
         }
 
@@ -910,7 +911,7 @@ namespace CaltaTo.Pages
             }
             else
             {
-                HideWindow("MessageWindow");
+                CloseWindow("MessageWindow");
             }
         }
 
@@ -946,13 +947,13 @@ namespace CaltaTo.Pages
         }
         public void CloseWindow(string windowName)
         {
-            // Same as HideWindow but without CancelEvent; it also hides rather than closes.
+            // Unlike HideWindow: no CancelEvent, and only this dialog's own window is closed.
             DispatcherManager.BeginInvoke(() => {
                 foreach (var window in Application.Current.Windows)
                 {
-                    if (((Window)window).Name == windowName)
+                    if (((Window)window).Name == windowName && ((Window)window).DataContext == this)
                     {
-                        ((Window)window).Hide();
+                        ((Window)window).Close();
 
                     }
                 }

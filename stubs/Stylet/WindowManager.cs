@@ -3,6 +3,7 @@
 // closes when the view model's RequestClose runs.
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Windows;
 
 namespace Stylet
@@ -39,7 +40,10 @@ namespace Stylet
 
         private Window CreateWindow(object viewModel)
         {
-            var element = (UIElement)Activator.CreateInstance(LocateView(viewModel.GetType()));
+            // OptionalParamBinding: a view whose only constructor takes optional parameters
+            // (MessageView(MessageViewModel viewModel = null)) is made with their defaults.
+            var element = (UIElement)Activator.CreateInstance(LocateView(viewModel.GetType()),
+                BindingFlags.Public | BindingFlags.Instance | BindingFlags.CreateInstance | BindingFlags.OptionalParamBinding, null, null, null);
             Window window = element as Window ?? new Window { Content = element, SizeToContent = SizeToContent.WidthAndHeight };
             if (element is FrameworkElement view)
                 view.DataContext = viewModel;
