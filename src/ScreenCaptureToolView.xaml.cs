@@ -135,6 +135,7 @@ namespace CaltaTo.Pages
         {
             ScreenCaptureToolViewModel.GetInstance().colortype = 0;
             ScreenCaptureToolViewModel.GetInstance().shapetype = "Rectangle";
+            _timer?.Stop();
             this.Close();
         }
 

@@ -122,7 +122,7 @@ namespace CaltaTo.Pages
                         {
                             PageId = "Video",
                             Name = "多媒体视频",
-                            Type = WhiteboardType.Video
+                            Type = WhiteboardType.Media
                         }
                 };
                 tabList.Add(tabinfo);

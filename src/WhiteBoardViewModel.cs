@@ -2046,7 +2046,7 @@ namespace CaltaTo.Pages
                     SwitchBottomPanenlDisplay(true);
                     this.BottomPanelControl = ExamInfoViewModel.GetInstance();
                     break;
-                case WhiteboardType.MineralRocksSample:
+                case WhiteboardType.Media:
                     SwitchBottomPanenlDisplay(true);
                     this.BottomPanelControl = MediaPlayerViewModel.GetInstance();
                     break;
