@@ -68,8 +68,9 @@ namespace CaltaTo.Pages
                             string volume = content.FindValue("volume");
                             int showVolume = CommonBLL.GetInstance().CalVoliceVolume(volume);
                             // Goes through GetInstance() rather than this, so volume events reach
-                            // whichever window is current.
-                            GetInstance().PlayVolumeWave(showVolume);
+                            // whichever window is current; on the UI thread, as the SDK calls
+                            // from its own.
+                            DispatcherManager.BeginInvoke(() => GetInstance().PlayVolumeWave(showVolume));
                             break;
                         case "onSpeedTest":
                             SystemHardWareCheckViewModel.GetInstance().OnSpeedTest(content);

@@ -274,6 +274,7 @@ namespace CaltaTo.Pages
             // result.
             TestNetworkQuality = 6;
             MicName = "";
+            IsNetWork = false;
         }
 
         /// <summary>
@@ -287,9 +288,8 @@ namespace CaltaTo.Pages
             
             StartSpeedTest();
 
-            // Fallback for when no speed result has arrived by the time this timer fires.
-            // IsNetWork is set only in OnSpeedTest and initCheckStatus does not reset it, so after
-            // the first result this fallback never applies again.
+            // Fallback for when no speed result of this check has arrived by the time this timer
+            // fires. IsNetWork is set in OnSpeedTest and reset by initCheckStatus.
             TimerHelper.SetTimeOut(10, (() =>
             {
                 if (!IsNetWork)
