@@ -1,0 +1,141 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Backend;
+using CaltaTo.BLL;
+using CaltaTo.Model;
+using CaltaTo.Utils;
+using CaltaTo.Utils.Http;
+using ClassroomSdk;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace CaltaTo.Tests
+{
+    /// <summary>
+    /// The media list, screen sharing, the device check and the log upload, through the layers as
+    /// MediaListViewModel, InteractionViewModel, SystemHardWareCheckViewModel, MicDetectiveView and
+    /// MainViewModel.ExecExit call them. In the Backend collection, which runs alone, because the
+    /// SDK's listener and devices are shared.
+    /// </summary>
+    [Collection("Backend")]
+    public class MediaScreenAndDeviceCheckTests : IDisposable
+    {
+        private readonly BackendServer server = new BackendServer();
+        private readonly ConcurrentQueue<List<KeyValue>> events = new ConcurrentQueue<List<KeyValue>>();
+
+        public MediaScreenAndDeviceCheckTests()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            server.Start(port);
+            LiveHttpRequestUtil.UpdateGlobalInfo("token-1", "2001", "1001", $"http://127.0.0.1:{port}/", () => { });
+            SdkManager.InitTicSdk(0, json => events.Enqueue(JsonConverter.Deserialize<Dictionary<string, string>>(json).ToKeyValueList()), (module, code, msg) => { });
+        }
+
+        public void Dispose()
+        {
+            server.Stop();
+        }
+
+        private List<KeyValue> Event(string action)
+        {
+            List<KeyValue> found = null;
+            Assert.True(SpinWait.SpinUntil(() => (found = events.LastOrDefault(e => e.FindValue("Action") == action)) != null, 5000), action);
+            return found;
+        }
+
+        /// <summary>MediaListViewModel.AddMediaFile reads the probe this way; a file it can't read gives no figures and is skipped.</summary>
+        [Fact]
+        public void TheMediaListReadsTheProbesFiguresAndNoneForAMissingFile()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".mp4");
+            File.WriteAllBytes(path, new byte[64]);
+            try
+            {
+                ClassroomRemote.DescribeMediaFile(path, 1280, 720, 25, 1000);
+                var info = TICWrapper.GetVodFileInfo(path).ToContentString().Deserialize<Dictionary<string, string>>().ToKeyValueList();
+                Assert.Equal((1280, 720, "25"), (info.FindValue("videoWidth").ToInt32(), info.FindValue("videoHeight").ToInt32(), info.FindValue("videoFps")));
+
+                Assert.Null(TICWrapper.GetVodFileInfo(path + ".gone").ToContentString().Deserialize<Dictionary<string, string>>().ToKeyValueList());
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        /// <summary>SwitchScreenCapture clears the sub stream and shares the desktop (0); the stop comes back as OnScreenCaptureStoped.</summary>
+        [Fact]
+        public void ScreenSharingStartsOnTheDesktopAndItsStopIsReported()
+        {
+            RoomInfo.SdkAppId = 1400000001;
+            RoomInfo.UserId = "t1001";
+            RoomInfo.UserSig = "sig-t1001";
+            RoomInfo.RoomNo = new Random().Next(100000, 999999).ToString();
+            SdkManager.Login((m, c, e) => { });
+            SdkManager.CreateClassroom((m, c, e) => { });
+            SdkManager.JoinClassroom((m, c, e) => { });
+
+            SdkManager.clearSubstream();
+            SdkManager.StartScreenCapture(0);
+            Assert.Equal(0, Classroom.ScreenSource);
+
+            SdkManager.StopScreenCapture();
+            Assert.Null(Classroom.ScreenSource);
+            Assert.Equal("0", Event("OnScreenCaptureStoped").FindValue("reason"));
+        }
+
+        /// <summary>
+        /// The device check without a room: StartSpeedTest asks the backend for a temporary
+        /// signature, the speed test's rtt grades the line, and the chosen mic's test volume
+        /// grades the wave. A refused signature is reported, and the check marks the line failed.
+        /// </summary>
+        [Fact]
+        public void TheDeviceCheckGradesTheLineAndTheChosenMic()
+        {
+            RoomInfo.SdkAppId = 0;
+            RoomInfo.UserId = "";
+            RoomInfo.UserSig = "";
+            server.Seed(RequestUrl.DeviceTempSign, JObject.Parse("{sdkAppId: 1400000002, userId: 'check-1', userSig: 'sig-check-1'}"));
+            Assert.True(HttpRequest.GetCheckDeviceTempSign());
+            Assert.Equal((1400000002, "check-1"), (RoomInfo.SdkAppId, RoomInfo.UserId));
+
+            ClassroomRemote.SetNetwork(150, 0);
+            SdkManager.startSpeedTest(RoomInfo.SdkAppId, RoomInfo.UserId, RoomInfo.UserSig);
+            Assert.Equal(2, CommonBLL.GetInstance().CalTestNetWorkNum(Event("onSpeedTest").FindValue("rtt")));
+
+            string micId = "check-mic-" + Guid.NewGuid();
+            ClassroomRemote.PlugDevice(DeviceType.Mic, micId, "USB Mic");
+            ClassroomRemote.SetMicLevel(micId, 45);
+            TICWrapper.SetCurrentMic(micId);
+            TICWrapper.StartMicDeviceTest(50);
+            try
+            {
+                Assert.Equal(3, CommonBLL.GetInstance().CalVoliceVolume(Event("OnTestMicVolume").FindValue("volume")));
+            }
+            finally
+            {
+                TICWrapper.StopMicDeviceTest();
+                ClassroomRemote.UnplugDevice(micId);
+            }
+
+            server.SeedFailure(RequestUrl.DeviceTempSign, 500, "no sign");
+            Assert.False(HttpRequest.GetCheckDeviceTempSign());
+        }
+
+        /// <summary>ExecExit writes IsManual only when the upload tool starts; a missing tool is reported as not started.</summary>
+        [Fact]
+        public void AMissingLogUploadToolIsReportedAsNotStarted()
+        {
+            Assert.False(ProcessManager.StartProcess("UploadLogNew.exe", "tearcherId:t1 userId:u1", false, false));
+        }
+    }
+}
