@@ -2,7 +2,6 @@
 // in a ContentControl, as in <ContentControl s:View.Model="{Binding WhiteBoard}" />. The view is
 // located as WindowManager locates a window's view (XView for XViewModel), gets the view model as
 // its DataContext and becomes the ContentControl's content.
-using System;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -32,7 +31,7 @@ namespace Stylet.Xaml
                 control.Content = null;
                 return;
             }
-            var view = (UIElement)Activator.CreateInstance(WindowManager.LocateView(e.NewValue.GetType()));
+            var view = WindowManager.CreateView(e.NewValue);
             if (view is FrameworkElement element)
                 element.DataContext = e.NewValue;
             if (e.NewValue is Screen screen)

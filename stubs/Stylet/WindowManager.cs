@@ -38,12 +38,20 @@ namespace Stylet
             return viewType;
         }
 
+        /// <summary>
+        /// Makes the view of viewModel. OptionalParamBinding: a view whose only constructor takes
+        /// optional parameters (MessageView(MessageViewModel viewModel = null)) is made with their
+        /// defaults.
+        /// </summary>
+        internal static UIElement CreateView(object viewModel)
+        {
+            return (UIElement)Activator.CreateInstance(LocateView(viewModel.GetType()),
+                BindingFlags.Public | BindingFlags.Instance | BindingFlags.CreateInstance | BindingFlags.OptionalParamBinding, null, null, null);
+        }
+
         private Window CreateWindow(object viewModel)
         {
-            // OptionalParamBinding: a view whose only constructor takes optional parameters
-            // (MessageView(MessageViewModel viewModel = null)) is made with their defaults.
-            var element = (UIElement)Activator.CreateInstance(LocateView(viewModel.GetType()),
-                BindingFlags.Public | BindingFlags.Instance | BindingFlags.CreateInstance | BindingFlags.OptionalParamBinding, null, null, null);
+            var element = CreateView(viewModel);
             Window window = element as Window ?? new Window { Content = element, SizeToContent = SizeToContent.WidthAndHeight };
             if (element is FrameworkElement view)
                 view.DataContext = viewModel;
