@@ -152,24 +152,25 @@ namespace CaltaTo.Model
 
     /// <summary>
     /// Publish state of a question or a multi-question quiz. The server's topic status casts to
-    /// it: 0 none, 1 published, 2 ended.
+    /// it: 0 none, 1 published, 2 ended. The pages spell these three states in several ways;
+    /// each spelling is the same value, so a state set under one name is read under the others.
     /// </summary>
     public enum ExamPublishStatus
     {
         None = 0,
         Published = 1,
         End = 2,
-        UnPublish,
-        Cancle,
-        Publishing,
-        ing,
-        \u76EE\u524D\u6B63\u5728\u8BD5\u9898\u4E2D,
-        InProgress,
-        InTheContest,
-        Pushing,
-        PushFinished,
-        PERIOD,
-        Paused,
+        UnPublish = None,
+        Cancle = 3,
+        Publishing = Published,
+        ing = Published,
+        \u76EE\u524D\u6B63\u5728\u8BD5\u9898\u4E2D = Published,
+        InProgress = Published,
+        InTheContest = Published,
+        Pushing = 4,
+        PushFinished = End,
+        PERIOD = End,
+        Paused = 5,
         Stopped,
         Subject,
         Closed

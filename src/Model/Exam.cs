@@ -91,10 +91,10 @@ namespace CaltaTo.Model
             set { if (isMultiSelected != value) { isMultiSelected = value; NotifyOfPropertyChange(); } }
         }
 
-        /// <summary>Toggles the multi-question check.</summary>
+        /// <summary>Announces the multi-question check again, after the caller has set it.</summary>
         public void UpdateMultiSelected()
         {
-            IsMultiSelected = !IsMultiSelected;
+            NotifyOfPropertyChange(nameof(IsMultiSelected));
         }
 
         /// <summary>Serial number of the quiz the question was published in.</summary>
@@ -121,6 +121,12 @@ namespace CaltaTo.Model
         public int TextType { get; set; }
         public string StandardVideo { get; set; }
         public int OralType { get; set; }
+        /// <summary>The standard recording, which PlayAudio plays for the question.</summary>
+        public string AudioSource
+        {
+            get { return StandardVideo; }
+            set { StandardVideo = value; }
+        }
 
         private MediaPlayerStatus audioStatus;
         /// <summary>State of the standard recording's playback.</summary>
@@ -145,13 +151,17 @@ namespace CaltaTo.Model
 
         /// <summary>
         /// Works out the figures that follow from the counts: those who joined but did not submit,
-        /// and the submit rate, e.g. 12 of 40 gives "30%".
+        /// and the submit rate, e.g. 12 of 40 gives "30%"; then announces all the figures.
         /// </summary>
         public void SetStatics()
         {
             UnSubmitCount = MemberJoin - SubmitedCount;
             double rate = MemberJoin == 0 ? 0 : SubmitedCount * 1.0 / MemberJoin;
             SubmitRateStr = string.Format("{0:P0}", rate);
+            NotifyOfPropertyChange(nameof(MemberOnline));
+            NotifyOfPropertyChange(nameof(MemberJoin));
+            NotifyOfPropertyChange(nameof(SubmitedCount));
+            NotifyOfPropertyChange(nameof(CorrectCount));
             NotifyOfPropertyChange(nameof(UnSubmitCount));
             NotifyOfPropertyChange(nameof(SubmitRateStr));
         }
