@@ -81,7 +81,7 @@ namespace CaltaTo.Pages
             {
                 AnswersheetStatus = AnswersheetStatus.Active; //教师端答题卡状态设置为进行中
                 AnswersheetInfo = RoomInfo.Answersheet; //现在robotCache里只有AnswersheetInfo里的信息,且其他地方不会用到了所以将内容放过来给AnswersheetInfo
-                RoomInfo.Answersheet = new Answersheet(); //将robotcache里的答题卡信息清空,避免其他地方使用到错误的过时数据,以及下次进来this.IsProcessed还为True
+                RoomInfo.Answersheet = null; //将robotcache里的答题卡信息清空,避免其他地方使用到错误的过时数据,以及下次进来this.IsProcessed还为True
                 // Worked example: if the server clock reads 100 seconds after CreateTime,
                 // PublishedTime starts at 100 and the first timer tick shows "01:41".
                 DateTime httpRetrieveTimestampTime = TimeConversion.ToDateTime(HttpRequest.RetrieveTimestamp());
@@ -434,15 +434,15 @@ namespace CaltaTo.Pages
         public void StartAnswersheetTimer()
         {
             PublishedTimeText = "00:00";
+            timer.Stop();
             timer = new System.Timers.Timer();
             timer.Interval = 1000;
             // System.Timers.Timer raises Elapsed on a thread-pool thread, so PublishedTime and its
             // text change off the UI thread.
             timer.Elapsed += (s, e) => {
-                // Only minutes and seconds are formatted, and hours are dropped: 3725 seconds
-                // shows as "02:05".
+                // Whole minutes and seconds: 3725 seconds shows as "62:05".
                 TimeSpan _time = TimeSpan.FromSeconds(PublishedTime += 1);
-                PublishedTimeText = string.Format("{0}:{1}", _time.Minutes.ToString().PadLeft(2, '0'), _time.Seconds.ToString().PadLeft(2, '0'));
+                PublishedTimeText = string.Format("{0}:{1}", ((int)_time.TotalMinutes).ToString().PadLeft(2, '0'), _time.Seconds.ToString().PadLeft(2, '0'));
             };
             timer.Start();
             System.Threading.Tasks.Task.Run(() => {
@@ -458,8 +458,9 @@ namespace CaltaTo.Pages
                         );
                         // Fields are copied onto the existing statics object on the UI thread, so
                         // bindings keep the same instance. Totals are recalculated only when
-                        // options came back.
+                        // options came back; a failed fetch (null) copies nothing.
                         DispatcherManager.BeginInvoke(() => {
+                            if (answersheetStatics == null) return;
                             AnswersheetInfo.AnswersheetStatics.answer = answersheetStatics.answer;
                             AnswersheetInfo.AnswersheetStatics.options = answersheetStatics.options;
                             AnswersheetInfo.AnswersheetStatics.submitRate = answersheetStatics.submitRate;
@@ -752,6 +753,7 @@ namespace CaltaTo.Pages
             switch (AnswersheetStatus)
             {
                 case AnswersheetStatus.Prepare:
+                case AnswersheetStatus.InEditing:
                 case AnswersheetStatus.Finish:
                     InteractionViewModel.GetInstance().IsAnswering = false;
                     break;

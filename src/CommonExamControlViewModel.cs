@@ -296,7 +296,7 @@ namespace CaltaTo.Pages
                         NotifyOfPropertyChange(() => CanOverExam);
                         break;
                     }
-                case WhiteboardType.MultiExam://多屏随堂测试
+                case WhiteboardType.WhiteboardMultiExam://多屏随堂测试
                     {
                         var multiExamSerialNumber = PublishingTab.BaseInfo.ToExamCourseware().SerialNumber;
                         // Answers are stopped on the server first. Local state changes only in the
@@ -429,7 +429,7 @@ namespace CaltaTo.Pages
                     // when the window already exists.
                     BrowserClientManager.ShowBrowser("daldenix-测试", false, false);
                     break;
-                case WhiteboardType.MultiExam://多屏随堂测试
+                case WhiteboardType.WhiteboardMultiExam://多屏随堂测试
                     // Only a PUBLISHED courseware counts as still running. Any other status hides
                     // the remaining time.
                     IsExamOver = !(tab.BaseInfo.ToExamCourseware().PublishStatus == ExamPublishStatus.Published);

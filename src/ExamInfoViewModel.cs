@@ -189,7 +189,7 @@ namespace CaltaTo.Pages
 
         public void StopAnswer(ClassQuestion target, Action onStopSucc)
         {
-            ClassQuestion examination = ExamInfoDialogViewModel.GetInstance().examination;
+            ClassQuestion examination = target;
             switch (target.ExamCategory)
             {
                 case 0:

@@ -167,9 +167,10 @@ namespace CaltaTo.Pages
                             LogHelper.Info("开始发题 开始添加白板");
                             WhiteBoardListViewModel.GetInstance().AddExamItem(examination, package);
                             LogHelper.Info("开始发题 添加白板完成");
-                            var publishedTab = Const.ExaminationPublishedList.Where(w => w.BaseInfo.ToClassQuestion().PaperId == examination.PaperId && w.BaseInfo.ToClassQuestion().TopicId == examination.TopicId).FirstOrDefault();
+                            var publishedTab = WhiteBoardListViewModel.GetInstance().tabList.FindExamPage(examination);
                             if (publishedTab != null)
                             {
+                                if (!Const.ExaminationPublishedList.Contains(publishedTab)) Const.ExaminationPublishedList.Add(publishedTab);
                                 // Marking the tab Published is what makes ExamPublish refuse
                                 // further questions with "已有题目作答中" while this one is being
                                 // answered.
@@ -217,11 +218,16 @@ namespace CaltaTo.Pages
                 {
                     HttpRequest.pushTopic(package.PaperId, examination.TopicId, CommunicateViewModel.GetInstance().OnlineStudentCount, 0, package.PaperName, examination.TopicNumber,true, () => {
                         LogHelper.Info($"IM操作：教师发布主观题");
-                        WhiteBoardListViewModel.GetInstance().AddExamItem((Examination)examination, package);
-                        if (examination.PublishStatus != ExamPublishStatus.Subject)
+                        DispatcherManager.BeginInvoke(() =>
                         {
-                            examination.PublishStatus = ExamPublishStatus.Subject;
-                        }
+                            WhiteBoardListViewModel.GetInstance().AddExamItem((Examination)examination, package);
+                            var subjectTab = WhiteBoardListViewModel.GetInstance().tabList.FindExamPage(examination);
+                            if (subjectTab != null && !Const.ExaminationPublishedList.Contains(subjectTab)) Const.ExaminationPublishedList.Add(subjectTab);
+                            if (examination.PublishStatus != ExamPublishStatus.Subject)
+                            {
+                                examination.PublishStatus = ExamPublishStatus.Subject;
+                            }
+                        });
                     },(errMsg) => {
                         // 7509 carries the serialNumber of the subjective question already shown.
                         // The teacher can stop it and then publish this one.
@@ -237,13 +243,6 @@ namespace CaltaTo.Pages
                         
                     });                    
                 });
-            }
-            // This runs as soon as the request is queued, not after the server replies. The page
-            // is therefore added to the published list whatever pushTopic reports.
-            var examPo = WhiteBoardListViewModel.GetInstance().tabList.FindExamPage(examination);
-            if (examPo != null)
-            {
-                Const.ExaminationPublishedList.Add(examPo);
             }
         }
 

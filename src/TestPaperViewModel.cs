@@ -87,8 +87,9 @@ namespace CaltaTo.Pages
         {
             string functionName = socketData.action;
             // The action name must match a public instance method with exactly one SocketData
-            // parameter. Otherwise mi is null and the Invoke below fails into the catch.
-            System.Reflection.MethodInfo mi = typeof(TestPaperViewModel).GetMethod(functionName,
+            // parameter, other than this one. Otherwise mi is null and the Invoke below fails
+            // into the catch.
+            System.Reflection.MethodInfo mi = functionName == nameof(OnMessage) ? null : typeof(TestPaperViewModel).GetMethod(functionName,
                 new Type[] { typeof(SocketData) });
             object[] parms = new object[] { socketData };
             try
@@ -219,9 +220,8 @@ namespace CaltaTo.Pages
             {
                 var time = InteractionViewModel.GetInstance().TestPaperPublishedTime++;
                 TimeSpan timeSpan = TimeSpan.FromSeconds(InteractionViewModel.GetInstance().TestPaperPublishedTime);
-                // Only minutes and seconds are shown, so hours drop out: 3725 s displays as
-                // "02:05".
-                InteractionViewModel.GetInstance().TestPaperPublishedTimeStr = string.Format("{0}:{1}", timeSpan.Minutes.ToString().PadLeft(2, '0'), timeSpan.Seconds.ToString().PadLeft(2, '0'));
+                // Whole minutes and seconds: 3725 s displays as "62:05".
+                InteractionViewModel.GetInstance().TestPaperPublishedTimeStr = string.Format("{0}:{1}", ((int)timeSpan.TotalMinutes).ToString().PadLeft(2, '0'), timeSpan.Seconds.ToString().PadLeft(2, '0'));
             });
             timer.Start();
         }

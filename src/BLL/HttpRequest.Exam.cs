@@ -165,11 +165,19 @@ namespace CaltaTo.BLL
             Send(RequestUrl.GenerateTopicCourseware, new { paperId, topicId }, r => onSuccess((string)r?["h5Url"]), onError);
         }
 
-        /// <summary>Publishes several questions as one quiz of totalTime (at least minTime) seconds.</summary>
+        /// <summary>
+        /// Publishes several questions as one quiz of totalTime (at least minTime) seconds; the
+        /// callback gets the whole answer, read as result.serialNumber, result.sequence and
+        /// result.h5Urls [{paperId, topicId, h5Url}].
+        /// </summary>
         public static void pushSelectedTopics(List<Examination> exams, long totalTime, long minTime, string examType, Action<object> onSuccess, Action<string> onError)
         {
             var topicInfos = exams.Select(e => new { paperId = e.PaperId, topicId = e.TopicId, whiteboardId = e.PageId, whiteboardName = e.TopicName, h5Url = e.H5imgstr });
-            Send(RequestUrl.SelectedTopicsPush, new { topicInfos, totalTime, minTime, type = examType }, r => onSuccess(Plain(r)), onError);
+            Task.Run(() =>
+            {
+                var reply = Post(RequestUrl.SelectedTopicsPush, new { topicInfos, totalTime, minTime, type = examType });
+                Handle(reply, r => onSuccess(Plain(reply.Body)), onError);
+            });
         }
 
         /// <summary>The room's multi-question quizzes; the callback reads result.records.</summary>
