@@ -22,7 +22,7 @@ namespace CaltaTo.Tests
 
     /// <summary>HttpRequest and the managers as the view models call them, against the backend stand-in.</summary>
     [Collection("Backend")]
-    public class HttpRequestTests : IDisposable
+    public partial class HttpRequestTests : IDisposable
     {
         private readonly BackendServer server = new BackendServer();
         private int authExpired;

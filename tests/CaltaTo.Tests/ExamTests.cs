@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CaltaTo.BLL;
+using CaltaTo.Model;
+using CaltaTo.Utils.Http;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace CaltaTo.Tests
+{
+    /// <summary>Quiz cards, the word test and multi-question quizzes as their view models call the layer.</summary>
+    public partial class HttpRequestTests
+    {
+        [Fact]
+        public void QuizCardIsPublishedWithAnIdItsVotersAndStopAreAskedBy()
+        {
+            var sheet = new Answersheet { Type = 0, Answers = "B", Options = AnswersheetOptions.GetOptions(SelectType.ABC) };
+            long questionId = Wait<long>(done => HttpRequest.pushQuestionnaire(sheet, done, err => done(-1)));
+            Assert.True(questionId > 0);
+
+            server.Seed(RequestUrl.QuestionnaireStudents, JArray.Parse("[{userId: 's1', userName: 'Ann'}]"));
+            var item = new AnswersheetStaticsItem { AnswerText = "B" };
+            Wait<bool>(done => HttpRequest.getQuestionnaireStudentList(questionId, item, false, () => done(true), () => done(false)));
+            Assert.Equal("Ann", item.SelectUserList.Single().Name);
+            Assert.True(Wait<bool>(done => HttpRequest.stopQuestionnaire(questionId, () => done(true), () => done(false))));
+            Assert.Equal(questionId, (long)server.Requests(RequestUrl.QuestionnaireStop).Single()["questionId"]);
+        }
+
+        [Fact]
+        public void AFailedQuizPollGivesNullAfterItsErrorCallback()
+        {
+            server.SeedFailure(RequestUrl.QuestionnaireResult, 500, "busy");
+            bool failed = false;
+            Assert.Null(HttpRequest.getQuestionnaireResult(7, () => failed = true));
+            Assert.True(failed);
+        }
+
+        [Fact]
+        public void WordTestIsFinishedUnderTheSerialNumberItWasPublishedWith()
+        {
+            dynamic published = Wait<object>(done => HttpRequest.LightMSCPublish(1, 1, "apple", (ok, data) => done(ok ? data : null)));
+            string serialNumber = published["result"]["serialNumber"];
+            Assert.False(string.IsNullOrEmpty(serialNumber));
+            Assert.True(Wait<bool>(done => HttpRequest.LightMSCFinish(serialNumber, (ok, data) => done(ok))));
+            Assert.Equal(serialNumber, (string)server.Requests(RequestUrl.MscFinish).Single()["serialNumber"]);
+        }
+
+        [Fact]
+        public void MultiQuestionQuizRunsUntilStoppedAsItsRecordsTell()
+        {
+            var exams = new List<Examination>
+            {
+                new Examination { PaperId = "p", TopicId = "t1", PageId = "b1", TopicName = "随堂测-01", H5imgstr = "h1" },
+                new Examination { PaperId = "p", TopicId = "t2", PageId = "b2", TopicName = "随堂测-01", H5imgstr = "h2" }
+            };
+            dynamic reply = Wait<object>(done => HttpRequest.pushSelectedTopics(exams, 180, 0, "class_in_test", done, err => done(null)));
+            string serialNumber = reply["result"]["serialNumber"];
+            Assert.Equal(1, (int)reply["result"]["sequence"]);
+            Assert.Equal(new[] { "h1", "h2" }, ((IEnumerable<object>)reply["result"]["h5Urls"]).Select(u => (string)((dynamic)u)["h5Url"]));
+
+            Func<ExamPublishStatus> recorded = () =>
+            {
+                dynamic records = Wait<object>(done => HttpRequest.getSelectedTopicRecords(done, err => done(null)));
+                dynamic record = ((IEnumerable<object>)records["result"]["records"]).Single();
+                Assert.Equal(serialNumber, (string)record["serialNumber"]);
+                return ExamCourseware.ExamPublishStatusCouvert((int)record["publishStatus"]);
+            };
+            // Recovery reads Publishing and PERIOD; the quiz bar counts only Published as running.
+            Assert.Equal(ExamPublishStatus.Published, recorded());
+            Wait<bool>(done => HttpRequest.stopAnswer(serialNumber, err => done(false), TriggerType.INTERFACE, () => done(true)));
+            Assert.Equal(ExamPublishStatus.End, recorded());
+        }
+
+        [Fact]
+        public void SelectAllKeepsTheTickItSetAndAnnouncesIt()
+        {
+            var exam = new Examination();
+            var changed = new List<string>();
+            exam.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            exam.IsMultiSelected = true;
+            exam.UpdateMultiSelected();
+            Assert.True(exam.IsMultiSelected);
+            Assert.Equal(new[] { "IsMultiSelected", "IsMultiSelected" }, changed);
+        }
+    }
+}
