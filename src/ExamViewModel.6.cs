@@ -41,7 +41,7 @@ namespace CaltaTo.Pages
                             // msgData is dynamic, so a Submit message without actionData.answers
                             // throws at runtime here. Only choice questions count correct answers,
                             // judged by the first answer's status being 1.
-                            if (msgData.actionData.answers[0].status == 1 && examination.ExamCategory == (int)ExamCategory.Common)
+                            if (msgData["actionData"]["answers"][0]["status"] == 1 && examination.ExamCategory == (int)ExamCategory.Common)
                             {
                                 examination.Static.CorrectCount++;
                             }
