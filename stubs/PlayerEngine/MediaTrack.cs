@@ -168,11 +168,12 @@ namespace PlayerEngine
             Tick(null);
         }
 
+        /// <summary>
+        /// Moves the position on while playing. The progress is raised under the lock, so that no
+        /// progress of an earlier tick arrives after a pause, stop or seek.
+        /// </summary>
         private void Tick(object state)
         {
-            long position;
-            long duration;
-            bool complete;
             lock (sync)
             {
                 if (State != TrackState.Playing)
@@ -182,20 +183,17 @@ namespace PlayerEngine
                 DateTime now = DateTime.UtcNow;
                 Position = Math.Min(Duration, Position + (long)(now - lastTick).TotalMilliseconds);
                 lastTick = now;
-                position = Position;
-                duration = Duration;
-                complete = Position >= Duration;
+                bool complete = Position >= Duration;
                 if (complete)
                 {
                     StopTimer();
                     State = TrackState.Stopped;
                 }
-            }
-            var values = new Dictionary<string, string> { { "progress", position.ToString() }, { "duration", duration.ToString() } };
-            Raise(names.Progress, values);
-            if (complete)
-            {
-                Raise(names.Complete, new Dictionary<string, string> { { "reason", "complete" } });
+                Raise(names.Progress, new Dictionary<string, string> { { "progress", Position.ToString() }, { "duration", Duration.ToString() } });
+                if (complete)
+                {
+                    Raise(names.Complete, new Dictionary<string, string> { { "reason", "complete" } });
+                }
             }
         }
 
