@@ -15,7 +15,6 @@ namespace CaltaTo.Model
     /// <summary>Rights held in Const.PermissionList.</summary>
     public enum PermissionType
     {
-        PrivateChatMessag,
         TeacherMultiConnect,
         CanSetUPAndDown,
         CanForbidSpeak,
@@ -182,38 +181,24 @@ namespace CaltaTo.Model
     {
         Whiteboard,
         NormalWhiteboard,
-        BmpWhiteboard,
         Frame,
         Blank,
         Courseware,
-        PptWhiteboard,
-        PdfWhiteboard,
         StandardCourseware,
-        StandardWhiteboard,
         WordDoc,
         File,
         ServerFile,
         AiExercise,
-        AI_Exercise_Courseware,
-        AiExam,
         AiStudy,
-        AiKownledgeAtlas,
         AiStudyPlan,
         Analysis,
         Examination,
         Oral,
         WhiteboardExam,
-        StandardSingleTextExam,
-        StandardMultipleTextExam,
-        StandardExam,
-        SimpleChoice,
-        VteMp4,
         ClassQuestion,
         QUIZ,
         CourseExam,
-        MultiExam,
         WhiteboardMultiExam,
-        PlayTestPaper,
         Questionnaire,
         AlvotecMockExam,
         AnswerCard,
@@ -221,13 +206,9 @@ namespace CaltaTo.Model
         OriginalBullet,
         WindowsBullet,
         Video,
-        Media,
         Movie,
-        MineralRocksSample,
         Audio,
         Image,
-        表扬榜,
-        KamtPk,
         PlayQuestionBank
     }
 
@@ -266,7 +247,6 @@ namespace CaltaTo.Model
     {
         Topic,
         MultiTopic,
-        AUDIO,
         Analyses,
         STANDARD,
         表扬榜
