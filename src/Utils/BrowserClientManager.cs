@@ -143,6 +143,30 @@ namespace CaltaTo.Utils
         }
 
         /// <summary>
+        /// Runs a script as written (not a call built from a method name and arguments) in a window.
+        /// </summary>
+        public static void ExecuteScript(string name, string script)
+        {
+            Send(new JObject { ["cmd"] = "script", ["name"] = name, ["script"] = script });
+        }
+
+        /// <summary>
+        /// Sizes a window, in pixels.
+        /// </summary>
+        public static void SetBrowserSize(string name, int width, int height)
+        {
+            Send(new JObject { ["cmd"] = "size", ["name"] = name, ["width"] = width, ["height"] = height });
+        }
+
+        /// <summary>
+        /// Opens the developer tools of a window's page.
+        /// </summary>
+        public static void ShowDevTools(string name)
+        {
+            Send(new JObject { ["cmd"] = "devtools", ["name"] = name });
+        }
+
+        /// <summary>
         /// Sends one command and returns the answer, or null when no render process answers. A
         /// refused command is logged.
         /// </summary>

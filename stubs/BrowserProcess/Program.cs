@@ -1,7 +1,7 @@
 // Stand-in for the browser render process that CaltaTo starts and drives by window name. It renders
 // nothing: it keeps its named windows (address, size, parent window, visibility, scripts run in
-// them) and answers the commands BrowserClientManager sends, one JSON object a line, over the
-// named pipe given as its first argument.
+// them, whether their developer tools were asked for) and answers the commands BrowserClientManager
+// sends, one JSON object a line, over the named pipe given as its first argument.
 //   dotnet BrowserProcess.dll [pipe name]
 using System;
 using System.Collections.Generic;
@@ -22,6 +22,7 @@ namespace BrowserProcess
             public long Parent;
             public bool Visible;
             public bool Active;
+            public bool DevTools;
             public JsonArray Scripts = new JsonArray();
         }
 
@@ -112,6 +113,16 @@ namespace BrowserProcess
                 case "exec":
                     window.Scripts.Add(new JsonObject { ["method"] = (string)request["method"], ["args"] = request["args"]?.DeepClone() });
                     return Ok();
+                case "script":
+                    window.Scripts.Add(new JsonObject { ["script"] = (string)request["script"] });
+                    return Ok();
+                case "size":
+                    window.Width = (int)request["width"];
+                    window.Height = (int)request["height"];
+                    return Ok();
+                case "devtools":
+                    window.DevTools = true;
+                    return Ok();
                 case "get":
                     var answer = Ok();
                     answer["window"] = new JsonObject
@@ -122,6 +133,7 @@ namespace BrowserProcess
                         ["parent"] = window.Parent,
                         ["visible"] = window.Visible,
                         ["active"] = window.Active,
+                        ["devTools"] = window.DevTools,
                         ["scripts"] = window.Scripts.DeepClone()
                     };
                     return answer;

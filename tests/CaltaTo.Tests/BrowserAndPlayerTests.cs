@@ -101,6 +101,13 @@ namespace CaltaTo.Tests
                 Assert.Equal("done()", (string)window["scripts"][0]["method"]);
                 BrowserClientManager.ShowBrowser(name, true);
                 Assert.True((bool)AskRenderProcess(name)["visible"]);
+                BrowserClientManager.ExecuteScript(name, "onTime(300)");
+                BrowserClientManager.SetBrowserSize(name, 400, 300);
+                BrowserClientManager.ShowDevTools(name);
+                window = AskRenderProcess(name);
+                Assert.Equal("onTime(300)", (string)window["scripts"][1]["script"]);
+                Assert.Equal((400, 300), ((int)window["width"], (int)window["height"]));
+                Assert.True((bool)window["devTools"]);
 
                 BrowserClientManager.CloseWindow(name);
                 Assert.False(BrowserClientManager.IsBrowserWindowExist(name));
