@@ -46,6 +46,13 @@ namespace CaltaTo.Pages
         public void InitBrowser()
         {
             double temp = MainView.GetInstance().ScaleValue;
+            // The detail page window is made if SetAdress has not made it yet, and fitted to this
+            // view.
+            if (!BrowserClientManager.IsBrowserWindowExist("智学网校-点名详情"))
+            {
+                BrowserClientManager.CreateBrowserWindow(new BrowserControlInfo { ParentHandle = new System.Windows.Interop.WindowInteropHelper(MainView.GetInstance()).Handle, Name = "智学网校-点名详情" });
+            }
+            SetCefSize(ActualWidth * temp, ActualHeight * temp);
         }
         public void SetAdress(string url)
         {
@@ -101,12 +108,14 @@ namespace CaltaTo.Pages
         /// <param name="js">执行的js代码</param>
         public void ExecuteJavascript(string js)
         {
+            BrowserClientManager.ExecuteScript("智学网校-点名详情", js);
         }
         /// <summary>
         /// 打开开发者工具
         /// </summary>
         public void ShowDevTools()
         {
+            BrowserClientManager.ShowDevTools("智学网校-点名详情");
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
@@ -119,6 +128,7 @@ namespace CaltaTo.Pages
         }
         public void SetCefSize(double width, double height)
         {
+            BrowserClientManager.SetBrowserSize("智学网校-点名详情", (int)width, (int)height);
         }
         /// <summary>
         /// 关闭窗口

@@ -23,6 +23,8 @@ namespace CaltaTo.Pages
         private static ExcellentStudentListView _instance = null;
         private static object _Lock = new object();
         public static bool IsLoaded { get; set; }
+        /// <summary>The render-process window that shows the list page.</summary>
+        private const string BrowserName = "智学网校-优秀学员";
 
         public static ExcellentStudentListView GetInstance()
         {
@@ -49,6 +51,12 @@ namespace CaltaTo.Pages
         public void InitBrowser()
         {
             var scaleValue = MainView.GetInstance().ScaleValue;
+            // The list page window is made once and then fitted to this view.
+            if (!BrowserClientManager.IsBrowserWindowExist(BrowserName))
+            {
+                BrowserClientManager.CreateBrowserWindow(new BrowserControlInfo { ParentHandle = new WindowInteropHelper(MainView.GetInstance()).Handle, Name = BrowserName });
+            }
+            SetCefSize(ActualWidth * scaleValue, ActualHeight * scaleValue);
         }
 
         /// <summary>
@@ -77,7 +85,15 @@ namespace CaltaTo.Pages
 
 
 
-            DispatcherManager.BeginInvoke(new Action(() => { }), DispatcherPriority.Normal);
+            DispatcherManager.BeginInvoke(new Action(() =>
+            {
+                if (!BrowserClientManager.IsBrowserWindowExist(BrowserName))
+                {
+                    InitBrowser();
+                }
+                BrowserClientManager.ChangeAdress(BrowserName, url);
+                BrowserClientManager.ShowBrowser(BrowserName, true, false);
+            }), DispatcherPriority.Normal);
 
             // [^&]* stops at the next '&', so only the token value is masked: "token=abc&roomId=5"
             // is logged as "token=***&roomId=5".
@@ -86,12 +102,12 @@ namespace CaltaTo.Pages
 
         public void ExecuteJavascript(string js)
         {
-
+            BrowserClientManager.ExecuteScript(BrowserName, js);
         }
 
         public void ShowDevTools()
         {
-
+            BrowserClientManager.ShowDevTools(BrowserName);
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
@@ -106,12 +122,12 @@ namespace CaltaTo.Pages
         }
         public void SetCefSize(double width, double height)
         {
-
-
+            BrowserClientManager.SetBrowserSize(BrowserName, (int)width, (int)height);
         }
 
         public void CloseWindow()
         {
+            BrowserClientManager.CloseWindow(BrowserName);
             this.Close();
         }
     }

@@ -31,6 +31,13 @@ namespace CaltaTo.Pages
 
         
         public static bool IsLoaded { get; set; }
+
+        /// <summary>
+        /// The render-process window that shows this area's page: the name
+        /// StandardCoursewareInfoViewModel.Alert runs the page's callbacks in.
+        /// </summary>
+        public const string BrowserName = "智学网校-小班PK";
+
         public StandardCoursewareInfoView()
         {
             _instance = this;
@@ -39,6 +46,13 @@ namespace CaltaTo.Pages
 
         public void InitBrowser()
         {
+            // The page window is made once and then fitted to this area at the main view's scale.
+            double scale = MainView.GetInstance().ScaleValue;
+            if (!BrowserClientManager.IsBrowserWindowExist(BrowserName))
+            {
+                BrowserClientManager.CreateBrowserWindow(new BrowserControlInfo { ParentHandle = new System.Windows.Interop.WindowInteropHelper(MainView.GetInstance()).Handle, Name = BrowserName });
+            }
+            SetCefSize(ActualWidth * scale, ActualHeight * scale);
         }
 
         public void SetAdress(string url)
@@ -61,19 +75,25 @@ namespace CaltaTo.Pages
             {
                 url = url + "?" + param;
             }
-            // Only the logged copy hides the token; the returned-to-nobody url still carries it. A
-            // null or empty token skips Replace, which throws on an empty search string.
+            // Only the logged copy hides the token; the url the page window loads still carries it.
+            // A null or empty token skips Replace, which throws on an empty search string.
             string logUrl = string.IsNullOrEmpty(RoomInfo.Token) ? url : url.Replace(RoomInfo.Token, "******");
             LogHelper.Info("跳转链接：" + logUrl);
+            if (!BrowserClientManager.IsBrowserWindowExist(BrowserName))
+            {
+                InitBrowser();
+            }
+            BrowserClientManager.ChangeAdress(BrowserName, url);
         }
 
         public void ExecuteJavascript(string js)
         {
+            BrowserClientManager.ExecuteScript(BrowserName, js);
         }
 
         public void ShowDevTools()
         {
-
+            BrowserClientManager.ShowDevTools(BrowserName);
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
@@ -88,6 +108,7 @@ namespace CaltaTo.Pages
         }
         public void SetCefSize(double width, double height) 
         {
+            BrowserClientManager.SetBrowserSize(BrowserName, (int)width, (int)height);
         }
     }
 }

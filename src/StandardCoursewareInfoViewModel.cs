@@ -237,6 +237,13 @@ namespace CaltaTo.Pages
 
         public void ShowExamInfoCover(string isDisplay)
         {
+            // "true" shows the cover's exam area and the page window over it, "false" hides both.
+            bool display = isDisplay.ToBool();
+            CoverViewModel.GetInstance().StandardCoursewareExamInfoDisplay = display;
+            if (IsBrowserWindowExist(StandardCoursewareInfoView.BrowserName))
+            {
+                ShowBrowser(StandardCoursewareInfoView.BrowserName, display);
+            }
         }
 
         /// <summary>

@@ -65,12 +65,12 @@ namespace CaltaTo.Pages
 
         public void ExecuteJavascript(string js)
         {
-            
+            BrowserClientManager.ExecuteScript("智学网校-试卷", js);
         }
 
         public void ShowDevTools()
         {
-            
+            BrowserClientManager.ShowDevTools("智学网校-试卷");
         }
 
         /// <summary>

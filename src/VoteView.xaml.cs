@@ -59,6 +59,12 @@ namespace CaltaTo.Pages
         public void InitBrowser()
         {
             double scale =MainView.GetInstance().ScaleValue;
+            // The vote page window is made if SetAdress has not made it yet, and fitted to this view.
+            if (!BrowserClientManager.IsBrowserWindowExist("智学网校-投票"))
+            {
+                BrowserClientManager.CreateBrowserWindow(new BrowserControlInfo { ParentHandle = new WindowInteropHelper(MainView.GetInstance()).Handle, Name = "智学网校-投票" });
+            }
+            SetCefSize(ActualWidth * scale, ActualHeight * scale);
         }
 
         /// <summary>
@@ -123,10 +129,12 @@ namespace CaltaTo.Pages
 
         public void ExecuteJavascript(string js)
         {
+            BrowserClientManager.ExecuteScript("智学网校-投票", js);
         }
 
         public void ShowDevTools()
         {
+            BrowserClientManager.ShowDevTools("智学网校-投票");
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
@@ -141,6 +149,7 @@ namespace CaltaTo.Pages
 
         public void SetCefSize(double width, double height)
         {
+            BrowserClientManager.SetBrowserSize("智学网校-投票", (int)width, (int)height);
         }
 
         public void CloseWindow()
