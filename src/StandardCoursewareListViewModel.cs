@@ -129,6 +129,10 @@ namespace CaltaTo.Pages
         /// </summary>
         public void LoadStandardCoursewareList()
         {
+            HttpRequest.getStandardCoursewarePages(CallbackInitStandardCourseware, errMsg =>
+            {
+                LogHelper.Error("获取标准化课件列表失败：" + errMsg);
+            });
         }
         
         /// <summary>

@@ -91,6 +91,12 @@ namespace CaltaTo.BLL
             Send(RequestUrl.CoursewareRemove, new { id }, r => onSuccess?.Invoke(), onError);
         }
 
+        /// <summary>The pages of the lesson's standard courseware, in order.</summary>
+        public static void getStandardCoursewarePages(Action<List<StandardCoursewarePage>> onSuccess, Action<string> onError)
+        {
+            Send(RequestUrl.StandardCoursewarePages, null, r => onSuccess(ListOf<StandardCoursewarePage>(r)), onError);
+        }
+
         public static void getWorkTopicList(Action<List<AiExercise>> onSuccess, Action<string> onError)
         {
             Send(RequestUrl.AiWorkTopics, null, r => onSuccess(ListOf<AiExercise>(r)), onError);

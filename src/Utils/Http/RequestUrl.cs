@@ -114,5 +114,6 @@ namespace CaltaTo.Utils.Http
         public const string CoursewareAdd = "courseware/add";
         public const string CoursewareTranscode = "courseware/transcode";
         public const string CoursewareRemove = "courseware/remove";
+        public const string StandardCoursewarePages = "courseware/standardPages";
     }
 }
