@@ -42,6 +42,15 @@ namespace CaltaTo.Pages
         {
             _instance = this;
             InitializeComponent();
+            // The render process draws the page over this area, so its window is shown and hidden
+            // with the area (the cover's exam area, shown or hidden from several places).
+            IsVisibleChanged += (sender, e) =>
+            {
+                if (BrowserClientManager.IsBrowserWindowExist(BrowserName))
+                {
+                    BrowserClientManager.ShowBrowser(BrowserName, IsVisible);
+                }
+            };
         }
 
         public void InitBrowser()

@@ -237,13 +237,8 @@ namespace CaltaTo.Pages
 
         public void ShowExamInfoCover(string isDisplay)
         {
-            // "true" shows the cover's exam area and the page window over it, "false" hides both.
-            bool display = isDisplay.ToBool();
-            CoverViewModel.GetInstance().StandardCoursewareExamInfoDisplay = display;
-            if (IsBrowserWindowExist(StandardCoursewareInfoView.BrowserName))
-            {
-                ShowBrowser(StandardCoursewareInfoView.BrowserName, display);
-            }
+            // "true" shows the cover's exam area, "false" hides it; its page window follows it.
+            CoverViewModel.GetInstance().StandardCoursewareExamInfoDisplay = isDisplay.ToBool();
         }
 
         /// <summary>
