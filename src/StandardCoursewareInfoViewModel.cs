@@ -237,6 +237,8 @@ namespace CaltaTo.Pages
 
         public void ShowExamInfoCover(string isDisplay)
         {
+            // "true" shows the cover's exam area, "false" hides it; its page window follows it.
+            CoverViewModel.GetInstance().StandardCoursewareExamInfoDisplay = isDisplay.ToBool();
         }
 
         /// <summary>
