@@ -36,7 +36,7 @@ namespace CaltaTo.Pages
         /// The render-process window that shows this area's page: the name
         /// StandardCoursewareInfoViewModel.Alert runs the page's callbacks in.
         /// </summary>
-        public const string BrowserName = "智学网校-小班PK";
+        public const string BrowserName = "智学网校-标准化课件";
 
         public StandardCoursewareInfoView()
         {

@@ -532,7 +532,7 @@ namespace CaltaTo.Pages
             MainViewModel.GetInstance(null).ShowConfirm(socketData.GetParam("text"), () =>
             {
 
-                var serverName = "智学网校-小班PK";
+                var serverName = StandardCoursewareInfoView.BrowserName;
                 var callback = socketData.GetParam("action");
                 if (IsJsFunctionName(callback))
                 {
