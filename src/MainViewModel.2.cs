@@ -543,6 +543,7 @@ namespace CaltaTo.Pages
         /// <param name="retList"></param>
         public void OnGetMemberInfo(List<KeyValue> retList)
         {
+            CommunicateViewModel.GetInstance().OnGetMemberInfo(retList);
         }
 
         /// <summary>
