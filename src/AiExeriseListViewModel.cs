@@ -89,8 +89,9 @@ namespace CaltaTo.Pages
                             coursewareType = CoursewareFileType.Kit,
                             descript = "图谱课件"
                         };
-                        // A new atlas entry goes to the top of the courseware list.
-                        CoursewareListViewModel.GetInstance().CoursewareList.Insert(0, courseware);
+                        // A new atlas entry goes to the top of the courseware list, on the UI
+                        // thread that the bound list belongs to.
+                        DispatcherManager.Invoke(() => CoursewareListViewModel.GetInstance().CoursewareList.Insert(0, courseware));
                     }
                     // Only the first knowledge courseware is used. fileId and id both hold its
                     // resourceId.

@@ -175,7 +175,7 @@ namespace CaltaTo.Pages
                                     case "1":
                                         UserActionManager.AwardZXCoinAction(awardUserId);
                                         IMManager.SendAwardZXCoinMsg(awardUserName, awardUserId, text, usedCnt, surplus);
-                                        msgList.AddMsg(new Message()
+                                        AddMessage(new Message()
                                         {
                                             SubText = text,
                                             MsgType = MsgType.Alert,
@@ -190,7 +190,7 @@ namespace CaltaTo.Pages
                                         // built announcement before it is broadcast.
                                         text = RoomInfo.UserName + "大手一挥，给" + awardUserName + "奖励了智学币！";
                                         IMManager.SendAwardZXCoinMsg(awardUserName, awardUserId, text, usedCnt, surplus);
-                                        msgList.AddMsg(new Message()
+                                        AddMessage(new Message()
                                         {
                                             SubText = text,
                                             MsgType = MsgType.Alert,

@@ -1017,9 +1017,13 @@ namespace CaltaTo.Pages
         public void AddMessage(Message message)
         {
 			// Each message goes into both this list and the chat dialog's list, so both views show
-			// the same history.
-			msgList.AddMsg(message);
-			ChatDialogViewModel.GetInstance().msgList.AddMsg(message);
+			// the same history. Both lists are bound, so they change on the UI thread; a caller on
+			// another thread (HTTP, IM or timer callback) waits until the message is in.
+			DispatcherManager.Invoke(() =>
+			{
+				msgList.AddMsg(message);
+				ChatDialogViewModel.GetInstance().msgList.AddMsg(message);
+			});
         }
 
         //发送消息

@@ -91,7 +91,8 @@ namespace CaltaTo.Pages
         {
             // Items are appended, not replaced, so each call adds the whole list again. Every item
             // starts unselected and enabled.
-            HttpRequest.getSmallClassList(delegate (List<KeyValue> smallClassList)
+            // The answer comes off the UI thread: the bound list is filled on the dispatcher.
+            HttpRequest.getSmallClassList(smallClassList => DispatcherManager.BeginInvoke(() =>
             {
                 foreach (var keyValue in smallClassList)
                 {
@@ -104,7 +105,7 @@ namespace CaltaTo.Pages
                     };
                     RedPacketClassList.Add(item);
                 }
-            });
+            }));
         }
 
 

@@ -56,7 +56,8 @@ namespace CaltaTo.Pages
             WhiteboardManager.AllBoards.Add(w);
             // The tab appears only after the server accepts the board. On error only an alert is
             // shown.
-            HttpRequest.addWhiteBoard(w.PageId, pageName, w.Type, string.Empty, () =>
+            // The answer comes off the UI thread: the bound tab list changes on the dispatcher.
+            HttpRequest.addWhiteBoard(w.PageId, pageName, w.Type, string.Empty, () => DispatcherManager.BeginInvoke(() =>
             {
                 tabList.Add(new TabPage { PageName = pageName, BaseInfo = null, Whiteboard = w });
                 // The first tab is squared off once another tab exists.
@@ -65,7 +66,7 @@ namespace CaltaTo.Pages
                 this.selectedIndex = tabList.Count - 1;
                 this.SetTabWith();
                 this.SetCover();
-            }, (string err) => { MainViewModel.GetInstance().ShowAlert(err); });
+            }), (string err) => { MainViewModel.GetInstance().ShowAlert(err); });
         }
 
         /// <summary>

@@ -112,8 +112,12 @@ namespace CaltaTo.Pages
                                 {
                                     LogHelper.Error("删除缓存数据失败 " + msg + JsonConverter.Serialize(uploadingTab.BaseInfo.ToCourseware()));
                                 });
-                                this.tabList.Remove(uploadingTab);
-                                this.SetCover();
+                                // The answer comes off the UI thread, which the bound tab list belongs to.
+                                DispatcherManager.BeginInvoke(() =>
+                                {
+                                    this.tabList.Remove(uploadingTab);
+                                    this.SetCover();
+                                });
                             }, errMsg =>
                             {
                                 LogHelper.Error("从服务端删除课件失败" + errMsg);
