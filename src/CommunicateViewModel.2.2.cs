@@ -94,7 +94,7 @@ namespace CaltaTo.Pages
                                 member = OfflineStudentList[user.Key];
                             }
 
-                            // "1" marks a muted student; ResumeUserCallBack sets "2".
+                            // IsShutup marks a muted student; ResumeUserCallBack clears it.
                             member.IsShutup = true;
                             MemberOperation.AddOrUpdateMember(member);
                             // The member is changed in place, so the list is refreshed to redraw
@@ -139,8 +139,7 @@ namespace CaltaTo.Pages
                                 member = OfflineStudentList[user.Key];
                             }
 
-                            // "2" marks speaking as allowed again, undoing the "1" from
-                            // GagUserCallBack.
+                            // Clearing IsShutup allows speaking again, undoing GagUserCallBack.
                             member.IsShutup = false;
                             MemberOperation.AddOrUpdateMember(member);
                             NormalStudentList.Refresh();

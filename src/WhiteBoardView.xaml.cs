@@ -434,10 +434,6 @@ namespace CaltaTo.Pages
             };
         }
 
-        /// <summary>
-        /// 设置白板总宽度
-        /// </summary>
-        /// <param name="width"></param>
         public void SetBoardBorder()
         {
             // The panels fill the board area again, so that CalculateBoardSize fits them to 4:3
@@ -447,6 +443,10 @@ namespace CaltaTo.Pages
             SetDynamicPanelHeight(total.Height);
         }
 
+        /// <summary>
+        /// 设置白板总宽度
+        /// </summary>
+        /// <param name="width"></param>
         public void SetDynamicPanelWidth(int width)
         {
             // Both native panels always share one size, so switching between whiteboard and video
