@@ -199,7 +199,7 @@ namespace CaltaTo.Pages
             // Members only: no menu for the teacher or assistants, nor for other roles.
             if (member != null)
             {
-                MemberRoles role = member.Role;
+                MemberRoles role = (((ListBoxItem)sender).DataContext as Member).Role;
                 if (role == MemberRoles.Teacher || role == MemberRoles.Assistant)
                 {
                     RightMenu.IsOpen = false;

@@ -669,15 +669,15 @@ namespace CaltaTo.Pages
                         if (findCount > 0)
                         {
                             LogHelper.Info("删除课件文件成功个数：" + findCount);
+                            // The answer comes off the UI thread, which the bound list belongs to.
+                            DispatcherManager.BeginInvoke(() => CoursewareList.Remove(selected), DispatcherPriority.Normal);
                         }
                         else
                         {
                             LogHelper.Error("删除课件文件失败,课件id: " + selected.id);
                         }
-                        // The answer comes off the UI thread: the list and the toast change on the dispatcher.
                         DispatcherManager.BeginInvoke(() =>
                         {
-                            CoursewareList.Remove(selected);
                             MainViewModel.GetInstance().ShowCloseableToast("课件删除成功", "删除课件成功提醒");
                         }, DispatcherPriority.Normal);
                         TimerHelper.SetTimeOut(3, () =>

@@ -866,8 +866,8 @@ namespace CaltaTo.Pages
                     CaltaTo.Utils.Logger.LogHelper.Error("ok button error " + ex.ToString());
                 }
             }
-            // With a Stylet parent the dialog closes through RequestClose. Otherwise this
-            // dialog's own window, named "MessageWindow", is closed.
+            // With a Stylet parent the dialog closes through RequestClose. Otherwise the window
+            // named "MessageWindow" is closed.
             if (this.Parent != null)
             {
                 base.RequestClose(null);
@@ -947,11 +947,11 @@ namespace CaltaTo.Pages
         }
         public void CloseWindow(string windowName)
         {
-            // Unlike HideWindow: no CancelEvent, and only this dialog's own window is closed.
+            // Unlike HideWindow: no CancelEvent, and the windows are closed, not hidden.
             DispatcherManager.BeginInvoke(() => {
                 foreach (var window in Application.Current.Windows)
                 {
-                    if (((Window)window).Name == windowName && ((Window)window).DataContext == this)
+                    if (((Window)window).Name == windowName)
                     {
                         ((Window)window).Close();
 

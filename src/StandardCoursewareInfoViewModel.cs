@@ -285,7 +285,7 @@ namespace CaltaTo.Pages
 
             var paperId = page.PaperId;
 
-            string queryUrl = $"{H5Resources.WorkTest}?publishStatus={page.PublishStatus}&paperId={paperId}";
+            string queryUrl = $"{H5Resources.WorkTest}?publishStatus={(int)page.PublishStatus}&paperId={paperId}";
 
             if (!string.IsNullOrEmpty(page.SerialNumber))
             {

@@ -87,9 +87,8 @@ namespace CaltaTo.Pages
         {
             string functionName = socketData.action;
             // The action name must match a public instance method with exactly one SocketData
-            // parameter, other than this one. Otherwise mi is null and the Invoke below fails
-            // into the catch.
-            System.Reflection.MethodInfo mi = functionName == nameof(OnMessage) ? null : typeof(TestPaperViewModel).GetMethod(functionName,
+            // parameter. Otherwise mi is null and the Invoke below fails into the catch.
+            System.Reflection.MethodInfo mi = typeof(TestPaperViewModel).GetMethod(functionName,
                 new Type[] { typeof(SocketData) });
             object[] parms = new object[] { socketData };
             try
