@@ -80,7 +80,7 @@ namespace CaltaTo.Pages
                     }
                     //将图谱信息添加到列表中
                     Courseware courseware = CoursewareListViewModel.GetInstance().CoursewareList.FirstOrDefault(w => w.coursewareType == CoursewareFileType.Kit);
-                    // An existing AI_ATLAS entry is reused, so repeated refreshes update one entry
+                    // An existing Kit entry is reused, so repeated refreshes update one entry
                     // instead of adding duplicates.
                     if (courseware == null)
                     {
