@@ -86,8 +86,6 @@ namespace CaltaTo.Model
     /// <summary>A place of the quiz card's rank list.</summary>
     public class RankStatic
     {
-        public int Rank { get; set; }
-        public string UserId { get; set; }
         public string UserName { get; set; }
     }
 
