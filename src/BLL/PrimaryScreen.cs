@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using CaltaTo.Utils;
 
 namespace CaltaTo.BLL
 {
@@ -10,12 +11,6 @@ namespace CaltaTo.BLL
     {
         private const int LOGPIXELSX = 88;
 
-        [DllImport("user32.dll")]
-        private static extern IntPtr GetDC(IntPtr hWnd);
-
-        [DllImport("user32.dll")]
-        private static extern int ReleaseDC(IntPtr hWnd, IntPtr hDC);
-
         [DllImport("gdi32.dll")]
         private static extern int GetDeviceCaps(IntPtr hdc, int nIndex);
 
@@ -24,9 +19,9 @@ namespace CaltaTo.BLL
         /// </summary>
         public static double GetScale()
         {
-            IntPtr hdc = GetDC(IntPtr.Zero);
+            IntPtr hdc = SystemUser32.GetWindowDC(IntPtr.Zero);
             int dpi = GetDeviceCaps(hdc, LOGPIXELSX);
-            ReleaseDC(IntPtr.Zero, hdc);
+            SystemUser32.ReleaseDC(IntPtr.Zero, hdc);
             return dpi / 96.0;
         }
     }

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 namespace CaltaTo.Utils
 {
     /// <summary>
-    /// The user32 functions that the window capture and the dragging of native windows call.
+    /// The user32 functions that the window capture, the dragging of native windows and the DPI read call.
     /// </summary>
     public static class SystemUser32
     {
