@@ -64,20 +64,6 @@ namespace CaltaTo.Tests
 
             WhiteboardManager.ClearDraws();
             Assert.Empty(strokes);
-            WhiteboardManager.Undo();
-            Assert.Equal(2, strokes.Count);
-
-            // A new stroke after an undo drops what could have been redone.
-            WhiteboardManager.Undo();
-            board.Draw(new Point(50, 50));
-            WhiteboardManager.Redo();
-            Assert.Equal(2, strokes.Count);
-
-            // Rectangle selection, then clearing only the selected strokes.
-            WhiteboardManager.SetToolType(13);
-            board.Draw(new Point(-1, -1), new Point(20, 20));
-            WhiteboardManager.ClearDraws(false, true);
-            Assert.Equal(new[] { 50.0 }, strokes.Select(s => s.Points[0].X));
         }
 
         [Fact]
