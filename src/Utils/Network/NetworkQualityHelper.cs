@@ -3,7 +3,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using CaltaTo.BLL;
-using CaltaTo.Model;
+using CaltaTo.Utils.Http;
 
 namespace CaltaTo.Utils.Network
 {
@@ -16,7 +16,7 @@ namespace CaltaTo.Utils.Network
 
     /// <summary>
     /// Checks that the service addresses the class needs answer: the backend and the
-    /// user-action log of the current environment (App.config).
+    /// user-action log that App chose for the current environment.
     /// </summary>
     public static class NetworkQualityHelper
     {
@@ -24,9 +24,7 @@ namespace CaltaTo.Utils.Network
 
         public static async Task<NetworkCheckResult> CheckQuality()
         {
-            var urls = RoomInfo.IsProduction
-                ? new[] { ConfigHelper.GetAppConfig("ServerAdress"), ConfigHelper.GetAppConfig("UserActionLogUrl") }
-                : new[] { ConfigHelper.GetAppConfig("TestServerAdress"), ConfigHelper.GetAppConfig("TestUserActionLogUrl") };
+            var urls = new[] { RequestUrl.adress, UserActionManager.posturl };
             var checks = urls.Where(u => !string.IsNullOrEmpty(u)).Distinct().Select(async url => new { url, ok = await Answers(url) }).ToList();
             var results = await Task.WhenAll(checks);
             var failed = results.Where(r => !r.ok).Select(r => r.url).ToList();
