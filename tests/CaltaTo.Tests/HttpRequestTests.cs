@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Backend;
@@ -24,17 +22,12 @@ namespace CaltaTo.Tests
     [Collection("Backend")]
     public partial class HttpRequestTests : IDisposable
     {
-        private readonly BackendServer server = new BackendServer();
+        private readonly BackendServer server;
         private int authExpired;
 
         public HttpRequestTests()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            server.Start(port);
-            LiveHttpRequestUtil.UpdateGlobalInfo("token-1", "2001", "1001", $"http://127.0.0.1:{port}/", () => authExpired++);
+            server = TestBackend.Start(() => authExpired++);
         }
 
         public void Dispose()

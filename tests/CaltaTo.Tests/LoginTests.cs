@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using Backend;
 using CaltaTo.BLL;
@@ -19,17 +17,7 @@ namespace CaltaTo.Tests
     [Collection("Backend")]
     public class LoginTests : IDisposable
     {
-        private readonly BackendServer server = new BackendServer();
-
-        public LoginTests()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            server.Start(port);
-            LiveHttpRequestUtil.UpdateGlobalInfo("token-1", "2001", "1001", $"http://127.0.0.1:{port}/", () => { });
-        }
+        private readonly BackendServer server = TestBackend.Start();
 
         public void Dispose()
         {

@@ -3,8 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using Backend;
 using CaltaTo.BLL;
@@ -26,17 +24,11 @@ namespace CaltaTo.Tests
     [Collection("Backend")]
     public class MediaScreenAndDeviceCheckTests : IDisposable
     {
-        private readonly BackendServer server = new BackendServer();
+        private readonly BackendServer server = TestBackend.Start();
         private readonly ConcurrentQueue<List<KeyValue>> events = new ConcurrentQueue<List<KeyValue>>();
 
         public MediaScreenAndDeviceCheckTests()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            server.Start(port);
-            LiveHttpRequestUtil.UpdateGlobalInfo("token-1", "2001", "1001", $"http://127.0.0.1:{port}/", () => { });
             SdkManager.InitTicSdk(0, json => events.Enqueue(JsonConverter.Deserialize<Dictionary<string, string>>(json).ToKeyValueList()), (module, code, msg) => { });
         }
 
