@@ -14,7 +14,8 @@ namespace Backend
 {
     /// <summary>
     /// Answers POST /{route}. Every body is recorded under its route. The answer's result is, in
-    /// this order: a failure seeded for the route ({code, msg, result}), a result seeded for it,
+    /// this order: a failure seeded for the route ({code, msg, result}), what the route's handler
+    /// computes (the area files BackendServer.*.cs), a result seeded for it,
     /// the route's collection (courseware and whiteboards: add/modify store the body, remove drops
     /// it, list returns them), the server's clock for common/timestamp, the ids that publishing
     /// routes hand out (see Publish), else null. The seeded room of room/teacherInit carries the
@@ -23,7 +24,7 @@ namespace Backend
     /// Test routes: __seed {route, result} or {route, code, msg, result}; __requests?route=;
     /// __reset.
     /// </summary>
-    public class BackendServer
+    public partial class BackendServer
     {
         private static readonly Dictionary<string, (string Kind, string Collection, string Key)> collectionRoutes =
             new Dictionary<string, (string, string, string)>
@@ -41,9 +42,33 @@ namespace Backend
         private readonly Dictionary<string, JToken> results = new Dictionary<string, JToken>();
         private readonly Dictionary<string, JObject> failures = new Dictionary<string, JObject>();
         private readonly Dictionary<string, List<JObject>> collections = new Dictionary<string, List<JObject>>();
+        private readonly Dictionary<string, Func<JObject, JToken>> handlers = new Dictionary<string, Func<JObject, JToken>>();
         private int nextId = 1;
         private string classStatus;
         private HttpListener listener;
+
+        public BackendServer()
+        {
+            BoardRoutes();
+            ChatRoutes();
+            ExamRoutes();
+            InteractionRoutes();
+            RoomRoutes();
+        }
+
+        // Each area's file registers its routes in handlers: a handler computes the route's result
+        // from what the server holds (the seeds, see Seeded, and earlier requests).
+        partial void BoardRoutes();
+        partial void ChatRoutes();
+        partial void ExamRoutes();
+        partial void InteractionRoutes();
+        partial void RoomRoutes();
+
+        /// <summary>What the route was seeded with, or null.</summary>
+        private JToken Seeded(string route)
+        {
+            return results.TryGetValue(route, out JToken result) ? result : null;
+        }
 
         public void Start(int port)
         {
@@ -139,6 +164,7 @@ namespace Backend
                 requests[route].Add(body);
                 if (route == "room/classStatus") classStatus = (string)body?["status"];
                 if (failures.TryGetValue(route, out JObject failure)) return (JObject)failure.DeepClone();
+                if (handlers.TryGetValue(route, out var handler)) return Envelope(handler(body as JObject));
                 if (results.TryGetValue(route, out JToken result)) return Envelope(route == "room/teacherInit" ? WithRoomStatus(result) : result?.DeepClone());
                 if (collectionRoutes.TryGetValue(route, out var target)) return Envelope(Collection(target.Kind, target.Collection, target.Key, body as JObject));
                 if (route == "common/timestamp") return Envelope(DateTimeOffset.Now.ToUnixTimeMilliseconds());
