@@ -61,12 +61,12 @@ namespace CaltaTo.Pages
         /// <summary>
         /// 打开调试
         /// </summary>
-        public void ShowDevTools()
+        public void ShowDevTools(SocketData socketData = null)
         {
             CalloverDetailView.GetInstance().ShowDevTools();
         }
 
-        public void CloseWindow()
+        public void CloseWindow(SocketData socketData = null)
         {
             CalloverDetailView.GetInstance().CloseWindow();
         }

@@ -324,6 +324,7 @@ namespace CaltaTo.Pages
 
             //添加白板
             customCourseware.WhiteboardList = new List<Whiteboard>();
+            List<CoursewarePageRelation> relations = new List<CoursewarePageRelation>();
             for (int i = 1; i <= pageNum; i++)
             {
                 string coursewarePageId = string.Empty;
@@ -365,6 +366,18 @@ namespace CaltaTo.Pages
                     Whiteboard w = board;
                     customCourseware.WhiteboardList.Add(w);
                 }
+                // A page without a saved board gets one with its image, and the board is saved
+                // under its page number for RecoverPraiseTab.
+                Whiteboard page = customCourseware.WhiteboardList.Last();
+                if (string.IsNullOrEmpty(page.PageId))
+                {
+                    page.PageId = WhiteboardManager.AddWhiteboard(page.BackgroundUrl);
+                    relations.Add(new CoursewarePageRelation { resourceId = RoomInfo.SmallClass.SmallClassPkId, whiteBoardId = page.PageId, whiteboardName = i.ToString() });
+                }
+            }
+            if (relations.Count > 0)
+            {
+                HttpRequest.saveWhiteBoardRelationList(relations, ResourceType.表扬榜);
             }
             customCourseware.CurrentIndex = 0;
             // The tab opens on page 0, matching CurrentIndex.
@@ -406,6 +419,7 @@ namespace CaltaTo.Pages
             {
                 WhiteBoardViewModel.GetInstance().CoursewarePageIndex = CustomCourseware.CurrentIndex + 1;
                 tabPage.Whiteboard = CustomCourseware.CurrentWhiteBoard;
+                WhiteboardManager.SwitchPage(tabPage.Whiteboard.PageId);
                 if (WhiteBoardViewModel.GetInstance().TabPageScaleSizes.ContainsKey(tabPage.PageName))
                 {
                     if (WhiteBoardViewModel.GetInstance().TabPageScaleSizes[tabPage.PageName].ContainsKey((CustomCourseware.CurrentIndex).ToString() ?? ""))
@@ -443,6 +457,7 @@ namespace CaltaTo.Pages
             {
                 WhiteBoardViewModel.GetInstance().CoursewarePageIndex = CustomCourseware.CurrentIndex + 1;
                 tabPage.Whiteboard = CustomCourseware.CurrentWhiteBoard;
+                WhiteboardManager.SwitchPage(tabPage.Whiteboard.PageId);
                 return true;
             }
             else
@@ -467,6 +482,7 @@ namespace CaltaTo.Pages
             {
                 WhiteBoardViewModel.GetInstance().CoursewarePageIndex = CustomCourseware.CurrentIndex + 1;
                 tabPage.Whiteboard = CustomCourseware.CurrentWhiteBoard;
+                WhiteboardManager.SwitchPage(tabPage.Whiteboard.PageId);
                 return true;
             }
             else
