@@ -11,41 +11,11 @@ using Xunit;
 namespace CaltaTo.Tests
 {
     /// <summary>
-    /// Roll call, votes, small-class PK and AI study through HttpRequest, read as their view models
+    /// Votes, small-class PK and AI study through HttpRequest, read as their view models
     /// read the answers.
     /// </summary>
     public partial class HttpRequestTests
     {
-        [Fact]
-        public void RollCallStartsCountsAndEndsWithTheMissingNames()
-        {
-            server.Seed(RequestUrl.SignSave, JObject.Parse("{existedSign: 0, userSignId: 'sign-4', totalMember: 3}"));
-            server.Seed(RequestUrl.SignResult, JObject.Parse("{signs: 2, total: 3}"));
-            server.Seed(RequestUrl.SignFinish, JObject.Parse("{studentList: ['Ann']}"));
-
-            // CalloverPopViewModel.CallOver
-            dynamic ret = HttpRequest.SaveUserSignInfo(30);
-            Assert.False(ret["existedSign"] == Const.SIGNING);
-            RoomInfo.UserSignId = ret["userSignId"];
-            Assert.Equal(3, (int)ret["totalMember"]);
-            Assert.Equal(30, (int)server.Requests(RequestUrl.SignSave).Single()["seconds"]);
-
-            Assert.Equal((2, 3), Wait<(int, int)>(done => HttpRequest.getSignResult((signed, total) => done((signed, total)))));
-            Assert.Equal("sign-4", (string)server.Requests(RequestUrl.SignResult).Single()["userSignId"]);
-
-            // CallOverViewModel.SetCallOver
-            string data = Wait<string>(done => HttpRequest.FinishSignInfo(done, () => done(null)));
-            var names = new List<string>();
-            foreach (var not in JsonConverter.Deserialize<dynamic>(data)["result"]["studentList"])
-            {
-                names.Add((string)not);
-            }
-            Assert.Equal(new[] { "Ann" }, names);
-
-            server.SeedFailure(RequestUrl.SignFinish, 500, "busy");
-            Assert.Null(Wait<string>(done => HttpRequest.FinishSignInfo(done, () => done(null))));
-        }
-
         [Fact]
         public void AStoppedVoteThatFailsHandsTheErrorInfoToShow()
         {
@@ -58,24 +28,11 @@ namespace CaltaTo.Tests
         }
 
         [Fact]
-        public void SmallClassPkStartsAndItsPraiseBoardsAreReadByPage()
+        public void AFailedSmallClassPkStartHandsTheErrorInfoToShow()
         {
             server.SeedFailure(RequestUrl.PkStart, 500, "小班不足");
             dynamic failed = Wait<object>(done => HttpRequest.startSmclassPK((ok, data) => done(ok ? null : data)));
             Assert.Equal("小班不足", (string)failed["errorInfo"]);
-
-            // SmallClassPkViewModel.SmallClassPkClicked, then EndSmallClassPK and RecoverPraiseTab
-            server.Seed(RequestUrl.PkStart, JObject.Parse("{pkId: 'pk-7'}"));
-            server.Seed(RequestUrl.PraiseList, JArray.Parse("['一班', '二班']"));
-            server.Seed(RequestUrl.PraiseRelations, JArray.Parse("[{whiteboardName: '1', whiteBoardId: 'b1'}]"));
-            dynamic started = Wait<object>(done => HttpRequest.startSmclassPK((ok, data) => done(ok ? data : null)));
-            RoomInfo.SmallClass.SmallClassPkId = started["result"]["pkId"];
-
-            Assert.Equal(new[] { "一班", "二班" }, Wait<List<string>>(done => HttpRequest.getPraiseList(done, err => done(null))));
-            Assert.Equal("pk-7", (string)server.Requests(RequestUrl.PraiseList).Single()["pkId"]);
-            var relation = Wait<List<CoursewarePageRelation>>(done => HttpRequest.getPraiseWhiteBoardRelations(done, err => done(null))).Single();
-            var pages = new List<KeyValue> { new KeyValue { Key = relation.whiteboardName, Value = relation.whiteBoardId } };
-            Assert.Equal("b1", pages.FindValue("1"));
         }
 
         [Fact]

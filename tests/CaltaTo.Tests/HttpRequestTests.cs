@@ -88,22 +88,6 @@ namespace CaltaTo.Tests
         }
 
         [Fact]
-        public void CoinsAndRedPacketsHandTheWholeAnswerToTheCallback()
-        {
-            server.Seed(RequestUrl.AwardCoin, JObject.Parse("{code: '1', msg: 'ok', integral: '5', teacherSendCnt: '9'}"));
-            server.Seed(RequestUrl.RedPacketWords, JObject.Parse("{suggest: 'pass'}"));
-
-            dynamic award = Wait<object>(done => HttpRequest.AwardStudentZXCoin((ok, data) => done(ok ? data : null), "s1"));
-            string code = award["result"]["code"];
-            string surplus = award["result"]["teacherSendCnt"];
-            Assert.Equal(("1", "9"), (code, surplus));
-            Assert.Equal("s1", (string)server.Requests(RequestUrl.AwardCoin).Single()["userId"]);
-
-            object check = Wait<object>(done => HttpRequest.CheckRedPacketSendWords("恭喜", (ok, info) => done(ok ? info : null)));
-            Assert.Equal("pass", Convert.ToString(((dynamic)check)["result"]["suggest"]));
-        }
-
-        [Fact]
         public void QuestionsAreListedPublishedAndCounted()
         {
             server.Seed(RequestUrl.Papers, JObject.Parse("{totalPages: 3, topPaperList: [], paperList: [{paperId: 'p1', paperName: 'Unit 1'}]}"));

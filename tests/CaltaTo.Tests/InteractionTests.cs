@@ -1,0 +1,178 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Backend;
+using CaltaTo.BLL;
+using CaltaTo.Model;
+using CaltaTo.Pages;
+using CaltaTo.Utils;
+using CaltaTo.Utils.Http;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace CaltaTo.Tests
+{
+    /// <summary>
+    /// Roll call, red packets, coins and the small-class PK as their view models call HttpRequest and
+    /// read the answers, against the backend stand-in seeded with the shipped seed file; students
+    /// sign in and grab through the student routes.
+    /// </summary>
+    [Collection("Backend")]
+    public class InteractionTests : IDisposable
+    {
+        private static readonly HttpClient student = new HttpClient();
+        private readonly BackendServer server = TestBackend.Start();
+
+        public InteractionTests()
+        {
+            var dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "stubs", "Backend", "seed.json"))) dir = dir.Parent;
+            server.SeedFile(Path.Combine(dir.FullName, "stubs", "Backend", "seed.json"));
+            // MainViewModel's entry: the room's settings go onto RoomInfo.
+            var entered = new TaskCompletionSource<int>();
+            HttpRequest.teacherInit(s => entered.TrySetResult(s), err => entered.TrySetResult(-100));
+            Assert.True(entered.Task.Wait(5000) && entered.Task.Result >= 0);
+        }
+
+        public void Dispose()
+        {
+            server.Stop();
+        }
+
+        private static T Wait<T>(Action<Action<T>> call)
+        {
+            var done = new TaskCompletionSource<T>();
+            call(value => done.TrySetResult(value));
+            Assert.True(done.Task.Wait(5000), "no callback within 5 s");
+            return done.Task.Result;
+        }
+
+        /// <summary>What a student's client posts to the route: the answer's result.</summary>
+        private static JToken Student(string route, object body)
+        {
+            var content = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
+            string answer = student.PostAsync(RequestUrl.adress + route, content).Result.Content.ReadAsStringAsync().Result;
+            return JObject.Parse(answer)["result"];
+        }
+
+        [Fact]
+        public void RollCallCountsEachStudentsSignInOnceAndNamesThoseMissing()
+        {
+            // CalloverPopViewModel.CallOver
+            dynamic ret = HttpRequest.SaveUserSignInfo(30);
+            Assert.False(ret["existedSign"] == Const.SIGNING);
+            RoomInfo.UserSignId = ret["userSignId"];
+            Assert.Equal(3, (int)ret["totalMember"]);
+            Assert.True(HttpRequest.SaveUserSignInfo(30)["existedSign"] == Const.SIGNING);
+
+            foreach (string userId in new[] { "3001", "3001", "9999" })
+                Student("sign/studentSign", new { userSignId = RoomInfo.UserSignId, userId });
+            Assert.Equal((1, 3), Wait<(int, int)>(done => HttpRequest.getSignResult((signed, total) => done((signed, total)))));
+            // MainViewModel.RecoverCallOver
+            dynamic count = HttpRequest.GetUserCount();
+            Assert.Equal((3, 1), ((int)count["students"], (int)count["studentSigns"]));
+
+            // CallOverViewModel.SetCallOver
+            string data = Wait<string>(done => HttpRequest.FinishSignInfo(done, () => done(null)));
+            var names = new List<string>();
+            foreach (var not in JsonConverter.Deserialize<dynamic>(data)["result"]["studentList"])
+            {
+                names.Add((string)not);
+            }
+            Assert.Equal(new[] { "Bob", "Cid" }, names);
+            Assert.False(HttpRequest.SaveUserSignInfo(30)["existedSign"] == Const.SIGNING);
+
+            server.SeedFailure(RequestUrl.SignFinish, 500, "busy");
+            Assert.Null(Wait<string>(done => HttpRequest.FinishSignInfo(done, () => done(null))));
+        }
+
+        [Fact]
+        public void RedPacketIsSentOnlyWithoutBlockedWordsAndLowersTheRoomsCounts()
+        {
+            // MainViewModel: RedPacketViewModel.InitSmallClassList
+            var classes = Wait<List<KeyValue>>(done => HttpRequest.getSmallClassList(done));
+            Assert.Equal(new[] { ("sc-1", "一班"), ("sc-2", "二班") }, classes.Select(c => (c.Key, c.Value)));
+
+            // RedPacketViewModel.CheckForbbidenWord
+            object blocked = Wait<object>(done => HttpRequest.CheckRedPacketSendWords("笨蛋，快来抢", (ok, info) => done(ok ? info : null)));
+            Assert.NotEqual("pass", Convert.ToString(((dynamic)blocked)["result"]["suggest"]));
+            Assert.Equal("笨蛋", Convert.ToString(((dynamic)blocked)["result"]["keywords"]));
+            object passed = Wait<object>(done => HttpRequest.CheckRedPacketSendWords("好好学习，天天向上", (ok, info) => done(ok ? info : null)));
+            Assert.Equal("pass", Convert.ToString(((dynamic)passed)["result"]["suggest"]));
+
+            dynamic sent = Wait<object>(done => HttpRequest.SendRedPacket("sc-1,sc-2", "好好学习，天天向上", false, 2, (ok, info) => done(ok ? info : null)));
+            Assert.Equal("1", Convert.ToString(sent["result"]["code"]));
+            Assert.Equal(("4", "3"), (Convert.ToString(sent["result"]["smallClassCnt"]), Convert.ToString(sent["result"]["fullClassCnt"])));
+            Assert.Equal(2, Convert.ToInt32(sent["result"]["teacherSendCnt"]));
+            Assert.False(string.IsNullOrEmpty(Convert.ToString(sent["result"]["flowId"])));
+
+            dynamic tooMany = Wait<object>(done => HttpRequest.SendRedPacket("a,b,c,d,e", "好好学习，天天向上", false, 2, (ok, info) => done(ok ? info : null)));
+            Assert.Equal("3", Convert.ToString(tooMany["result"]["code"]));
+
+            // A later entry reads the counts left.
+            var entered = new TaskCompletionSource<int>();
+            HttpRequest.teacherInit(s => entered.TrySetResult(s), err => entered.TrySetResult(-100));
+            Assert.True(entered.Task.Wait(5000));
+            Assert.Equal(("4", "3"), (RoomInfo.CydeZo.LastSmallClassCount, RoomInfo.CydeZo.LastFullClassCount));
+        }
+
+        [Fact]
+        public void CoinAwardsLowerWhatTheTeacherHasLeftUntilNoneIsLeft()
+        {
+            // CommunicateViewModel.5: the coin item shows for a student.
+            Assert.Equal(1, RoomInfo.CydeZo.CanSendZXCoin);
+            var answers = new List<(string Code, string Msg, string Used, string Left)>();
+            for (int i = 0; i < 11; i++)
+            {
+                // CommunicateViewModel.6 MenuClick "AddZXCoin"
+                dynamic award = Wait<object>(done => HttpRequest.AwardStudentZXCoin((ok, data) => done(ok ? data : null), "3001"));
+                string code = award["result"]["code"];
+                string text = award["result"]["msg"];
+                string usedCnt = award["result"]["integral"];
+                string surplus = award["result"]["teacherSendCnt"];
+                answers.Add((code, text, usedCnt, surplus));
+            }
+            Assert.Equal(("1", "5", "45"), (answers[0].Code, answers[0].Used, answers[0].Left));
+            Assert.Contains("Ann", answers[0].Msg);
+            Assert.Equal(("2", "50", "0"), (answers[9].Code, answers[9].Used, answers[9].Left));
+            Assert.Equal(("4", "0"), (answers[10].Code, answers[10].Left));
+        }
+
+        [Fact]
+        public void SmallClassPkPraisesTheClassesWhoseStudentsGotCoinsOnBoardsKeptByPage()
+        {
+            // InteractionViewModel.CanOpenSmallClassPK
+            Assert.True(RoomInfo.IsSchoolOuter && RoomInfo.SmallClass.IsContainsSmclass);
+
+            // SmallClassPkViewModel.SmallClassPkClicked
+            dynamic started = Wait<object>(done => HttpRequest.startSmclassPK((ok, data) => done(ok ? data : null)));
+            RoomInfo.SmallClass.SmallClassPkId = started["result"]["pkId"];
+
+            Wait<object>(done => HttpRequest.AwardStudentZXCoin((ok, data) => done(data), "3003"));
+            dynamic packet = Wait<object>(done => HttpRequest.SendRedPacket("sc-1", "好好学习，天天向上", false, 2, (ok, info) => done(info)));
+            Student("redPacket/grab", new { flowId = Convert.ToString(packet["result"]["flowId"]), userId = "3001" });
+
+            // EndSmallClassPK
+            List<string> winners = Wait<List<string>>(done => HttpRequest.getPraiseList(done, err => done(null)));
+            Assert.Equal(new[] { "二班", "一班" }, winners);
+            TEuBoardWrapper.CreateBoardController();
+            TabPage praise = SmallClassPkViewModel.GetInstance().GeneratePraiseBoard(winners);
+            var pages = praise.BaseInfo.ToCustomCourseware().WhiteboardList;
+            Assert.Equal(2, pages.Count);
+            Assert.All(pages, page => Assert.False(string.IsNullOrEmpty(page.PageId)));
+            Assert.Equal(praise.Whiteboard.PageId, pages[0].PageId);
+
+            // RecoverPraiseTab: the same boards by page number.
+            for (int i = 0; i < 50 && server.Requests(RequestUrl.BoardRelationList).Count == 0; i++) Thread.Sleep(100);
+            var relations = Wait<List<CoursewarePageRelation>>(done => HttpRequest.getPraiseWhiteBoardRelations(done, err => done(null)));
+            var keyValues = relations.Select(r => new KeyValue { Key = r.whiteboardName, Value = r.whiteBoardId }).ToList();
+            var recovered = SmallClassPkViewModel.GetInstance().GeneratePraiseBoard(winners, keyValues).BaseInfo.ToCustomCourseware().WhiteboardList;
+            Assert.Equal(pages.Select(p => p.PageId), recovered.Select(p => p.PageId));
+        }
+    }
+}
