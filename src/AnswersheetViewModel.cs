@@ -469,6 +469,7 @@ namespace CaltaTo.Pages
                             AnswersheetInfo.AnswersheetStatics.type = answersheetStatics.type;
                             AnswersheetInfo.AnswersheetStatics.unSubmits = answersheetStatics.unSubmits;
                             AnswersheetInfo.AnswersheetStatics.options = answersheetStatics.options;
+                            AnswersheetInfo.AnswersheetStatics.NotifyOfPropertyChange(string.Empty);
                             if (AnswersheetInfo.AnswersheetStatics.options != null)
                             {
                                 AnswersheetInfo.CalculateStatics();

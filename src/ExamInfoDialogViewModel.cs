@@ -262,20 +262,20 @@ namespace CaltaTo.Pages
             UpdateWindow();
 
             //更新口语提交人数和口语提交率
-            this.NotifyOfPropertyChange(() => examination.Static.SubmitedCount);
+            examination.Static.NotifyOfPropertyChange(nameof(ExamStatics.SubmitedCount));
             Console.WriteLine($"examination.Static.SubmitedCount：{examination.Static.SubmitedCount}");
             // The unsubmitted count is whatever remains of the participants after the submitted
             // count.
             examination.Static.UnSubmitCount = examination.Static.MemberJoin - examination.Static.SubmitedCount;
             Console.WriteLine($"examination.Static.UnSubmitCount{examination.Static.UnSubmitCount}");
-            this.NotifyOfPropertyChange(() => examination.Static.UnSubmitCount);
+            examination.Static.NotifyOfPropertyChange(nameof(ExamStatics.UnSubmitCount));
             // Guards against zero participants. For example, 12 submitted out of 40 joined gives
             // 0.3, and "{0:P0}" formats it as 30% under the current culture.
             var SubmitRate = examination.Static.MemberJoin == 0 ? 0 : examination.Static.SubmitedCount * 1.0 / examination.Static.MemberJoin;
             Console.WriteLine($"submitrate:{ SubmitRate}");
             examination.Static.SubmitRateStr = string.Format("{0:P0}", SubmitRate);
             Console.WriteLine($"SubmitRateStr{examination.Static.SubmitRateStr}");
-            this.NotifyOfPropertyChange(() => examination.Static.SubmitRateStr);
+            examination.Static.NotifyOfPropertyChange(nameof(ExamStatics.SubmitRateStr));
 
             //界面展示刷新延时，避免一闪而过
             TimerHelper.SetTimeOut(1, () =>
@@ -367,6 +367,7 @@ namespace CaltaTo.Pages
                             OralScore.StandardScore = tempResultDetail["standardScore"];
                             OralScore.VoiceRecordUrl = tempResultDetail["voiceRecordUrl"];
                             OralScore.EvaluationResultUrl = tempResultDetail["evaluationResultUrl"];
+                            OralScore.NotifyOfPropertyChange(string.Empty);
                         }, DispatcherPriority.Normal);
                     }
                     catch (Exception ex)

@@ -27,6 +27,7 @@ namespace CaltaTo.Pages
           examination.IsMultiSelected = false;
           examination.SerialNumber = serialNumber;
           examination.H5imgstr = current["h5Url"];
+          examination.WhiteboardType = WhiteboardType.Questionnaire;
           examination.PublishStatus = ExamPublishStatus.\u76EE\u524D\u6B63\u5728\u8BD5\u9898\u4E2D;
         }
       }

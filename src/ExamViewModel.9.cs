@@ -59,7 +59,7 @@ namespace CaltaTo.Pages
             {
                 return;
             }
-            StandardCoursewareInfoView.GetInstance().ExecuteJavascript(string.Format("{0}('{1}')", action, EscapeScriptStringContent(jsonData)));
+            BrowserClientManager.ExecuteScript("daldenix-测试", string.Format("{0}('{1}')", action, EscapeScriptStringContent(jsonData)));
         }
 
         private static readonly Regex ScriptFunctionNamePattern = new Regex(@"^[A-Za-z_$][A-Za-z0-9_$]*(\.[A-Za-z_$][A-Za-z0-9_$]*)*$", RegexOptions.CultureInvariant);
@@ -112,7 +112,7 @@ namespace CaltaTo.Pages
                 string action = socketData.GetParam("action");
                 if (IsScriptFunctionName(action))
                 {
-                    StandardCoursewareInfoView.GetInstance().ExecuteJavascript(string.Format("{0}()", action));//执行js方法
+                    BrowserClientManager.ExecuteScript("daldenix-测试", string.Format("{0}()", action));//执行js方法
                 }
                 // The manual end is recorded only on confirm and only when the prompt text
                 // contains this phrase.

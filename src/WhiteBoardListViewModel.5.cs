@@ -54,6 +54,8 @@ namespace CaltaTo.Pages
 
                     break;
 
+                case ExamPublishStatus.End:
+                case ExamPublishStatus.Subject:
                 case ExamPublishStatus.Published: //已发题
                                                   //找到发布列表白板
                     var whiteboard = Const.ExaminationPublishedList

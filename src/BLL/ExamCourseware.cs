@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using CaltaTo.Model;
 
 namespace CaltaTo.BLL
@@ -41,8 +42,9 @@ namespace CaltaTo.BLL
         }
 
         /// <summary>
-        /// Board page of the question at the index; a question without one gets
-        /// "serial number_index", so each question keeps its own page.
+        /// Board page of the question at the index. The questions without one get a board of
+        /// their own from the whiteboard, with the question's page as its background, so each
+        /// question keeps its page and all are known once the first is asked for.
         /// </summary>
         public string GetPageId(int index)
         {
@@ -50,12 +52,11 @@ namespace CaltaTo.BLL
             {
                 return null;
             }
-            var exam = ExamList[index];
-            if (string.IsNullOrEmpty(exam.PageId))
+            foreach (var exam in ExamList.Where(e => string.IsNullOrEmpty(e.PageId)))
             {
-                exam.PageId = SerialNumber + "_" + index;
+                exam.PageId = WhiteboardManager.AddWhiteboard(exam.H5imgstr);
             }
-            return exam.PageId;
+            return ExamList[index].PageId;
         }
 
         /// <summary>Index of the question (same paper and topic), or -1.</summary>

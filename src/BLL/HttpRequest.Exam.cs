@@ -111,7 +111,11 @@ namespace CaltaTo.BLL
             Send(RequestUrl.OralStop, new { paperId, topicId, online }, r => onSuccess(Plain(r)), onError);
         }
 
-        /// <summary>Copies the question's counts {participates, submits, corrects} into question.Static. Waits.</summary>
+        /// <summary>
+        /// Copies the question's counts {participates, submits, corrects} into question.Static, and
+        /// a row per given answer (options {answer: count}) into its AnswersheetStaticsItems; a row
+        /// already shown keeps its object, with the students loaded for it. Waits.
+        /// </summary>
         public static void getTopicCourseResult(string paperId, string topicId, ClassQuestion question, Action<string> onError)
         {
             var result = Fetch(RequestUrl.TopicResult, new { paperId, topicId }, onError);
@@ -119,6 +123,13 @@ namespace CaltaTo.BLL
             question.Static.MemberJoin = (int?)result["participates"] ?? question.Static.MemberJoin;
             question.Static.SubmitedCount = (int?)result["submits"] ?? question.Static.SubmitedCount;
             question.Static.CorrectCount = (int?)result["corrects"] ?? question.Static.CorrectCount;
+            if (!(result["options"] is JObject options)) return;
+            question.Static.AnswersheetStaticsItems = options.Properties().Select(option =>
+            {
+                var item = question.Static.AnswersheetStaticsItems.FirstOrDefault(w => w.AnswerText == option.Name) ?? new AnswersheetStaticsItem { AnswerText = option.Name };
+                item.Count = (int)option.Value;
+                return item;
+            }).ToList();
         }
 
         /// <summary>

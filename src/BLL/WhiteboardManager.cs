@@ -225,10 +225,13 @@ namespace CaltaTo.BLL
             return Board.AddBoard(url);
         }
 
-        /// <summary>Adds the board of a published question, its generated page as background, and registers it.</summary>
+        /// <summary>
+        /// Adds the board of a published question, its generated page (or else its image) as
+        /// background, and registers it.
+        /// </summary>
         public static string AddExamWhiteboard(ClassQuestion examination, ExamPackage package)
         {
-            string pageId = Board.AddBoard(examination.H5imgstr);
+            string pageId = Board.AddBoard(examination.H5imgstr ?? examination.ExhibitImg);
             AllBoards.Add(new Whiteboard(pageId, examination.WhiteboardType)
             {
                 FileId = BoardController.DefaultFile,

@@ -46,7 +46,7 @@ namespace CaltaTo.Model
     }
 
     /// <summary>Answer figures of a quiz card as the server sends them.</summary>
-    public class AnswersheetStatics
+    public class AnswersheetStatics : PropertyChangedBase
     {
         public string answer { get; set; }
         /// <summary>Number of students per option.</summary>

@@ -69,7 +69,12 @@ namespace CaltaTo.Model
             WhiteboardType = WhiteboardType.Examination;
         }
 
-        public string ContentImg { get; set; }
+        /// <summary>The question's image, which the preview shows (ExhibitImg).</summary>
+        public string ContentImg
+        {
+            get { return ExhibitImg; }
+            set { ExhibitImg = value; }
+        }
         public string AnswerImg { get; set; }
         public string AnalysisImg { get; set; }
         public string SectionName { get; set; }
@@ -151,7 +156,8 @@ namespace CaltaTo.Model
 
         /// <summary>
         /// Works out the figures that follow from the counts: those who joined but did not submit,
-        /// and the submit rate, e.g. 12 of 40 gives "30%"; then announces all the figures.
+        /// and the submit rate, e.g. 12 of 40 gives "30%"; then announces all the figures and the
+        /// answer rows.
         /// </summary>
         public void SetStatics()
         {
@@ -164,6 +170,7 @@ namespace CaltaTo.Model
             NotifyOfPropertyChange(nameof(CorrectCount));
             NotifyOfPropertyChange(nameof(UnSubmitCount));
             NotifyOfPropertyChange(nameof(SubmitRateStr));
+            NotifyOfPropertyChange(nameof(AnswersheetStaticsItems));
         }
     }
 

@@ -17,10 +17,10 @@ namespace Backend
     /// this order: a failure seeded for the route ({code, msg, result}), what the route's handler
     /// computes (the area files BackendServer.*.cs), a result seeded for it,
     /// the route's collection (courseware and whiteboards: add/modify store the body, remove drops
-    /// it, list returns them), the server's clock for common/timestamp, the ids that publishing
-    /// routes hand out (see Publish), else null. The seeded room of room/teacherInit carries the
-    /// roomStatus of the last room/classStatus received: ACTIVATE 1 (created), STREAM 2 (live),
-    /// CLOSE 3 (closed, to be created again).
+    /// it, list returns them), the server's clock for common/timestamp, else null. The seeded room
+    /// of room/teacherInit carries the roomStatus of the last room/classStatus received: ACTIVATE 1
+    /// (created), STREAM 2 (live), CLOSE 3 (closed, to be created again), and
+    /// hasPublishSelectedTopics, true once a multi-question quiz was published.
     /// Test routes: __seed {route, result} or {route, code, msg, result}; __requests?route=;
     /// __reset.
     /// </summary>
@@ -168,8 +168,6 @@ namespace Backend
                 if (results.TryGetValue(route, out JToken result)) return Envelope(route == "room/teacherInit" ? WithRoomStatus(result) : result?.DeepClone());
                 if (collectionRoutes.TryGetValue(route, out var target)) return Envelope(Collection(target.Kind, target.Collection, target.Key, body as JObject));
                 if (route == "common/timestamp") return Envelope(DateTimeOffset.Now.ToUnixTimeMilliseconds());
-                JToken published = Publish(route, body as JObject);
-                if (published != null) return Envelope(published);
                 return Envelope(null);
             }
         }
@@ -179,58 +177,8 @@ namespace Backend
             var answer = room?.DeepClone();
             int status = Array.IndexOf(new[] { "ACTIVATE", "STREAM", "CLOSE" }, classStatus) + 1;
             if (answer is JObject fields && status > 0) fields["roomStatus"] = status;
+            if (answer is JObject quizRoom) quizRoom["hasPublishSelectedTopics"] = Items("examRecords").Count > 0;
             return answer;
-        }
-
-        /// <summary>
-        /// Publishing routes hand out the id the client goes on with: a quiz card's questionId, a
-        /// word test's serialNumber, and for a multi-question quiz its serialNumber, its sequence
-        /// among the quizzes of its type and the h5Url of each question. The quizzes are kept
-        /// as records (publishStatus 1, and 2 once exam/stopAnswer names them); null otherwise.
-        /// </summary>
-        private JToken Publish(string route, JObject body)
-        {
-            switch (route)
-            {
-                case "questionnaire/push":
-                    return new JObject { ["questionId"] = nextId++ };
-                case "lightMsc/publish":
-                    return new JObject { ["serialNumber"] = "msc-" + nextId++ };
-                case "exam/pushSelected":
-                    var records = Records();
-                    string type = (string)body?["type"];
-                    var record = new JObject
-                    {
-                        ["serialNumber"] = "exam-" + nextId++,
-                        ["sequence"] = records.Count(r => (string)r["type"] == type) + 1,
-                        ["type"] = type,
-                        ["publishStatus"] = 1,
-                        ["publishTime"] = DateTimeOffset.Now.ToUnixTimeMilliseconds(),
-                        ["limitTime"] = body?["totalTime"],
-                        ["topicInfos"] = body?["topicInfos"]?.DeepClone() ?? new JArray()
-                    };
-                    records.Add(record);
-                    return new JObject
-                    {
-                        ["serialNumber"] = record["serialNumber"],
-                        ["sequence"] = record["sequence"],
-                        ["h5Urls"] = new JArray(((JArray)record["topicInfos"]).Select(t => new JObject { ["paperId"] = t["paperId"], ["topicId"] = t["topicId"], ["h5Url"] = t["h5Url"] }))
-                    };
-                case "exam/stopAnswer":
-                    foreach (var stopped in Records().Where(r => (string)r["serialNumber"] == (string)body?["serialNumber"]))
-                        stopped["publishStatus"] = 2;
-                    return null;
-                case "exam/selectedRecords":
-                    return new JObject { ["records"] = new JArray(Records().Select(r => r.DeepClone())) };
-                default:
-                    return null;
-            }
-        }
-
-        private List<JObject> Records()
-        {
-            if (!collections.ContainsKey("examRecords")) collections["examRecords"] = new List<JObject>();
-            return collections["examRecords"];
         }
 
         private JToken Collection(string kind, string name, string key, JObject body)

@@ -19,7 +19,7 @@ namespace CaltaTo.Tests
             long questionId = Wait<long>(done => HttpRequest.pushQuestionnaire(sheet, done, err => done(-1)));
             Assert.True(questionId > 0);
 
-            server.Seed(RequestUrl.QuestionnaireStudents, JArray.Parse("[{userId: 's1', userName: 'Ann'}]"));
+            HandIn(new { questionId, userId = "s1", userName = "Ann", answer = "B" });
             var item = new AnswersheetStaticsItem { AnswerText = "B" };
             Wait<bool>(done => HttpRequest.getQuestionnaireStudentList(questionId, item, false, () => done(true), () => done(false)));
             Assert.Equal("Ann", item.SelectUserList.Single().Name);

@@ -107,7 +107,10 @@ namespace CaltaTo.Tests
         public void QuestionsAreListedPublishedAndCounted()
         {
             server.Seed(RequestUrl.Papers, JObject.Parse("{totalPages: 3, topPaperList: [], paperList: [{paperId: 'p1', paperName: 'Unit 1'}]}"));
-            server.Seed(RequestUrl.TopicResult, JObject.Parse("{participates: 20, submits: 12, corrects: 9}"));
+            server.Seed("paper/topics", JArray.Parse("[{topicId: 't1', standardAnswer: 'A'}]"));
+            HandIn(new { paperId = "p1", topicId = "t1", userId = "s1", userName = "Ann" });
+            HandIn(new { paperId = "p1", topicId = "t1", userId = "s2", userName = "Bob", answer = "A" });
+            HandIn(new { paperId = "p1", topicId = "t1", userId = "s3", userName = "Cid", answer = "B" });
             server.SeedFailure(RequestUrl.TopicPush, HttpRequest.TopicAnsweringCode, "已有题目作答中", JObject.Parse("{serialNumber: 'S-5'}"));
 
             dynamic papers = HttpRequest.GetPapers(10, 1, err => { });
@@ -116,7 +119,8 @@ namespace CaltaTo.Tests
 
             var question = new Examination { PaperId = "p1", TopicId = "t1" };
             HttpRequest.getTopicCourseResult("p1", "t1", question, err => { });
-            Assert.Equal((20, 12, 9), (question.Static.MemberJoin, question.Static.SubmitedCount, question.Static.CorrectCount));
+            Assert.Equal((3, 2, 1), (question.Static.MemberJoin, question.Static.SubmitedCount, question.Static.CorrectCount));
+            Assert.Equal(new[] { ("A", 1), ("B", 1) }, question.Static.AnswersheetStaticsItems.Select(i => (i.AnswerText, i.Count)));
 
             var error = Wait<Dictionary<string, string>>(done => HttpRequest.pushTopic("p1", "t1", 20, 60, "Unit 1", 1, false, () => done(null), done));
             Assert.Equal(("7509", "已有题目作答中", "S-5"), (error["errorCode"], error["errorInfo"], error["serialNumber"]));

@@ -150,13 +150,14 @@ namespace CaltaTo.Tests
         [Fact]
         public void QuizCoursewarePagesStayWithinItsQuestions()
         {
+            TEuBoardWrapper.CreateBoardController();
             var quiz = new ExamCourseware { SerialNumber = "S1", MaxPage = 2 };
             quiz.ExamList.Add(new Examination { PaperId = "p", TopicId = "t1", PageId = "board-1" });
             quiz.ExamList.Add(new Examination { PaperId = "p", TopicId = "t2" });
 
             Assert.False(quiz.PrevPage());
             Assert.True(quiz.NextPage());
-            Assert.Equal("S1_1", quiz.CurrentWhiteBoard.PageId);
+            Assert.NotNull(TEuBoardWrapper.Controller.GetBoard(quiz.CurrentWhiteBoard.PageId));
             Assert.False(quiz.NextPage());
             Assert.True(quiz.SwitchPage(quiz.GetIndex(new Examination { PaperId = "p", TopicId = "t1" })));
             Assert.Equal("board-1", quiz.CurrentWhiteBoard.PageId);

@@ -1,0 +1,99 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Threading;
+using CaltaTo.BLL;
+using CaltaTo.Model;
+using CaltaTo.Utils.Http;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace CaltaTo.Tests
+{
+    /// <summary>The word test, ending an oral question and the multi-question quiz, with the students' answers handed in.</summary>
+    public partial class HttpRequestTests
+    {
+        /// <summary>Hands in a student's answer as the student client does; whether it was taken.</summary>
+        private static bool HandIn(object answer)
+        {
+            using (var client = new HttpClient())
+            {
+                var body = new StringContent(JObject.FromObject(answer).ToString(), Encoding.UTF8, "application/json");
+                string reply = client.PostAsync(RequestUrl.adress + "student/answer", body).Result.Content.ReadAsStringAsync().Result;
+                return (bool)JObject.Parse(reply)["result"]["accepted"];
+            }
+        }
+
+        [Fact]
+        public void WordTestIsSpellCheckedPublishedCountedAndFinished()
+        {
+            dynamic misspelt = Wait<object>(done => HttpRequest.LightMSCCheckSpell("app1e", LightMSCInfo.OralTestType.word, (ok, data) => done(data)));
+            Assert.NotEqual("pass", (string)misspelt["result"]["suggest"]);
+            Assert.Contains("app1e", (string)misspelt["result"]["tips"]);
+            dynamic checkedText = Wait<object>(done => HttpRequest.LightMSCCheckSpell("good morning", LightMSCInfo.OralTestType.sentence, (ok, data) => done(data)));
+            Assert.Equal("pass", (string)checkedText["result"]["suggest"]);
+
+            dynamic published = Wait<object>(done => HttpRequest.LightMSCPublish(LightMSCInfo.TextType.English, LightMSCInfo.OralTestType.sentence, "good morning", (ok, data) => done(data)));
+            string serialNumber = published["result"]["serialNumber"];
+            HandIn(new { serialNumber, userId = "s1", userName = "Ann" });
+            HandIn(new { serialNumber, userId = "s2", userName = "Bob", answer = "rec-s2.mp3" });
+            dynamic counts = Wait<object>(done => HttpRequest.LightMSCGetSubmitStatistics(serialNumber, (ok, data) => done(data)));
+            Assert.Equal((1, 2), ((int)counts["result"]["submitNumber"], (int)counts["result"]["totalNumber"]));
+
+            Assert.True(Wait<bool>(done => HttpRequest.LightMSCFinish(serialNumber, (ok, data) => done(ok))));
+            Assert.False(HandIn(new { serialNumber, userId = "s1", userName = "Ann", answer = "rec-s1.mp3" }));
+        }
+
+        [Fact]
+        public void EndingAnOralQuestionGivesItsCountsAndRanksTheScores()
+        {
+            var question = new OralQuestion { PaperId = "oral-1", TopicId = "oral-topic-1" };
+            Wait<bool>(done => HttpRequest.pushTopic("oral-1", "oral-topic-1", 3, 60, "Reading 1", 1, false, () => done(true), err => done(false)));
+            HandIn(new { paperId = "oral-1", topicId = "oral-topic-1", userId = "s1", userName = "Ann" });
+            HandIn(new { paperId = "oral-1", topicId = "oral-topic-1", userId = "s2", userName = "Bob", answer = "rec-s2.mp3", score = 88 });
+            HandIn(new { paperId = "oral-1", topicId = "oral-topic-1", userId = "s3", userName = "Cid", answer = "rec-s3.mp3", score = 95 });
+
+            // ExamInfoViewModel.StopAnswer ends the question only on a result.
+            dynamic stopped = Wait<object>(done => HttpRequest.stopSubmitAnswer("oral-1", "oral-topic-1", 3, done, err => done(null)));
+            Assert.Equal(2, (int)stopped["submits"]);
+            Assert.False(HandIn(new { paperId = "oral-1", topicId = "oral-topic-1", userId = "s1", userName = "Ann", answer = "late.mp3", score = 99 }));
+
+            List<OralScore> scores = HttpRequest.getOralResult("oral-1", "oral-topic-1", question, err => { });
+            Assert.Equal(new[] { ("Cid", 95, "rec-s3.mp3"), ("Bob", 88, "rec-s2.mp3") }, scores.Select(s => (s.UserName, s.Score, s.AudioSource)));
+            Assert.Equal((3, 2), (question.Static.MemberJoin, question.Static.SubmitedCount));
+        }
+
+        [Fact]
+        public void QuizOfListedQuestionsShowsItsPagesOnBoardsAndIsRecoveredByTheirTabName()
+        {
+            TEuBoardWrapper.CreateBoardController();
+            server.Seed(RequestUrl.TeacherInit, JObject.Parse("{roomStatus: 2}"));
+            var exams = new List<Examination>
+            {
+                new Examination { PaperId = "paper-1", TopicId = "topic-1", ContentImg = "topic-1.png" },
+                new Examination { PaperId = "paper-1", TopicId = "topic-2", ContentImg = "topic-2.png" }
+            };
+            dynamic reply = Wait<object>(done => HttpRequest.pushSelectedTopics(exams, 180, 0, "class_in_test", done, err => done(null)));
+            // As ExamViewModel does on the reply: each question takes its page, the quiz its boards.
+            foreach (var url in (IEnumerable<object>)reply["result"]["h5Urls"])
+                exams.Single(e => e.TopicId == (string)((dynamic)url)["topicId"]).H5imgstr = ((dynamic)url)["h5Url"];
+            string name = ExamCourseware.ExamTypeNameConvert("class_in_test") + "-" + ((int)reply["result"]["sequence"]).ToString().PadLeft(2, '0');
+            var quiz = new ExamCourseware { ExamList = exams, MaxPage = 2, SerialNumber = reply["result"]["serialNumber"], Descript = name };
+            string firstPage = quiz.GetPageId(0);
+            WhiteboardManager.SwitchPage(firstPage, 1);
+            Assert.Equal(firstPage, WhiteboardManager.GetCurrentPage());
+            Assert.True(quiz.NextPage());
+            Assert.Equal(exams[1].H5imgstr, TEuBoardWrapper.Controller.GetBoard(quiz.CurrentWhiteBoard.PageId).BackgroundUrl);
+            Assert.False(string.IsNullOrEmpty(exams[1].H5imgstr));
+
+            HttpRequest.saveWhiteBoardRelationList(exams.Select(e => new CoursewarePageRelation { resourceId = e.PaperId + "_" + e.TopicId, whiteBoardId = e.PageId, whiteboardName = name }).ToList(), ResourceType.MultiTopic);
+            for (int i = 0; i < 50 && server.Requests(RequestUrl.BoardRelationList).Count == 0; i++) Thread.Sleep(100);
+            Wait<int>(done => HttpRequest.teacherInit(done, err => done(-1)));
+            Assert.True(RoomInfo.HasPublishSelectedTopics);
+            dynamic records = Wait<object>(done => HttpRequest.getSelectedTopicRecords(done, err => done(null)));
+            var recovered = ((IEnumerable<object>)records["result"]["records"]).Cast<dynamic>().Single()["topicInfos"];
+            Assert.Equal(exams.Select(e => (e.PageId, name)), ((IEnumerable<object>)recovered).Cast<dynamic>().Select(t => ((string)t["whiteboardId"], (string)t["whiteboardName"])));
+        }
+    }
+}
