@@ -27,13 +27,11 @@ namespace Backend
     /// </summary>
     public partial class BackendServer
     {
-        private readonly HashSet<string> stoppedActivities = new HashSet<string>();
-
         partial void ExamRoutes()
         {
             handlers["student/answer"] = body =>
             {
-                if (stoppedActivities.Contains(Activity(body))) return new JObject { ["accepted"] = false };
+                if (Items("stopped").Any(a => (string)a["activity"] == Activity(body))) return new JObject { ["accepted"] = false };
                 Items("answers").Add((JObject)body.DeepClone());
                 return new JObject { ["accepted"] = true };
             };
@@ -76,7 +74,7 @@ namespace Backend
 
             handlers["topic/push"] = body =>
             {
-                stoppedActivities.Remove(Activity(body));
+                Items("stopped").RemoveAll(a => (string)a["activity"] == Activity(body));
                 return null;
             };
             handlers["topic/stopAnswer"] = body =>
@@ -164,10 +162,10 @@ namespace Backend
                     ["publishStatus"] = 1,
                     ["publishTime"] = DateTimeOffset.Now.ToUnixTimeMilliseconds(),
                     ["limitTime"] = body?["totalTime"],
-                    ["topicInfos"] = topics
+                    ["topicInfos"] = topics,
+                    ["relationsFrom"] = Requests("whiteboard/saveRelationList").Count
                 };
                 records.Add(record);
-                quizRelationsFrom[(string)record["serialNumber"]] = Requests("whiteboard/saveRelationList").Count;
                 return new JObject
                 {
                     ["serialNumber"] = record["serialNumber"],
@@ -190,7 +188,7 @@ namespace Backend
                     if ((string)relations[i]?["type"] != "MultiTopic") continue;
                     foreach (var relation in relations[i]["relations"] as JArray ?? new JArray())
                     {
-                        var topic = records.Where(r => quizRelationsFrom[(string)r["serialNumber"]] <= i)
+                        var topic = records.Where(r => (int)r["relationsFrom"] <= i)
                             .Select(r => r["topicInfos"].FirstOrDefault(t => $"{t["paperId"]}_{t["topicId"]}" == (string)relation["resourceId"]))
                             .LastOrDefault(t => t != null);
                         if (topic == null) continue;
@@ -198,12 +196,9 @@ namespace Backend
                         topic["whiteboardName"] = relation["whiteboardName"];
                     }
                 }
-                return new JObject { ["records"] = new JArray(records.Select(r => r.DeepClone())) };
+                return new JObject { ["records"] = new JArray(records.Select(r => new JObject(r.Properties().Where(p => p.Name != "relationsFrom")))) };
             };
         }
-
-        /// <summary>For each multi-question quiz, how many relation lists had come before it was published.</summary>
-        private readonly Dictionary<string, int> quizRelationsFrom = new Dictionary<string, int>();
 
         private List<JObject> Items(string name)
         {
@@ -221,7 +216,7 @@ namespace Backend
 
         private JToken Stop(JObject body)
         {
-            stoppedActivities.Add(Activity(body));
+            Items("stopped").Add(new JObject { ["activity"] = Activity(body) });
             return null;
         }
 
