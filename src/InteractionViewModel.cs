@@ -43,6 +43,15 @@ namespace CaltaTo.Pages
         {     
             // Any construction replaces the instance returned by GetInstance.
             _instance = this;
+            // A stop of sharing raised by the SDK ends sharing as the tool's close does; the stop
+            // that CloseScreenCapture itself asks for arrives when IsScreenCapture is already off.
+            SdkManager.OnStopScreenCaptureStoped = () =>
+            {
+                if (IsScreenCapture)
+                {
+                    CloseScreenCapture();
+                }
+            };
         }
 
         public void Loaded(object sender, EventArgs e)
@@ -715,9 +724,9 @@ namespace CaltaTo.Pages
             }
 
             //*为了统一现有投屏管理功能，开启投屏是通过本地捕获当前屏幕，但是由于跟媒体音视频共享机制不一样，导致视频在投屏状态播放报错退出
-            if (PocketPlayerManager.PlayStatus == MediaPlayerStatus.Reverse || PocketPlayerManager.PlayStatus == MediaPlayerStatus.Play)
+            if (PocketPlayerManager.PlayStatus == MediaPlayerStatus.Pause || PocketPlayerManager.PlayStatus == MediaPlayerStatus.Playing)
             {
-                // Sharing is refused while media plays or reverses, and the toast closes itself
+                // Sharing is refused while media plays or is paused, and the toast closes itself
                 // after three seconds.
                 MainViewModel.GetInstance().ShowCloseableToast("开启屏幕共享失败，播放多媒体时不支持该功能!", "屏幕共享提醒Interaction");
                 TimerHelper.SetTimeOut(3, () =>

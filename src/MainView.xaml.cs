@@ -227,13 +227,13 @@ namespace CaltaTo.Pages
                             {
                                 MediaHotKeyTriggerTime = DateTime.Now;
                                 // When a type 1 file is loaded in the player and the selected
-                                // board is Blank, Movie or Audio, the arrow keys drive playback.
+                                // board is Blank, Video or Audio, the arrow keys drive playback.
                                 // The break leaves the hotkey switch, so the board-type switch
                                 // below is skipped.
                                 if (PocketPlayerManager.File != null && (int)PocketPlayerManager.File.Type == 1)
                                 {
                                     var selectedType = WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type;
-                                    if (selectedType == WhiteboardType.Blank || selectedType == WhiteboardType.Movie || selectedType == WhiteboardType.Audio)
+                                    if (selectedType == WhiteboardType.Blank || selectedType == WhiteboardType.Video || selectedType == WhiteboardType.Audio)
                                     {
                                         PocketPlayerManager.Resume();
                                         PocketPlayerManager.Forward();
@@ -274,7 +274,7 @@ namespace CaltaTo.Pages
                                 if (PocketPlayerManager.File != null && (int)PocketPlayerManager.File.Type == 1)
                                 {
                                     var selectedType = WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type;
-                                    if (selectedType == WhiteboardType.Blank || selectedType == WhiteboardType.Movie || selectedType == WhiteboardType.Audio)
+                                    if (selectedType == WhiteboardType.Blank || selectedType == WhiteboardType.Video || selectedType == WhiteboardType.Audio)
                                     {
                                         PocketPlayerManager.Resume();
                                         PocketPlayerManager.Backward();
@@ -312,7 +312,7 @@ namespace CaltaTo.Pages
                                 if (PocketPlayerManager.File != null && (int)PocketPlayerManager.File.Type == 1)
                                 {
                                     var selectedType = WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type;
-                                    if (selectedType == WhiteboardType.Blank || selectedType == WhiteboardType.Movie || selectedType == WhiteboardType.Audio)
+                                    if (selectedType == WhiteboardType.Blank || selectedType == WhiteboardType.Video || selectedType == WhiteboardType.Audio)
                                     {
                                         PocketPlayerManager.VolumeDown();
                                         break;
@@ -350,7 +350,7 @@ namespace CaltaTo.Pages
                                 if (PocketPlayerManager.File != null && (int)PocketPlayerManager.File.Type == 1)
                                 {
                                     var selectedType = WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type;
-                                    if (selectedType == WhiteboardType.Blank || selectedType == WhiteboardType.Movie || selectedType == WhiteboardType.Audio)
+                                    if (selectedType == WhiteboardType.Blank || selectedType == WhiteboardType.Video || selectedType == WhiteboardType.Audio)
                                     {
                                         PocketPlayerManager.VolumeUp();
                                         break;

@@ -721,10 +721,11 @@ namespace CaltaTo.Pages
         /// <param name="IsShowVideo"></param>
         public void SwitchWhiteBoardArea(bool IsShowVideo)
         {
-            // Does nothing unless a video is playing. Hidden, unlike Collapsed, keeps each
-            // border's layout size, so the hosted panels keep their dimensions while switched
-            // away.
-            if (PocketPlayerManager.IsPlayingVideo)
+            // The video is shown only while one plays; the whiteboard comes back whatever the
+            // player's state, also after the video ended or stopped. Hidden, unlike Collapsed,
+            // keeps each border's layout size, so the hosted panels keep their dimensions while
+            // switched away.
+            if (PocketPlayerManager.IsPlayingVideo || !IsShowVideo)
             {
                 if (IsShowVideo)
                 {
