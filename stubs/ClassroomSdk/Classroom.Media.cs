@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Text.Json;
 using System.Threading;
+using PlayerEngine;
 
 namespace ClassroomSdk
 {
@@ -77,7 +78,6 @@ namespace ClassroomSdk
         private static readonly Dictionary<string, int> remoteVolumes = new Dictionary<string, int>();
         private static readonly List<MixLayout> mixLayouts = new List<MixLayout>();
         private static readonly Dictionary<string, string> experimentalApis = new Dictionary<string, string>();
-        private static readonly Dictionary<string, string> mediaFiles = new Dictionary<string, string>();
         private static string cameraInUse;
         private static string micInUse;
         private static bool micMuted;
@@ -400,25 +400,22 @@ namespace ClassroomSdk
         }
 
         /// <summary>
-        /// Probe of a local media file as JSON of strings; "" when the file does not exist. A file
-        /// described through ClassroomRemote.DescribeMediaFile gives its video figures, any other
-        /// file only its size.
+        /// Probe of a local media file as JSON of strings; "" when the file does not exist. The
+        /// figures are the file's own, read as the media engine reads them; a file that can't be
+        /// read gives 0.
         /// </summary>
         public static string GetMediaFileInfo(string path)
         {
             if (string.IsNullOrEmpty(path) || !File.Exists(path))
                 return "";
-            lock (sync)
-            {
-                if (mediaFiles.TryGetValue(Path.GetFullPath(path), out string info))
-                    return info;
-            }
+            MediaProbe probe = MediaProbe.Read(path);
             return JsonSerializer.Serialize(new Dictionary<string, string>
             {
                 { "fileSize", new FileInfo(path).Length.ToString() },
-                { "videoWidth", "0" },
-                { "videoHeight", "0" },
-                { "videoFps", "0" },
+                { "videoWidth", (probe?.Width ?? 0).ToString() },
+                { "videoHeight", (probe?.Height ?? 0).ToString() },
+                { "videoFps", (probe?.Fps ?? 0).ToString() },
+                { "duration", (probe?.Duration ?? 0).ToString() },
             });
         }
 

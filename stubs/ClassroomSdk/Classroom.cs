@@ -245,7 +245,6 @@ namespace ClassroomSdk
         internal static Dictionary<string, int> RemoteVolumes { get { return remoteVolumes; } }
         internal static List<Device> Devices { get { return devices; } }
         internal static Dictionary<DeviceType, string> CurrentDevices { get { return currentDevices; } }
-        internal static Dictionary<string, string> MediaFiles { get { return mediaFiles; } }
 
         /// <summary>Signs the local user out from the service's side. Called under the lock.</summary>
         internal static void ForceSignOut(bool sigExpired)

@@ -3,7 +3,6 @@
 // plugged in, the network changing, the account signed in elsewhere, ...). Each call changes the
 // stand-in's state and raises the events the SDK would raise.
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text.Json;
 
@@ -189,20 +188,6 @@ namespace ClassroomSdk
         public static void ExpireUserSig()
         {
             SignOut(true, "OnTICUserSigExpired");
-        }
-
-        /// <summary>Gives a media file the figures the player's probe reports for it.</summary>
-        public static void DescribeMediaFile(string path, int videoWidth, int videoHeight, int videoFps, long durationMs)
-        {
-            var info = JsonSerializer.Serialize(new Dictionary<string, string>
-            {
-                { "fileSize", File.Exists(path) ? new FileInfo(path).Length.ToString() : "0" },
-                { "videoWidth", videoWidth.ToString() },
-                { "videoHeight", videoHeight.ToString() },
-                { "videoFps", videoFps.ToString() },
-                { "duration", durationMs.ToString() },
-            });
-            lock (Sync) { Classroom.MediaFiles[Path.GetFullPath(path)] = info; }
         }
 
         /// <summary>Raises any event as the SDK would.</summary>

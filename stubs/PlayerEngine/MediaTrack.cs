@@ -1,6 +1,6 @@
 // Stand-in for one player of the audio/video SDK's media engine. It decodes nothing: it keeps the
-// opened file, its state, position and a duration derived from the file's size, moves the position
-// on a timer while playing and raises the SDK's player events by name.
+// opened file, its state, position and the duration that the file itself gives (MediaProbe), moves
+// the position on a timer while playing and raises the SDK's player events by name.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -31,11 +31,6 @@ namespace PlayerEngine
     public class MediaTrack
     {
         /// <summary>
-        /// The fake duration counts the file as 128 kbit/s, 16 bytes a millisecond.
-        /// </summary>
-        public const long BytesPerMillisecond = 16;
-
-        /// <summary>
         /// How often the position moves and a progress event is raised.
         /// </summary>
         public const int TickMilliseconds = 100;
@@ -62,11 +57,13 @@ namespace PlayerEngine
         public bool VideoEnabled { get; set; } = true;
 
         /// <summary>
-        /// Opens a file and stops what was playing. Returns 0, or -1 when the file is missing.
+        /// Opens a file and stops what was playing. Returns 0, or -1 when the file is missing or
+        /// gives no duration.
         /// </summary>
         public int Open(string path)
         {
-            if (string.IsNullOrEmpty(path) || !File.Exists(path))
+            MediaProbe probe = string.IsNullOrEmpty(path) || !File.Exists(path) ? null : MediaProbe.Read(path);
+            if (probe == null || probe.Duration <= 0)
             {
                 return -1;
             }
@@ -74,7 +71,7 @@ namespace PlayerEngine
             {
                 StopTimer();
                 Path = path;
-                Duration = Math.Max(1, new FileInfo(path).Length / BytesPerMillisecond);
+                Duration = probe.Duration;
                 Position = 0;
                 State = TrackState.Stopped;
             }

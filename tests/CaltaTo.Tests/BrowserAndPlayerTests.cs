@@ -14,7 +14,6 @@ using CaltaTo.BLL;
 using CaltaTo.Model;
 using CaltaTo.Utils;
 using Newtonsoft.Json.Linq;
-using PlayerEngine;
 using Xunit;
 
 namespace CaltaTo.Tests
@@ -138,7 +137,7 @@ namespace CaltaTo.Tests
         public void PocketPlayerPlaysPausesSeeksAndCompletes()
         {
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".mp4");
-            File.WriteAllBytes(path, new byte[MediaTrack.BytesPerMillisecond * 600]);
+            File.WriteAllBytes(path, TestMedia.Mp4(640, 360, 25, 15));
             var shown = new ConcurrentQueue<string>();
             var positions = new ConcurrentQueue<long>();
             // The SDK's events come back as MainViewModel.ListenerCallBack hands them on: by name to
@@ -195,7 +194,9 @@ namespace CaltaTo.Tests
         [Fact]
         public async Task OralRecordingIsDownloadedAndPlayedToTheEnd()
         {
-            byte[] audio = new byte[MediaTrack.BytesPerMillisecond * 300];
+            // An MPEG-1 layer III frame header (128 kbit/s, 44.1 kHz), then silence: about 300 ms.
+            byte[] audio = new byte[4800];
+            new byte[] { 0xFF, 0xFB, 0x90, 0x64 }.CopyTo(audio, 0);
             var files = new TcpListener(IPAddress.Loopback, 0);
             files.Start();
             _ = Task.Run(async () =>

@@ -44,18 +44,23 @@ namespace CaltaTo.Tests
             return found;
         }
 
-        /// <summary>MediaListViewModel.AddMediaFile reads the probe this way; a file it can't read gives no figures and is skipped.</summary>
+        /// <summary>
+        /// MediaListViewModel.AddMediaFile reads the probe this way: a video of 1080p or less with a
+        /// frame rate is accepted, one that can't be read gives fps 0 and is refused, and a missing
+        /// file gives no figures and is skipped.
+        /// </summary>
         [Fact]
-        public void TheMediaListReadsTheProbesFiguresAndNoneForAMissingFile()
+        public void TheMediaListReadsAVideosOwnSizeAndRate()
         {
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".mp4");
-            File.WriteAllBytes(path, new byte[64]);
+            File.WriteAllBytes(path, TestMedia.Mp4(1280, 720, 25, 50));
             try
             {
-                ClassroomRemote.DescribeMediaFile(path, 1280, 720, 25, 1000);
                 var info = TICWrapper.GetVodFileInfo(path).ToContentString().Deserialize<Dictionary<string, string>>().ToKeyValueList();
                 Assert.Equal((1280, 720, "25"), (info.FindValue("videoWidth").ToInt32(), info.FindValue("videoHeight").ToInt32(), info.FindValue("videoFps")));
 
+                File.WriteAllBytes(path, new byte[64]);
+                Assert.Equal("0", TICWrapper.GetVodFileInfo(path).ToContentString().Deserialize<Dictionary<string, string>>().ToKeyValueList().FindValue("videoFps"));
                 Assert.Null(TICWrapper.GetVodFileInfo(path + ".gone").ToContentString().Deserialize<Dictionary<string, string>>().ToKeyValueList());
             }
             finally
