@@ -1,6 +1,7 @@
 // Part of the media engine stand-in: reads a media file's own figures, as the engine's decoder
 // would. TagLib reads the picture size and the duration; an MP4's frame rate, which TagLib does not
-// give, is its video track's sample count over the track's duration (the mdhd and stts boxes).
+// give, is its video track's sample count over the track's duration (the mdhd and stts boxes). An
+// FLV, which TagLib does not read, gives its figures in its first tag, the onMetaData script.
 using System;
 using System.Buffers.Binary;
 using System.Collections.Generic;
@@ -28,6 +29,10 @@ namespace PlayerEngine
         {
             try
             {
+                if (Path.GetExtension(path).Equals(".flv", StringComparison.OrdinalIgnoreCase))
+                {
+                    return Flv(path);
+                }
                 using (TagLib.File file = TagLib.File.Create(path))
                 {
                     return new MediaProbe
@@ -43,6 +48,59 @@ namespace PlayerEngine
             {
                 return null;
             }
+        }
+
+        /// <summary>
+        /// An FLV: a 9-byte header and a 4-byte tag size, then the first tag's 11-byte header; a
+        /// script tag (18) holds the string "onMetaData" and an array of named AMF0 values.
+        /// </summary>
+        private static MediaProbe Flv(string path)
+        {
+            byte[] data;
+            using (FileStream stream = File.OpenRead(path))
+            {
+                byte[] head = Read(stream, 0, 24);
+                if (Encoding.ASCII.GetString(head, 0, 3) != "FLV" || head[13] != 18)
+                {
+                    return null;
+                }
+                data = Read(stream, 24, head[14] << 16 | head[15] << 8 | head[16]);
+            }
+            // After the name: an ECMA array (8, with a 4-byte count) or an object (3), then each
+            // value's 2-byte name length, name and type: 0 a double, 1 a boolean, 2 a string.
+            var numbers = new Dictionary<string, double>();
+            int i = data[13] == 8 ? 18 : 14;
+            while (i + 3 <= data.Length && BinaryPrimitives.ReadUInt16BigEndian(data.AsSpan(i)) > 0)
+            {
+                int nameLength = BinaryPrimitives.ReadUInt16BigEndian(data.AsSpan(i));
+                string name = Encoding.ASCII.GetString(data, i + 2, nameLength);
+                i += 2 + nameLength;
+                byte type = data[i++];
+                if (type == 0)
+                {
+                    numbers[name] = BinaryPrimitives.ReadDoubleBigEndian(data.AsSpan(i));
+                    i += 8;
+                }
+                else if (type == 1)
+                {
+                    i += 1;
+                }
+                else if (type == 2)
+                {
+                    i += 2 + BinaryPrimitives.ReadUInt16BigEndian(data.AsSpan(i));
+                }
+                else
+                {
+                    break;
+                }
+            }
+            return new MediaProbe
+            {
+                Width = (int)numbers.GetValueOrDefault("width"),
+                Height = (int)numbers.GetValueOrDefault("height"),
+                Fps = (int)Math.Round(numbers.GetValueOrDefault("framerate")),
+                Duration = (long)(numbers.GetValueOrDefault("duration") * 1000)
+            };
         }
 
         private static int Mp4Fps(string path)
