@@ -326,6 +326,7 @@ namespace CaltaTo.Pages
             // code 0 without logging in.
             if (Argument.Args["Operation"] == "detectDevice")
             {
+                View.Visibility = Visibility.Hidden;
                 windowManager.ShowDialog(MicDetectiveViewModel.GetInstance(windowManager));
                 RequestClose();
                 System.Environment.Exit(0);

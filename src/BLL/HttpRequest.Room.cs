@@ -37,14 +37,18 @@ namespace CaltaTo.BLL
         }
 
         /// <summary>
-        /// Enters the teacher into the room: the room settings of the answer go onto RoomInfo and
-        /// the callback gets result.roomStatus.
+        /// Enters the teacher into the room: the room settings of the answer go onto RoomInfo, its
+        /// class state (recordStatus) onto AppStatus, and the callback gets result.roomStatus.
         /// </summary>
         public static void teacherInit(Action<int> onStatus, Action<string> onError)
         {
             Send(RequestUrl.TeacherInit, new { role = Const.Role }, result =>
             {
-                if (result is JObject room) Fill(typeof(RoomInfo), room);
+                if (result is JObject room)
+                {
+                    Fill(typeof(RoomInfo), room);
+                    Fill(typeof(AppStatus), room);
+                }
                 onStatus((int?)result?["roomStatus"] ?? -1);
             }, onError);
         }

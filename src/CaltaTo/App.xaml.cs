@@ -215,7 +215,7 @@ namespace CaltaTo
 
             var t = Type.GetType("CaltaTo.Pages." + message.Moudle);
             object wndInstance = t.InvokeMember("GetInstance",
-                                  System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod,
+                                  System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod | System.Reflection.BindingFlags.OptionalParamBinding,
                                   null, null, new object[0]);
             System.Reflection.MethodInfo wndMethodInfo;
             if (message.MsgData != null)
@@ -761,7 +761,7 @@ namespace CaltaTo
                 Argument.AddParam((Dictionary<string, object>)Argument.Args, "t", TimeConversion.ToUnixDateTime(DateTime.Now));
             }
             LiveHttpRequestUtil.UpdateGlobalInfo(RoomInfo.Token, RoomInfo.RoomNo, RoomInfo.UserId,
-                RequestUrl.adress, () =>
+                RequestUrl.adress, () => DispatcherManager.BeginInvoke(() =>
             {
                 var messageBoxInfo = new MessageBoxInfo
                 {
@@ -779,7 +779,7 @@ namespace CaltaTo
                      ProcessManager.KillAllProcess("CaltaTo");
                  };
                 mView.ShowDialog();
-            });
+            }));
             LogHelper.Info("[I]初始化：程序配置完毕");
         }
 

@@ -52,10 +52,15 @@ namespace CaltaTo.Model
     /// <summary>Reads and grants the rights of Const.PermissionList.</summary>
     public static class PermissionExtend
     {
-        /// <summary>True when the right is in the list and granted.</summary>
+        /// <summary>True when the right, or FullMode (every right), is in the list and granted.</summary>
         public static bool HasPermission(Dictionary<PermissionType, bool> permissionList, PermissionType type)
         {
-            return permissionList != null && permissionList.TryGetValue(type, out bool granted) && granted;
+            return permissionList != null && (Granted(permissionList, type) || Granted(permissionList, PermissionType.FullMode));
+        }
+
+        private static bool Granted(Dictionary<PermissionType, bool> permissionList, PermissionType type)
+        {
+            return permissionList.TryGetValue(type, out bool granted) && granted;
         }
 
         /// <summary>Grants or withdraws a right; a second call for the same right replaces the first.</summary>

@@ -165,21 +165,13 @@ namespace Backend
                 if (route == "room/classStatus") classStatus = (string)body?["status"];
                 if (failures.TryGetValue(route, out JObject failure)) return (JObject)failure.DeepClone();
                 if (handlers.TryGetValue(route, out var handler)) return Envelope(handler(body as JObject));
-                if (results.TryGetValue(route, out JToken result)) return Envelope(route == "room/teacherInit" ? WithRoomStatus(result) : result?.DeepClone());
+                if (results.TryGetValue(route, out JToken result)) return Envelope(result?.DeepClone());
                 if (collectionRoutes.TryGetValue(route, out var target)) return Envelope(Collection(target.Kind, target.Collection, target.Key, body as JObject));
                 if (route == "common/timestamp") return Envelope(DateTimeOffset.Now.ToUnixTimeMilliseconds());
                 JToken published = Publish(route, body as JObject);
                 if (published != null) return Envelope(published);
                 return Envelope(null);
             }
-        }
-
-        private JToken WithRoomStatus(JToken room)
-        {
-            var answer = room?.DeepClone();
-            int status = Array.IndexOf(new[] { "ACTIVATE", "STREAM", "CLOSE" }, classStatus) + 1;
-            if (answer is JObject fields && status > 0) fields["roomStatus"] = status;
-            return answer;
         }
 
         /// <summary>

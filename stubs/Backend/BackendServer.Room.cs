@@ -1,0 +1,60 @@
+// Stand-in for the classroom backend server, room area: the room that room/teacherInit answers
+// (the login and the class clock read it) and the class state that the recording routes set.
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Backend
+{
+    public partial class BackendServer
+    {
+        partial void RoomRoutes()
+        {
+            handlers["room/teacherInit"] = body => Room(Seeded("room/teacherInit"));
+            handlers["record/start"] = body => Record("record/start", "BeginClassed");
+            handlers["record/pause"] = body => Record("record/pause", "BreakingClassed");
+            handlers["record/resume"] = body => Record("record/resume", "BeginClassed");
+            handlers["record/stop"] = body => Record("record/stop", "WaitingClass");
+        }
+
+        /// <summary>
+        /// The seeded room with the roomStatus of the last class status received (see
+        /// WithRoomStatus), the seconds left before its beginTime (Unix seconds), none once it has
+        /// passed, and, once recording has been asked for, the class state (recordStatus) and the
+        /// seconds since recording started (liveTime).
+        /// </summary>
+        private JToken Room(JToken seeded)
+        {
+            var room = WithRoomStatus(seeded);
+            if (!(room is JObject fields)) return room;
+            long now = DateTimeOffset.Now.ToUnixTimeSeconds();
+            if (fields["beginTime"] != null)
+                fields["beginClassRemainTime"] = Math.Max(0, (long)fields["beginTime"] - now);
+            var records = collections.TryGetValue("record", out var list) ? list : new List<JObject>();
+            if (records.Count > 0)
+            {
+                fields["recordStatus"] = records.Last()["recordStatus"];
+                var started = records.LastOrDefault(r => (string)r["route"] == "record/start");
+                if (started != null) fields["liveTime"] = now - (long)started["time"];
+            }
+            return room;
+        }
+
+        private JToken WithRoomStatus(JToken room)
+        {
+            var answer = room?.DeepClone();
+            int status = Array.IndexOf(new[] { "ACTIVATE", "STREAM", "CLOSE" }, classStatus) + 1;
+            if (answer is JObject fields && status > 0) fields["roomStatus"] = status;
+            return answer;
+        }
+
+        /// <summary>Keeps the class state that a recording request leaves (the records of "record").</summary>
+        private JToken Record(string route, string recordStatus)
+        {
+            if (!collections.ContainsKey("record")) collections["record"] = new List<JObject>();
+            collections["record"].Add(new JObject { ["route"] = route, ["recordStatus"] = recordStatus, ["time"] = DateTimeOffset.Now.ToUnixTimeSeconds() });
+            return null;
+        }
+    }
+}
