@@ -127,7 +127,7 @@ namespace CaltaTo.Tests
         [Fact]
         public void AMissingLogUploadToolIsReportedAsNotStarted()
         {
-            Assert.False(ProcessManager.StartProcess("UploadLogNew.exe", "tearcherId:t1 userId:u1", false, false));
+            Assert.False(ProcessManager.StartProcess("MissingUploadLog.exe", "tearcherId:t1 userId:u1", false, false));
         }
     }
 }
