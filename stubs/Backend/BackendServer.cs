@@ -17,10 +17,7 @@ namespace Backend
     /// this order: a failure seeded for the route ({code, msg, result}), what the route's handler
     /// computes (the area files BackendServer.*.cs), a result seeded for it,
     /// the route's collection (courseware and whiteboards: add/modify store the body, remove drops
-    /// it, list returns them), the server's clock for common/timestamp, else null. The seeded room
-    /// of room/teacherInit carries the roomStatus of the last room/classStatus received: ACTIVATE 1
-    /// (created), STREAM 2 (live), CLOSE 3 (closed, to be created again), and
-    /// hasPublishSelectedTopics, true once a multi-question quiz was published.
+    /// it, list returns them), the server's clock for common/timestamp, else null.
     /// Test routes: __seed {route, result} or {route, code, msg, result}; __requests?route=;
     /// __reset.
     /// </summary>
@@ -165,20 +162,11 @@ namespace Backend
                 if (route == "room/classStatus") classStatus = (string)body?["status"];
                 if (failures.TryGetValue(route, out JObject failure)) return (JObject)failure.DeepClone();
                 if (handlers.TryGetValue(route, out var handler)) return Envelope(handler(body as JObject));
-                if (results.TryGetValue(route, out JToken result)) return Envelope(route == "room/teacherInit" ? WithRoomStatus(result) : result?.DeepClone());
+                if (results.TryGetValue(route, out JToken result)) return Envelope(result?.DeepClone());
                 if (collectionRoutes.TryGetValue(route, out var target)) return Envelope(Collection(target.Kind, target.Collection, target.Key, body as JObject));
                 if (route == "common/timestamp") return Envelope(DateTimeOffset.Now.ToUnixTimeMilliseconds());
                 return Envelope(null);
             }
-        }
-
-        private JToken WithRoomStatus(JToken room)
-        {
-            var answer = room?.DeepClone();
-            int status = Array.IndexOf(new[] { "ACTIVATE", "STREAM", "CLOSE" }, classStatus) + 1;
-            if (answer is JObject fields && status > 0) fields["roomStatus"] = status;
-            if (answer is JObject quizRoom) quizRoom["hasPublishSelectedTopics"] = Items("examRecords").Count > 0;
-            return answer;
         }
 
         private JToken Collection(string kind, string name, string key, JObject body)
