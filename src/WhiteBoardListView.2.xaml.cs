@@ -28,11 +28,11 @@ namespace CaltaTo.Pages
                 var page = tabList.FirstOrDefault(w => w.CreateTime == createTime);
                 if (page != null)
                 {
-                    if (page.UploadStatus == CoursewareUploadStatus.UploadFailed || page.UploadStatus == CoursewareUploadStatus.UploadSuccess)
+                    if (page.UploadStatus == CoursewareUploadStatus.UploadFailed || page.UploadStatus == CoursewareUploadStatus.Transfering || page.UploadStatus == CoursewareUploadStatus.Loading)
                     {
-                        // Only finished uploads (failed or succeeded) are kept in DeleteFileList
-                        // after leaving the queue, so GetTab can still resolve them by create time
-                        // once their tab has been closed.
+                        // Only failed uploads and uploaded ones (being transcoded or loaded) are
+                        // kept in DeleteFileList after leaving the queue, so GetTab can still
+                        // resolve them by create time once their tab has been closed.
                         DeleteFileList.Add(page);
                     }
                 }
@@ -235,31 +235,34 @@ namespace CaltaTo.Pages
                                         //从上传列表中移除
                                         RemoveFromUploadingList(deletePage.CreateTime);
                                         break;
-                                    case CoursewareUploadStatus.UploadSuccess:
+                                    case CoursewareUploadStatus.Transfering:
+                                    case CoursewareUploadStatus.Loading:
                                         //从服务端删除相应的课件
                                         Task.Run(() =>
                                         {
                                             // The server delete runs off the UI thread. The queue
                                             // entry is dropped on the UI thread only after the
-                                            // server confirms. On failure the entry stays and the
-                                            // teacher is asked to retry.
+                                            // server confirms, and the next queued upload starts
+                                            // then. On failure the entry stays and the teacher is
+                                            // asked to retry.
                                             HttpRequest.RemoveCourseware(deletePage.BaseInfo.ToCourseware().id.ToString(), () =>
                                             {
                                                 //从上传列表中移除
-                                                DispatcherManager.BeginInvoke(() => { RemoveFromUploadingList(deletePage.CreateTime); });
+                                                DispatcherManager.BeginInvoke(() =>
+                                                {
+                                                    RemoveFromUploadingList(deletePage.CreateTime);
+                                                    //判断上传列表中是否有还没上传的
+                                                    if (RoomInfo.UploadingFileList.Count > 0)
+                                                    {
+                                                        CosUpload.Upload(RoomInfo.UploadingFileList[0].Value, RoomInfo.UploadingFileList[0].Key);
+                                                    }
+                                                });
                                             }, (errMsg) =>
                                             {
                                                 LogHelper.Error("从服务端删除课件失败" + errMsg);
                                                 MainViewModel.GetInstance().ShowAlert("网络异常，请重试");
                                             });
                                         });
-                                        //判断上传列表中是否有还没上传的
-                                        if (RoomInfo.UploadingFileList.Count > 0)
-                                        {
-                                            // The next queued upload starts at once, without
-                                            // waiting for the server delete above to finish.
-                                            CosUpload.Upload(RoomInfo.UploadingFileList[0].Value, RoomInfo.UploadingFileList[0].Key);
-                                        }
                                         break;
                                     case CoursewareUploadStatus.UploadFailed:
                                         //从本地缓存删除
@@ -617,7 +620,7 @@ namespace CaltaTo.Pages
             if (selectedItem != null)
             {
                 // The upload banner shows for every upload state except ready, blocked or unknown,
-                // so failed and finished uploads still show their text.
+                // so failed, transcoding and loading uploads still show their text.
                 switch (selectedItem.UploadStatus)
                 {
                     case CoursewareUploadStatus.UploadReady:
@@ -626,7 +629,8 @@ namespace CaltaTo.Pages
                         break;
                     case CoursewareUploadStatus.WaitUpload:
                     case CoursewareUploadStatus.Uploading:
-                    case CoursewareUploadStatus.UploadSuccess:
+                    case CoursewareUploadStatus.Transfering:
+                    case CoursewareUploadStatus.Loading:
                     case CoursewareUploadStatus.UploadFailed:
                         WhiteBoardViewModel.GetInstance().UploadingDisplay = true;
                         break;

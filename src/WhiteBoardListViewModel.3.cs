@@ -247,7 +247,8 @@ namespace CaltaTo.Pages
                             }));
 
                         };
-                        // A new upload starts only when no tab is uploading, converting or failed.
+                        // A new upload starts only when no tab is uploading, converting, loading
+                        // or failed.
                         // Otherwise the running chain reaches this file later through the queue
                         // head. A failed tab also blocks new starts while its retry prompt is
                         // open.
@@ -255,6 +256,7 @@ namespace CaltaTo.Pages
                             {
                                 CoursewareUploadStatus.Uploading,
                                 CoursewareUploadStatus.Transfering,
+                                CoursewareUploadStatus.Loading,
                                 CoursewareUploadStatus.UploadFailed
                             }.Contains(w.UploadStatus)))
                         {

@@ -77,7 +77,7 @@ namespace CaltaTo.BLL
             Task.Run(async () =>
             {
                 var reply = Post(RequestUrl.CoursewareTranscode, new { id });
-                while (reply.Ok && (string)reply.Result?["status"] == "processing")
+                while (reply.Ok && (string)(reply.Result as JObject)?["status"] == "processing")
                 {
                     await Task.Delay(2000);
                     reply = Post(RequestUrl.CoursewareTranscode, new { id });

@@ -278,7 +278,6 @@ namespace CaltaTo.Model
         Uploading,
         Transfering,
         Loading,
-        UploadSuccess,
         UploadFailed,
         UploadReady,
         ContainBlock,

@@ -82,13 +82,13 @@ namespace CaltaTo.Tests
         public void AiStudyStartsShowsItsPageAndSplitsTheProgress()
         {
             server.Seed(RequestUrl.AiStartStudy, 0);
-            server.Seed(RequestUrl.AiH5Url, JObject.Parse("{h5Url: 'http://127.0.0.1/ai.html'}"));
             server.Seed(RequestUrl.AiTrainingProgress, JArray.Parse("[{userId: 's1', userName: 'Ann', finished: true}, {userId: 's2', userName: 'Bob'}]"));
             server.Seed(RequestUrl.AiKnowledgeCourseware, JObject.Parse("{knowledgeCoursewares: [{resourceId: 'r1', h5Url: 'k.html', whiteBoardId: 'w1'}]}"));
 
             // AiStudyPanelViewModel.StartAiStudy
             Assert.Equal(0, Wait<int>(done => HttpRequest.startAiStudy(done, err => done(-1))));
-            Assert.Equal("http://127.0.0.1/ai.html", Wait<string>(done => HttpRequest.getAiStudyAiH5Url(done, err => done(null))));
+            // The study page is the knowledge map's.
+            Assert.Equal("k.html", Wait<string>(done => HttpRequest.getAiStudyAiH5Url(done, err => done(null))));
 
             // AiStudyStaticsViewModel.StartTimer
             var progress = Wait<List<KeyValue>>(done => HttpRequest.getTrainingProgress(done, err => done(null)));

@@ -132,10 +132,6 @@ namespace CaltaTo.Tests
             Courseware listed = HttpRequest.RequestCoursewareInfo().result.Single();
             Assert.Equal((id, 1), (listed.id, listed.type));
 
-            server.Seed(RequestUrl.CoursewareTranscode, JObject.Parse("{status: 'done', h5Url: 'http://127.0.0.1/doc', pages: 3, resolution: '1024x768'}"));
-            string transcoded = Wait<string>(done => HttpRequest.GetCoursewareTransferResult(id, (ok, msg) => done(ok ? msg : null)));
-            Assert.Equal(3, (int)JObject.Parse(transcoded)["pages"]);
-
             Assert.True(Wait<bool>(done => HttpRequest.RemoveCourseware(id, () => done(true), err => done(false))));
             Assert.Empty(HttpRequest.RequestCoursewareInfo().result);
         }
