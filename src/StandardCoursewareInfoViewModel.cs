@@ -560,7 +560,7 @@ namespace CaltaTo.Pages
         {
             // The page counter is made visible only when the selected whiteboard is standard
             // courseware. The total is written in every case.
-            if (WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type == WhiteboardType.StandardCourseware)
+            if (WhiteBoardListViewModel.GetInstance().selectedItem?.Whiteboard.Type == WhiteboardType.StandardCourseware)
             {
                 WhiteBoardViewModel.GetInstance(null).CoursewarePageInfoDisplay = true;
             }
@@ -569,7 +569,7 @@ namespace CaltaTo.Pages
 
         public void UpdateAiExerciseTotalPageCount()
         {
-            if (WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type == WhiteboardType.AiExercise)
+            if (WhiteBoardListViewModel.GetInstance().selectedItem?.Whiteboard.Type == WhiteboardType.AiExercise)
             {
                 WhiteBoardViewModel.GetInstance(null).CoursewarePageInfoDisplay = true;
             }
@@ -579,7 +579,7 @@ namespace CaltaTo.Pages
 
         public void UpdateCurrentIndex()
         {
-            if (WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type == WhiteboardType.StandardCourseware)
+            if (WhiteBoardListViewModel.GetInstance().selectedItem?.Whiteboard.Type == WhiteboardType.StandardCourseware)
             {
                 WhiteBoardViewModel.GetInstance(null).CoursewarePageInfoDisplay = true;
             }
@@ -589,7 +589,7 @@ namespace CaltaTo.Pages
 
         public void UpdateAiExerciseCurrentIndex()
         {
-            if (WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type == WhiteboardType.AiExercise)
+            if (WhiteBoardListViewModel.GetInstance().selectedItem?.Whiteboard.Type == WhiteboardType.AiExercise)
             {
                 WhiteBoardViewModel.GetInstance(null).CoursewarePageInfoDisplay = true;
             }

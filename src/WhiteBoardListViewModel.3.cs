@@ -52,7 +52,7 @@ namespace CaltaTo.Pages
             string generatedPageId = string.Empty;
             generatedPageId = WhiteboardManager.AddWhiteboard(string.Empty);
             LogHelper.Info($"白板操作：添加白板 名称：{pageName} 白板ID：{generatedPageId}");
-            Whiteboard w = new Whiteboard(generatedPageId) { Type = WhiteboardType.NormalWhiteboard, Name = pageName };
+            Whiteboard w = new Whiteboard(generatedPageId) { Type = WhiteboardType.NormalWhiteboard, Name = pageName, FileId = "#DEFAULT" };
             WhiteboardManager.AllBoards.Add(w);
             // The tab appears only after the server accepts the board. On error only an alert is
             // shown.

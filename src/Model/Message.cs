@@ -40,10 +40,18 @@ namespace CaltaTo.Model
     }
 
     /// <summary>A key and value pair; also the payload of the SDK callbacks (List of KeyValue).</summary>
-    public class KeyValue
+    public class KeyValue : PropertyChangedBase
     {
         public string Key { get; set; }
-        public string Value { get; set; }
+
+        private string value;
+        /// <summary>Raises a change: bound counts (the AI study tabs) show the new value.</summary>
+        public string Value
+        {
+            get { return value; }
+            set { if (this.value != value) { this.value = value; NotifyOfPropertyChange(); } }
+        }
+
         public string Data { get; set; }
     }
 
