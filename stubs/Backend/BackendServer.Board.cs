@@ -27,9 +27,9 @@ namespace Backend
             {
                 // The page each courseware board was last left on, and the boards the questions
                 // were shown on (relations of resourceId "paperId_topicId").
-                ["coursewares"] = new JArray(Received("whiteboard/saveCourseware").GroupBy(r => (string)r["pageId"])
+                ["coursewares"] = new JArray(Requests("whiteboard/saveCourseware").OfType<JObject>().GroupBy(r => (string)r["pageId"])
                     .Select(g => new JObject { ["whiteBoardId"] = g.Key, ["currentIndex"] = g.Last()["currentIndex"] })),
-                ["topics"] = new JArray(Received("whiteboard/saveRelationList")
+                ["topics"] = new JArray(Requests("whiteboard/saveRelationList").OfType<JObject>()
                     .Where(r => (string)r["type"] == "Topic" || (string)r["type"] == "MultiTopic")
                     .SelectMany(r => r["relations"] as JArray ?? new JArray())
                     .Select(Topic))
@@ -42,11 +42,6 @@ namespace Backend
         private List<JObject> StoredCoursewares()
         {
             return collections.TryGetValue("courseware", out var items) ? items : new List<JObject>();
-        }
-
-        private IEnumerable<JObject> Received(string route)
-        {
-            return requests.TryGetValue(route, out var list) ? list.OfType<JObject>() : Enumerable.Empty<JObject>();
         }
 
         private static JObject Topic(JToken relation)
@@ -124,7 +119,7 @@ namespace Backend
             var atlas = Seeded("ai/knowledgeCourseware")?.DeepClone() as JObject;
             foreach (var entry in (atlas?["knowledgeCoursewares"] as JArray ?? new JArray()).OfType<JObject>())
             {
-                var saved = Received("whiteboard/saveRelation").LastOrDefault(r => (string)r["type"] == "Analyses" && (string)r["resourceId"] == (string)entry["resourceId"]);
+                var saved = Requests("whiteboard/saveRelation").OfType<JObject>().LastOrDefault(r => (string)r["type"] == "Analyses" && (string)r["resourceId"] == (string)entry["resourceId"]);
                 if (saved != null) entry["whiteBoardId"] = saved["whiteBoardId"];
             }
             return atlas;

@@ -4,8 +4,6 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using System.Threading.Tasks;
-using Backend;
 using CaltaTo.BLL;
 using CaltaTo.Model;
 using CaltaTo.Utils;
@@ -14,30 +12,13 @@ using Xunit;
 
 namespace CaltaTo.Tests
 {
-    /// <summary>Courseware upload and list, the restore of the tabs and the AI study tab, against the backend stand-in.</summary>
-    [Collection("Backend")]
-    public class BoardAndCoursewareTests : IDisposable
+    /// <summary>Courseware upload and list, the restore of the tabs and the AI study tab.</summary>
+    public partial class HttpRequestTests
     {
-        private readonly BackendServer server = TestBackend.Start();
-
-        public void Dispose()
-        {
-            server.Stop();
-        }
-
-        private static T Wait<T>(Action<Action<T>> call)
-        {
-            var done = new TaskCompletionSource<T>();
-            call(value => done.TrySetResult(value));
-            Assert.True(done.Task.Wait(5000), "no callback within 5 s");
-            return done.Task.Result;
-        }
-
         /// <summary>Waits (at most 5 s) until the stand-in has received count requests of the route.</summary>
         private void Received(string route, int count)
         {
-            for (int i = 0; i < 100 && server.Requests(route).Count < count; i++) Thread.Sleep(50);
-            Assert.Equal(count, server.Requests(route).Count);
+            Assert.True(SpinWait.SpinUntil(() => server.Requests(route).Count == count, 5000));
         }
 
         /// <summary>A two-page PDF uploaded as UploadCourseware and OnFileUploadResult do; the courseware's id.</summary>
