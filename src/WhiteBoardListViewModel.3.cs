@@ -52,7 +52,7 @@ namespace CaltaTo.Pages
             string generatedPageId = string.Empty;
             generatedPageId = WhiteboardManager.AddWhiteboard(string.Empty);
             LogHelper.Info($"白板操作：添加白板 名称：{pageName} 白板ID：{generatedPageId}");
-            Whiteboard w = new Whiteboard(generatedPageId) { Type = WhiteboardType.NormalWhiteboard, Name = pageName };
+            Whiteboard w = new Whiteboard(generatedPageId) { Type = WhiteboardType.NormalWhiteboard, Name = pageName, FileId = "#DEFAULT" };
             WhiteboardManager.AllBoards.Add(w);
             // The tab appears only after the server accepts the board. On error only an alert is
             // shown.
@@ -247,7 +247,8 @@ namespace CaltaTo.Pages
                             }));
 
                         };
-                        // A new upload starts only when no tab is uploading, converting or failed.
+                        // A new upload starts only when no tab is uploading, converting, loading
+                        // or failed.
                         // Otherwise the running chain reaches this file later through the queue
                         // head. A failed tab also blocks new starts while its retry prompt is
                         // open.
@@ -255,6 +256,7 @@ namespace CaltaTo.Pages
                             {
                                 CoursewareUploadStatus.Uploading,
                                 CoursewareUploadStatus.Transfering,
+                                CoursewareUploadStatus.Loading,
                                 CoursewareUploadStatus.UploadFailed
                             }.Contains(w.UploadStatus)))
                         {
