@@ -243,7 +243,8 @@ namespace CaltaTo.Pages
         /// </summary>
         public bool IsGroupBanSpeech
         {
-            get => _isGroupBanSpeech;
+            // The state is the room's (CommunicateViewModel.IsGroupBanSpeech raises the change here).
+            get => RoomInfo.IsRoomShutup;
             set
             {
                 if (_isGroupBanSpeech == value) return;

@@ -330,6 +330,8 @@ namespace CaltaTo.Pages
                 // place.
                 NormalStudentList = new ObservableCollection<Member>(newNormalStudentList);
             }
+            // The list shows one page of the room's members, with rows to the pages before and after.
+            DispatcherManager.BeginInvoke(() => MemberOperation.RefreshCurrentPage(NormalStudentList));
             NotifyOfPropertyChange(() => this.OnlineStudentCount);
             LogHelper.Info($"初始化：成员列表初始化完成");
         }

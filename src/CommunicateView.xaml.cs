@@ -93,6 +93,9 @@ namespace CaltaTo.Pages
 
         private void ListSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            // The lists inside the tabs bubble their own SelectionChanged up to here: only the
+            // tab control's change is a tab switch.
+            if (e.OriginalSource != sender) return;
             // Index 1 is the Chat tab; the chat box is visible only there.
             if ((sender as TabControl).SelectedIndex == 1)
             {
@@ -372,7 +375,8 @@ namespace CaltaTo.Pages
 
         public void StopRefresh()
         {
-            story.Stop(refreshImage);
+            // The member list's answer arrives on a worker thread; the storyboard is the view's.
+            Dispatcher.BeginInvoke(new Action(() => story.Stop(refreshImage)));
         }
     }
 }

@@ -178,9 +178,9 @@ namespace CaltaTo.Pages
                                     Value = user.userName,
                                     Data = JsonConverter.Serialize(new
                                     {
-                                        isZx = user.zxUserInfo.bindUserIds,
-                                        rtcMode = user.containsTag,
-                                        isSm = user.plat
+                                        bindUserIds = user.zxUserInfo.bindUserIds,
+                                        containsTag = user.containsTag,
+                                        plat = user.plat
                                     })
                                 };
                                 // A muted student absent from MemberDictionary is created so it
@@ -208,6 +208,7 @@ namespace CaltaTo.Pages
                         .Where(w => w.Value.IsOnline && (w.Value.Role != MemberRoles.TRAMP && w.Value.Role != MemberRoles.HOST)).Count();
 
                     OnlineStudentCount = RoomInfo.OnlineCount;
+                    DispatcherManager.BeginInvoke(() => MemberOperation.RefreshCurrentPage(NormalStudentList));
 
                     this.NotifyOfPropertyChange(() => OnlineStudentCount);
 

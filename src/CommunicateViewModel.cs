@@ -132,6 +132,7 @@ namespace CaltaTo.Pages
 				RoomInfo.IsRoomShutup = value;
 				NotifyOfPropertyChange(() => IsGroupBanSpeech);
 				OnPropertyChanged("IsGroupBanSpeech");
+				ChatDialogViewModel.GetInstance().NotifyOfPropertyChange(nameof(IsGroupBanSpeech));
 			}
         }
 

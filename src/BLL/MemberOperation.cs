@@ -134,10 +134,10 @@ namespace CaltaTo.BLL
             if ((pageIndex + 1) * PageSize < members.Count) list.Add(new Member { Name = "下一页", ListItemType = ListItemType.NextPage });
         }
 
-        /// <summary>The teacher, the assistants, then the students in the order they entered.</summary>
+        /// <summary>The online teacher, assistants, then students in the order they entered.</summary>
         private static List<Member> Ordered()
         {
-            return RoomInfo.MemberDictionary.Values
+            return RoomInfo.MemberDictionary.Values.Where(m => m.IsOnline)
                 .OrderBy(m => m.Role == MemberRoles.Teacher ? 0 : m.Role == MemberRoles.Assistant ? 1 : 2)
                 .ThenBy(m => m.EnterClassTime).ToList();
         }

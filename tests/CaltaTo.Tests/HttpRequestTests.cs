@@ -233,13 +233,14 @@ namespace CaltaTo.Tests
         {
             RoomInfo.MemberDictionary.Clear();
             RoomInfo.OnlineCount = 0;
-            for (int i = 0; i < MemberOperation.PageSize + 1; i++)
+            for (int i = 0; i < MemberOperation.PageSize + 2; i++)
                 Assert.True(MemberOperation.UpdateMember(new Member { ID = "m" + i, Role = MemberRoles.Student, EnterClassTime = DateTime.Now.AddSeconds(i) }));
             Assert.False(MemberOperation.UpdateMember(new Member { ID = "m0" }));
             Assert.Same(RoomInfo.MemberDictionary["m1"], MemberOperation.OfflineMember("m1"));
             MemberOperation.OfflineMember("m1");
-            Assert.Equal(MemberOperation.PageSize, RoomInfo.OnlineCount);
+            Assert.Equal(MemberOperation.PageSize + 1, RoomInfo.OnlineCount);
 
+            // The pages hold the online members only: m1 is left out.
             var list = new ObservableCollection<Member>();
             MemberOperation.RefreshCurrentPage(list);
             Assert.Equal(ListItemType.NextPage, list.Last().ListItemType);
@@ -252,7 +253,7 @@ namespace CaltaTo.Tests
             var last = list[1];
             MemberOperation.RemoveMember(last, list);
             MemberOperation.RemoveMember(last, list);
-            Assert.Equal((1, MemberOperation.PageSize - 1), (list.Count, RoomInfo.OnlineCount));
+            Assert.Equal((1, MemberOperation.PageSize), (list.Count, RoomInfo.OnlineCount));
         }
 
         [Fact]
