@@ -26,6 +26,7 @@ namespace CaltaTo.Pages
                 {
                     // Invite items are shown only for online members. An offline teacher hides the
                     // whole member menu.
+                    case ConnectStatus.None:
                     case ConnectStatus.CanConnect:
                     case ConnectStatus.Applying:
                         if (member.IsOnline)
@@ -158,6 +159,9 @@ namespace CaltaTo.Pages
                 {
                     IMManager.SendMultiConnectBroadcastMsg();
                     ShowMultiConnectWindow(() => { MultiConnectView.GetInstance().SetConnectView(member.ID); MultiConnectView.GetInstance().UpdateConnecInfo(member.ID, ConnectStatus.Applying); });
+                    // The invite dialog counts the student's 15 s to answer.
+                    var dialog = ConnectInfoDialogViewModel.GetInstance().SetConnectUserInfo(member).SetConnectInfoType(ConnectInfoType.INVITE);
+                    if (!dialog.IsActive) MainViewModel.GetInstance().windowManager.ShowWindow(dialog);
                 }else
                 {
                     MainViewModel.GetInstance().ShowConnectToast($"不可邀请连麦：{member.ConnectType.ToString()} {member.ConnectStatus.ToString()} {member.ID} 4111");
@@ -287,6 +291,7 @@ namespace CaltaTo.Pages
             if (ConnectInfo.SetConnectStatus(member, ConnectStatus.CanConnect, ConnectType.None))
             {
                 MultiConnectView.GetInstance().UpdateConnecInfo(member.ID, ConnectStatus.Reject);
+                if (ConnectInfoDialogViewModel.GetInstance().UserId == member.ID) ConnectInfoDialogViewModel.GetInstance().SetConnectInfoType(ConnectInfoType.REJECT);
                 LogHelper.Info("IM消息：接收到学生拒绝连麦");
             }
         }
@@ -335,6 +340,8 @@ namespace CaltaTo.Pages
                 {
                     SetMemberStatus(member, MemberStatus.Speak);
                     LogHelper.Info("连麦成功 " + retList.Serialize());
+                    // The invited student answered: the invite dialog closes.
+                    if (ConnectInfoDialogViewModel.GetInstance().UserId == member.ID) DispatcherManager.BeginInvoke(() => ConnectInfoDialogViewModel.GetInstance().SetConnectInfoType(ConnectInfoType.CONNECTING));
                     // The teacher's mic is opened only if it is not already open.
                     if (!MediaControlViewModel.GetInstance().IsOpenMic)
                         MediaControlViewModel.GetInstance().OpenMic();

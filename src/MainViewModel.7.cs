@@ -272,6 +272,7 @@ namespace CaltaTo.Pages
                                     member.NetworkQuality = 0;
                                 else
                                     member.NetworkQuality = item.Value.ToInt32();
+                                ShowBadNetworkHint(member);
                                 if (member.ConnectStatus == ConnectStatus.ConnectMicroPhone)
                                 {
                                     member.IsNetworkQualityDisplay = true;

@@ -41,10 +41,11 @@ namespace CaltaTo.Model
         private static readonly object listLock = new object();
 
         /// <summary>
-        /// Sets a member's link state and moves the member to the list of that state: invited,
-        /// allowed, on the mic (connecting or connected), or being disconnected; any other state
-        /// takes the member off every list. Returns false, changing nothing, for no member or when
-        /// the member is already in that state with that type.
+        /// Sets a member's link state and moves the member to the list of that state: invited
+        /// (Applying is the teacher's invite), allowed, on the mic (connecting or connected), or
+        /// being disconnected (Disallowed is the teacher's end); any other state, such as a raised
+        /// hand (ApplyingAudio), takes the member off every list. Returns false, changing nothing,
+        /// for no member or when the member is already in that state with that type.
         /// </summary>
         public static bool SetConnectStatus(Member member, ConnectStatus status, ConnectType type = ConnectType.None)
         {
@@ -81,15 +82,15 @@ namespace CaltaTo.Model
             switch (status)
             {
                 case ConnectStatus.Invite:
+                case ConnectStatus.Applying:
                     return Invites;
                 case ConnectStatus.Allow:
                     return Allow;
-                case ConnectStatus.Applying:
-                case ConnectStatus.ApplyingAudio:
                 case ConnectStatus.AudioConnecting:
                 case ConnectStatus.ConnectMicroPhone:
                 case ConnectStatus.CONNECTED:
                     return Connecting;
+                case ConnectStatus.Disallowed:
                 case ConnectStatus.Ending:
                 case ConnectStatus.STOP:
                 case ConnectStatus.Down:
