@@ -13,6 +13,76 @@ using Xunit;
 
 namespace CaltaTo.Tests
 {
+    /// <summary>The chat panel's withdraw, delete and mute as a reload reads them back, from the shipped seed.</summary>
+    [Collection("Backend")]
+    public class ChatReloadTests : IDisposable
+    {
+        private readonly BackendServer server = TestBackend.Start();
+
+        public ChatReloadTests()
+        {
+            var dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "stubs", "Backend", "seed.json"))) dir = dir.Parent;
+            server.SeedFile(Path.Combine(dir.FullName, "stubs", "Backend", "seed.json"));
+        }
+
+        public void Dispose()
+        {
+            server.Stop();
+        }
+
+        /// <summary>The msgSeq of each message, as InitMessageList reads the history.</summary>
+        private static List<string> History()
+        {
+            var seqs = new List<string>();
+            foreach (var item in HttpRequest.GetChatMsg(-1, new List<string>()))
+                seqs.Add(item.msgSeq.ToString());
+            return seqs;
+        }
+
+        private static HandUpShutUpList MuteList()
+        {
+            var done = new TaskCompletionSource<HandUpShutUpList>();
+            HttpRequest.getHandUpShutUp(list => done.TrySetResult(list));
+            Assert.True(done.Task.Wait(5000));
+            return done.Task.Result;
+        }
+
+        private void Sent(string route)
+        {
+            Assert.True(SpinWait.SpinUntil(() => server.Requests(route).Count == 1, 5000));
+        }
+
+        [Fact]
+        public void AWithdrawnMessageIsGoneFromTheHistoryAndADeleteTakesTheRest()
+        {
+            var seqs = History();
+            Assert.True(seqs.Count > 1);
+
+            // MenuClick "WithDrawMsg" parses the selected message's MsgSeq and withdraws it.
+            HttpRequest.WithDrawMsg(int.Parse(seqs[0]));
+            Sent("chat/withdraw");
+            Assert.Equal(seqs.Skip(1), History());
+
+            // ActiveDelMsg deletes the room's history.
+            HttpRequest.DeleteMsg();
+            Sent("chat/delete");
+            Assert.Empty(History());
+        }
+
+        [Fact]
+        public void AMutedStudentIsInTheMuteListAReloadReadsUntilUnmuted()
+        {
+            // MemberShutup's request, then the mute list that SetUserList and RefreshMemberList read.
+            HttpRequest.SetUserShutup("UserShutup", "1001", "3002");
+            var muted = MuteList().shutUpUsers.Single();
+            Assert.Equal(("3002", "Tom"), (muted.userId, muted.userName));
+
+            HttpRequest.SetUserShutup("CancelUserShutup", "1001", "3002");
+            Assert.Empty(MuteList().shutUpUsers);
+        }
+    }
+
     /// <summary>
     /// The connect broadcast as IMManager sends it to the group after the link states that
     /// CommunicateViewModel.4 sets (invite, hand-raise, allow, audio on, end).
