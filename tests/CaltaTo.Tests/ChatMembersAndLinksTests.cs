@@ -1,0 +1,175 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Backend;
+using CaltaTo.BLL;
+using CaltaTo.Model;
+using CaltaTo.Utils;
+using ClassroomSdk;
+using Xunit;
+
+namespace CaltaTo.Tests
+{
+    /// <summary>The chat panel's withdraw, delete and mute as a reload reads them back, from the shipped seed.</summary>
+    [Collection("Backend")]
+    public class ChatReloadTests : IDisposable
+    {
+        private readonly BackendServer server = TestBackend.Start();
+
+        public ChatReloadTests()
+        {
+            var dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "stubs", "Backend", "seed.json"))) dir = dir.Parent;
+            server.SeedFile(Path.Combine(dir.FullName, "stubs", "Backend", "seed.json"));
+        }
+
+        public void Dispose()
+        {
+            server.Stop();
+        }
+
+        /// <summary>The msgSeq of each message, as InitMessageList reads the history.</summary>
+        private static List<string> History()
+        {
+            var seqs = new List<string>();
+            foreach (var item in HttpRequest.GetChatMsg(-1, new List<string>()))
+                seqs.Add(item.msgSeq.ToString());
+            return seqs;
+        }
+
+        private static HandUpShutUpList MuteList()
+        {
+            var done = new TaskCompletionSource<HandUpShutUpList>();
+            HttpRequest.getHandUpShutUp(list => done.TrySetResult(list));
+            Assert.True(done.Task.Wait(5000));
+            return done.Task.Result;
+        }
+
+        private void Sent(string route)
+        {
+            Assert.True(SpinWait.SpinUntil(() => server.Requests(route).Count == 1, 5000));
+        }
+
+        [Fact]
+        public void AWithdrawnMessageIsGoneFromTheHistoryAndADeleteTakesTheRest()
+        {
+            var seqs = History();
+            Assert.True(seqs.Count > 1);
+
+            // MenuClick "WithDrawMsg" parses the selected message's MsgSeq and withdraws it.
+            HttpRequest.WithDrawMsg(int.Parse(seqs[0]));
+            Sent("chat/withdraw");
+            Assert.Equal(seqs.Skip(1), History());
+
+            // ActiveDelMsg deletes the room's history.
+            HttpRequest.DeleteMsg();
+            Sent("chat/delete");
+            Assert.Empty(History());
+        }
+
+        [Fact]
+        public void AMutedStudentIsInTheMuteListAReloadReadsUntilUnmuted()
+        {
+            // MemberShutup's request, then the mute list that SetUserList and RefreshMemberList read.
+            HttpRequest.SetUserShutup("UserShutup", "1001", "3002");
+            var muted = MuteList().shutUpUsers.Single();
+            Assert.Equal(("3002", "Bob"), (muted.userId, muted.userName));
+
+            HttpRequest.SetUserShutup("CancelUserShutup", "1001", "3002");
+            Assert.Empty(MuteList().shutUpUsers);
+        }
+    }
+
+    /// <summary>
+    /// The connect broadcast as IMManager sends it to the group after the link states that
+    /// CommunicateViewModel.4 sets (invite, hand-raise, allow, audio on, end).
+    /// </summary>
+    [Collection("ClassroomSdk")]
+    public class ConnectBroadcastTests : IDisposable
+    {
+        private readonly List<Member> members = new List<Member>();
+
+        public ConnectBroadcastTests()
+        {
+            RoomInfo.SdkAppId = 1400000001;
+            RoomInfo.UserId = RoomInfo.TeacherId = "t1001";
+            RoomInfo.UserSig = "sig-t1001";
+            RoomInfo.RoomNo = new Random().Next(100000, 999999).ToString();
+            Assert.Equal(0, Await(done => SdkManager.InitTicSdk(s => { }, done)));
+            Assert.Equal(0, Await(SdkManager.Login));
+            Assert.Equal(0, Await(SdkManager.CreateClassroom));
+            Assert.Equal(0, Await(SdkManager.JoinClassroom));
+        }
+
+        public void Dispose()
+        {
+            members.ForEach(m => ConnectInfo.SetConnectStatus(m, ConnectStatus.None));
+        }
+
+        private static int Await(Action<Action<int, int, string>> call)
+        {
+            var result = new TaskCompletionSource<int>();
+            call((module, code, msg) => result.TrySetResult(code));
+            Assert.True(result.Task.Wait(TimeSpan.FromSeconds(5)));
+            return result.Task.Result;
+        }
+
+        private Member Student(string id)
+        {
+            var member = new Member { ID = id, Name = id, Role = MemberRoles.Student, IsOnline = true };
+            members.Add(member);
+            return member;
+        }
+
+        /// <summary>Sends the multi-connect broadcast; its lists (userIds) as a student reads them.</summary>
+        private static Dictionary<string, List<string>> Broadcast()
+        {
+            int before = Classroom.SentMessages.Count;
+            IMManager.SendMultiConnectBroadcastMsg();
+            dynamic actionData = JsonConverter.ToDictionary(Classroom.SentMessages.Skip(before).Single().Data)["actionData"];
+            Assert.Equal("CMD$V1$CONNECT_BROADCAST", (string)actionData["ext"]);
+            var lists = new Dictionary<string, List<string>>();
+            foreach (string name in new[] { "invite", "allowConnecting", "disconnect" })
+            {
+                lists[name] = new List<string>();
+                foreach (dynamic user in actionData[name]) lists[name].Add((string)user["userId"]);
+            }
+            return lists;
+        }
+
+        [Fact]
+        public void AnInvitedStudentGoesOutInTheInviteList()
+        {
+            // ExecConnectOperation "RequestAudioConnect": the invite state, then the broadcast.
+            Assert.True(ConnectInfo.SetConnectStatus(Student("s1"), ConnectStatus.Applying, ConnectType.Audio));
+
+            var lists = Broadcast();
+            Assert.Equal(new[] { "s1" }, lists["invite"]);
+            Assert.Empty(lists["allowConnecting"]);
+            Assert.Empty(lists["disconnect"]);
+        }
+
+        [Fact]
+        public void RaisedHandsGoOutInNoListAllowedAndLinkedOnesAsConnectingAndEndedOnesAsDisconnected()
+        {
+            ConnectInfo.SetConnectStatus(Student("raise"), ConnectStatus.ApplyingAudio, ConnectType.None);
+            ConnectInfo.SetConnectStatus(Student("allow"), ConnectStatus.Allow, ConnectType.Video);
+            ConnectInfo.SetConnectStatus(Student("linked"), ConnectStatus.AudioConnecting, ConnectType.Audio);
+            var ended = Student("ended");
+            ConnectInfo.SetConnectStatus(ended, ConnectStatus.AudioConnecting, ConnectType.Audio);
+            ConnectInfo.SetConnectStatus(ended, ConnectStatus.Disallowed, ConnectType.None);
+
+            var lists = Broadcast();
+            Assert.Empty(lists["invite"]);
+            Assert.Equal(new[] { "allow", "linked" }, lists["allowConnecting"]);
+            Assert.Equal(new[] { "ended" }, lists["disconnect"]);
+
+            // The end's second step (back to CanConnect) takes the student off every list.
+            ConnectInfo.SetConnectStatus(ended, ConnectStatus.CanConnect, ConnectType.None);
+            Assert.Empty(Broadcast()["disconnect"]);
+        }
+    }
+}
