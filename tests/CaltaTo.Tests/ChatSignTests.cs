@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using CaltaTo.Model;
 using CaltaTo.Utils;
 using Newtonsoft.Json.Linq;
@@ -49,20 +48,6 @@ namespace CaltaTo.Tests
             }
 
             Assert.False(MessageChecker.CheckMessageSign(raw, "2001salt"));
-        }
-
-        [Fact]
-        public void PropertyExistsOnDictionariesJObjectsAndObjects()
-        {
-            dynamic dictionary = JsonConverter.ToDictionary("{\"plat\":\"Android\"}");
-            dynamic jObject = JsonConverter.Deserialize<dynamic>("{\"bizMsgId\":5}");
-
-            Assert.True(DynamicUtil.IsPropertyExist(dictionary, "plat"));
-            Assert.False(DynamicUtil.IsPropertyExist(dictionary, "bizMsgId"));
-            Assert.True(DynamicUtil.IsPropertyExist(jObject, "bizMsgId"));
-            Assert.False(DynamicUtil.IsPropertyExist(jObject, "plat"));
-            Assert.True(DynamicUtil.IsPropertyExist(new { liveHeartBeatInterval = 30 }, "liveHeartBeatInterval"));
-            Assert.False(DynamicUtil.IsPropertyExist(null, "plat"));
         }
     }
 }

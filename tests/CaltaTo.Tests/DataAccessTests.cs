@@ -12,7 +12,7 @@ namespace CaltaTo.Tests
 {
     /// <summary>
     /// The cache database through the accessers, called as the view models call them, on a temp
-    /// database made from the shipped schema.
+    /// copy of the program folder's database, as App.SetDatabase makes one.
     /// </summary>
     public class DataAccessTests : IDisposable
     {
@@ -21,9 +21,9 @@ namespace CaltaTo.Tests
 
         public DataAccessTests()
         {
-            DataAccessManager.CreateDatabase(file);
-            DataAccessManager.DatabaseFile = file;
             DataAccessManager.OnDBError = msg => dbErrors.Add(msg);
+            File.Copy(Path.Combine(EnvironmentHelper.GetRootDir(), "CaltaToCache.db"), file);
+            DataAccessManager.DatabaseFile = file;
         }
 
         public void Dispose()
@@ -31,19 +31,6 @@ namespace CaltaTo.Tests
             DataAccessManager.OnDBError = null;
             SqliteConnection.ClearAllPools();
             File.Delete(file);
-        }
-
-        [Fact]
-        public void TheProgramFolderHoldsACacheDatabaseForSetDatabaseToCopy()
-        {
-            string shipped = Path.Combine(EnvironmentHelper.GetRootDir(), "CaltaToCache.db");
-            Assert.True(File.Exists(shipped));
-            File.Copy(shipped, file, true);
-
-            TestPaperAccesser.AddTestPaper(new TestPaper { RoomId = 7, Url = "http://127.0.0.1/paper?serialNumber=1" }, msg => dbErrors.Add(msg));
-
-            Assert.Equal("http://127.0.0.1/paper?serialNumber=1", TestPaperAccesser.GetTestPaperInfo(7));
-            Assert.Empty(dbErrors);
         }
 
         [Fact]

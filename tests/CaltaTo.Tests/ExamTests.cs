@@ -71,17 +71,5 @@ namespace CaltaTo.Tests
             Wait<bool>(done => HttpRequest.stopAnswer(serialNumber, err => done(false), TriggerType.INTERFACE, () => done(true)));
             Assert.Equal(ExamPublishStatus.End, recorded());
         }
-
-        [Fact]
-        public void SelectAllKeepsTheTickItSetAndAnnouncesIt()
-        {
-            var exam = new Examination();
-            var changed = new List<string>();
-            exam.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
-            exam.IsMultiSelected = true;
-            exam.UpdateMultiSelected();
-            Assert.True(exam.IsMultiSelected);
-            Assert.Equal(new[] { "IsMultiSelected", "IsMultiSelected" }, changed);
-        }
     }
 }

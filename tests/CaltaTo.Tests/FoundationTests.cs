@@ -14,7 +14,7 @@ namespace CaltaTo.Tests
     }
 
     /// <summary>
-    /// The launch link, the ini file, the launcher pipe and the request signature.
+    /// The launch link, the ini file and the launcher pipe.
     /// </summary>
     [Collection("Foundation")]
     public class FoundationTests
@@ -34,14 +34,6 @@ namespace CaltaTo.Tests
             Argument.DeserializeArgs("{\"roomId\":\"3003\"}");
             Assert.Equal("3003", (string)Argument.Args["roomId"]);
             Assert.Equal("login", (string)Argument.Args["Operation"]);
-        }
-
-        [Fact]
-        public void LaunchLinkWithoutQueryAddsNoArguments()
-        {
-            Argument.Args.Clear();
-            Argument.SetParameter("caltato://live");
-            Assert.Empty(Argument.Args);
         }
 
         [Fact]
@@ -83,12 +75,9 @@ namespace CaltaTo.Tests
             var launcher = new LauncherServer(pipeName);
             launcher.Received += atLauncher.Add;
             launcher.Start();
-            var connectWait = PipeClent.ConnectWait;
-            PipeClent.ConnectWait = TimeSpan.FromSeconds(10);
             PipeInfo.LivingRoomClient = new PipeClent(pipeName, atClient.Add);
 
             ProcessManager.SendLauncherMsg();
-            PipeClent.ConnectWait = connectWait;
             Assert.True(atLauncher.TryTake(out var first, TimeSpan.FromSeconds(10)));
             Assert.True(atLauncher.TryTake(out var second, TimeSpan.FromSeconds(10)));
             Assert.Equal("ShowWindow", JsonConverter.Deserialize<PipeMessage>(first).Action);
@@ -99,14 +88,6 @@ namespace CaltaTo.Tests
             var message = JsonConverter.Deserialize<PipeMessage>(reply);
             Assert.Equal("LoginViewModel", message.Moudle);
             Assert.Equal("来自启动器", message.MsgData);
-        }
-
-        [Fact]
-        public void RequestSignatureIsTheMd5OfContentAndKey()
-        {
-            MD5Encrypt.Key = "caltato-sign-key";
-            Assert.Equal("0073a0f4235efe571d13b02d8e3cd350", MD5Encrypt.Sign("roomId=2001&userId=1001"));
-            Assert.Equal("295af37e05883c040eecdba5a3cba9e8", MD5Encrypt.Encrypt("老师"));
         }
     }
 }

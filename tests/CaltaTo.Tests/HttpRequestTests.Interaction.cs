@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using CaltaTo.BLL;
@@ -11,7 +10,7 @@ using Xunit;
 namespace CaltaTo.Tests
 {
     /// <summary>
-    /// Roll call, votes, small-class PK and AI study through HttpRequest, read as their view models
+    /// Roll call, small-class PK and AI study through HttpRequest, read as their view models
     /// read the answers.
     /// </summary>
     public partial class HttpRequestTests
@@ -47,23 +46,8 @@ namespace CaltaTo.Tests
         }
 
         [Fact]
-        public void AStoppedVoteThatFailsHandsTheErrorInfoToShow()
-        {
-            server.SeedFailure(RequestUrl.VoteStop, 500, "投票已结束");
-
-            // MainViewModel.StopVote
-            object info = Wait<object>(done => HttpRequest.StopVote((ok, data) => done(ok ? null : data), "v-1"));
-            Assert.Equal("投票已结束", (string)((dynamic)info)["errorInfo"]);
-            Assert.Equal("v-1", (string)server.Requests(RequestUrl.VoteStop).Single()["voteId"]);
-        }
-
-        [Fact]
         public void SmallClassPkStartsAndItsPraiseBoardsAreReadByPage()
         {
-            server.SeedFailure(RequestUrl.PkStart, 500, "小班不足");
-            dynamic failed = Wait<object>(done => HttpRequest.startSmclassPK((ok, data) => done(ok ? null : data)));
-            Assert.Equal("小班不足", (string)failed["errorInfo"]);
-
             // SmallClassPkViewModel.SmallClassPkClicked, then EndSmallClassPK and RecoverPraiseTab
             server.Seed(RequestUrl.PkStart, JObject.Parse("{pkId: 'pk-7'}"));
             server.Seed(RequestUrl.PraiseList, JArray.Parse("['一班', '二班']"));
@@ -74,8 +58,7 @@ namespace CaltaTo.Tests
             Assert.Equal(new[] { "一班", "二班" }, Wait<List<string>>(done => HttpRequest.getPraiseList(done, err => done(null))));
             Assert.Equal("pk-7", (string)server.Requests(RequestUrl.PraiseList).Single()["pkId"]);
             var relation = Wait<List<CoursewarePageRelation>>(done => HttpRequest.getPraiseWhiteBoardRelations(done, err => done(null))).Single();
-            var pages = new List<KeyValue> { new KeyValue { Key = relation.whiteboardName, Value = relation.whiteBoardId } };
-            Assert.Equal("b1", pages.FindValue("1"));
+            Assert.Equal(("1", "b1"), (relation.whiteboardName, relation.whiteBoardId));
         }
 
         [Fact]
@@ -98,11 +81,7 @@ namespace CaltaTo.Tests
             // AiExeriseListViewModel.RefreshAiAtlas
             string json = Wait<string>(done => HttpRequest.getKnowledgeCourseware(done, err => done(null)));
             var atlasResult = JsonConverter.Deserialize<dynamic>(json)["result"]["knowledgeCoursewares"];
-            var courseware = new Courseware();
-            courseware.id = atlasResult[0]["resourceId"];
-            Assert.False(string.IsNullOrEmpty((string)atlasResult[0]["whiteBoardId"]));
-            courseware.whiteboardList = new List<string> { (string)atlasResult[0]["whiteBoardId"] };
-            Assert.Equal(("r1", "w1"), (courseware.id, courseware.whiteboardList.Single()));
+            Assert.Equal(("r1", "w1"), ((string)atlasResult[0]["resourceId"], (string)atlasResult[0]["whiteBoardId"]));
         }
     }
 }

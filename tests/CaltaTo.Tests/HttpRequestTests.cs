@@ -82,8 +82,7 @@ namespace CaltaTo.Tests
             {
                 Assert.Equal(7, Convert.ToInt32(item.id));
                 Assert.True(item.roleType == "1" && item.extension.isMVP == 1);
-                string subText = item.content + " ";
-                Assert.Equal("hi ", subText);
+                Assert.Equal("hi", (string)item.content);
             }
         }
 
@@ -196,6 +195,7 @@ namespace CaltaTo.Tests
             Assert.Equal("直播间不存在", Wait<string>(done => HttpRequest.liveHeartbeat(done)));
             object info = Wait<object>(done => HttpRequest.StopVote((ok, data) => done(ok ? null : data), "v-1"));
             Assert.Equal("投票已结束", ((dynamic)info)["errorInfo"]);
+            Assert.Equal("v-1", (string)server.Requests(RequestUrl.VoteStop).Single()["voteId"]);
 
             // A running vote also asks the UI to stop it.
             var stopped = Wait<string>(done =>

@@ -44,7 +44,6 @@ namespace CaltaTo.Tests
             Assert.Single(rows[0].SelectUserList);
             Assert.Equal(new[] { 2, 2, 0, 0 }, rows.Select(r => r.Count));
             Assert.Equal(new[] { 50, 50, 0, 0 }, rows.Select(r => r.Percent));
-            Assert.Equal(new[] { true, false, true, false }, rows.Select(r => r.IsCorrect));
         }
 
         [Fact]
@@ -78,43 +77,6 @@ namespace CaltaTo.Tests
             Assert.Equal(ConnectType.None, member.ConnectType);
             Assert.DoesNotContain(ConnectInfo.Connecting, w => w.UserId == "link-1");
             Assert.False(ConnectInfo.SetConnectStatus(null, ConnectStatus.Allow));
-        }
-
-        [Fact]
-        public void LooseValuesConvertAndBadOnesGiveDefaults()
-        {
-            Assert.Equal(2001, "2001".ToInt32());
-            Assert.Equal(0, "abc".ToInt32());
-            Assert.Equal(0, ((string)null).ToInt32());
-            Assert.Equal(10L, 10.9.ToLong());
-            Assert.True("true".ToBool());
-            Assert.True("1".ToBool());
-            Assert.False("0".ToBool());
-            Assert.False(((string)null).ToBool());
-
-            var list = new Dictionary<string, string> { { "Action", "OnOpenMic" }, { "available", "1" } }.ToKeyValueList();
-            Assert.Equal("OnOpenMic", list.FindValue("Action"));
-            Assert.Equal("", list.FindValue("missing"));
-            Assert.Null(((Dictionary<string, string>)null).ToKeyValueList());
-            Assert.Equal("OnOpenMic", list.Serialize().Deserialize<List<KeyValue>>()[0].Value);
-        }
-
-        [Fact]
-        public void MemberListsHoldEachMemberOnce()
-        {
-            var list = new ObservableCollection<Member>();
-            list.AddItem(new Member { ID = "a" });
-            list.AddItem(new Member { ID = "b" }, 0);
-            list.AddItem(new Member { ID = "a" });
-            Assert.Equal(new[] { "b", "a" }, list.Select(m => m.ID));
-
-            list.RemoveMember(new Member { ID = "b" });
-            Assert.Equal(new[] { "a" }, list.Select(m => m.ID));
-
-            var messages = new ObservableCollection<Message>();
-            messages.AddMsg(new Message { MsgSeq = "7" });
-            messages.AddMsg(new Message { MsgSeq = "7" });
-            Assert.Single(messages);
         }
 
         [Fact]

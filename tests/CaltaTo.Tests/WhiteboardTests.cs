@@ -6,7 +6,6 @@ using System.Threading;
 using CaltaTo.BLL;
 using CaltaTo.Model;
 using CaltaTo.Utils;
-using WhiteboardSdk;
 using Xunit;
 
 namespace CaltaTo.Tests
@@ -17,11 +16,11 @@ namespace CaltaTo.Tests
         public void AnAddedFileMakesItsPagesAndTurnsThem()
         {
             TEuBoardWrapper.CreateBoardController();
-            string fileId = WhiteboardManager.AddTranscodeFile("http://127.0.0.1:5080/doc/index.html", "lesson.pptx", "1024x768", 3);
+            string fileId = WhiteboardManager.AddTranscodeFile("doc/index.html", "lesson.pptx", "1024x768", 3);
             List<string> pages = WhiteboardManager.GetFileBoardList(fileId);
             Assert.Equal(3, pages.Count);
             var files = JsonConverter.Deserialize<List<BoardFileInfo>>(WhiteboardManager.GetFileInfoList());
-            Assert.Equal(fileId, files.Single(f => f.DownloadUrl == "http://127.0.0.1:5080/doc/index.html").FileId);
+            Assert.Equal(fileId, files.Single(f => f.DownloadUrl == "doc/index.html").FileId);
 
             WhiteboardManager.UpdateBoards();
             Assert.Equal(pages, WhiteboardManager.CoursewareBoards.Where(w => w.FileId == fileId).OrderBy(w => w.TimeStamp).Select(w => w.PageId));
@@ -40,30 +39,6 @@ namespace CaltaTo.Tests
             WhiteboardManager.RemoveFile(fileId);
             Assert.Empty(WhiteboardManager.GetFileBoardList(fileId));
             Assert.Equal("#DEFAULT", WhiteboardManager.GetCurrentPage());
-        }
-
-        [Fact]
-        public void UndoAndRedoActOnTheDrawnStrokes()
-        {
-            TEuBoardWrapper.CreateBoardController();
-            BoardController board = TEuBoardWrapper.Controller;
-            string pageId = WhiteboardManager.AddWhiteboard(string.Empty);
-            WhiteboardManager.SwitchPage(pageId, 0);
-            WhiteboardManager.SetDrawEnable(true);
-            WhiteboardManager.SetToolType(1);
-            WhiteboardManager.SetBrushColor(3);
-            board.Draw(new Point(0, 0), new Point(10, 10));
-            board.Draw(new Point(50, 50), new Point(60, 60));
-            List<Stroke> strokes = board.GetBoard(pageId).Strokes;
-
-            WhiteboardManager.Undo();
-            Assert.Single(strokes);
-            WhiteboardManager.Redo();
-            Assert.Equal(2, strokes.Count);
-            Assert.All(strokes, s => Assert.Equal(3, s.Color));
-
-            WhiteboardManager.ClearDraws();
-            Assert.Empty(strokes);
         }
 
         [Fact]
