@@ -1,8 +1,5 @@
-using System.Runtime.CompilerServices;
 using CaltaTo.Utils.Logger;
 using WhiteboardSdk;
-
-[assembly: InternalsVisibleTo("CaltaTo.Tests")]
 
 namespace CaltaTo.BLL
 {

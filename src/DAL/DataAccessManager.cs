@@ -47,7 +47,7 @@ namespace CaltaTo.DAL
         /// <summary>
         /// Makes the database file <paramref name="file"/> with the tables of CaltaToCache.sql.
         /// </summary>
-        public static void CreateDatabase(string file)
+        private static void CreateDatabase(string file)
         {
             string schema;
             using (var stream = typeof(DataAccessManager).Assembly.GetManifestResourceStream("CaltaToCache.sql"))

@@ -23,9 +23,9 @@ namespace CaltaTo.Model
         public RankInfo RankInfo { get; set; } = new RankInfo();
 
         /// <summary>
-        /// Builds one statistics row per option from the server's counts: how many chose it, the
-        /// share of the submissions, and whether it is part of the answer. Rows already shown keep
-        /// their object, so the voters already loaded for an option stay with it.
+        /// Builds one statistics row per option from the server's counts: how many chose it and the
+        /// share of the submissions. Rows already shown keep their object, so the voters already
+        /// loaded for an option stay with it.
         /// </summary>
         public void CalculateStatics()
         {
@@ -38,7 +38,6 @@ namespace CaltaTo.Model
                 var item = statics.AnswersheetStaticsItems.FirstOrDefault(w => w.AnswerText == option) ?? new AnswersheetStaticsItem { AnswerText = option };
                 item.Count = counts.TryGetValue(option, out int count) ? count : 0;
                 item.Percent = statics.submits == 0 ? 0 : item.Count * 100 / statics.submits;
-                item.IsCorrect = !string.IsNullOrEmpty(Answers) && Answers.Contains(option);
                 items.Add(item);
             }
             statics.AnswersheetStaticsItems = items;
@@ -66,7 +65,6 @@ namespace CaltaTo.Model
         public int Count { get; set; }
         /// <summary>Share of the submissions in percent.</summary>
         public int Percent { get; set; }
-        public bool IsCorrect { get; set; }
 
         private bool isUserListVisible;
         public bool IsUserListVisible

@@ -26,7 +26,6 @@ namespace CaltaTo.Model
         public class ConnectUser
         {
             public string UserId { get; set; }
-            public ConnectType ConnectType { get; set; }
         }
 
         public static List<ConnectUser> Invites { get; set; } = new List<ConnectUser>();
@@ -65,7 +64,7 @@ namespace CaltaTo.Model
                 var list = ListOf(status);
                 if (list != null)
                 {
-                    list.Add(new ConnectUser { UserId = member.ID, ConnectType = type });
+                    list.Add(new ConnectUser { UserId = member.ID });
                 }
             }
             member.SetConnectStatus(status, type);

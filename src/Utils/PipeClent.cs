@@ -21,7 +21,7 @@ namespace CaltaTo.Utils
         /// <summary>
         /// How long SendMessage waits for the connection to the launcher.
         /// </summary>
-        public static TimeSpan ConnectWait = TimeSpan.FromSeconds(1);
+        private static readonly TimeSpan ConnectWait = TimeSpan.FromSeconds(1);
 
         /// <summary>
         /// Connects in the background (the launcher may not be serving yet, or at all) and then
