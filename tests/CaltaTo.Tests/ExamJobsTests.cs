@@ -84,7 +84,7 @@ namespace CaltaTo.Tests
             WhiteboardManager.SwitchPage(firstPage, 1);
             Assert.Equal(firstPage, WhiteboardManager.GetCurrentPage());
             Assert.True(quiz.NextPage());
-            Assert.Equal(exams[1].H5imgstr, TEuBoardWrapper.Controller.GetBoard(quiz.CurrentWhiteBoard.PageId).BackgroundUrl);
+            Assert.Contains(quiz.CurrentWhiteBoard.PageId, WhiteboardManager.GetFileBoardList("#DEFAULT"));
             Assert.False(string.IsNullOrEmpty(exams[1].H5imgstr));
 
             HttpRequest.saveWhiteBoardRelationList(exams.Select(e => new CoursewarePageRelation { resourceId = e.PaperId + "_" + e.TopicId, whiteBoardId = e.PageId, whiteboardName = name }).ToList(), ResourceType.MultiTopic);

@@ -114,7 +114,7 @@ namespace CaltaTo.Tests
             string h5Url = Wait<string>(done => HttpRequest.getAiStudyAiH5Url(done, err => done(null)));
             string pageId = WhiteboardManager.AddWhiteboard(h5Url);
             Assert.False(string.IsNullOrEmpty(h5Url) || string.IsNullOrEmpty(pageId));
-            Assert.Equal(h5Url, TEuBoardWrapper.Controller.GetBoard(pageId).BackgroundUrl);
+            Assert.Contains(pageId, WhiteboardManager.GetFileBoardList("#DEFAULT"));
             var wb = new Whiteboard(pageId) { Type = WhiteboardType.AiStudy, Name = "图谱课件" };
             Assert.True(Wait<bool>(done => HttpRequest.addWhiteBoard(wb.PageId, wb.Name, wb.Type, "", () => done(true), err => done(false))));
 

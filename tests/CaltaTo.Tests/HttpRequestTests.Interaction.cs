@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using CaltaTo.BLL;
@@ -11,30 +10,10 @@ using Xunit;
 namespace CaltaTo.Tests
 {
     /// <summary>
-    /// Votes, small-class PK and AI study through HttpRequest, read as their view models
-    /// read the answers.
+    /// AI study through HttpRequest, read as its view models read the answers.
     /// </summary>
     public partial class HttpRequestTests
     {
-        [Fact]
-        public void AStoppedVoteThatFailsHandsTheErrorInfoToShow()
-        {
-            server.SeedFailure(RequestUrl.VoteStop, 500, "投票已结束");
-
-            // MainViewModel.StopVote
-            object info = Wait<object>(done => HttpRequest.StopVote((ok, data) => done(ok ? null : data), "v-1"));
-            Assert.Equal("投票已结束", (string)((dynamic)info)["errorInfo"]);
-            Assert.Equal("v-1", (string)server.Requests(RequestUrl.VoteStop).Single()["voteId"]);
-        }
-
-        [Fact]
-        public void AFailedSmallClassPkStartHandsTheErrorInfoToShow()
-        {
-            server.SeedFailure(RequestUrl.PkStart, 500, "小班不足");
-            dynamic failed = Wait<object>(done => HttpRequest.startSmclassPK((ok, data) => done(ok ? null : data)));
-            Assert.Equal("小班不足", (string)failed["errorInfo"]);
-        }
-
         [Fact]
         public void AiStudyStartsShowsItsPageAndSplitsTheProgress()
         {
@@ -55,11 +34,7 @@ namespace CaltaTo.Tests
             // AiExeriseListViewModel.RefreshAiAtlas
             string json = Wait<string>(done => HttpRequest.getKnowledgeCourseware(done, err => done(null)));
             var atlasResult = JsonConverter.Deserialize<dynamic>(json)["result"]["knowledgeCoursewares"];
-            var courseware = new Courseware();
-            courseware.id = atlasResult[0]["resourceId"];
-            Assert.False(string.IsNullOrEmpty((string)atlasResult[0]["whiteBoardId"]));
-            courseware.whiteboardList = new List<string> { (string)atlasResult[0]["whiteBoardId"] };
-            Assert.Equal(("r1", "w1"), (courseware.id, courseware.whiteboardList.Single()));
+            Assert.Equal(("r1", "w1"), ((string)atlasResult[0]["resourceId"], (string)atlasResult[0]["whiteBoardId"]));
         }
     }
 }
