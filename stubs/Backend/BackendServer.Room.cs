@@ -1,5 +1,6 @@
 // Stand-in for the classroom backend server, room area: the room that room/teacherInit answers
-// (the login and the class clock read it) and the class state that the recording routes set.
+// (the login and the class clock read it), the class state that the recording routes set and
+// the lock-screen state of room/livingStatus.
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -16,6 +17,9 @@ namespace Backend
             handlers["record/pause"] = body => Record("record/pause", "BreakingClassed");
             handlers["record/resume"] = body => Record("record/resume", "BeginClassed");
             handlers["record/stop"] = body => Record("record/stop", "WaitingClass");
+            // The screens are locked (11: 1101) after the last room/lockScreen asked for it; no key before one.
+            handlers["room/livingStatus"] = body => Requests("room/lockScreen").LastOrDefault() is JObject last
+                ? new JObject { ["11"] = (bool)last["isLock"] ? 1101 : 1100 } : new JObject();
         }
 
         /// <summary>

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace CaltaTo.Tests
 {
-    /// <summary>The rights the roles are granted, the class state on entry and the log upload.</summary>
+    /// <summary>The rights the roles are granted, the class and lock-screen state on entry and the log upload.</summary>
     [Collection("Backend")]
     public class RightsAndStartTests : IDisposable
     {
@@ -69,6 +69,18 @@ namespace CaltaTo.Tests
             AppStatus.RecordStatus = RecordStatus.WaitingClass;
             TeacherInit();
             Assert.Equal(RecordStatus.BeginClassed, AppStatus.RecordStatus);
+        }
+
+        [Fact]
+        public void TheAssistantEnteringFindsTheScreensLockedAfterTheTeacherLockedThem()
+        {
+            // InteractionViewModel.IsLockScreen, then MainViewModel.InitLivingRoomStatus on entry.
+            HttpRequest.LockScreenAll(true);
+            for (int i = 0; i < 50 && server.Requests(RequestUrl.LockScreen).Count == 0; i++) Thread.Sleep(100);
+            var status = new TaskCompletionSource<Dictionary<string, int>>();
+            HttpRequest.getLivingRoomStatus(s => status.TrySetResult(s));
+            Assert.True(status.Task.Wait(5000));
+            Assert.Equal(1101, status.Task.Result["11"]);
         }
 
         [Fact]
