@@ -80,7 +80,6 @@ namespace CaltaTo.Model
         {
             switch (status)
             {
-                case ConnectStatus.Invite:
                 case ConnectStatus.Applying:
                     return Invites;
                 case ConnectStatus.Allow:

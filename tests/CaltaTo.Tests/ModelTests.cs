@@ -64,9 +64,9 @@ namespace CaltaTo.Tests
         {
             var member = new Member { ID = "link-1" };
 
-            Assert.True(ConnectInfo.SetConnectStatus(member, ConnectStatus.Invite, ConnectType.Video));
+            Assert.True(ConnectInfo.SetConnectStatus(member, ConnectStatus.Applying, ConnectType.Video));
             Assert.Contains(ConnectInfo.Invites, w => w.UserId == "link-1");
-            Assert.False(ConnectInfo.SetConnectStatus(member, ConnectStatus.Invite, ConnectType.Video));
+            Assert.False(ConnectInfo.SetConnectStatus(member, ConnectStatus.Applying, ConnectType.Video));
 
             Assert.True(ConnectInfo.SetConnectStatus(member, ConnectStatus.AudioConnecting, ConnectType.Audio));
             Assert.DoesNotContain(ConnectInfo.Invites, w => w.UserId == "link-1");

@@ -131,7 +131,7 @@ namespace CaltaTo.Tests
             Assert.Equal(new List<object> { "12" }, (List<object>)withdraw["actionData"]["msgSeq"]);
 
             var lily = new Member { ID = "s3003", Name = "Lily" };
-            ConnectInfo.SetConnectStatus(lily, ConnectStatus.Invite, ConnectType.Video);
+            ConnectInfo.SetConnectStatus(lily, ConnectStatus.Applying, ConnectType.Video);
             dynamic broadcast = SendGroupCommand(handlers, () => IMManager.SendConnectionBroadcastMsg(ConnectType.Video));
             ConnectInfo.SetConnectStatus(lily, ConnectStatus.None, ConnectType.None);
             Assert.Equal("CMD$V1$CONNECT_BROADCAST", Ext(broadcast));
