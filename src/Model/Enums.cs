@@ -206,7 +206,6 @@ namespace CaltaTo.Model
         OriginalBullet,
         WindowsBullet,
         Video,
-        Movie,
         Audio,
         Image,
         PlayQuestionBank
