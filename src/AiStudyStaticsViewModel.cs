@@ -217,7 +217,6 @@ namespace CaltaTo.Pages
 
         public void StartTimer()
         {
-            timer?.Stop();
             timer = new System.Timers.Timer();
             timer.Interval = 1000;//执行间隔时间,单位为毫秒,这里实际间隔为1
             timer.Elapsed += delegate (object s, ElapsedEventArgs e)

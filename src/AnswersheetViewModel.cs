@@ -434,7 +434,6 @@ namespace CaltaTo.Pages
         public void StartAnswersheetTimer()
         {
             PublishedTimeText = "00:00";
-            timer.Stop();
             timer = new System.Timers.Timer();
             timer.Interval = 1000;
             // System.Timers.Timer raises Elapsed on a thread-pool thread, so PublishedTime and its
@@ -458,9 +457,8 @@ namespace CaltaTo.Pages
                         );
                         // Fields are copied onto the existing statics object on the UI thread, so
                         // bindings keep the same instance. Totals are recalculated only when
-                        // options came back; a failed fetch (null) copies nothing.
+                        // options came back.
                         DispatcherManager.BeginInvoke(() => {
-                            if (answersheetStatics == null) return;
                             AnswersheetInfo.AnswersheetStatics.answer = answersheetStatics.answer;
                             AnswersheetInfo.AnswersheetStatics.options = answersheetStatics.options;
                             AnswersheetInfo.AnswersheetStatics.submitRate = answersheetStatics.submitRate;

@@ -143,8 +143,8 @@ namespace CaltaTo.Pages
             notSignupCount -= 1;
             //统计报到率
             double per = callOverBtn.CallOverNum * 1.0 / callOverBtn.TotalNum * 100;
-            // Zero, or no total (NaN), is shown as "0%" rather than "0.00%".
-            if (per > 0)
+            // Exactly zero is shown as "0%" rather than "0.00%".
+            if (per != 0)
             {
                 var d = string.Format("{0:N2}", per) + "%";
                 arrivalRate = d;
@@ -172,7 +172,7 @@ namespace CaltaTo.Pages
                 callOverBtn.TotalNum = total;
                 //统计报到率
                 double per = callOverBtn.CallOverNum * 1.0 / callOverBtn.TotalNum * 100;
-                if (per > 0)
+                if (per != 0)
                 {
                     var d = string.Format("{0:N2}", per) + "%";
                     arrivalRate = d;

@@ -198,7 +198,7 @@ namespace CaltaTo.Pages
             // Percentage signed: 12 of 40 gives 30, shown as "30.00%".
             double rate = callOverBtn.CallOverNum * 1.0 / callOverBtn.TotalNum * 100;
 
-            if (rate > 0)
+            if (rate != 0)
             {
                 CallOverViewModel.GetInstance().arrivalRate = String.Format("{0:N2}%", rate);
             }
@@ -262,15 +262,14 @@ namespace CaltaTo.Pages
             timer = new Timer();
             timer.Interval = 1000;
             // Elapsed fires on a thread-pool thread. The counter drops before display, so starting
-            // at 60 shows 00:59 first, and a start of 0 or less stops at the first tick. Only
-            // minutes and seconds are shown, so 3700 s shows 01:40.
+            // at 60 shows 00:59 first. Only minutes and seconds are shown, so 3700 s shows 01:40.
             timer.Elapsed += (s, e) =>
             {
                 time--;
                 var t = TimeSpan.FromSeconds(time);
                 CallOverViewModel.GetInstance().CalloverTime = string.Format("{0}:{1}", t.Minutes.ToString().PadLeft(2, '0'), t.Seconds.ToString().PadLeft(2, '0'));
                 CallOverTime = string.Format("{0}:{1}", t.Minutes.ToString().PadLeft(2, '0'), t.Seconds.ToString().PadLeft(2, '0'));
-                if (time <= 0)
+                if (time is 0)
                 {
                     TimerStop();
                     return;

@@ -208,7 +208,6 @@ namespace CaltaTo.Pages
                          if (coursewares == null)
                          {
                              MainViewModel.GetInstance().ShowAlert("课件列表更新失败，请重试");
-                             IsRefreshingList = false;
 
                              return;
                          }

@@ -209,8 +209,8 @@ namespace CaltaTo.Pages
             try
             {
                 // For WM_HOTKEY, wParam holds the id passed to RegisterHotKey, so it is matched
-                // against the HOTKEYID constants; other messages match none.
-                int vk = msg == WM_HOTKEY ? wParam.ToInt32() : 0;
+                // against the HOTKEYID constants.
+                int vk = wParam.ToInt32();
                 switch (vk)
                 {
                     case HOTKEYID_Right:

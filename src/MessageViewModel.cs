@@ -773,7 +773,6 @@ namespace CaltaTo.Pages
                         timer.Interval = TimeSpan.FromSeconds(3);
                         timer.Tick += (sender, e) =>
                         {
-                            timer.Stop();
                             this.RequestClose();
                         };
                         timer.Start();
@@ -786,7 +785,6 @@ namespace CaltaTo.Pages
                         timer.Interval = TimeSpan.FromSeconds(2);
                         timer.Tick += (sender, e) =>
                         {
-                            timer.Stop();
                             this.RequestClose();
                         };
                         timer.Start();

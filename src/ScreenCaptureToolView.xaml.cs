@@ -135,7 +135,6 @@ namespace CaltaTo.Pages
         {
             ScreenCaptureToolViewModel.GetInstance().colortype = 0;
             ScreenCaptureToolViewModel.GetInstance().shapetype = "Rectangle";
-            _timer?.Stop();
             this.Close();
         }
 

@@ -189,7 +189,7 @@ namespace CaltaTo.Pages
             UserId = userId;
             // A null entry for this user still builds the tile. It gets the placeholder name below
             // instead of reading Name from null.
-            Member = RoomInfo.MemberDictionary.GetMember(userId);
+            Member = RoomInfo.MemberDictionary[userId];
             if (Member == null)
             {
                 UserName = "某同学";

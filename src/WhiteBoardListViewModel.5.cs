@@ -265,10 +265,6 @@ namespace CaltaTo.Pages
                                 selectedItem = tabinfo;
                             }
                         }
-                        else
-                        {
-                            tabinfo = tabList.First(w => w.PageName == "图谱课件");
-                        }
                         AiStudyPanelViewModel.GetInstance().ActiveAiStudyAtlasTab(tabinfo);
                     }, DispatcherPriority.Normal);
                     // Returning here keeps the restore path from also creating a new atlas.
