@@ -439,9 +439,10 @@ namespace CaltaTo.Pages
             // System.Timers.Timer raises Elapsed on a thread-pool thread, so PublishedTime and its
             // text change off the UI thread.
             timer.Elapsed += (s, e) => {
-                // Whole minutes and seconds: 3725 seconds shows as "62:05".
+                // Only minutes and seconds are formatted, and hours are dropped: 3725 seconds
+                // shows as "02:05".
                 TimeSpan _time = TimeSpan.FromSeconds(PublishedTime += 1);
-                PublishedTimeText = string.Format("{0}:{1}", ((int)_time.TotalMinutes).ToString().PadLeft(2, '0'), _time.Seconds.ToString().PadLeft(2, '0'));
+                PublishedTimeText = string.Format("{0}:{1}", _time.Minutes.ToString().PadLeft(2, '0'), _time.Seconds.ToString().PadLeft(2, '0'));
             };
             timer.Start();
             System.Threading.Tasks.Task.Run(() => {
@@ -752,7 +753,6 @@ namespace CaltaTo.Pages
             switch (AnswersheetStatus)
             {
                 case AnswersheetStatus.Prepare:
-                case AnswersheetStatus.InEditing:
                 case AnswersheetStatus.Finish:
                     InteractionViewModel.GetInstance().IsAnswering = false;
                     break;

@@ -281,10 +281,10 @@ namespace CaltaTo.Pages
                             //群成员
                             var member = RoomInfo.MemberDictionary.GetMember(msgSelectItem.UserId);
                             // Reply is always offered. Mute entries are added only for a known
-                            // student, and only when the permission is held.
-                            if (member == null || member.Role != MemberRoles.Student) return;
+                            // member whose role is not 普通成员, and only when the permission is held.
+                            if (member == null || member.Role == MemberRoles.普通成员) return;
                             //禁言权限
-                            if (PermissionExtend.HasPermission(Const.PermissionList, PermissionType.CanForbidSpeak))
+                            if (PermissionExtend.HasPermission(Const.PermissionList, PermissionType.PrivateChatMessag))
                             {
                                 // Only one entry is added, matching the member's current mute
                                 // state.

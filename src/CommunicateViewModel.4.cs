@@ -215,7 +215,7 @@ namespace CaltaTo.Pages
             {
                 LogHelper.Info("IM操作：教师关闭连麦 " + operation + member.Name);
                 // Closing makes two transitions. Disallowed is broadcast, then the reset to
-                // CanConnect with no type is not broadcast here.
+                // CanConnect with Video type is not broadcast here.
                 if (ConnectInfo.SetConnectStatus(member, ConnectStatus.Disallowed, ConnectType.None))
                 {
                     IMManager.SendMultiConnectBroadcastMsg();
@@ -225,7 +225,7 @@ namespace CaltaTo.Pages
                 }
                 // Network quality is hidden and the view marked Down only when this reset is
                 // accepted.
-                if (ConnectInfo.SetConnectStatus(member, ConnectStatus.CanConnect, ConnectType.None))
+                if (ConnectInfo.SetConnectStatus(member, ConnectStatus.CanConnect, ConnectType.Video))
                 {
                     member.IsNetworkQualityDisplay = false;
                     MainViewModel.GetInstance().CloseCloseableToast("连麦提醒");

@@ -294,7 +294,7 @@ namespace CaltaTo.Pages
                 {
                     waitMemberSelectItem.IsWaitMic = false;
                     IMManager.SendingCloseMicMsg(waitMemberSelectItem.ID);
-                    CancelMemberStatus(waitMemberSelectItem, waitMemberSelectItem.Status);
+                    CancelMemberStatus(memberSelectItem, waitMemberSelectItem.Status);
                     IMManager.SendAllowRequestMicMsg(ConnectInfo.IsAllowConnect);
                     // Detaching the handler together with the reset to 5 makes the countdown run
                     // once per wait; the next wait has to attach the handler again.

@@ -653,12 +653,11 @@ namespace CaltaTo.Pages
             //发送删除请求
             MainViewModel.GetInstance().ShowConfirm("是否确定删除课件?", () =>
             {
-                var selected = SelectedCourseware;
-                HttpRequest.RemoveCourseware(selected.id.ToString(),
+                HttpRequest.RemoveCourseware(SelectedCourseware.id.ToString(),
                     () =>
                     {
                         //成功之后 删除本地文件和记录
-                        int findCount = CoursewareAccesser.RemoveCourseware(selected, msg =>
+                        int findCount = CoursewareAccesser.RemoveCourseware(SelectedCourseware, msg =>
                         {
                             if (!string.IsNullOrEmpty(msg))
                             {
@@ -669,32 +668,29 @@ namespace CaltaTo.Pages
                         {
                             LogHelper.Info("删除课件文件成功个数：" + findCount);
                             // The answer comes off the UI thread, which the bound list belongs to.
-                            DispatcherManager.BeginInvoke(() => CoursewareList.Remove(selected), DispatcherPriority.Normal);
+                            DispatcherManager.BeginInvoke(() => CoursewareList.Remove(SelectedCourseware), DispatcherPriority.Normal);
                         }
                         else
                         {
-                            LogHelper.Error("删除课件文件失败,课件id: " + selected.id);
+                            LogHelper.Error("删除课件文件失败,课件id: " + SelectedCourseware.id);
                         }
-                        DispatcherManager.BeginInvoke(() =>
-                        {
-                            MainViewModel.GetInstance().ShowCloseableToast("课件删除成功", "删除课件成功提醒");
-                        }, DispatcherPriority.Normal);
-                        TimerHelper.SetTimeOut(3, () =>
-                                                  {
-                                                      DispatcherManager.BeginInvoke(() =>
-                                                                                    {
-                                                                                        MainViewModel.GetInstance().CloseCloseableToast("删除课件成功提醒");
-                                                                                    }, DispatcherPriority.Normal);
-                                                  });
-                        // Resyncs the list and cache with the server after the delete.
-                        UpdateList();
                     },
                     errMsg =>
                     {
                         LogHelper.Error("从服务端删除课件失败" + errMsg);
                         MainViewModel.GetInstance().ShowAlert("网络异常，请重试");
                     });
-                LogHelper.Info("删除课件：" + JsonConverter.Serialize(selected, null));
+                LogHelper.Info("删除课件：" + JsonConverter.Serialize(SelectedCourseware, null));
+                MainViewModel.GetInstance().ShowCloseableToast("课件删除成功", "删除课件成功提醒");
+                TimerHelper.SetTimeOut(3, () =>
+                                          {
+                                              DispatcherManager.BeginInvoke(() =>
+                                                                            {
+                                                                                MainViewModel.GetInstance().CloseCloseableToast("删除课件成功提醒");
+                                                                            }, DispatcherPriority.Normal);
+                                          });
+                // Resyncs the list and cache with the server after the delete request.
+                UpdateList();
                 // Closes the right-click menu the delete was started from.
                 CoursewareListView.GetInstance().RightMenu.IsOpen = false;
 

@@ -42,8 +42,8 @@ namespace CaltaTo.Pages
                             item.IsMultiSelected = true;
                             item.UpdateMultiSelected();
                             // The count is checked after the item is ticked, so the loop stops
-                            // once 50 questions are selected, the limit of a single tick.
-                            if (count >= 50)
+                            // once 51 questions are selected.
+                            if (count > 50)
                             {
                                 break;
                             }

@@ -451,9 +451,10 @@ namespace CaltaTo.Pages
                     // written only for non-zero values.
                     _AnswersheetPublishedTime = value;
                     TimeSpan remaining = TimeSpan.FromSeconds(value);
-                    // Whole minutes and seconds, each padded to two digits. 75 gives "01:15", and
-                    // 3725 gives "62:05".
-                    AnswersheetPublishedTimeStr = $"{((int)remaining.TotalMinutes).ToString().PadLeft(2, '0')}:{remaining.Seconds.ToString().PadLeft(2, '0')}";
+                    // Only the minutes and seconds parts of the span are shown, each padded to two
+                    // digits. 75 gives "01:15", and 3725 gives "02:05" because the hour is not
+                    // shown.
+                    AnswersheetPublishedTimeStr = $"{remaining.Minutes.ToString().PadLeft(2, '0')}:{remaining.Seconds.ToString().PadLeft(2, '0')}";
                 }
                 else
                 {
@@ -572,7 +573,7 @@ namespace CaltaTo.Pages
                     // Same mm:ss format as the answer sheet, but here the seconds are stored for
                     // zero as well.
                     TimeSpan remaining = TimeSpan.FromSeconds(value);
-                    TestPaperPublishedTimeStr = $"{((int)remaining.TotalMinutes).ToString().PadLeft(2, '0')}:{remaining.Seconds.ToString().PadLeft(2, '0')}";
+                    TestPaperPublishedTimeStr = $"{remaining.Minutes.ToString().PadLeft(2, '0')}:{remaining.Seconds.ToString().PadLeft(2, '0')}";
                 }
                 else
                 {

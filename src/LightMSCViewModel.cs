@@ -447,9 +447,9 @@ namespace CaltaTo.Pages
                 // publishTime.
                 time++;
                 var timespan = TimeSpan.FromSeconds(time);
-                // For example, 65 seconds is shown as "01:05" and 3605 as "60:05". Both parts are
-                // left-padded to two digits because FinishLightMSC reads characters 0-1 and 3-4.
-                LightMSCTime = string.Format("{0}:{1}", ((int)timespan.TotalMinutes).ToString().PadLeft(2, '0'), timespan.Seconds.ToString().PadLeft(2, '0'));
+                // For example, 65 seconds is shown as "01:05". Both parts are left-padded to two
+                // digits because FinishLightMSC reads characters 0-1 and 3-4 of this text.
+                LightMSCTime = string.Format("{0}:{1}", timespan.Minutes.ToString().PadLeft(2, '0'), timespan.Seconds.ToString().PadLeft(2, '0'));
             });
             timer.Start();
         }

@@ -415,7 +415,7 @@ namespace CaltaTo.Pages
                 // is about 98.3, and it drops back to 0 when a new minute starts.
                 double value = DateTime.Now.Second * 100;
                 int milSecond = DateTime.Now.Millisecond;
-                value += (milSecond / 1000.0) * 100;
+                value += (milSecond / 1000) * 100;
                 value = value / 60;
                 // The cap keeps the bar inside 0..100.
                 LoginProgress = value < 100 ? value : 100;

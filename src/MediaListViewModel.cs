@@ -161,6 +161,11 @@ namespace CaltaTo.Pages
                 MainViewModel.GetInstance().ShowAlert("请先关闭正在播放的多媒体音频");
                 return;
             }
+            // The helper player is closed and its state reset before the pocket player starts.
+            MediaPlayerHelper.Close();
+            MediaPlayerHelper.Status = MediaPlayerStatus.Idle;
+            MediaPlayerHelper.FileName = "";
+            MediaPlayerHelper.RefData = null;
             if (MediaPlayerHelper.IsPalyingStatus(MediaPlayerHelper.Status))
             {
                 if (MediaSelectItem.Type == (int)PocketPlayMediaType.Audio)
@@ -169,11 +174,6 @@ namespace CaltaTo.Pages
                     return;
                 }
             }
-            // The helper player is closed and its state reset before the pocket player starts.
-            MediaPlayerHelper.Close();
-            MediaPlayerHelper.Status = MediaPlayerStatus.Idle;
-            MediaPlayerHelper.FileName = "";
-            MediaPlayerHelper.RefData = null;
             // The stored path can point to a file that has since been moved or deleted.
             if (!File.Exists(MediaSelectItem.Path))
             {
@@ -317,10 +317,10 @@ namespace CaltaTo.Pages
                       else
                           Utils.Logger.LogHelper.Error($"添加文件成功：{fileList.Serialize()}");
                       fileList.ForEach(item => MediaList.Add(item));
-                      MediaListView.GetInstance().ScrollToEnd();
                   }));
             });
             DropAreaDisplay = false;
+            MediaListView.GetInstance().ScrollToEnd();
         }
 
         public void MenuClick(object sender, System.Windows.RoutedEventArgs e)

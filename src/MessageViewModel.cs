@@ -909,7 +909,7 @@ namespace CaltaTo.Pages
             }
             else
             {
-                CloseWindow("MessageWindow");
+                HideWindow("MessageWindow");
             }
         }
 
@@ -945,13 +945,13 @@ namespace CaltaTo.Pages
         }
         public void CloseWindow(string windowName)
         {
-            // Unlike HideWindow: no CancelEvent, and the windows are closed, not hidden.
+            // Same as HideWindow but without CancelEvent; it also hides rather than closes.
             DispatcherManager.BeginInvoke(() => {
                 foreach (var window in Application.Current.Windows)
                 {
                     if (((Window)window).Name == windowName)
                     {
-                        ((Window)window).Close();
+                        ((Window)window).Hide();
 
                     }
                 }

@@ -274,7 +274,6 @@ namespace CaltaTo.Pages
             // result.
             TestNetworkQuality = 6;
             MicName = "";
-            IsNetWork = false;
         }
 
         /// <summary>
@@ -288,8 +287,9 @@ namespace CaltaTo.Pages
             
             StartSpeedTest();
 
-            // Fallback for when no speed result of this check has arrived by the time this timer
-            // fires. IsNetWork is set in OnSpeedTest and reset by initCheckStatus.
+            // Fallback for when no speed result has arrived by the time this timer fires.
+            // IsNetWork is set only in OnSpeedTest and initCheckStatus does not reset it, so after
+            // the first result this fallback never applies again.
             TimerHelper.SetTimeOut(10, (() =>
             {
                 if (!IsNetWork)

@@ -219,8 +219,9 @@ namespace CaltaTo.Pages
             {
                 var time = InteractionViewModel.GetInstance().TestPaperPublishedTime++;
                 TimeSpan timeSpan = TimeSpan.FromSeconds(InteractionViewModel.GetInstance().TestPaperPublishedTime);
-                // Whole minutes and seconds: 3725 s displays as "62:05".
-                InteractionViewModel.GetInstance().TestPaperPublishedTimeStr = string.Format("{0}:{1}", ((int)timeSpan.TotalMinutes).ToString().PadLeft(2, '0'), timeSpan.Seconds.ToString().PadLeft(2, '0'));
+                // Only minutes and seconds are shown, so hours drop out: 3725 s displays as
+                // "02:05".
+                InteractionViewModel.GetInstance().TestPaperPublishedTimeStr = string.Format("{0}:{1}", timeSpan.Minutes.ToString().PadLeft(2, '0'), timeSpan.Seconds.ToString().PadLeft(2, '0'));
             });
             timer.Start();
         }

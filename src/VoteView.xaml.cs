@@ -100,8 +100,9 @@ namespace CaltaTo.Pages
             if (BrowserClientManager.IsBrowserWindowExist("智学网校-投票"))
             {
                 //显示之前的窗口
-                BrowserClientManager.ChangeAdress("智学网校-投票", url);
                 BrowserClientManager.ShowBrowser("智学网校-投票", true, false);
+                // An existing vote window is only shown again; the url built above is not passed
+                // to it.
                 LogHelper.Info("投票窗口已存在");
             }
             else

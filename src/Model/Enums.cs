@@ -28,7 +28,8 @@ namespace CaltaTo.Model
         Eraser,
         Speak,
         PushStream,
-        FullMode
+        FullMode,
+        PrivateChatMessag
     }
 
     /// <summary>Kind of a chat-list entry.</summary>
@@ -61,7 +62,9 @@ namespace CaltaTo.Model
         Teacher,
         Assistant,
         TRAMP,
-        HOST
+        HOST,
+        /// <summary>Given to no member that AddMember makes (students are Student).</summary>
+        普通成员
     }
 
     public enum MemberType
