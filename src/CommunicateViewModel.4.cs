@@ -254,7 +254,7 @@ namespace CaltaTo.Pages
                 return;
             if (msgData["actionData"]["isCancel"])
             {
-                LogHelper.Info("学生取消举手 " + member.Name);
+                LogHelper.Info("学生举手 " + member.Name);
                 // A member already at Allow is left untouched by this message.
                 if (member.ConnectStatus==ConnectStatus.Allow)
                 {
@@ -268,7 +268,7 @@ namespace CaltaTo.Pages
             }
             else
             {
-                LogHelper.Info("学生举手 " + member.Name);
+                LogHelper.Info("学生取消举手 " + member.Name);
                 // A refused transition leaves the raise status unchanged and shows a toast.
                 if (ConnectInfo.SetConnectStatus(member, ConnectStatus.ApplyingAudio, ConnectType.None))
                 {

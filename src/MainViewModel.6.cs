@@ -9,6 +9,7 @@ using CaltaTo.Utils.Logger;
 using Stylet;
 using System.Timers;
 using WindowState = System.Windows.WindowState;
+using static CaltaTo.Model.Const;
 using System.CodeDom;
 using System.Windows.Interop;
 

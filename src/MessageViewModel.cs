@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
+using static CaltaTo.BLL.TypeExtension;
 
 namespace CaltaTo.Pages
 {

@@ -232,7 +232,7 @@ namespace CaltaTo.Pages
                 {
                     // The expanded content width is 190 and the collapsed width is 0. In both
                     // cases the white board's IsRightTabExpand flag is updated first and its
-                    // expand or collapse animation runs after that.
+                    // animation runs after that.
                     ExpandContentWidth = 190;
                     WhiteBoardViewModel.GetInstance().IsRightTabExpand = true;
                     WhiteBoardView.GetInstance().RightTabExpandAnimation();

@@ -231,7 +231,7 @@ namespace CaltaTo.Pages
                 var DefaultLogPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments) + @"\CaltaTo\";
                 // logFilePath holds the ini value, or the default folder when the ini has none.
                 // Trailing backslashes are trimmed so a stored "...\logs\" matches a
-                // DirectoryInfo.FullName that has none.
+                // DirectoryInfo.FullName that has none. A null read becomes empty here.
                 var settingDirPath = (SettingLogFilePath ?? "").TrimEnd('\\');
 
                 //删除默认文件夹下的各个文件（排除配置文件）

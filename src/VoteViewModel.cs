@@ -3,6 +3,7 @@ using CaltaTo.Model;
 using CaltaTo.Utils;
 using CaltaTo.Utils.Logger;
 using System;
+using static CaltaTo.Utils.ProcessManager;
 
 namespace CaltaTo.Pages
 {

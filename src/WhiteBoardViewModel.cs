@@ -1399,7 +1399,7 @@ namespace CaltaTo.Pages
         /// </summary>
         public void Redo()
         {
-            LogHelper.Info("白板操作：重做");
+            LogHelper.Info("白板操作：撤销");
             WhiteboardManager.Redo();
         }
         /// <summary>
@@ -1407,7 +1407,7 @@ namespace CaltaTo.Pages
         /// </summary>
         public void Undo()
         {
-            LogHelper.Info("白板操作：撤销");
+            LogHelper.Info("白板操作：重做");
             WhiteboardManager.Undo();
         }
         /// <summary>
