@@ -434,15 +434,15 @@ namespace CaltaTo.Pages
         public void StartAnswersheetTimer()
         {
             PublishedTimeText = "00:00";
-            timer.Stop();
             timer = new System.Timers.Timer();
             timer.Interval = 1000;
             // System.Timers.Timer raises Elapsed on a thread-pool thread, so PublishedTime and its
             // text change off the UI thread.
             timer.Elapsed += (s, e) => {
-                // Whole minutes and seconds: 3725 seconds shows as "62:05".
+                // Only minutes and seconds are formatted, and hours are dropped: 3725 seconds
+                // shows as "02:05".
                 TimeSpan _time = TimeSpan.FromSeconds(PublishedTime += 1);
-                PublishedTimeText = string.Format("{0}:{1}", ((int)_time.TotalMinutes).ToString().PadLeft(2, '0'), _time.Seconds.ToString().PadLeft(2, '0'));
+                PublishedTimeText = string.Format("{0}:{1}", _time.Minutes.ToString().PadLeft(2, '0'), _time.Seconds.ToString().PadLeft(2, '0'));
             };
             timer.Start();
             System.Threading.Tasks.Task.Run(() => {
@@ -458,9 +458,8 @@ namespace CaltaTo.Pages
                         );
                         // Fields are copied onto the existing statics object on the UI thread, so
                         // bindings keep the same instance. Totals are recalculated only when
-                        // options came back; a failed fetch (null) copies nothing.
+                        // options came back.
                         DispatcherManager.BeginInvoke(() => {
-                            if (answersheetStatics == null) return;
                             AnswersheetInfo.AnswersheetStatics.answer = answersheetStatics.answer;
                             AnswersheetInfo.AnswersheetStatics.options = answersheetStatics.options;
                             AnswersheetInfo.AnswersheetStatics.submitRate = answersheetStatics.submitRate;
@@ -754,7 +753,6 @@ namespace CaltaTo.Pages
             switch (AnswersheetStatus)
             {
                 case AnswersheetStatus.Prepare:
-                case AnswersheetStatus.InEditing:
                 case AnswersheetStatus.Finish:
                     InteractionViewModel.GetInstance().IsAnswering = false;
                     break;

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
+using static CaltaTo.BLL.TypeExtension;
 
 namespace CaltaTo.Pages
 {
@@ -773,7 +774,6 @@ namespace CaltaTo.Pages
                         timer.Interval = TimeSpan.FromSeconds(3);
                         timer.Tick += (sender, e) =>
                         {
-                            timer.Stop();
                             this.RequestClose();
                         };
                         timer.Start();
@@ -786,7 +786,6 @@ namespace CaltaTo.Pages
                         timer.Interval = TimeSpan.FromSeconds(2);
                         timer.Tick += (sender, e) =>
                         {
-                            timer.Stop();
                             this.RequestClose();
                         };
                         timer.Start();
@@ -911,7 +910,7 @@ namespace CaltaTo.Pages
             }
             else
             {
-                CloseWindow("MessageWindow");
+                HideWindow("MessageWindow");
             }
         }
 
@@ -947,13 +946,13 @@ namespace CaltaTo.Pages
         }
         public void CloseWindow(string windowName)
         {
-            // Unlike HideWindow: no CancelEvent, and the windows are closed, not hidden.
+            // Same as HideWindow but without CancelEvent; it also hides rather than closes.
             DispatcherManager.BeginInvoke(() => {
                 foreach (var window in Application.Current.Windows)
                 {
                     if (((Window)window).Name == windowName)
                     {
-                        ((Window)window).Close();
+                        ((Window)window).Hide();
 
                     }
                 }
