@@ -1,6 +1,6 @@
-// Stand-in for the outside classroom SDK: the IM side. Group messages go into the joined
-// classroom's group with a sequence number and a unique id; the other members get them, not the
-// sender, who learns the result from the send callback. One-to-one messages are kept as sent.
+// Stand-in for the outside classroom SDK: the IM side. Group messages take the joined
+// classroom's next sequence number and a unique id; the other members get them, not the
+// sender, who learns the result from the send callback. Sent messages are kept as sent.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,15 +9,12 @@ namespace ClassroomSdk
 {
     public sealed class ImMessage
     {
-        public string RoomId { get; internal set; }
         public string FromUserId { get; internal set; }
         /// <summary>The receiver of a one-to-one message; null for a group message.</summary>
         public string ToUserId { get; internal set; }
-        public bool IsCustom { get; internal set; }
         public string Data { get; internal set; }
         public string Seq { get; internal set; }
         public string UniqueId { get; internal set; }
-        public DateTime Time { get; internal set; }
     }
 
     public static partial class Classroom
@@ -51,13 +48,10 @@ namespace ClassroomSdk
                 {
                     message = new ImMessage
                     {
-                        RoomId = room?.Id,
                         FromUserId = userId,
                         ToUserId = toUserId,
-                        IsCustom = true,
                         Data = data,
                         UniqueId = NewUniqueId(),
-                        Time = DateTime.Now,
                     };
                     sent.Add(message);
                 }
@@ -103,7 +97,7 @@ namespace ClassroomSdk
                     code = ErrorCode.InvalidParameter;
                 if (code == ErrorCode.Ok)
                 {
-                    message = AddToGroup(userId, data, custom);
+                    message = AddToGroup(userId, data);
                     sent.Add(message);
                 }
             }
@@ -112,20 +106,15 @@ namespace ClassroomSdk
         }
 
         /// <summary>Called under the lock with a joined room.</summary>
-        internal static ImMessage AddToGroup(string from, string data, bool custom)
+        internal static ImMessage AddToGroup(string from, string data)
         {
-            var message = new ImMessage
+            return new ImMessage
             {
-                RoomId = room.Id,
                 FromUserId = from,
-                IsCustom = custom,
                 Data = data,
                 Seq = (room.NextSeq++).ToString(),
                 UniqueId = NewUniqueId(),
-                Time = DateTime.Now,
             };
-            room.Messages.Add(message);
-            return message;
         }
 
         private static string NewUniqueId()

@@ -1,6 +1,6 @@
 // Stand-in for the outside classroom SDK: the audio/video side. It holds a few named mics,
-// speakers and cameras, what is captured and published, the remote views, the volume and
-// mic-test timers, screen sharing, mixing and the speed test, and raises the events that follow.
+// speakers and cameras, what is captured and shared, the volume and mic-test timers and the
+// speed test, checks the remote-view and mixing calls, and raises the events that follow.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,7 +13,6 @@ namespace ClassroomSdk
 {
     public enum DeviceType
     {
-        Unknown = -1,
         Mic = 0,
         Speaker = 1,
         Camera = 2
@@ -74,31 +73,17 @@ namespace ClassroomSdk
             { DeviceType.Speaker, "spk-builtin" },
             { DeviceType.Camera, "cam-integrated" },
         };
-        private static readonly Dictionary<string, int> remoteViews = new Dictionary<string, int>();
         private static readonly Dictionary<string, int> remoteVolumes = new Dictionary<string, int>();
-        private static readonly List<MixLayout> mixLayouts = new List<MixLayout>();
-        private static readonly Dictionary<string, string> experimentalApis = new Dictionary<string, string>();
         private static string cameraInUse;
         private static string micInUse;
         private static bool micMuted;
-        private static bool noiseSuppression;
-        private static bool systemLoopback;
         private static bool customCapture;
-        private static long customFrames;
-        private static int localView;
-        private static string encoderParam;
         private static int? screenSource;
         private static int rttMs = 40;
         private static int lossPercent;
         private static Timer volumeTimer;
         private static Timer micTestTimer;
 
-        public static bool IsMicMuted { get { lock (sync) { return micMuted; } } }
-        public static bool IsNoiseSuppression { get { lock (sync) { return noiseSuppression; } } }
-        public static bool IsSystemLoopback { get { lock (sync) { return systemLoopback; } } }
-        public static long CustomFramesSent { get { lock (sync) { return customFrames; } } }
-        public static int LocalView { get { lock (sync) { return localView; } } }
-        public static string EncoderParam { get { lock (sync) { return encoderParam; } } }
         /// <summary>The source being shared (window handle, or 0 for the screen), or null.</summary>
         public static int? ScreenSource { get { lock (sync) { return screenSource; } } }
 
@@ -135,9 +120,6 @@ namespace ClassroomSdk
         {
             lock (sync) { return deviceId != null && (deviceId == cameraInUse || deviceId == micInUse); }
         }
-
-        public static bool IsCameraOpen { get { lock (sync) { return cameraInUse != null; } } }
-        public static bool IsMicOpen { get { lock (sync) { return micInUse != null; } } }
 
         public static int StartCamera()
         {
@@ -192,12 +174,12 @@ namespace ClassroomSdk
 
         public static void EnableNoiseSuppression(bool enable)
         {
-            lock (sync) { noiseSuppression = enable; }
+            Log(SdkModule.Rtc, "noise suppression " + enable);
         }
 
         public static void EnableSystemAudioLoopback(bool enable)
         {
-            lock (sync) { systemLoopback = enable; }
+            Log(SdkModule.Rtc, "system audio loopback " + enable);
         }
 
         /// <summary>Raises onUserVoiceVolume every intervalMs while in a classroom; 0 stops it.</summary>
@@ -234,16 +216,14 @@ namespace ClassroomSdk
             }
         }
 
-        public static bool IsMicTesting { get { lock (sync) { return micTestTimer != null; } } }
-
         public static void SetLocalView(int hwnd)
         {
-            lock (sync) { localView = hwnd; }
+            Log(SdkModule.Rtc, "local view " + hwnd);
         }
 
         public static void SetVideoEncoderParam(int width, int height, int fps, int kbps)
         {
-            lock (sync) { encoderParam = width + "x" + height + "@" + fps + "/" + kbps + "kbps"; }
+            Log(SdkModule.Rtc, "encoder " + width + "x" + height + "@" + fps + "/" + kbps + "kbps");
         }
 
         public static void EnableCustomVideoCapture(bool enable)
@@ -260,10 +240,7 @@ namespace ClassroomSdk
                     return ErrorCode.CustomCaptureOff;
                 if (bgra == null || width <= 0 || height <= 0 || bgra.Length != width * height * 4)
                     return ErrorCode.InvalidParameter;
-                int code = CheckInRoom();
-                if (code == ErrorCode.Ok)
-                    customFrames++;
-                return code;
+                return CheckInRoom();
             }
         }
 
@@ -296,29 +273,13 @@ namespace ClassroomSdk
             lock (sync)
             {
                 int code = CheckInRoom();
-                if (code == ErrorCode.Ok && string.IsNullOrEmpty(user))
-                    code = ErrorCode.InvalidParameter;
-                if (code == ErrorCode.Ok)
-                    remoteViews[user + "/" + stream] = hwnd;
-                return code;
+                return code == ErrorCode.Ok && string.IsNullOrEmpty(user) ? ErrorCode.InvalidParameter : code;
             }
         }
 
         public static int StopRemoteView(string user, StreamType stream)
         {
-            lock (sync)
-            {
-                int code = CheckInRoom();
-                if (code == ErrorCode.Ok)
-                    remoteViews.Remove(user + "/" + stream);
-                return code;
-            }
-        }
-
-        /// <summary>The window a remote stream is drawn in, or null.</summary>
-        public static int? GetRemoteView(string user, StreamType stream)
-        {
-            lock (sync) { return remoteViews.TryGetValue(user + "/" + stream, out int hwnd) ? hwnd : (int?)null; }
+            lock (sync) { return CheckInRoom(); }
         }
 
         public static int SetMixTranscoding(IList<MixLayout> layouts)
@@ -326,20 +287,11 @@ namespace ClassroomSdk
             lock (sync)
             {
                 int code = CheckInRoom();
-                if (code == ErrorCode.Ok && (layouts == null || layouts.Count == 0))
-                    code = ErrorCode.InvalidParameter;
-                if (code == ErrorCode.Ok)
-                {
-                    mixLayouts.Clear();
-                    mixLayouts.AddRange(layouts);
-                }
-                return code;
+                return code == ErrorCode.Ok && (layouts == null || layouts.Count == 0) ? ErrorCode.InvalidParameter : code;
             }
         }
 
-        public static List<MixLayout> MixLayouts { get { lock (sync) { return mixLayouts.ToList(); } } }
-
-        /// <summary>Takes {"api": name, "params": {...}} and keeps the params under the name.</summary>
+        /// <summary>Takes {"api": name, "params": {...}}.</summary>
         public static int CallExperimentalApi(string json)
         {
             try
@@ -348,8 +300,7 @@ namespace ClassroomSdk
                 {
                     if (!doc.RootElement.TryGetProperty("api", out JsonElement api) || api.ValueKind != JsonValueKind.String)
                         return ErrorCode.InvalidParameter;
-                    string parameters = doc.RootElement.TryGetProperty("params", out JsonElement p) ? p.GetRawText() : "{}";
-                    lock (sync) { experimentalApis[api.GetString()] = parameters; }
+                    Log(SdkModule.Rtc, "experimental api " + api.GetString());
                     return ErrorCode.Ok;
                 }
             }
@@ -357,11 +308,6 @@ namespace ClassroomSdk
             {
                 return ErrorCode.InvalidParameter;
             }
-        }
-
-        public static string GetExperimentalApi(string api)
-        {
-            lock (sync) { return experimentalApis.TryGetValue(api, out string p) ? p : null; }
         }
 
         /// <summary>Measures the network as it stands and raises onSpeedTest.</summary>

@@ -12,8 +12,7 @@ namespace ClassroomSdk
     {
         Tic = 0,
         Im = 1,
-        Rtc = 2,
-        Board = 3
+        Rtc = 2
     }
 
     /// <summary>Error codes the SDK answers with.</summary>
@@ -55,13 +54,12 @@ namespace ClassroomSdk
         }
     }
 
-    /// <summary>A classroom on the service: its owner, members (id to nickname) and IM group.</summary>
+    /// <summary>A classroom on the service: its owner, members (id to nickname) and the IM group's next sequence number.</summary>
     public sealed class Room
     {
         public string Id { get; internal set; }
         public string OwnerId { get; internal set; }
         internal readonly Dictionary<string, string> Members = new Dictionary<string, string>();
-        internal readonly List<ImMessage> Messages = new List<ImMessage>();
         internal int NextSeq = 1;
     }
 
@@ -77,29 +75,18 @@ namespace ClassroomSdk
         private static readonly HashSet<string> expiredSigs = new HashSet<string>();
         private static readonly Dictionary<SdkModule, string> logPaths = new Dictionary<SdkModule, string>();
         private static bool initialized;
-        private static int appId;
         private static Action<string, IDictionary<string, string>> eventListener;
         private static Action<string, string, string, string> messageListener;
         private static string userId;
         private static string userSig;
         private static Room room;
-        private static string crashDump;
 
-        public static bool IsInitialized { get { lock (sync) { return initialized; } } }
-        public static int AppId { get { lock (sync) { return appId; } } }
         /// <summary>The logged-in user, or null.</summary>
         public static string UserId { get { lock (sync) { return userId; } } }
-        /// <summary>The joined classroom's id, or null.</summary>
-        public static string RoomId { get { lock (sync) { return room?.Id; } } }
-        public static string CrashDump { get { lock (sync) { return crashDump; } } }
 
         public static void Init(int sdkAppId, Action<int, int, string> done)
         {
-            lock (sync)
-            {
-                initialized = true;
-                appId = sdkAppId;
-            }
+            lock (sync) { initialized = true; }
             Log(SdkModule.Tic, "init " + sdkAppId);
             Answer(done, SdkModule.Tic, ErrorCode.Ok);
         }
@@ -234,7 +221,7 @@ namespace ClassroomSdk
 
         public static void SetCrashDump(int processId, int processHandle, int threadId)
         {
-            lock (sync) { crashDump = processId + "/" + processHandle + "/" + threadId; }
+            Log(SdkModule.Tic, "crash dump " + processId + "/" + processHandle + "/" + threadId);
         }
 
         // What the far side (ClassroomRemote) reaches; used under Sync.
@@ -284,9 +271,7 @@ namespace ClassroomSdk
             room.Members.Remove(userId);
             room = null;
             screenSource = null;
-            remoteViews.Clear();
             remoteVolumes.Clear();
-            mixLayouts.Clear();
         }
 
         /// <summary>Called under the lock.</summary>

@@ -54,7 +54,7 @@ namespace ClassroomSdk
             {
                 if (Classroom.CurrentRoom == null)
                     return ErrorCode.NotInRoom;
-                message = Classroom.AddToGroup(fromUserId, text, false);
+                message = Classroom.AddToGroup(fromUserId, text);
                 listener = Classroom.MessageListener;
             }
             listener?.Invoke(message.FromUserId, message.Data, message.Seq, message.UniqueId);
@@ -68,7 +68,7 @@ namespace ClassroomSdk
             {
                 if (Classroom.CurrentRoom == null)
                     return ErrorCode.NotInRoom;
-                Classroom.AddToGroup(fromUserId, data, true);
+                Classroom.AddToGroup(fromUserId, data);
             }
             Classroom.Raise("OnTICRecvGroupCustomMessage", new Dictionary<string, string> { { "identifier", fromUserId }, { "msg", data } });
             return ErrorCode.Ok;
