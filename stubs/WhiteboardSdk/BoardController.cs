@@ -1,9 +1,9 @@
 // Stand-in for the interactive whiteboard SDK, a native board renderer that can't be had here.
-// It draws nothing on screen. It keeps the boards, the files and their pages, the current page,
-// the zoom, the tool, the colours and widths, the drawn actions with their undo and redo history
-// and the animation steps, answers from them, and reports each change through Callback under
-// the SDK's event names ("GotoBoard", "AddTranscodeFile", "StatusChanged", ...), on a worker
-// thread and in order, as the SDK reports to its host.
+// It draws nothing on screen, so nothing is drawn that could be undone. It keeps the boards, the
+// files and their pages, the current page, the zoom and the animation steps, answers from them,
+// and reports each change through Callback under the SDK's event names ("GotoBoard",
+// "AddTranscodeFile", "StatusChanged", ...), on a worker thread and in order, as the SDK reports
+// to its host.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,11 +17,6 @@ namespace WhiteboardSdk
         public const string DefaultFile = "#DEFAULT";
         public const int MinScale = 100;
         public const int MaxScale = 300;
-        /// <summary>Tools that keep what is drawn (pen, shapes, arrows, dotted line), by id.</summary>
-        private static readonly int[] DrawingTools = { 1, 4, 5, 6, 9, 10, 11, 14 };
-        private const int EraserTool = 2;
-        private const int TextTool = 8;
-        private const int RectSelectTool = 13;
 
         private readonly object sync = new object();
         private readonly List<BoardFile> files = new List<BoardFile>();
@@ -32,20 +27,14 @@ namespace WhiteboardSdk
 
         public BoardController()
         {
-            files.Add(new BoardFile(DefaultFile, "", "", ""));
-            AddBoardTo(files[0], DefaultFile, "");
+            files.Add(new BoardFile(DefaultFile, ""));
+            AddBoardTo(files[0], DefaultFile);
             CurrentBoard = DefaultFile;
         }
 
         /// <summary>Receives every event: its name and its values.</summary>
         public Action<string, IDictionary<string, string>> Callback { get; set; }
 
-        public int WindowHandle { get; private set; }
-        public bool Visible { get; private set; }
-        public int Width { get; private set; }
-        public int Height { get; private set; }
-        public int Left { get; private set; }
-        public int Top { get; private set; }
         public int ToolType { get; set; }
         public bool DrawEnable { get; set; }
         public int BrushWidth { get; set; }
@@ -89,23 +78,16 @@ namespace WhiteboardSdk
         /// <summary>Binds the board to its window; the stored boards are then ready.</summary>
         public void Init(int hwnd)
         {
-            WindowHandle = hwnd;
             Raise("Init");
             Raise("HistroyDataSyncCompleted");
         }
 
         public void Show(int hwnd)
         {
-            WindowHandle = hwnd;
-            Visible = true;
         }
 
         public void SetWindowRect(int width, int height, int left, int top)
         {
-            Width = width;
-            Height = height;
-            Left = left;
-            Top = top;
         }
 
         /// <summary>Adds a plain board with an optional web-page background; returns its id.</summary>
@@ -115,7 +97,7 @@ namespace WhiteboardSdk
             lock (sync)
             {
                 boardCounter++;
-                id = AddBoardTo(files[0], boardCounter + "_" + DefaultFile, backgroundUrl).Id;
+                id = AddBoardTo(files[0], boardCounter + "_" + DefaultFile).Id;
             }
             Raise("AddBoard", "boardId", id);
             return id;
@@ -159,13 +141,13 @@ namespace WhiteboardSdk
         /// <summary>Adds a transcoded document: one board per page. Returns the file id.</summary>
         public string AddTranscodeFile(string url, string title, string resolution, int pages)
         {
-            var file = new BoardFile("file" + Guid.NewGuid().ToString("N").Substring(0, 12), title, url, resolution);
+            var file = new BoardFile("file" + Guid.NewGuid().ToString("N").Substring(0, 12), url);
             lock (sync)
             {
                 files.Add(file);
                 for (int i = 1; i <= pages; i++)
                 {
-                    AddBoardTo(file, i + "_" + file.Id, "");
+                    AddBoardTo(file, i + "_" + file.Id);
                 }
             }
             Raise("AddTranscodeFile", "fileId", file.Id);
@@ -234,10 +216,6 @@ namespace WhiteboardSdk
 
         public void SetBackground(string url)
         {
-            lock (sync)
-            {
-                boards[CurrentBoard].BackgroundUrl = url;
-            }
         }
 
         /// <summary>Next animation step; past the last step of a page it goes to the next page of the file.</summary>
@@ -252,70 +230,17 @@ namespace WhiteboardSdk
             Step(-1);
         }
 
-        /// <summary>
-        /// The teacher's pointer gesture on the board, as the renderer would report it: it draws with
-        /// the current tool, erases with the eraser, or selects with the rectangle-select tool.
-        /// Returns false when drawing is off or the tool keeps nothing.
-        /// </summary>
-        public bool Draw(params Point[] points)
-        {
-            lock (sync)
-            {
-                if (!DrawEnable || points.Length == 0)
-                {
-                    return false;
-                }
-                Board board = boards[CurrentBoard];
-                if (ToolType == RectSelectTool)
-                {
-                    double x1 = points.Min(p => p.X), x2 = points.Max(p => p.X), y1 = points.Min(p => p.Y), y2 = points.Max(p => p.Y);
-                    board.Strokes.ForEach(s => s.Selected = s.Points.All(p => p.X >= x1 && p.X <= x2 && p.Y >= y1 && p.Y <= y2));
-                    Raise("RectSelected");
-                    return true;
-                }
-                if (ToolType == EraserTool)
-                {
-                    var hit = board.Strokes.Where(s => s.Points.Any(p => points.Any(q => Math.Abs(p.X - q.X) <= BrushWidth / 2.0 && Math.Abs(p.Y - q.Y) <= BrushWidth / 2.0))).ToList();
-                    return hit.Count > 0 && Apply(board, new Edit(new List<Stroke>(), hit));
-                }
-                if (ToolType == TextTool)
-                {
-                    return Apply(board, new Edit(new List<Stroke> { new Stroke(ToolType, TextColor, TextSize, points) }, new List<Stroke>()));
-                }
-                if (DrawingTools.Contains(ToolType))
-                {
-                    return Apply(board, new Edit(new List<Stroke> { new Stroke(ToolType, BrushColor, BrushWidth, points) }, new List<Stroke>()));
-                }
-                return false;
-            }
-        }
-
         public void Undo()
         {
-            Replay(true);
         }
 
         public void Redo()
         {
-            Replay(false);
         }
 
-        /// <summary>Clears the current page's drawings (only the selected ones if selectedOnly), and its background if asked; undoable.</summary>
+        /// <summary>Clears the current page's drawings (only the selected ones if selectedOnly), and its background if asked.</summary>
         public void Clear(bool clearBackground, bool selectedOnly)
         {
-            lock (sync)
-            {
-                Board board = boards[CurrentBoard];
-                if (clearBackground)
-                {
-                    board.BackgroundUrl = "";
-                }
-                var removed = board.Strokes.Where(s => !selectedOnly || s.Selected).ToList();
-                if (removed.Count > 0)
-                {
-                    Apply(board, new Edit(new List<Stroke>(), removed));
-                }
-            }
         }
 
         /// <summary>Drops every drawing and all undo/redo history on every board.</summary>
@@ -323,51 +248,16 @@ namespace WhiteboardSdk
         {
             lock (sync)
             {
-                foreach (Board board in boards.Values)
-                {
-                    board.Strokes.Clear();
-                    board.UndoStack.Clear();
-                    board.RedoStack.Clear();
-                }
-                RaiseHistory(boards[CurrentBoard]);
+                RaiseHistory();
             }
         }
 
-        private Board AddBoardTo(BoardFile file, string id, string backgroundUrl)
+        private Board AddBoardTo(BoardFile file, string id)
         {
-            var board = new Board(id, file.Id, DateTimeOffset.UtcNow.ToUnixTimeSeconds(), backgroundUrl);
+            var board = new Board(id, file.Id, DateTimeOffset.UtcNow.ToUnixTimeSeconds());
             boards[id] = board;
             file.BoardIds.Add(id);
             return board;
-        }
-
-        private bool Apply(Board board, Edit edit)
-        {
-            board.Strokes.RemoveAll(s => edit.Removed.Contains(s));
-            board.Strokes.AddRange(edit.Added);
-            board.UndoStack.Push(edit);
-            board.RedoStack.Clear();
-            RaiseHistory(board);
-            return true;
-        }
-
-        /// <summary>Takes back the last action (undo) or does the last one taken back again (redo).</summary>
-        private void Replay(bool undo)
-        {
-            lock (sync)
-            {
-                Board board = boards[CurrentBoard];
-                Stack<Edit> from = undo ? board.UndoStack : board.RedoStack;
-                if (from.Count > 0)
-                {
-                    Edit edit = from.Pop();
-                    List<Stroke> remove = undo ? edit.Added : edit.Removed, add = undo ? edit.Removed : edit.Added;
-                    board.Strokes.RemoveAll(s => remove.Contains(s));
-                    board.Strokes.AddRange(add);
-                    (undo ? board.RedoStack : board.UndoStack).Push(edit);
-                    RaiseHistory(board);
-                }
-            }
         }
 
         private void Step(int delta)
@@ -406,7 +296,7 @@ namespace WhiteboardSdk
             {
                 RaiseStep(board);
             }
-            RaiseHistory(board);
+            RaiseHistory();
         }
 
         private void RaiseStep(Board board)
@@ -414,10 +304,11 @@ namespace WhiteboardSdk
             Raise("GotoStep", "currentStep", board.CurrentStep.ToString(), "totalStep", board.TotalSteps.ToString());
         }
 
-        private void RaiseHistory(Board board)
+        /// <summary>Nothing drawn means nothing to undo or redo.</summary>
+        private void RaiseHistory()
         {
-            Raise("StatusChanged", "type", "CanUndo", "avaliable", (board.UndoStack.Count > 0).ToString().ToLowerInvariant());
-            Raise("StatusChanged", "type", "CanRedo", "avaliable", (board.RedoStack.Count > 0).ToString().ToLowerInvariant());
+            Raise("StatusChanged", "type", "CanUndo", "avaliable", "false");
+            Raise("StatusChanged", "type", "CanRedo", "avaliable", "false");
         }
 
         private void Raise(string name, params string[] pairs)
