@@ -42,18 +42,12 @@ namespace PlayerEngine
         /// </summary>
         public event Action<string, IDictionary<string, string>> PlayerEvent;
 
-        /// <summary>
-        /// The window the VOD player draws its video in.
-        /// </summary>
-        public int VideoWindow { get; private set; }
-
         public MediaTrack Vod { get; }
         public MediaTrack Bgm { get; }
         public MediaTrack Effect { get; }
 
         public void Init(int hwnd)
         {
-            VideoWindow = hwnd;
         }
 
         private void Raise(string name, IDictionary<string, string> values)
