@@ -18,8 +18,7 @@ namespace Backend
     /// computes (the area files BackendServer.*.cs), a result seeded for it,
     /// the route's collection (courseware and whiteboards: add/modify store the body, remove drops
     /// it, list returns them), the server's clock for common/timestamp, else null.
-    /// Test routes: __seed {route, result} or {route, code, msg, result}; __requests?route=;
-    /// __reset.
+    /// Test routes: __seed {route, result} or {route, code, msg, result}; __requests?route=.
     /// </summary>
     public partial class BackendServer
     {
@@ -148,12 +147,6 @@ namespace Backend
                     return Envelope(null);
                 case "__requests":
                     return Envelope(new JArray(Requests(queriedRoute)));
-                case "__reset":
-                    lock (gate)
-                    {
-                        requests.Clear(); results.Clear(); failures.Clear(); collections.Clear(); classStatus = null;
-                    }
-                    return Envelope(null);
             }
             lock (gate)
             {
