@@ -17,10 +17,6 @@ namespace Stylet.Xaml
     [MarkupExtensionReturnType(typeof(object))]
     public class ActionExtension : MarkupExtension
     {
-        public ActionExtension()
-        {
-        }
-
         public ActionExtension(string method)
         {
             Method = method;

@@ -6,9 +6,6 @@ namespace Stylet
 {
     public interface IScreen
     {
-        object Parent { get; set; }
-        UIElement View { get; }
-        bool IsActive { get; }
     }
 
     public class Screen : PropertyChangedBase, IScreen
@@ -37,15 +34,9 @@ namespace Stylet
             OnClose();
         }
 
-        public virtual bool CanClose()
-        {
-            return true;
-        }
-
         public void RequestClose(bool? dialogResult = null)
         {
-            if (CanClose())
-                closeRequested?.Invoke(dialogResult);
+            closeRequested?.Invoke(dialogResult);
         }
 
         protected virtual void OnClose()
