@@ -21,7 +21,6 @@ namespace BrowserProcess
             public int Height;
             public long Parent;
             public bool Visible;
-            public bool Active;
             public bool DevTools;
             public JsonArray Scripts = new JsonArray();
         }
@@ -108,7 +107,6 @@ namespace BrowserProcess
                     return Ok();
                 case "show":
                     window.Visible = (bool)request["show"];
-                    window.Active = window.Visible && (bool)request["activate"];
                     return Ok();
                 case "exec":
                     window.Scripts.Add(new JsonObject { ["method"] = (string)request["method"], ["args"] = request["args"]?.DeepClone() });
@@ -132,7 +130,6 @@ namespace BrowserProcess
                         ["height"] = window.Height,
                         ["parent"] = window.Parent,
                         ["visible"] = window.Visible,
-                        ["active"] = window.Active,
                         ["devTools"] = window.DevTools,
                         ["scripts"] = window.Scripts.DeepClone()
                     };
