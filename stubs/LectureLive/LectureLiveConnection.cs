@@ -9,9 +9,6 @@ namespace CaltaTo.Client
     public class LectureLiveUser
     {
         public string userId { get; set; }
-        public string userName { get; set; }
-        /// <summary>False while the user is muted.</summary>
-        public bool canSpeak { get; set; } = true;
     }
 
     /// <summary>
@@ -29,10 +26,10 @@ namespace CaltaTo.Client
             return UserList.ToList();
         }
 
-        /// <summary>The users who may speak now.</summary>
+        /// <summary>The users who may speak now: the stand-in mutes no one.</summary>
         public static List<LectureLiveUser> GetUserSpeakList()
         {
-            return UserList.Where(u => u.canSpeak).ToList();
+            return UserList.ToList();
         }
     }
 }
