@@ -80,7 +80,6 @@ namespace ClassroomSdk
         private static bool customCapture;
         private static int? screenSource;
         private static int rttMs = 40;
-        private static int lossPercent;
         private static Timer volumeTimer;
         private static Timer micTestTimer;
 
@@ -313,22 +312,14 @@ namespace ClassroomSdk
         /// <summary>Measures the network as it stands and raises onSpeedTest.</summary>
         public static int StartSpeedTest(int sdkAppId, string user, string sig)
         {
-            int rtt, loss;
+            int rtt;
             lock (sync)
             {
                 if (sdkAppId == 0 || string.IsNullOrEmpty(user) || string.IsNullOrEmpty(sig) || expiredSigs.Contains(sig))
                     return ErrorCode.InvalidParameter;
                 rtt = rttMs;
-                loss = lossPercent;
             }
-            Raise("onSpeedTest", new Dictionary<string, string>
-            {
-                { "userId", user },
-                { "rtt", rtt.ToString() },
-                { "upLostRate", (loss / 100.0).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) },
-                { "downLostRate", (loss / 100.0).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) },
-                { "quality", Quality(rtt, loss).ToString() },
-            });
+            Raise("onSpeedTest", new Dictionary<string, string> { { "userId", user }, { "rtt", rtt.ToString() } });
             return ErrorCode.Ok;
         }
 
@@ -357,23 +348,10 @@ namespace ClassroomSdk
             MediaProbe probe = MediaProbe.Read(path);
             return JsonSerializer.Serialize(new Dictionary<string, string>
             {
-                { "fileSize", new FileInfo(path).Length.ToString() },
                 { "videoWidth", (probe?.Width ?? 0).ToString() },
                 { "videoHeight", (probe?.Height ?? 0).ToString() },
                 { "videoFps", (probe?.Fps ?? 0).ToString() },
-                { "duration", (probe?.Duration ?? 0).ToString() },
             });
-        }
-
-        /// <summary>1 best .. 6 down, from round trip and loss.</summary>
-        internal static int Quality(int rtt, int loss)
-        {
-            if (rtt >= 1000 || loss >= 50) return 6;
-            if (rtt >= 400 || loss >= 20) return 5;
-            if (rtt >= 200 || loss >= 10) return 4;
-            if (rtt >= 100 || loss >= 5) return 3;
-            if (rtt >= 50 || loss >= 1) return 2;
-            return 1;
         }
 
         private static string CurrentId(DeviceType type)

@@ -241,13 +241,9 @@ namespace ClassroomSdk
             SignOut();
         }
 
-        internal static void SetNetwork(int rtt, int loss)
+        internal static void SetNetwork(int rtt)
         {
-            lock (sync)
-            {
-                rttMs = rtt;
-                lossPercent = loss;
-            }
+            lock (sync) { rttMs = rtt; }
         }
 
         private static int CheckLoggedIn()

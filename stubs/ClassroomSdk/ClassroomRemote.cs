@@ -109,10 +109,10 @@ namespace ClassroomSdk
             }
         }
 
-        /// <summary>The line to the service, as the speed test measures it.</summary>
-        public static void SetNetwork(int rttMs, int lossPercent)
+        /// <summary>The line to the service, as the speed test measures it: its round trip.</summary>
+        public static void SetNetwork(int rttMs)
         {
-            Classroom.SetNetwork(rttMs, lossPercent);
+            Classroom.SetNetwork(rttMs);
         }
 
         /// <summary>Network quality (1 best .. 6 down, 0 unknown) of the local user and of remote members.</summary>
