@@ -54,7 +54,7 @@ namespace ClassroomSdk
             {
                 if (Classroom.CurrentRoom == null)
                     return ErrorCode.NotInRoom;
-                message = Classroom.AddToGroup(fromUserId, text, false);
+                message = Classroom.AddToGroup(fromUserId, text);
                 listener = Classroom.MessageListener;
             }
             listener?.Invoke(message.FromUserId, message.Data, message.Seq, message.UniqueId);
@@ -68,7 +68,7 @@ namespace ClassroomSdk
             {
                 if (Classroom.CurrentRoom == null)
                     return ErrorCode.NotInRoom;
-                Classroom.AddToGroup(fromUserId, data, true);
+                Classroom.AddToGroup(fromUserId, data);
             }
             Classroom.Raise("OnTICRecvGroupCustomMessage", new Dictionary<string, string> { { "identifier", fromUserId }, { "msg", data } });
             return ErrorCode.Ok;
@@ -109,10 +109,10 @@ namespace ClassroomSdk
             }
         }
 
-        /// <summary>The line to the service, as the speed test measures it.</summary>
-        public static void SetNetwork(int rttMs, int lossPercent)
+        /// <summary>The line to the service, as the speed test measures it: its round trip.</summary>
+        public static void SetNetwork(int rttMs)
         {
-            Classroom.SetNetwork(rttMs, lossPercent);
+            Classroom.SetNetwork(rttMs);
         }
 
         /// <summary>Network quality (1 best .. 6 down, 0 unknown) of the local user and of remote members.</summary>
