@@ -16,26 +16,26 @@ namespace Backend
             handlers["chat/history"] = body => new JArray(ChatHistory().Select(m => m.DeepClone()));
             handlers["chat/withdraw"] = body =>
             {
-                ChatKept("chatRemoved").Add(new JObject { ["key"] = (string)body?["msgSeq"] });
+                Items("chatRemoved").Add(new JObject { ["key"] = (string)body?["msgSeq"] });
                 return null;
             };
             handlers["chat/delete"] = body =>
             {
-                ChatKept("chatRemoved").AddRange(ChatHistory().Select(m => new JObject { ["key"] = ChatKey(m) }));
+                Items("chatRemoved").AddRange(ChatHistory().Select(m => new JObject { ["key"] = ChatKey(m) }));
                 return null;
             };
             handlers["chat/shutup"] = body =>
             {
                 string op = (string)body?["op"];
                 if (op == "UserShutup" || op == "CancelUserShutup")
-                    ChatKept("shutups").Add(new JObject { ["userId"] = body["userId"], ["isShutup"] = op == "UserShutup" });
+                    Items("shutups").Add(new JObject { ["userId"] = body["userId"], ["isShutup"] = op == "UserShutup" });
                 return null;
             };
             handlers["member/handUpShutUp"] = body =>
             {
                 var answer = Seeded("member/handUpShutUp")?.DeepClone() as JObject ?? new JObject();
                 var users = (answer["shutUpUsers"] as JArray)?.OfType<JObject>().ToList() ?? new List<JObject>();
-                foreach (var change in ChatKept("shutups"))
+                foreach (var change in Items("shutups"))
                 {
                     users.RemoveAll(u => (string)u["userId"] == (string)change["userId"]);
                     if ((bool)change["isShutup"])
@@ -49,7 +49,7 @@ namespace Backend
 
         private IEnumerable<JObject> ChatHistory()
         {
-            var removed = new HashSet<string>(ChatKept("chatRemoved").Select(r => (string)r["key"]));
+            var removed = new HashSet<string>(Items("chatRemoved").Select(r => (string)r["key"]));
             return (Seeded("chat/history") as JArray ?? new JArray()).OfType<JObject>().Where(m => !removed.Contains(ChatKey(m))).ToList();
         }
 
@@ -57,12 +57,6 @@ namespace Backend
         private static string ChatKey(JObject message)
         {
             return (string)(message["msgSeq"] ?? message["id"]);
-        }
-
-        private List<JObject> ChatKept(string name)
-        {
-            if (!collections.ContainsKey(name)) collections[name] = new List<JObject>();
-            return collections[name];
         }
     }
 }

@@ -200,12 +200,6 @@ namespace Backend
             };
         }
 
-        private List<JObject> Items(string name)
-        {
-            if (!collections.ContainsKey(name)) collections[name] = new List<JObject>();
-            return collections[name];
-        }
-
         /// <summary>What an answer or request is about: a quiz card, a question, or a test by its serial number.</summary>
         private static string Activity(JObject body)
         {

@@ -3,7 +3,6 @@
 // the lock-screen state of room/livingStatus.
 using Newtonsoft.Json.Linq;
 using System;
-using System.Collections.Generic;
 using System.Linq;
 
 namespace Backend
@@ -35,7 +34,7 @@ namespace Backend
             long now = DateTimeOffset.Now.ToUnixTimeSeconds();
             if (fields["beginTime"] != null)
                 fields["beginClassRemainTime"] = Math.Max(0, (long)fields["beginTime"] - now);
-            var records = collections.TryGetValue("record", out var list) ? list : new List<JObject>();
+            var records = Items("record");
             if (records.Count > 0)
             {
                 fields["recordStatus"] = records.Last()["recordStatus"];
@@ -62,8 +61,7 @@ namespace Backend
         /// <summary>Keeps the class state that a recording request leaves (the records of "record").</summary>
         private JToken Record(string route, string recordStatus)
         {
-            if (!collections.ContainsKey("record")) collections["record"] = new List<JObject>();
-            collections["record"].Add(new JObject { ["route"] = route, ["recordStatus"] = recordStatus, ["time"] = DateTimeOffset.Now.ToUnixTimeSeconds() });
+            Items("record").Add(new JObject { ["route"] = route, ["recordStatus"] = recordStatus, ["time"] = DateTimeOffset.Now.ToUnixTimeSeconds() });
             return null;
         }
     }

@@ -162,10 +162,16 @@ namespace Backend
             }
         }
 
-        private JToken Collection(string kind, string name, string key, JObject body)
+        /// <summary>The kept collection of that name, made empty at first use.</summary>
+        private List<JObject> Items(string name)
         {
             if (!collections.ContainsKey(name)) collections[name] = new List<JObject>();
-            var items = collections[name];
+            return collections[name];
+        }
+
+        private JToken Collection(string kind, string name, string key, JObject body)
+        {
+            var items = Items(name);
             string id = (string)body?.GetValue(key, StringComparison.OrdinalIgnoreCase);
             Func<JObject, bool> same = item => (string)item.GetValue(key, StringComparison.OrdinalIgnoreCase) == id;
             switch (kind)
