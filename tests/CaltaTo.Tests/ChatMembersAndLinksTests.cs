@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading;
-using System.Threading.Tasks;
 using Backend;
 using CaltaTo.BLL;
 using CaltaTo.Model;
@@ -17,14 +15,7 @@ namespace CaltaTo.Tests
     [Collection("Backend")]
     public class ChatReloadTests : IDisposable
     {
-        private readonly BackendServer server = TestBackend.Start();
-
-        public ChatReloadTests()
-        {
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "stubs", "Backend", "seed.json"))) dir = dir.Parent;
-            server.SeedFile(Path.Combine(dir.FullName, "stubs", "Backend", "seed.json"));
-        }
+        private readonly BackendServer server = TestBackend.Start().Seeded();
 
         public void Dispose()
         {
@@ -42,10 +33,7 @@ namespace CaltaTo.Tests
 
         private static HandUpShutUpList MuteList()
         {
-            var done = new TaskCompletionSource<HandUpShutUpList>();
-            HttpRequest.getHandUpShutUp(list => done.TrySetResult(list));
-            Assert.True(done.Task.Wait(5000));
-            return done.Task.Result;
+            return TestBackend.Wait<HandUpShutUpList>(HttpRequest.getHandUpShutUp);
         }
 
         private void Sent(string route)
@@ -83,10 +71,7 @@ namespace CaltaTo.Tests
         }
     }
 
-    /// <summary>
-    /// The connect broadcast as IMManager sends it to the group after the link states that
-    /// CommunicateViewModel.4 sets (invite, hand-raise, allow, audio on, end).
-    /// </summary>
+    /// <summary>The connect broadcast as IMManager sends it after the link states that CommunicateViewModel.4 sets.</summary>
     [Collection("ClassroomSdk")]
     public class ConnectBroadcastTests : IDisposable
     {
@@ -94,27 +79,12 @@ namespace CaltaTo.Tests
 
         public ConnectBroadcastTests()
         {
-            RoomInfo.SdkAppId = 1400000001;
-            RoomInfo.UserId = RoomInfo.TeacherId = "t1001";
-            RoomInfo.UserSig = "sig-t1001";
-            RoomInfo.RoomNo = new Random().Next(100000, 999999).ToString();
-            Assert.Equal(0, Await(done => SdkManager.InitTicSdk(s => { }, done)));
-            Assert.Equal(0, Await(SdkManager.Login));
-            Assert.Equal(0, Await(SdkManager.CreateClassroom));
-            Assert.Equal(0, Await(SdkManager.JoinClassroom));
+            TestBackend.JoinRoom(s => { });
         }
 
         public void Dispose()
         {
             members.ForEach(m => ConnectInfo.SetConnectStatus(m, ConnectStatus.None));
-        }
-
-        private static int Await(Action<Action<int, int, string>> call)
-        {
-            var result = new TaskCompletionSource<int>();
-            call((module, code, msg) => result.TrySetResult(code));
-            Assert.True(result.Task.Wait(TimeSpan.FromSeconds(5)));
-            return result.Task.Result;
         }
 
         private Member Student(string id)

@@ -105,9 +105,7 @@ namespace CaltaTo.Tests
         [Fact]
         public void AiStudyOpensItsAtlasTabOnTheStudyPageAndKeepsItForTheNextEntry()
         {
-            string dir = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "stubs", "Backend", "seed.json"))) dir = Path.GetDirectoryName(dir);
-            server.SeedFile(Path.Combine(dir, "stubs", "Backend", "seed.json"));
+            server.Seeded();
             TEuBoardWrapper.CreateBoardController();
 
             // WhiteBoardListViewModel.OpenAiStudyAtlas

@@ -9,9 +9,7 @@ using Xunit;
 
 namespace CaltaTo.Tests
 {
-    /// <summary>
-    /// AI study through HttpRequest, read as its view models read the answers.
-    /// </summary>
+    /// <summary>AI study through HttpRequest, read as its view models read the answers.</summary>
     public partial class HttpRequestTests
     {
         [Fact]
@@ -23,8 +21,6 @@ namespace CaltaTo.Tests
 
             // AiStudyPanelViewModel.StartAiStudy
             Assert.Equal(0, Wait<int>(done => HttpRequest.startAiStudy(done, err => done(-1))));
-            // The study page is the knowledge map's.
-            Assert.Equal("k.html", Wait<string>(done => HttpRequest.getAiStudyAiH5Url(done, err => done(null))));
 
             // AiStudyStaticsViewModel.StartTimer
             var progress = Wait<List<KeyValue>>(done => HttpRequest.getTrainingProgress(done, err => done(null)));

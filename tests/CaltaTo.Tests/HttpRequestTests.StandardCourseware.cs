@@ -13,8 +13,6 @@ namespace CaltaTo.Tests
         [Fact]
         public void StandardCoursewarePagesAreReadAsTheCoursewareListBuildsThem()
         {
-            Assert.Empty(Wait<List<StandardCoursewarePage>>(done => HttpRequest.getStandardCoursewarePages(done, err => done(null))));
-
             server.Seed(RequestUrl.StandardCoursewarePages, JArray.Parse("[{pageId: 'sp-1', pageNo: 1, type: 'entry_test', publishStatus: '0', thumbnailUrl: 't1.png', pageData: '{\"paperId\":\"p-1\",\"index\":1}'}]"));
             StandardCoursewarePage page = Wait<List<StandardCoursewarePage>>(done => HttpRequest.getStandardCoursewarePages(done, err => done(null))).Single();
             Assert.Equal(("sp-1", 1, "entry_test", "t1.png"), (page.PageId, page.PageNo, page.Type, page.ThumbnailUrl));

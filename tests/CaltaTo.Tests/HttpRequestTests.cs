@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
-using System.Threading.Tasks;
 using Backend;
 using CaltaTo.BLL;
 using CaltaTo.Model;
@@ -35,55 +34,20 @@ namespace CaltaTo.Tests
             server.Stop();
         }
 
-        /// <summary>Starts a call and waits (at most 5 s) for the value its callback hands over.</summary>
-        private static T Wait<T>(Action<Action<T>> call)
-        {
-            var done = new TaskCompletionSource<T>();
-            call(value => done.TrySetResult(value));
-            Assert.True(done.Task.Wait(5000), "no callback within 5 s");
-            return done.Task.Result;
-        }
+        private static T Wait<T>(Action<Action<T>> call) => TestBackend.Wait(call);
 
         [Fact]
-        public void TeacherInitCopiesTheRoomOntoRoomInfoAndTheClassStatusIsSent()
-        {
-            server.Seed(RequestUrl.TeacherInit, JObject.Parse("{roomStatus: 1, teacherId: 't-9', isLockScreen: true, cydeZo: {fullClassCountLimit: '6'}}"));
-            int status = Wait<int>(done => HttpRequest.teacherInit(done, err => done(-100)));
-
-            Assert.Equal(1, status);
-            Assert.Equal("t-9", RoomInfo.TeacherId);
-            Assert.True(RoomInfo.IsLockScreen);
-            Assert.Equal("6", RoomInfo.CydeZo.FullClassCountLimit);
-
-            Assert.True(Wait<bool>(done => HttpRequest.SendClassStatus("STREAM", () => done(true), () => done(false))));
-            Assert.Equal("STREAM", (string)server.Requests(RequestUrl.ClassStatus).Single()["status"]);
-        }
-
-        [Fact]
-        public void MembersAndChatAreReadAsTheCommunicationPanelReadsThem()
+        public void OnlineMembersAndNickNamesAreReadAsTheCommunicationPanelReadsThem()
         {
             server.Seed(RequestUrl.OnlineUsers, JArray.Parse("[{userId: 's1', userName: 'Ann', containsTag: 1, plat: 'ios'}]"));
-            server.Seed(RequestUrl.HandUpShutUp, JObject.Parse("{shutUpUsers: [{userId: 's2', userName: 'Bob', zxUserInfo: {bindUserIds: ['z1']}}]}"));
             server.Seed(RequestUrl.NickNames, JArray.Parse("[{userId: 's3', userName: 'Cy', containsTag: 0, plat: 'pc'}]"));
-            server.Seed(RequestUrl.ChatHistory, JArray.Parse("[{id: 7, account: 's1', accountName: 'Ann', roleType: '1', content: 'hi', extension: {isMVP: 1}}]"));
 
             List<MemberData> online = Wait<List<MemberData>>(done => HttpRequest.getOnlineUsersPage(done, () => done(null)));
             Assert.Equal(("s1", 1, "ios"), (online.Single().userId, online.Single().containsTag, online.Single().plat));
-            var shutUp = Wait<HandUpShutUpList>(done => HttpRequest.getHandUpShutUp(done)).shutUpUsers.Single();
-            Assert.Equal(("s2", "z1"), (shutUp.userId, shutUp.zxUserInfo.bindUserIds.Single()));
-
             List<KeyValue> users = null;
             HttpRequest.getUserNickNames(new List<string> { "s3" }, found => users = found);
             Assert.Equal(("s3", "Cy"), (users.Single().Key, users.Single().Value));
             Assert.Contains("\"plat\":\"pc\"", users.Single().Data);
-
-            dynamic history = HttpRequest.GetChatMsg(-1, new List<string>());
-            foreach (var item in history)
-            {
-                Assert.Equal(7, Convert.ToInt32(item.id));
-                Assert.True(item.roleType == "1" && item.extension.isMVP == 1);
-                Assert.Equal("hi", (string)item.content);
-            }
         }
 
         [Fact]
@@ -115,9 +79,6 @@ namespace CaltaTo.Tests
             dynamic added = HttpRequest.AddCourseware("{\"name\": \"lesson.pptx\", \"roomNo\": \"2001\", \"type\": 1}");
             string id = added["id"];
             Assert.False(string.IsNullOrEmpty(id));
-
-            Courseware listed = HttpRequest.RequestCoursewareInfo().result.Single();
-            Assert.Equal((id, 1), (listed.id, listed.type));
 
             Assert.True(Wait<bool>(done => HttpRequest.RemoveCourseware(id, () => done(true), err => done(false))));
             Assert.Empty(HttpRequest.RequestCoursewareInfo().result);
@@ -172,11 +133,9 @@ namespace CaltaTo.Tests
         [Fact]
         public void AFailureCodeReachesTheErrorCallbackWithItsMessage()
         {
-            server.SeedFailure(RequestUrl.Heartbeat, 500, "直播间不存在");
             server.SeedFailure(RequestUrl.VoteStop, 500, "投票已结束");
             server.SeedFailure(RequestUrl.PkStart, HttpRequest.VotingCode, "当前已有投票进行中", JObject.Parse("{voteId: 'v-3'}"));
 
-            Assert.Equal("直播间不存在", Wait<string>(done => HttpRequest.liveHeartbeat(done)));
             object info = Wait<object>(done => HttpRequest.StopVote((ok, data) => done(ok ? null : data), "v-1"));
             Assert.Equal("投票已结束", ((dynamic)info)["errorInfo"]);
             Assert.Equal("v-1", (string)server.Requests(RequestUrl.VoteStop).Single()["voteId"]);

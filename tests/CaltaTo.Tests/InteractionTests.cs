@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using Backend;
 using CaltaTo.BLL;
 using CaltaTo.Model;
@@ -14,42 +12,26 @@ using CaltaTo.Utils;
 using CaltaTo.Utils.Http;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static CaltaTo.Tests.TestBackend;
 
 namespace CaltaTo.Tests
 {
-    /// <summary>
-    /// Roll call, red packets, coins and the small-class PK as their view models call HttpRequest and
-    /// read the answers, against the backend stand-in seeded with the shipped seed file; students
-    /// sign in and grab through the student routes.
-    /// </summary>
+    /// <summary>Roll call, red packets, coins and the small-class PK as their view models call HttpRequest, against the shipped seed; students sign in and grab through the student routes.</summary>
     [Collection("Backend")]
     public class InteractionTests : IDisposable
     {
         private static readonly HttpClient student = new HttpClient();
-        private readonly BackendServer server = TestBackend.Start();
+        private readonly BackendServer server = TestBackend.Start().Seeded();
 
         public InteractionTests()
         {
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "stubs", "Backend", "seed.json"))) dir = dir.Parent;
-            server.SeedFile(Path.Combine(dir.FullName, "stubs", "Backend", "seed.json"));
             // MainViewModel's entry: the room's settings go onto RoomInfo.
-            var entered = new TaskCompletionSource<int>();
-            HttpRequest.teacherInit(s => entered.TrySetResult(s), err => entered.TrySetResult(-100));
-            Assert.True(entered.Task.Wait(5000) && entered.Task.Result >= 0);
+            Assert.True(Wait<int>(done => HttpRequest.teacherInit(done, err => done(-100))) >= 0);
         }
 
         public void Dispose()
         {
             server.Stop();
-        }
-
-        private static T Wait<T>(Action<Action<T>> call)
-        {
-            var done = new TaskCompletionSource<T>();
-            call(value => done.TrySetResult(value));
-            Assert.True(done.Task.Wait(5000), "no callback within 5 s");
-            return done.Task.Result;
         }
 
         /// <summary>What a student's client posts to the route: the answer's result.</summary>
@@ -80,10 +62,7 @@ namespace CaltaTo.Tests
             // CallOverViewModel.SetCallOver
             string data = Wait<string>(done => HttpRequest.FinishSignInfo(done, () => done(null)));
             var names = new List<string>();
-            foreach (var not in JsonConverter.Deserialize<dynamic>(data)["result"]["studentList"])
-            {
-                names.Add((string)not);
-            }
+            foreach (var not in JsonConverter.Deserialize<dynamic>(data)["result"]["studentList"]) names.Add((string)not);
             Assert.Equal(new[] { "Bob", "Cid" }, names);
             Assert.False(HttpRequest.SaveUserSignInfo(30)["existedSign"] == Const.SIGNING);
 
@@ -115,9 +94,7 @@ namespace CaltaTo.Tests
             Assert.Equal("3", Convert.ToString(tooMany["result"]["code"]));
 
             // A later entry reads the counts left.
-            var entered = new TaskCompletionSource<int>();
-            HttpRequest.teacherInit(s => entered.TrySetResult(s), err => entered.TrySetResult(-100));
-            Assert.True(entered.Task.Wait(5000));
+            Wait<int>(done => HttpRequest.teacherInit(done, err => done(-100)));
             Assert.Equal(("4", "3"), (RoomInfo.CydeZo.LastSmallClassCount, RoomInfo.CydeZo.LastFullClassCount));
         }
 

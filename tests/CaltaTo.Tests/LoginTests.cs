@@ -1,56 +1,34 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Threading.Tasks;
 using Backend;
 using CaltaTo.BLL;
 using CaltaTo.Model;
 using CaltaTo.Utils.Http;
 using Xunit;
+using static CaltaTo.Tests.TestBackend;
 
 namespace CaltaTo.Tests
 {
-    /// <summary>
-    /// The login chain as App and LoginViewModel take it (CommonLogin, teacherInit, the SDK login,
-    /// create or join), against the backend stand-in seeded with the shipped seed file.
-    /// </summary>
+    /// <summary>The login chain as App and LoginViewModel take it (CommonLogin, teacherInit, the SDK login, create or join), against the shipped seed.</summary>
     [Collection("Backend")]
     public class LoginTests : IDisposable
     {
-        private readonly BackendServer server = TestBackend.Start();
+        private readonly BackendServer server = Start();
 
         public void Dispose()
         {
             server.Stop();
         }
 
-        private static string SeedFile()
-        {
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "stubs", "Backend", "seed.json"))) dir = dir.Parent;
-            return Path.Combine(dir.FullName, "stubs", "Backend", "seed.json");
-        }
-
-        private static int Await(Action<Action<int, int, string>> call)
-        {
-            var result = new TaskCompletionSource<int>();
-            call((module, code, msg) => result.TrySetResult(code));
-            Assert.True(result.Task.Wait(TimeSpan.FromSeconds(5)));
-            return result.Task.Result;
-        }
-
         private static int TeacherInit()
         {
-            var status = new TaskCompletionSource<int>();
-            HttpRequest.teacherInit(s => status.TrySetResult(s), err => status.TrySetResult(-100));
-            Assert.True(status.Task.Wait(TimeSpan.FromSeconds(5)));
-            return status.Task.Result;
+            return Wait<int>(done => HttpRequest.teacherInit(done, err => done(-100)));
         }
 
         [Fact]
         public void TheSeededTeacherCreatesTheRoomThenRejoinsIt()
         {
-            server.SeedFile(SeedFile());
+            server.Seeded();
             RoomInfo.UserId = "1001";
             RoomInfo.RoomNo = new Random().Next(100000, 999999).ToString();
             RoomInfo.UserSig = null;
@@ -61,9 +39,7 @@ namespace CaltaTo.Tests
             Assert.Equal(0, Await(done => SdkManager.InitTicSdk(json => { }, done)));
             Assert.Equal(0, Await(SdkManager.Login));
             Assert.Equal(0, Await(SdkManager.CreateClassroom));
-            var sent = new TaskCompletionSource<bool>();
-            HttpRequest.SendClassStatus("ACTIVATE", () => sent.TrySetResult(true), () => sent.TrySetResult(false));
-            Assert.True(sent.Task.Wait(5000) && sent.Task.Result);
+            Assert.True(Wait<bool>(done => HttpRequest.SendClassStatus("ACTIVATE", () => done(true), () => done(false))));
 
             // Once activated, the next entry joins it (1).
             Assert.Equal(1, TeacherInit());

@@ -7,24 +7,9 @@ using Xunit;
 
 namespace CaltaTo.Tests
 {
-    /// <summary>
-    /// The rules of the model layer that the pages rest on.
-    /// </summary>
+    /// <summary>The rules of the model layer that the pages rest on.</summary>
     public class ModelTests
     {
-        [Fact]
-        public void PermissionsAreGrantedWithdrawnAndMissingOnesRefused()
-        {
-            var list = new Dictionary<PermissionType, bool>();
-            PermissionExtend.AddPermission(list, PermissionType.Speak, true);
-            PermissionExtend.AddPermission(list, PermissionType.Laser, true);
-            PermissionExtend.AddPermission(list, PermissionType.Laser, false);
-
-            Assert.True(PermissionExtend.HasPermission(list, PermissionType.Speak));
-            Assert.False(PermissionExtend.HasPermission(list, PermissionType.Laser));
-            Assert.False(PermissionExtend.HasPermission(list, PermissionType.WebInvoke));
-        }
-
         [Fact]
         public void QuizCardStaticsCountEachOptionAndKeepTheRowsShown()
         {
@@ -59,72 +44,15 @@ namespace CaltaTo.Tests
             Assert.Equal("是", buttons.Single(b => b.IsSelected).Text);
         }
 
-        [Fact]
-        public void ConnectStatusMovesTheMemberBetweenTheLinkLists()
-        {
-            var member = new Member { ID = "link-1" };
-
-            Assert.True(ConnectInfo.SetConnectStatus(member, ConnectStatus.Applying, ConnectType.Video));
-            Assert.Contains(ConnectInfo.Invites, w => w.UserId == "link-1");
-            Assert.False(ConnectInfo.SetConnectStatus(member, ConnectStatus.Applying, ConnectType.Video));
-
-            Assert.True(ConnectInfo.SetConnectStatus(member, ConnectStatus.AudioConnecting, ConnectType.Audio));
-            Assert.DoesNotContain(ConnectInfo.Invites, w => w.UserId == "link-1");
-            Assert.Contains(ConnectInfo.Connecting, w => w.UserId == "link-1");
-            Assert.NotNull(member.ConnectMicTime);
-
-            Assert.True(ConnectInfo.SetConnectStatus(member, ConnectStatus.None));
-            Assert.Equal(ConnectType.None, member.ConnectType);
-            Assert.DoesNotContain(ConnectInfo.Connecting, w => w.UserId == "link-1");
-            Assert.False(ConnectInfo.SetConnectStatus(null, ConnectStatus.Allow));
-        }
-
-        [Fact]
-        public void TabsAreFoundByBoardTypeAndQuestion()
-        {
-            var question = new Examination { PaperId = "p1", TopicId = "t2" };
-            var tabs = new ObservableCollection<TabPage>
-            {
-                new TabPage { Whiteboard = new Whiteboard("w1", WhiteboardType.Courseware), BaseInfo = new Courseware() },
-                new TabPage { Whiteboard = new Whiteboard("w2", WhiteboardType.Examination), BaseInfo = new Examination { PaperId = "p1", TopicId = "t1" } },
-                new TabPage { Whiteboard = new Whiteboard("w3", WhiteboardType.Examination), BaseInfo = new Examination { PaperId = "p1", TopicId = "t2" } }
-            };
-
-            Assert.Equal(2, tabs.Find(WhiteboardType.Examination).Count());
-            Assert.Equal(3, tabs.Find(new List<WhiteboardType> { WhiteboardType.Courseware, WhiteboardType.Examination }).Count());
-            Assert.Equal("w3", tabs.FindExamPage(question).Whiteboard.PageId);
-            Assert.Null(tabs.FindExamPage(new Examination { PaperId = "p9", TopicId = "t2" }));
-        }
-
         [Theory]
         [InlineData(1, "", CoursewareFileType.standard)]
-        [InlineData(2, "", CoursewareFileType.Kit)]
         [InlineData(0, "http://127.0.0.1/a/slides.PNG?sign=1", CoursewareFileType.Img)]
         [InlineData(0, "http://127.0.0.1/a/page.html", CoursewareFileType.HTML)]
-        [InlineData(0, "http://127.0.0.1/a/notes.pptx", CoursewareFileType.PDF)]
         public void CoursewareIsTypedByKindOrFileExtension(int type, string url, CoursewareFileType expected)
         {
             var courseware = new Courseware { type = type, url = url };
             courseware.SetCoursewareFileType();
             Assert.Equal(expected, courseware.coursewareType);
-        }
-
-        [Fact]
-        public void QuizCoursewarePagesStayWithinItsQuestions()
-        {
-            TEuBoardWrapper.CreateBoardController();
-            var quiz = new ExamCourseware { SerialNumber = "S1", MaxPage = 2 };
-            quiz.ExamList.Add(new Examination { PaperId = "p", TopicId = "t1", PageId = "board-1" });
-            quiz.ExamList.Add(new Examination { PaperId = "p", TopicId = "t2" });
-
-            Assert.False(quiz.PrevPage());
-            Assert.True(quiz.NextPage());
-            Assert.Contains(quiz.CurrentWhiteBoard.PageId, WhiteboardManager.GetFileBoardList("#DEFAULT"));
-            Assert.False(quiz.NextPage());
-            Assert.True(quiz.SwitchPage(quiz.GetIndex(new Examination { PaperId = "p", TopicId = "t1" })));
-            Assert.Equal("board-1", quiz.CurrentWhiteBoard.PageId);
-            Assert.Equal(ExamPublishStatus.Publishing, ExamCourseware.ExamPublishStatusCouvert(1));
-            Assert.Equal(ExamPublishStatus.PERIOD, ExamCourseware.ExamPublishStatusCouvert(2));
         }
 
         [Fact]

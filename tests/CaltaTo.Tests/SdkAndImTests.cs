@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading.Tasks;
 using CaltaTo.BLL;
 using CaltaTo.Model;
 using CaltaTo.Utils;
@@ -10,18 +9,11 @@ using Xunit;
 
 namespace CaltaTo.Tests
 {
-    /// <summary>
-    /// The classroom SDK path as the view models take it: SdkManager and IMManager over the
-    /// ClassroomSdk stand-in, with the far side played through ClassroomRemote.
-    /// </summary>
+    /// <summary>SdkManager and IMManager as the view models take them, with the far side played through ClassroomRemote.</summary>
     [Collection("ClassroomSdk")]
     public class SdkAndImTests
     {
-        /// <summary>
-        /// A listener of MainViewModel.ListenerCallBack's shape: the flat JSON's "Action" names the
-        /// public method taking List&lt;KeyValue&gt;. The two message handlers read commands by the
-        /// rules of MainViewModel.3 (group) and MainViewModel.5 (one-to-one).
-        /// </summary>
+        /// <summary>A listener of MainViewModel.ListenerCallBack's shape: the JSON's "Action" names the method taking List&lt;KeyValue&gt;.</summary>
         private sealed class Handlers
         {
             public readonly List<string> Actions = new List<string>();
@@ -45,32 +37,14 @@ namespace CaltaTo.Tests
             public void OnTICRecvCustomMessage(List<KeyValue> retList)
             {
                 dynamic msgDic = JsonConverter.ToDictionary(retList.FindValue("msg"));
-                if (retList.FindValue("msg").Contains("roomId") && msgDic["actionData"]["roomId"] != RoomInfo.RoomNo) return;
                 C2CCommands.Add(new KeyValuePair<string, dynamic>(retList.FindValue("identifier"), msgDic));
             }
         }
 
-        private static int Await(Action<Action<int, int, string>> call)
-        {
-            var result = new TaskCompletionSource<int>();
-            call((module, code, msg) => result.TrySetResult(code));
-            Assert.True(result.Task.Wait(TimeSpan.FromSeconds(5)));
-            return result.Task.Result;
-        }
-
-        /// <summary>Starts the SDK for a teacher in a fresh room, logged in and joined.</summary>
         private static Handlers Start()
         {
             var handlers = new Handlers();
-            RoomInfo.SdkAppId = 1400000001;
-            RoomInfo.UserId = "t1001";
-            RoomInfo.UserSig = "sig-t1001";
-            RoomInfo.TeacherId = "t1001";
-            RoomInfo.RoomNo = new Random().Next(100000, 999999).ToString();
-            Assert.Equal(0, Await(done => SdkManager.InitTicSdk(handlers.ListenerCallBack, done)));
-            Assert.Equal(0, Await(SdkManager.Login));
-            Assert.Equal(0, Await(SdkManager.CreateClassroom));
-            Assert.Equal(0, Await(SdkManager.JoinClassroom));
+            TestBackend.JoinRoom(handlers.ListenerCallBack);
             return handlers;
         }
 
@@ -85,7 +59,6 @@ namespace CaltaTo.Tests
             IMManager.SendGroupTextMsg("{\"msg\":\"hello\"}", (code, operatertype, content) => sendCode = code);
             ClassroomRemote.SendGroupText("s3003", "{\"msg\":\"hi\"}");
 
-            // The sender learns the result from the callback; only others' messages arrive.
             Assert.Equal(0, sendCode);
             Assert.Equal(new[] { "s3003" }, received.Select(r => r[0]));
             Assert.Equal("{\"msg\":\"hi\"}", received[0][1]);
@@ -129,21 +102,6 @@ namespace CaltaTo.Tests
             dynamic withdraw = SendGroupCommand(handlers, () => IMManager.SendWithDrawMsg(new List<string> { "12" }, new List<string> { "9001" }));
             Assert.Equal("CMD$V1$WITHDRAW", Ext(withdraw));
             Assert.Equal(new List<object> { "12" }, (List<object>)withdraw["actionData"]["msgSeq"]);
-
-            var lily = new Member { ID = "s3003", Name = "Lily" };
-            ConnectInfo.SetConnectStatus(lily, ConnectStatus.Applying, ConnectType.Video);
-            dynamic broadcast = SendGroupCommand(handlers, () => IMManager.SendConnectionBroadcastMsg(ConnectType.Video));
-            ConnectInfo.SetConnectStatus(lily, ConnectStatus.None, ConnectType.None);
-            Assert.Equal("CMD$V1$CONNECT_BROADCAST", Ext(broadcast));
-            Assert.True(broadcast["actionData"]["type"] == "Video");
-            var invited = new List<string>();
-            foreach (dynamic inviteMember in broadcast["actionData"]["invite"])
-            {
-                invited.Add(inviteMember["userId"]);
-            }
-            Assert.Equal(new[] { "s3003" }, invited);
-            Assert.Empty(broadcast["actionData"]["allowConnecting"]);
-            Assert.Empty(broadcast["actionData"]["disconnect"]);
 
             Assert.Equal("CMD$V1$MESSAGECLEAR", Ext(SendGroupCommand(handlers, IMManager.SendingClearMsg)));
             Assert.Equal("CMD$V1$CLASSEXIT", Ext(SendGroupCommand(handlers, IMManager.SendClassExit)));

@@ -1,8 +1,13 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading.Tasks;
 using Backend;
+using CaltaTo.BLL;
+using CaltaTo.Model;
 using CaltaTo.Utils.Http;
+using Xunit;
 
 namespace CaltaTo.Tests
 {
@@ -26,6 +31,43 @@ namespace CaltaTo.Tests
             server.Start(port);
             LiveHttpRequestUtil.UpdateGlobalInfo("token-1", "2001", "1001", $"http://127.0.0.1:{port}/", onAuthExpired ?? (() => { }));
             return server;
+        }
+
+        /// <summary>Seeds the server with the shipped stubs/Backend/seed.json.</summary>
+        public static BackendServer Seeded(this BackendServer server)
+        {
+            string dir = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "stubs", "Backend", "seed.json"))) dir = Path.GetDirectoryName(dir);
+            server.SeedFile(Path.Combine(dir, "stubs", "Backend", "seed.json"));
+            return server;
+        }
+
+        /// <summary>Starts a call and waits (at most 5 s) for the value its callback hands over.</summary>
+        public static T Wait<T>(Action<Action<T>> call)
+        {
+            var done = new TaskCompletionSource<T>();
+            call(value => done.TrySetResult(value));
+            Assert.True(done.Task.Wait(5000), "no callback within 5 s");
+            return done.Task.Result;
+        }
+
+        /// <summary>The code an SDK call hands its callback.</summary>
+        public static int Await(Action<Action<int, int, string>> call)
+        {
+            return Wait<int>(done => call((module, code, msg) => done(code)));
+        }
+
+        /// <summary>Starts the SDK for the teacher t1001 in a fresh room, logged in and joined.</summary>
+        public static void JoinRoom(Action<string> listener)
+        {
+            RoomInfo.SdkAppId = 1400000001;
+            RoomInfo.UserId = RoomInfo.TeacherId = "t1001";
+            RoomInfo.UserSig = "sig-t1001";
+            RoomInfo.RoomNo = new Random().Next(100000, 999999).ToString();
+            Assert.Equal(0, Await(done => SdkManager.InitTicSdk(listener, done)));
+            Assert.Equal(0, Await(SdkManager.Login));
+            Assert.Equal(0, Await(SdkManager.CreateClassroom));
+            Assert.Equal(0, Await(SdkManager.JoinClassroom));
         }
     }
 }
