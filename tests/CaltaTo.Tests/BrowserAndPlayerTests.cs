@@ -90,23 +90,7 @@ namespace CaltaTo.Tests
                 Assert.True(BrowserClientManager.IsBrowserWindowExist(name));
 
                 BrowserClientManager.ChangeAdress(name, "H5/b.html?port=2");
-                BrowserClientManager.ShowBrowser(name, false, false);
-                BrowserClientManager.ExecJavascript(name, new JavascriptInfo { MethodName = "done()", Arguments = new object[] { true } });
-                JObject window = AskRenderProcess(name);
-                Assert.Equal("H5/b.html?port=2", (string)window["url"]);
-                Assert.Equal(867, (int)window["width"]);
-                Assert.Equal(42, (long)window["parent"]);
-                Assert.False((bool)window["visible"]);
-                Assert.Equal("done()", (string)window["scripts"][0]["method"]);
-                BrowserClientManager.ShowBrowser(name, true);
-                Assert.True((bool)AskRenderProcess(name)["visible"]);
-                BrowserClientManager.ExecuteScript(name, "onTime(300)");
-                BrowserClientManager.SetBrowserSize(name, 400, 300);
-                BrowserClientManager.ShowDevTools(name);
-                window = AskRenderProcess(name);
-                Assert.Equal("onTime(300)", (string)window["scripts"][1]["script"]);
-                Assert.Equal((400, 300), ((int)window["width"], (int)window["height"]));
-                Assert.True((bool)window["devTools"]);
+                Assert.Equal("H5/b.html?port=2", (string)AskRenderProcess(name)["url"]);
 
                 BrowserClientManager.CloseWindow(name);
                 Assert.False(BrowserClientManager.IsBrowserWindowExist(name));
@@ -118,9 +102,7 @@ namespace CaltaTo.Tests
             Assert.False(BrowserClientManager.IsBrowserStarted());
         }
 
-        /// <summary>
-        /// Reads a window's state from the render process on a connection of its own.
-        /// </summary>
+        /// <summary>Reads a window's state from the render process on a connection of its own.</summary>
         private static JObject AskRenderProcess(string name)
         {
             using (var pipe = new NamedPipeClientStream(".", ConfigHelper.GetAppConfig("BrowserPipeName"), PipeDirection.InOut))

@@ -4,10 +4,7 @@ using Xunit;
 
 namespace CaltaTo.Tests
 {
-    /// <summary>
-    /// Member-state tabs as CommunicateViewModel.SetMemberStatus/CancelMemberStatus change a
-    /// member through MemberOperation, with the statuses their callers pass.
-    /// </summary>
+    /// <summary>Member-state tabs as CommunicateViewModel.SetMemberStatus/CancelMemberStatus change them through MemberOperation.</summary>
     public class ChatAndConnectTests
     {
         [Fact]

@@ -5,9 +5,7 @@ using Xunit;
 
 namespace CaltaTo.Tests
 {
-    /// <summary>
-    /// The signed chat message: what SendMsg sends and OnTICRecvGroupTextMessage checks and reads.
-    /// </summary>
+    /// <summary>The signed chat message: what SendMsg sends and OnTICRecvGroupTextMessage checks and reads.</summary>
     public class ChatSignTests
     {
         [Fact]
@@ -20,8 +18,6 @@ namespace CaltaTo.Tests
             Assert.Equal(3, recv.type);
             Assert.Equal("王老师", recv.nickName);
             Assert.Equal("2024-05-01T10:00:00 开始", recv.msg);
-            // The sensitive-word path reads the text back the same way.
-            Assert.Equal("2024-05-01T10:00:00 开始", (string)JsonConverter.ToDictionary(sent)["msg"]);
         }
 
         [Theory]

@@ -10,10 +10,7 @@ using Xunit;
 
 namespace CaltaTo.Tests
 {
-    /// <summary>
-    /// The cache database through the accessers, called as the view models call them, on a temp
-    /// copy of the program folder's database, as App.SetDatabase makes one.
-    /// </summary>
+    /// <summary>The cache database through the accessers as the view models call them, on a copy made as App.SetDatabase makes it.</summary>
     public class DataAccessTests : IDisposable
     {
         private readonly string file = Path.Combine(Path.GetTempPath(), "CaltaToCache-" + Guid.NewGuid().ToString("N") + ".db");

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
-using System.Threading;
 using CaltaTo.BLL;
 using CaltaTo.Model;
 using CaltaTo.Utils.Http;
@@ -88,7 +87,7 @@ namespace CaltaTo.Tests
             Assert.False(string.IsNullOrEmpty(exams[1].H5imgstr));
 
             HttpRequest.saveWhiteBoardRelationList(exams.Select(e => new CoursewarePageRelation { resourceId = e.PaperId + "_" + e.TopicId, whiteBoardId = e.PageId, whiteboardName = name }).ToList(), ResourceType.MultiTopic);
-            for (int i = 0; i < 50 && server.Requests(RequestUrl.BoardRelationList).Count == 0; i++) Thread.Sleep(100);
+            Received(RequestUrl.BoardRelationList, 1);
             Wait<int>(done => HttpRequest.teacherInit(done, err => done(-1)));
             Assert.True(RoomInfo.HasPublishSelectedTopics);
             dynamic records = Wait<object>(done => HttpRequest.getSelectedTopicRecords(done, err => done(null)));

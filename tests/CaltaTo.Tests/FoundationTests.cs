@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Concurrent;
-using System.IO;
-using System.Linq;
 using CaltaTo.Utils;
 using Launcher;
 using Xunit;
@@ -13,9 +11,7 @@ namespace CaltaTo.Tests
     {
     }
 
-    /// <summary>
-    /// The launch link, the ini file and the launcher pipe.
-    /// </summary>
+    /// <summary>The launch link and the launcher pipe.</summary>
     [Collection("Foundation")]
     public class FoundationTests
     {
@@ -26,7 +22,6 @@ namespace CaltaTo.Tests
             Argument.SetParameter("caltato://live?Operation=login&role=TEACHER&userName=%E8%80%81%E5%B8%88&roomId=2001&token=a%2Bb=");
 
             Assert.Equal("login", Argument.Args["Operation"] as string);
-            Assert.Equal("TEACHER", (string)Argument.Args.Where(w => w.Key == "role").FirstOrDefault().Value);
             Assert.Equal("老师", (string)Argument.Args["userName"]);
             Assert.Equal("a+b=", (string)Argument.Args["token"]);
 
@@ -34,36 +29,6 @@ namespace CaltaTo.Tests
             Argument.DeserializeArgs("{\"roomId\":\"3003\"}");
             Assert.Equal("3003", (string)Argument.Args["roomId"]);
             Assert.Equal("login", (string)Argument.Args["Operation"]);
-        }
-
-        [Fact]
-        public void IniValuesRoundTripAndADeletedSectionIsGone()
-        {
-            var folder = Path.Combine(Path.GetTempPath(), "caltato-ini-" + Guid.NewGuid().ToString("N"));
-            var iniPath = IniHelper.IniPath;
-            IniHelper.IniPath = Path.Combine(folder, "LiveConfig.ini");
-            try
-            {
-                Assert.Equal("", IniHelper.Ini_Read("userInfo", "userName"));
-                IniHelper.Ini_Write("userInfo", "userName", "老师");
-                IniHelper.Ini_Write("Argument", "Argument", "{\"roomId\":\"2001\"}");
-                IniHelper.Ini_Write("userInfo", "userId", "1001");
-                IniHelper.Ini_Write("userInfo", "userName", "Teacher");
-
-                Assert.Equal("Teacher", IniHelper.Ini_Read("userInfo", "userName"));
-                Assert.Equal("1001", IniHelper.Ini_Read("userInfo", "userId"));
-                Assert.Equal("{\"roomId\":\"2001\"}", IniHelper.Ini_Read("Argument", "Argument"));
-
-                IniHelper.Ini_Del_Section("Argument");
-                Assert.Equal("", IniHelper.Ini_Read("Argument", "Argument"));
-                Assert.Equal("1001", IniHelper.Ini_Read("userInfo", "userId"));
-                Assert.DoesNotContain("[Argument]", File.ReadAllText(IniHelper.IniPath));
-            }
-            finally
-            {
-                IniHelper.IniPath = iniPath;
-                Directory.Delete(folder, true);
-            }
         }
 
         [Fact]

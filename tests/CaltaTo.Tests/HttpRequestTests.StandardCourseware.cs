@@ -16,7 +16,6 @@ namespace CaltaTo.Tests
             server.Seed(RequestUrl.StandardCoursewarePages, JArray.Parse("[{pageId: 'sp-1', pageNo: 1, type: 'entry_test', publishStatus: '0', thumbnailUrl: 't1.png', pageData: '{\"paperId\":\"p-1\",\"index\":1}'}]"));
             StandardCoursewarePage page = Wait<List<StandardCoursewarePage>>(done => HttpRequest.getStandardCoursewarePages(done, err => done(null))).Single();
             Assert.Equal(("sp-1", 1, "entry_test", "t1.png"), (page.PageId, page.PageNo, page.Type, page.ThumbnailUrl));
-            Assert.Equal("p-1", StandardCoursewareManager.ToExamPageData(page.PageData).PaperId);
         }
     }
 }

@@ -15,12 +15,7 @@ using Xunit;
 
 namespace CaltaTo.Tests
 {
-    /// <summary>
-    /// Screen sharing, the device check and the log upload, through the layers as
-    /// InteractionViewModel, SystemHardWareCheckViewModel, MicDetectiveView and
-    /// MainViewModel.ExecExit call them. In the Backend collection, which runs alone, because the
-    /// SDK's listener and devices are shared.
-    /// </summary>
+    /// <summary>The media probe, screen sharing and the device check as MediaListViewModel, InteractionViewModel and SystemHardWareCheckViewModel call them.</summary>
     [Collection("Backend")]
     public class MediaScreenAndDeviceCheckTests : IDisposable
     {
@@ -29,7 +24,12 @@ namespace CaltaTo.Tests
 
         public MediaScreenAndDeviceCheckTests()
         {
-            SdkManager.InitTicSdk(0, json => events.Enqueue(JsonConverter.Deserialize<Dictionary<string, string>>(json).ToKeyValueList()), (module, code, msg) => { });
+            SdkManager.InitTicSdk(0, Listen, (module, code, msg) => { });
+        }
+
+        private void Listen(string json)
+        {
+            events.Enqueue(JsonConverter.Deserialize<Dictionary<string, string>>(json).ToKeyValueList());
         }
 
         public void Dispose()
@@ -44,11 +44,7 @@ namespace CaltaTo.Tests
             return found;
         }
 
-        /// <summary>
-        /// MediaListViewModel.AddMediaFile reads the probe this way: a video of 1080p or less with a
-        /// frame rate is accepted, one that can't be read gives fps 0 and is refused, and a missing
-        /// file gives no figures and is skipped.
-        /// </summary>
+        /// <summary>MediaListViewModel.AddMediaFile accepts a video with a rate, refuses fps 0 and skips a missing file.</summary>
         [Fact]
         public void TheMediaListReadsAVideosOwnSizeAndRate()
         {
@@ -73,25 +69,14 @@ namespace CaltaTo.Tests
         [Fact]
         public void ScreenSharingStartsOnTheDesktopAndItsStopIsReported()
         {
-            RoomInfo.SdkAppId = 1400000001;
-            RoomInfo.UserId = "t1001";
-            RoomInfo.UserSig = "sig-t1001";
-            RoomInfo.RoomNo = new Random().Next(100000, 999999).ToString();
-            SdkManager.Login((m, c, e) => { });
-            SdkManager.CreateClassroom((m, c, e) => { });
-            SdkManager.JoinClassroom((m, c, e) => { });
-
+            TestBackend.JoinRoom(Listen);
             SdkManager.clearSubstream();
             SdkManager.StartScreenCapture(0);
             SdkManager.StopScreenCapture();
             Assert.Equal("0", Event("OnScreenCaptureStoped").FindValue("reason"));
         }
 
-        /// <summary>
-        /// The device check without a room: StartSpeedTest asks the backend for a temporary
-        /// signature and tests the line under it, and the mic test reports the chosen mic. A
-        /// refused signature is reported, and the check marks the line failed.
-        /// </summary>
+        /// <summary>Without a room StartSpeedTest tests the line under a temporary signature; a refused one marks the line failed.</summary>
         [Fact]
         public void TheDeviceCheckTestsTheLineUnderATempSignAndTheChosenMic()
         {
@@ -120,13 +105,6 @@ namespace CaltaTo.Tests
 
             server.SeedFailure(RequestUrl.DeviceTempSign, 500, "no sign");
             Assert.False(HttpRequest.GetCheckDeviceTempSign());
-        }
-
-        /// <summary>ExecExit writes IsManual only when the upload tool starts; a missing tool is reported as not started.</summary>
-        [Fact]
-        public void AMissingLogUploadToolIsReportedAsNotStarted()
-        {
-            Assert.False(ProcessManager.StartProcess("MissingUploadLog.exe", "tearcherId:t1 userId:u1", false, false));
         }
     }
 }

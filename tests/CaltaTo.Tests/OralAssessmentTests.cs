@@ -8,9 +8,7 @@ using Xunit;
 
 namespace CaltaTo.Tests
 {
-    /// <summary>
-    /// The oral result colouring that the exam dialog shows, from a result served over HTTP.
-    /// </summary>
+    /// <summary>The oral result colouring that the exam dialog shows, from a result served over HTTP.</summary>
     public class OralAssessmentTests
     {
         [Fact]

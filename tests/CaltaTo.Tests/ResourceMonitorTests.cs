@@ -4,9 +4,7 @@ using Xunit;
 
 namespace CaltaTo.Tests
 {
-    /// <summary>
-    /// The resource warning that MainViewModel shows and closes as the SDK reports the load.
-    /// </summary>
+    /// <summary>The resource warning that MainViewModel shows and closes as the SDK reports the load.</summary>
     public class ResourceMonitorTests
     {
         [Fact]

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using System.Threading.Tasks;
 using Backend;
 using CaltaTo.BLL;
 using CaltaTo.Model;
@@ -47,9 +46,7 @@ namespace CaltaTo.Tests
 
         private static void TeacherInit()
         {
-            var done = new TaskCompletionSource<int>();
-            HttpRequest.teacherInit(status => done.TrySetResult(status), err => done.TrySetResult(-100));
-            Assert.True(done.Task.Wait(5000));
+            TestBackend.Wait<int>(done => HttpRequest.teacherInit(done, err => done(-100)));
         }
 
         [Fact]
@@ -63,9 +60,7 @@ namespace CaltaTo.Tests
             Assert.Equal(RecordStatus.WaitingClass, AppStatus.RecordStatus);
 
             // WhiteBoardViewModel.StartClass starts recording; the teacher leaves and enters again.
-            var started = new TaskCompletionSource<bool>();
-            HttpRequest.onlineRecordStart("TEACHER", ok => started.TrySetResult(ok));
-            Assert.True(started.Task.Wait(5000) && started.Task.Result);
+            Assert.True(TestBackend.Wait<bool>(done => HttpRequest.onlineRecordStart("TEACHER", done)));
             AppStatus.RecordStatus = RecordStatus.WaitingClass;
             TeacherInit();
             Assert.Equal(RecordStatus.BeginClassed, AppStatus.RecordStatus);
@@ -77,10 +72,7 @@ namespace CaltaTo.Tests
             // InteractionViewModel.IsLockScreen, then MainViewModel.InitLivingRoomStatus on entry.
             HttpRequest.LockScreenAll(true);
             for (int i = 0; i < 50 && server.Requests(RequestUrl.LockScreen).Count == 0; i++) Thread.Sleep(100);
-            var status = new TaskCompletionSource<Dictionary<string, int>>();
-            HttpRequest.getLivingRoomStatus(s => status.TrySetResult(s));
-            Assert.True(status.Task.Wait(5000));
-            Assert.Equal(1101, status.Task.Result["11"]);
+            Assert.Equal(1101, TestBackend.Wait<Dictionary<string, int>>(HttpRequest.getLivingRoomStatus)["11"]);
         }
 
         [Fact]

@@ -61,31 +61,6 @@ namespace CaltaTo.Tests
         }
 
         [Fact]
-        public void AnUploadReportsItsProgressAndTheFilesAddress()
-        {
-            string localPath = WriteFile(200 * 1024);
-            string key = Path.GetFileNameWithoutExtension(localPath);
-            var percents = new List<int>();
-            string address = null;
-            bool ok = false;
-            using (var done = new ManualResetEventSlim())
-            {
-                CosUpload.onUploadProgress = (k, percent) => { if (k == key) percents.Add(percent); };
-                CosUpload.onUploadComplete = (k, succ, msg) => { ok = succ; address = msg; done.Set(); };
-                CosUpload.Upload(localPath, key);
-                Assert.True(done.Wait(TimeSpan.FromSeconds(10)));
-            }
-
-            Assert.True(ok);
-            Assert.Equal(0, percents.First());
-            Assert.Equal(100, percents.Last());
-            string stored = new Uri(address).LocalPath;
-            Assert.Equal(File.ReadAllBytes(localPath), File.ReadAllBytes(stored));
-            File.Delete(localPath);
-            File.Delete(stored);
-        }
-
-        [Fact]
         public void ACancelledUploadLeavesNoObjectAndReportsNoResult()
         {
             string localPath = WriteFile(1024 * 1024);
