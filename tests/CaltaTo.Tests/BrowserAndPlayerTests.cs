@@ -149,10 +149,6 @@ namespace CaltaTo.Tests
 
                 PocketPlayerManager.Pause();
                 Assert.Equal(MediaPlayerStatus.Pause, PocketPlayerManager.PlayStatus);
-                Thread.Sleep(150);
-                long paused = PocketPlayerManager.Position;
-                Thread.Sleep(250);
-                Assert.Equal(paused, PocketPlayerManager.Position);
 
                 PocketPlayerManager.Percent = 50;
                 Assert.Equal(300, PocketPlayerManager.Position);

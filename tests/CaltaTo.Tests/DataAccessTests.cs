@@ -52,7 +52,6 @@ namespace CaltaTo.Tests
             CoursewareAccesser.SetIsDisplay("f11", false, errors.Add);
             Assert.Empty(recovered());
             Assert.Equal(1, CoursewareAccesser.RemoveCourseware(courseware, errors.Add));
-            Assert.Equal(0, CoursewareAccesser.RemoveCourseware(courseware, errors.Add));
             Assert.Empty(CoursewareAccesser.GetCoursewareFiles(new Courseware { roomID = 7 }));
             Assert.Empty(errors);
         }

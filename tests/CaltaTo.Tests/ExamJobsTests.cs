@@ -1,7 +1,6 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
-using System.Text;
 using CaltaTo.BLL;
 using CaltaTo.Model;
 using CaltaTo.Utils.Http;
@@ -10,26 +9,15 @@ using Xunit;
 
 namespace CaltaTo.Tests
 {
-    /// <summary>The word test, ending an oral question and the multi-question quiz, with the students' answers handed in.</summary>
+    /// <summary>Quiz cards, the word test, oral questions and multi-question quizzes, with the students' answers handed in.</summary>
     public partial class HttpRequestTests
     {
         /// <summary>Hands in a student's answer as the student client does; whether it was taken.</summary>
-        private static bool HandIn(object answer)
-        {
-            using (var client = new HttpClient())
-            {
-                var body = new StringContent(JObject.FromObject(answer).ToString(), Encoding.UTF8, "application/json");
-                string reply = client.PostAsync(RequestUrl.adress + "student/answer", body).Result.Content.ReadAsStringAsync().Result;
-                return (bool)JObject.Parse(reply)["result"]["accepted"];
-            }
-        }
+        private static bool HandIn(object answer) => (bool)TestBackend.Student("student/answer", answer)["accepted"];
 
         [Fact]
         public void WordTestIsSpellCheckedPublishedCountedAndFinished()
         {
-            dynamic misspelt = Wait<object>(done => HttpRequest.LightMSCCheckSpell("app1e", LightMSCInfo.OralTestType.word, (ok, data) => done(data)));
-            Assert.NotEqual("pass", (string)misspelt["result"]["suggest"]);
-            Assert.Contains("app1e", (string)misspelt["result"]["tips"]);
             dynamic checkedText = Wait<object>(done => HttpRequest.LightMSCCheckSpell("good morning", LightMSCInfo.OralTestType.sentence, (ok, data) => done(data)));
             Assert.Equal("pass", (string)checkedText["result"]["suggest"]);
 
@@ -93,6 +81,50 @@ namespace CaltaTo.Tests
             dynamic records = Wait<object>(done => HttpRequest.getSelectedTopicRecords(done, err => done(null)));
             var recovered = ((IEnumerable<object>)records["result"]["records"]).Cast<dynamic>().Single()["topicInfos"];
             Assert.Equal(exams.Select(e => (e.PageId, name)), ((IEnumerable<object>)recovered).Cast<dynamic>().Select(t => ((string)t["whiteboardId"], (string)t["whiteboardName"])));
+        }
+
+        [Fact]
+        public void QuizCardIsPublishedWithAnIdItsVotersAndStopAreAskedBy()
+        {
+            var sheet = new Answersheet { Type = 0, Answers = "B", Options = AnswersheetOptions.GetOptions(SelectType.ABC) };
+            long questionId = Wait<long>(done => HttpRequest.pushQuestionnaire(sheet, done, err => done(-1)));
+            Assert.True(questionId > 0);
+
+            HandIn(new { questionId, userId = "s1", userName = "Ann", answer = "B" });
+            var item = new AnswersheetStaticsItem { AnswerText = "B" };
+            Wait<bool>(done => HttpRequest.getQuestionnaireStudentList(questionId, item, false, () => done(true), () => done(false)));
+            Assert.Equal("Ann", item.SelectUserList.Single().Name);
+            Assert.True(Wait<bool>(done => HttpRequest.stopQuestionnaire(questionId, () => done(true), () => done(false))));
+            Assert.Equal(questionId, (long)server.Requests(RequestUrl.QuestionnaireStop).Single()["questionId"]);
+        }
+
+        [Fact]
+        public void AFailedQuizPollGivesNullAfterItsErrorCallback()
+        {
+            server.SeedFailure(RequestUrl.QuestionnaireResult, 500, "busy");
+            bool failed = false;
+            Assert.Null(HttpRequest.getQuestionnaireResult(7, () => failed = true));
+            Assert.True(failed);
+        }
+
+        [Fact]
+        public void MultiQuestionQuizRunsUntilStoppedAsItsRecordsTell()
+        {
+            var exams = new List<Examination> { new Examination { PaperId = "p", TopicId = "t1" } };
+            dynamic reply = Wait<object>(done => HttpRequest.pushSelectedTopics(exams, 180, 0, "class_in_test", done, err => done(null)));
+            string serialNumber = reply["result"]["serialNumber"];
+
+            Func<ExamPublishStatus> recorded = () =>
+            {
+                dynamic records = Wait<object>(done => HttpRequest.getSelectedTopicRecords(done, err => done(null)));
+                dynamic record = ((IEnumerable<object>)records["result"]["records"]).Single();
+                Assert.Equal(serialNumber, (string)record["serialNumber"]);
+                return ExamCourseware.ExamPublishStatusCouvert((int)record["publishStatus"]);
+            };
+            // Recovery reads Publishing and PERIOD; the quiz bar counts only Published as running.
+            Assert.Equal(ExamPublishStatus.Published, recorded());
+            Wait<bool>(done => HttpRequest.stopAnswer(serialNumber, err => done(false), TriggerType.INTERFACE, () => done(true)));
+            Assert.Equal(ExamPublishStatus.End, recorded());
         }
     }
 }

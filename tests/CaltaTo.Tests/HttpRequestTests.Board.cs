@@ -8,11 +8,12 @@ using CaltaTo.BLL;
 using CaltaTo.Model;
 using CaltaTo.Utils;
 using CaltaTo.Utils.Http;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace CaltaTo.Tests
 {
-    /// <summary>Courseware upload and list, the restore of the tabs and the AI study tab.</summary>
+    /// <summary>Courseware upload and list, the restore of the tabs, AI study and its atlas tab.</summary>
     public partial class HttpRequestTests
     {
         /// <summary>Waits (at most 5 s) until the stand-in has received count requests of the route.</summary>
@@ -119,6 +120,27 @@ namespace CaltaTo.Tests
             // RecoverAiStudeyAtlas reopens the room's AiStudy board.
             List<Whiteboard> boards = Wait<List<Whiteboard>>(done => HttpRequest.getWhiteBoardList(done, err => done(null)));
             Assert.Equal((pageId, "图谱课件"), (boards.Single(w => w.Type == WhiteboardType.AiStudy).PageId, boards.Single().Name));
+        }
+
+        [Fact]
+        public void AiStudyStartsShowsItsPageAndSplitsTheProgress()
+        {
+            server.Seed(RequestUrl.AiStartStudy, 0);
+            server.Seed(RequestUrl.AiTrainingProgress, JArray.Parse("[{userId: 's1', userName: 'Ann', finished: true}, {userId: 's2', userName: 'Bob'}]"));
+            server.Seed(RequestUrl.AiKnowledgeCourseware, JObject.Parse("{knowledgeCoursewares: [{resourceId: 'r1', h5Url: 'k.html', whiteBoardId: 'w1'}]}"));
+
+            // AiStudyPanelViewModel.StartAiStudy
+            Assert.Equal(0, Wait<int>(done => HttpRequest.startAiStudy(done, err => done(-1))));
+
+            // AiStudyStaticsViewModel.StartTimer
+            var progress = Wait<List<KeyValue>>(done => HttpRequest.getTrainingProgress(done, err => done(null)));
+            Assert.Equal("Bob", progress.Single(w => w.Data == "False").Value);
+            Assert.Equal("Ann", progress.Single(w => w.Data == "True").Value);
+
+            // AiExeriseListViewModel.RefreshAiAtlas
+            string json = Wait<string>(done => HttpRequest.getKnowledgeCourseware(done, err => done(null)));
+            var atlasResult = JsonConverter.Deserialize<dynamic>(json)["result"]["knowledgeCoursewares"];
+            Assert.Equal(("r1", "w1"), ((string)atlasResult[0]["resourceId"], (string)atlasResult[0]["whiteBoardId"]));
         }
     }
 }

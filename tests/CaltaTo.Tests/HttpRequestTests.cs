@@ -206,5 +206,13 @@ namespace CaltaTo.Tests
             Assert.Equal(new[] { 0, 1, 1, 2, 5, 0 }, new[] { "0", "1", "20", "21", "100", "" }.Select(common.CalVoliceVolume));
             Assert.Equal(new[] { 0, 1, 3, 4, 5, 5 }, new[] { "50", "51", "300", "500", "501", "x" }.Select(common.CalTestNetWorkNum));
         }
+
+        [Fact]
+        public void StandardCoursewarePagesAreReadAsTheCoursewareListBuildsThem()
+        {
+            server.Seed(RequestUrl.StandardCoursewarePages, JArray.Parse("[{pageId: 'sp-1', pageNo: 1, type: 'entry_test', publishStatus: '0', thumbnailUrl: 't1.png', pageData: '{\"paperId\":\"p-1\",\"index\":1}'}]"));
+            StandardCoursewarePage page = Wait<List<StandardCoursewarePage>>(done => HttpRequest.getStandardCoursewarePages(done, err => done(null))).Single();
+            Assert.Equal(("sp-1", 1, "entry_test", "t1.png"), (page.PageId, page.PageNo, page.Type, page.ThumbnailUrl));
+        }
     }
 }

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
-using System.Text;
 using System.Threading;
 using Backend;
 using CaltaTo.BLL;
@@ -10,7 +8,6 @@ using CaltaTo.Model;
 using CaltaTo.Pages;
 using CaltaTo.Utils;
 using CaltaTo.Utils.Http;
-using Newtonsoft.Json.Linq;
 using Xunit;
 using static CaltaTo.Tests.TestBackend;
 
@@ -20,7 +17,6 @@ namespace CaltaTo.Tests
     [Collection("Backend")]
     public class InteractionTests : IDisposable
     {
-        private static readonly HttpClient student = new HttpClient();
         private readonly BackendServer server = TestBackend.Start().Seeded();
 
         public InteractionTests()
@@ -32,14 +28,6 @@ namespace CaltaTo.Tests
         public void Dispose()
         {
             server.Stop();
-        }
-
-        /// <summary>What a student's client posts to the route: the answer's result.</summary>
-        private static JToken Student(string route, object body)
-        {
-            var content = new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
-            string answer = student.PostAsync(RequestUrl.adress + route, content).Result.Content.ReadAsStringAsync().Result;
-            return JObject.Parse(answer)["result"];
         }
 
         [Fact]

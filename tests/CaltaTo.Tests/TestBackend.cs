@@ -1,12 +1,15 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading.Tasks;
 using Backend;
 using CaltaTo.BLL;
 using CaltaTo.Model;
 using CaltaTo.Utils.Http;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace CaltaTo.Tests
@@ -49,6 +52,16 @@ namespace CaltaTo.Tests
             call(value => done.TrySetResult(value));
             Assert.True(done.Task.Wait(5000), "no callback within 5 s");
             return done.Task.Result;
+        }
+
+        /// <summary>What a student's client posts to the route: the answer's result.</summary>
+        public static JToken Student(string route, object body)
+        {
+            var content = new StringContent(JObject.FromObject(body).ToString(), Encoding.UTF8, "application/json");
+            using (var client = new HttpClient())
+            {
+                return JObject.Parse(client.PostAsync(RequestUrl.adress + route, content).Result.Content.ReadAsStringAsync().Result)["result"];
+            }
         }
 
         /// <summary>The code an SDK call hands its callback.</summary>

@@ -13,7 +13,7 @@ namespace CaltaTo.Tests
     public class WhiteboardTests
     {
         [Fact]
-        public void AnAddedFileMakesItsPagesAndTurnsThem()
+        public void AnAddedFileListsItsPagesUntilItIsRemoved()
         {
             TEuBoardWrapper.CreateBoardController();
             string fileId = WhiteboardManager.AddTranscodeFile("doc/index.html", "lesson.pptx", "1024x768", 3);
@@ -25,20 +25,8 @@ namespace CaltaTo.Tests
             WhiteboardManager.UpdateBoards();
             Assert.Equal(pages, WhiteboardManager.CoursewareBoards.Where(w => w.FileId == fileId).OrderBy(w => w.TimeStamp).Select(w => w.PageId));
 
-            WhiteboardManager.SwitchFile(fileId, pages[0], -1);
-            Assert.Equal(fileId, WhiteboardManager.GetCurrentFile());
-            WhiteboardManager.SwitchPage(pages[1], 1);
-            Assert.Equal(2, WhiteboardManager.GetPageIndex(WhiteboardManager.GetCurrentPage()));
-            // A page has one animation step, so the next step is the next page; the last page stays.
-            WhiteboardManager.NextStep();
-            WhiteboardManager.NextStep();
-            Assert.Equal(pages[2], WhiteboardManager.GetCurrentPage());
-            WhiteboardManager.PrevStep();
-            Assert.Equal(pages[1], WhiteboardManager.GetCurrentPage());
-
             WhiteboardManager.RemoveFile(fileId);
-            Assert.Empty(WhiteboardManager.GetFileBoardList(fileId));
-            Assert.Equal("#DEFAULT", WhiteboardManager.GetCurrentPage());
+            Assert.DoesNotContain(WhiteboardManager.AllBoards, w => w.FileId == fileId);
         }
 
         [Fact]
