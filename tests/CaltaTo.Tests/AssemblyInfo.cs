@@ -1,5 +1,4 @@
 using Xunit;
 
-// The program's state (RoomInfo, Argument, the SDK's listener, the ini path) is static, so the
-// test classes run one at a time.
+// The program's state (RoomInfo, Argument, the SDK's listener) is static: the test classes run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]

@@ -122,8 +122,7 @@ namespace CaltaTo.Tests
             File.WriteAllBytes(path, TestMedia.Mp4(640, 360, 25, 15));
             var shown = new ConcurrentQueue<string>();
             var positions = new ConcurrentQueue<long>();
-            // The SDK's events come back as MainViewModel.ListenerCallBack hands them on: by name to
-            // the PocketPlayerManager method that MainViewModel's handler of that name calls.
+            // As MainViewModel.ListenerCallBack hands the SDK's events on, by name, to PocketPlayerManager.
             SdkManager.InitTicSdk(json =>
             {
                 List<KeyValue> retList = JsonConverter.Deserialize<Dictionary<string, string>>(json).ToKeyValueList();
@@ -132,10 +131,7 @@ namespace CaltaTo.Tests
             PocketPlayerManager.UpdateUI = name =>
             {
                 shown.Enqueue(name);
-                if (name == "Position")
-                {
-                    positions.Enqueue(PocketPlayerManager.Position);
-                }
+                if (name == "Position") positions.Enqueue(PocketPlayerManager.Position);
             };
             try
             {
@@ -172,7 +168,7 @@ namespace CaltaTo.Tests
         [Fact]
         public async Task OralRecordingIsDownloadedAndPlayedToTheEnd()
         {
-            // An MPEG-1 layer III frame header (128 kbit/s, 44.1 kHz), then silence: about 300 ms.
+            // An MP3 frame header (128 kbit/s, 44.1 kHz), then silence: about 300 ms.
             byte[] audio = new byte[4800];
             new byte[] { 0xFF, 0xFB, 0x90, 0x64 }.CopyTo(audio, 0);
             var files = new TcpListener(IPAddress.Loopback, 0);
@@ -183,9 +179,7 @@ namespace CaltaTo.Tests
                 {
                     NetworkStream stream = client.GetStream();
                     var reader = new StreamReader(stream);
-                    while (!string.IsNullOrEmpty(await reader.ReadLineAsync()))
-                    {
-                    }
+                    while (!string.IsNullOrEmpty(await reader.ReadLineAsync())) { }
                     await stream.WriteAsync(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + audio.Length + "\r\nConnection: close\r\n\r\n"));
                     await stream.WriteAsync(audio);
                 }

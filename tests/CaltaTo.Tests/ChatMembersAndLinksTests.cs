@@ -7,11 +7,12 @@ using CaltaTo.BLL;
 using CaltaTo.Model;
 using CaltaTo.Utils;
 using ClassroomSdk;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace CaltaTo.Tests
 {
-    /// <summary>The chat panel's withdraw, delete and mute as a reload reads them back, from the shipped seed.</summary>
+    /// <summary>The chat's withdraw, delete and mute as a reload reads them back.</summary>
     [Collection("Backend")]
     public class ChatReloadTests : IDisposable
     {
@@ -61,7 +62,7 @@ namespace CaltaTo.Tests
         [Fact]
         public void AMutedStudentIsInTheMuteListAReloadReadsUntilUnmuted()
         {
-            // MemberShutup's request, then the mute list that SetUserList and RefreshMemberList read.
+            // MemberShutup, then the mute list that SetUserList reads.
             HttpRequest.SetUserShutup("UserShutup", "1001", "3002");
             var muted = MuteList().shutUpUsers.Single();
             Assert.Equal(("3002", "Bob"), (muted.userId, muted.userName));
@@ -71,7 +72,7 @@ namespace CaltaTo.Tests
         }
     }
 
-    /// <summary>The connect broadcast as IMManager sends it after the link states that CommunicateViewModel.4 sets.</summary>
+    /// <summary>The connect broadcast after the link states that CommunicateViewModel.4 sets.</summary>
     [Collection("ClassroomSdk")]
     public class ConnectBroadcastTests : IDisposable
     {
@@ -94,7 +95,7 @@ namespace CaltaTo.Tests
             return member;
         }
 
-        /// <summary>Sends the multi-connect broadcast; its lists (userIds) as a student reads them.</summary>
+        /// <summary>The multi-connect broadcast's lists of userIds, as a student reads them.</summary>
         private static Dictionary<string, List<string>> Broadcast()
         {
             int before = Classroom.SentMessages.Count;
@@ -113,7 +114,7 @@ namespace CaltaTo.Tests
         [Fact]
         public void AnInvitedStudentGoesOutInTheInviteList()
         {
-            // ExecConnectOperation "RequestAudioConnect": the invite state, then the broadcast.
+            // ExecConnectOperation "RequestAudioConnect".
             Assert.True(ConnectInfo.SetConnectStatus(Student("s1"), ConnectStatus.Applying, ConnectType.Audio));
 
             var lists = Broadcast();
@@ -140,6 +141,61 @@ namespace CaltaTo.Tests
             // The end's second step (back to CanConnect) takes the student off every list.
             ConnectInfo.SetConnectStatus(ended, ConnectStatus.CanConnect, ConnectType.None);
             Assert.Empty(Broadcast()["disconnect"]);
+        }
+    }
+
+    /// <summary>The signed chat message: what SendMsg sends and OnTICRecvGroupTextMessage checks and reads.</summary>
+    public class ChatSignTests
+    {
+        [Fact]
+        public void SentMessagePassesTheReceiversCheckAndReadsBack()
+        {
+            string sent = StringHelper.GetSendMsg("王老师", "2024-05-01T10:00:00 开始", 3, "2001", "all", "all", "salt");
+
+            Assert.True(MessageChecker.CheckMessageSign(sent, "2001" + "salt"));
+            var recv = JsonConverter.Deserialize<RecvGroupTextMessage>(sent);
+            Assert.Equal(3, recv.type);
+            Assert.Equal("王老师", recv.nickName);
+            Assert.Equal("2024-05-01T10:00:00 开始", recv.msg);
+        }
+
+        [Theory]
+        [InlineData("tamper")]
+        [InlineData("unsigned")]
+        [InlineData("not json")]
+        public void ChangedUnsignedOrUnreadableMessagesFail(string kind)
+        {
+            var message = JObject.Parse(StringHelper.GetSendMsg("王老师", "你好", 3, "2001", "all", "all", "salt"));
+            if (kind == "tamper") message["msg"] = "再见";
+            else message.Remove("sign");
+
+            Assert.False(MessageChecker.CheckMessageSign(kind == "not json" ? "你好" : message.ToString(), "2001salt"));
+        }
+    }
+
+    /// <summary>Member-state tabs as CommunicateViewModel.SetMemberStatus/CancelMemberStatus change them.</summary>
+    public class ChatAndConnectTests
+    {
+        [Fact]
+        public void HandRaiseAndMuteStatusesSetAndClearTheirFlags()
+        {
+            var member = new Member { ID = "s1", Role = MemberRoles.Student };
+
+            MemberOperation.SetStatus(member, MemberStatus.Raise);
+            Assert.True(member.IsWaitMic);
+            MemberOperation.SetStatus(member, MemberStatus.ShutupTab);
+            Assert.True(member.IsShutup);
+            Assert.Equal(MemberStatus.ShutupTab, member.Status);
+
+            // Cancelling the raise clears its flag but keeps the later mute status.
+            MemberOperation.CancelStatus(member, MemberStatus.Raise);
+            Assert.False(member.IsWaitMic);
+            Assert.Equal(MemberStatus.ShutupTab, member.Status);
+
+            MemberOperation.CancelStatus(member, MemberStatus.TemporaryBanSpeech);
+            Assert.False(member.IsShutup);
+            MemberOperation.CancelStatus(member, MemberStatus.ShutupTab);
+            Assert.Equal(MemberStatus.Normal, member.Status);
         }
     }
 }

@@ -10,10 +10,10 @@ using Xunit;
 
 namespace CaltaTo.Tests
 {
-    /// <summary>The cache database through the accessers as the view models call them, on a copy made as App.SetDatabase makes it.</summary>
+    /// <summary>The cache database through the accessers, on a copy made as App.SetDatabase makes it.</summary>
     public class DataAccessTests : IDisposable
     {
-        private readonly string file = Path.Combine(Path.GetTempPath(), "CaltaToCache-" + Guid.NewGuid().ToString("N") + ".db");
+        private readonly string file = Path.Combine(Path.GetTempPath(), "CaltaToCache-" + Guid.NewGuid() + ".db");
         private readonly List<string> dbErrors = new List<string>();
 
         public DataAccessTests()

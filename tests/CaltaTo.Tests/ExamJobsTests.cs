@@ -12,7 +12,6 @@ namespace CaltaTo.Tests
     /// <summary>Quiz cards, the word test, oral questions and multi-question quizzes, with the students' answers handed in.</summary>
     public partial class HttpRequestTests
     {
-        /// <summary>Hands in a student's answer as the student client does; whether it was taken.</summary>
         private static bool HandIn(object answer) => (bool)TestBackend.Student("student/answer", answer)["accepted"];
 
         [Fact]
@@ -62,7 +61,7 @@ namespace CaltaTo.Tests
                 new Examination { PaperId = "paper-1", TopicId = "topic-2", ContentImg = "topic-2.png" }
             };
             dynamic reply = Wait<object>(done => HttpRequest.pushSelectedTopics(exams, 180, 0, "class_in_test", done, err => done(null)));
-            // As ExamViewModel does on the reply: each question takes its page, the quiz its boards.
+            // As ExamViewModel reads the reply.
             foreach (var url in (IEnumerable<object>)reply["result"]["h5Urls"])
                 exams.Single(e => e.TopicId == (string)((dynamic)url)["topicId"]).H5imgstr = ((dynamic)url)["h5Url"];
             string name = ExamCourseware.ExamTypeNameConvert("class_in_test") + "-" + ((int)reply["result"]["sequence"]).ToString().PadLeft(2, '0');
@@ -121,7 +120,6 @@ namespace CaltaTo.Tests
                 Assert.Equal(serialNumber, (string)record["serialNumber"]);
                 return ExamCourseware.ExamPublishStatusCouvert((int)record["publishStatus"]);
             };
-            // Recovery reads Publishing and PERIOD; the quiz bar counts only Published as running.
             Assert.Equal(ExamPublishStatus.Published, recorded());
             Wait<bool>(done => HttpRequest.stopAnswer(serialNumber, err => done(false), TriggerType.INTERFACE, () => done(true)));
             Assert.Equal(ExamPublishStatus.End, recorded());

@@ -6,13 +6,7 @@ using Xunit;
 
 namespace CaltaTo.Tests
 {
-    [CollectionDefinition("Foundation", DisableParallelization = true)]
-    public class FoundationCollection
-    {
-    }
-
     /// <summary>The launch link and the launcher pipe.</summary>
-    [Collection("Foundation")]
     public class FoundationTests
     {
         [Fact]
@@ -34,7 +28,7 @@ namespace CaltaTo.Tests
         [Fact]
         public void PipeMessagesPassBothWaysBetweenClientAndLauncher()
         {
-            var pipeName = "CaltaToTest" + Guid.NewGuid().ToString("N");
+            var pipeName = "CaltaToTest" + Guid.NewGuid();
             var atLauncher = new BlockingCollection<string>();
             var atClient = new BlockingCollection<string>();
             var launcher = new LauncherServer(pipeName);

@@ -16,7 +16,7 @@ namespace CaltaTo.Tests
     /// <summary>Courseware upload and list, the restore of the tabs, AI study and its atlas tab.</summary>
     public partial class HttpRequestTests
     {
-        /// <summary>Waits (at most 5 s) until the stand-in has received count requests of the route.</summary>
+        /// <summary>Waits until the stand-in has count requests of the route.</summary>
         private void Received(string route, int count)
         {
             Assert.True(SpinWait.SpinUntil(() => server.Requests(route).Count == count, 5000));
@@ -56,7 +56,7 @@ namespace CaltaTo.Tests
             string fileId = WhiteboardManager.AddTranscodeFile(tsfRet["h5Url"], "lesson.pdf", tsfRet["resolution"], (int)tsfRet["pages"]);
             Assert.Equal(2, WhiteboardManager.GetFileBoardList(fileId).Count);
 
-            // A courseware the server no longer has answers without a result; the callback still runs.
+            // A courseware the server no longer has: no result, but the callback runs.
             Assert.Equal("", Wait<string>(done => HttpRequest.GetCoursewareTransferResult("gone", (ok, msg) => done(ok ? msg : null))));
         }
 
@@ -86,7 +86,7 @@ namespace CaltaTo.Tests
         [Fact]
         public void EnteringAgainRestoresTheCoursewarePageAndTheQuestionBoard()
         {
-            // UpdatePage saves the page a deck was left on (twice here), AddExamItem the board of a question.
+            // UpdatePage saves a deck's page (twice), AddExamItem a question's board.
             HttpRequest.saveWhiteBoardCourseware("1_deck", 1, err => { });
             Received(RequestUrl.BoardCourseware, 1);
             HttpRequest.saveWhiteBoardCourseware("1_deck", 2, err => { });
@@ -94,7 +94,7 @@ namespace CaltaTo.Tests
             HttpRequest.saveWhiteBoardRelationList(new List<CoursewarePageRelation> { new CoursewarePageRelation { whiteBoardId = "5_#DEFAULT", resourceId = "p1_t1" } }, ResourceType.Topic);
             Received(RequestUrl.BoardRelationList, 1);
 
-            // UpdatePageInfo: RecoverCourseware sets the deck's page, RecoverExamTab finds the question's board.
+            // UpdatePageInfo: RecoverCourseware, RecoverExamTab.
             RecoverData recoverData = Wait<RecoverData>(done => HttpRequest.restoreWhiteBoardDataList(done, err => done(null)));
             var deck = new Courseware { whiteboardList = new List<string> { "1_deck", "2_deck", "3_deck" } };
             foreach (CoursewareData item in recoverData.result.coursewares.Where(w => deck.whiteboardList.Contains(w.whiteBoardId)))

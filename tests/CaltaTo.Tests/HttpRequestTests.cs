@@ -12,12 +12,7 @@ using Xunit;
 
 namespace CaltaTo.Tests
 {
-    [CollectionDefinition("Backend", DisableParallelization = true)]
-    public class BackendCollection
-    {
-    }
-
-    /// <summary>HttpRequest and the managers as the view models call them, against the backend stand-in.</summary>
+    /// <summary>HttpRequest and the managers as the view models call them.</summary>
     [Collection("Backend")]
     public partial class HttpRequestTests : IDisposable
     {
@@ -98,8 +93,9 @@ namespace CaltaTo.Tests
             int scrolledTo = -1;
             AiExerciseManager.SetAdress = page => shown.Add(page.PaperId);
             AiExerciseManager.ScrollToIndex = index => scrolledTo = index;
-            AiExerciseManager.SwitchToPage(exercises[0], true, page => AiExerciseManager.SetSelected(exercises));
-            AiExerciseManager.GoToNext(exercises, true, page => AiExerciseManager.SetSelected(exercises));
+            Action<AiExercise> select = page => AiExerciseManager.SetSelected(exercises);
+            AiExerciseManager.SwitchToPage(exercises[0], true, select);
+            AiExerciseManager.GoToNext(exercises, true, select);
             AiExerciseManager.GoToNext(exercises, true, page => shown.Add("past the end"));
 
             Assert.Equal(new[] { "a1", "a2" }, shown);
@@ -117,7 +113,7 @@ namespace CaltaTo.Tests
             StandardCoursewareManager.SetAdress = page => addressed = page;
             StandardCoursewareManager.SetCoursewarePageRelation = page => page.WhiteBoardId = WhiteboardManager.GetFileBoardList(page.FileId)[0];
 
-            // The first show adds the courseware's file; its file-added event shows the page again.
+            // The first show adds the file; its file-added event shows the page again.
             StandardCoursewareManager.SwitchToPage(doc, true, page => shown = page);
             Assert.Null(shown);
             Assert.Same(doc, StandardCoursewareManager.LoadingFileList.Single(p => p.FileId == doc.FileId));

@@ -13,7 +13,7 @@ using static CaltaTo.Tests.TestBackend;
 
 namespace CaltaTo.Tests
 {
-    /// <summary>Roll call, red packets, coins and the small-class PK as their view models call HttpRequest, against the shipped seed; students sign in and grab through the student routes.</summary>
+    /// <summary>Roll call, red packets, coins and the small-class PK against the shipped seed.</summary>
     [Collection("Backend")]
     public class InteractionTests : IDisposable
     {
@@ -21,7 +21,7 @@ namespace CaltaTo.Tests
 
         public InteractionTests()
         {
-            // MainViewModel's entry: the room's settings go onto RoomInfo.
+            // MainViewModel's entry.
             Assert.True(Wait<int>(done => HttpRequest.teacherInit(done, err => done(-100))) >= 0);
         }
 

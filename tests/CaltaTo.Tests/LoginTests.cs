@@ -9,7 +9,7 @@ using static CaltaTo.Tests.TestBackend;
 
 namespace CaltaTo.Tests
 {
-    /// <summary>The login chain as App and LoginViewModel take it (CommonLogin, teacherInit, the SDK login, create or join), against the shipped seed.</summary>
+    /// <summary>The login chain as App and LoginViewModel take it.</summary>
     [Collection("Backend")]
     public class LoginTests : IDisposable
     {

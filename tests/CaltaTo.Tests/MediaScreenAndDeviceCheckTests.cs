@@ -15,7 +15,7 @@ using Xunit;
 
 namespace CaltaTo.Tests
 {
-    /// <summary>The media probe, screen sharing and the device check as MediaListViewModel, InteractionViewModel and SystemHardWareCheckViewModel call them.</summary>
+    /// <summary>The media probe, screen sharing and the device check.</summary>
     [Collection("Backend")]
     public class MediaScreenAndDeviceCheckTests : IDisposable
     {
@@ -52,12 +52,13 @@ namespace CaltaTo.Tests
             File.WriteAllBytes(path, TestMedia.Mp4(1280, 720, 25, 50));
             try
             {
-                var info = TICWrapper.GetVodFileInfo(path).ToContentString().Deserialize<Dictionary<string, string>>().ToKeyValueList();
+                Func<string, List<KeyValue>> probe = file => TICWrapper.GetVodFileInfo(file).ToContentString().Deserialize<Dictionary<string, string>>().ToKeyValueList();
+                var info = probe(path);
                 Assert.Equal((1280, 720, "25"), (info.FindValue("videoWidth").ToInt32(), info.FindValue("videoHeight").ToInt32(), info.FindValue("videoFps")));
 
                 File.WriteAllBytes(path, new byte[64]);
-                Assert.Equal("0", TICWrapper.GetVodFileInfo(path).ToContentString().Deserialize<Dictionary<string, string>>().ToKeyValueList().FindValue("videoFps"));
-                Assert.Null(TICWrapper.GetVodFileInfo(path + ".gone").ToContentString().Deserialize<Dictionary<string, string>>().ToKeyValueList());
+                Assert.Equal("0", probe(path).FindValue("videoFps"));
+                Assert.Null(probe(path + ".gone"));
             }
             finally
             {
@@ -65,7 +66,7 @@ namespace CaltaTo.Tests
             }
         }
 
-        /// <summary>SwitchScreenCapture clears the sub stream and shares the desktop (0); the stop comes back as OnScreenCaptureStoped.</summary>
+        /// <summary>SwitchScreenCapture shares the desktop (0); the stop comes back as OnScreenCaptureStoped.</summary>
         [Fact]
         public void ScreenSharingStartsOnTheDesktopAndItsStopIsReported()
         {
@@ -105,6 +106,31 @@ namespace CaltaTo.Tests
 
             server.SeedFailure(RequestUrl.DeviceTempSign, 500, "no sign");
             Assert.False(HttpRequest.GetCheckDeviceTempSign());
+        }
+    }
+
+    /// <summary>The resource warning that MainViewModel shows and closes as the SDK reports the load.</summary>
+    public class ResourceMonitorTests
+    {
+        [Fact]
+        public void WarningShowsOnceWhenTheLoadIsHighAndHidesWhenItDrops()
+        {
+            var calls = new List<(bool show, string msg)>();
+            ResourceMonitor.RegistWarning((show, msg) => calls.Add((show, msg)));
+            ResourceMonitor.UpdateResourceInfo(0, 0);
+            calls.Clear();
+
+            ResourceMonitor.UpdateResourceInfo(95, 0);
+            ResourceMonitor.UpdateResourceInfo(97, 0);
+            ResourceMonitor.UpdateResourceInfo(89, 0);
+            ResourceMonitor.UpdateResourceInfo(10, 92);
+
+            Assert.Equal(3, calls.Count);
+            Assert.True(calls[0].show);
+            Assert.Contains("CPU", calls[0].msg);
+            Assert.False(calls[1].show);
+            Assert.True(calls[2].show);
+            Assert.Contains("内存", calls[2].msg);
         }
     }
 }

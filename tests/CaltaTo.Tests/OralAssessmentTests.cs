@@ -5,6 +5,7 @@ using System.Text;
 using System.Threading.Tasks;
 using CaltaTo.BLL;
 using Xunit;
+using static CaltaTo.BLL.OralAssessmentAnalyzer;
 
 namespace CaltaTo.Tests
 {
@@ -26,26 +27,25 @@ namespace CaltaTo.Tests
                 context.Response.Close();
             });
             string url = $"http://127.0.0.1:{port}/result.xml";
-            OralAssessmentAnalyzer.DeleteXMLFile();
+            DeleteXMLFile();
 
-            var paragraphs = OralAssessmentAnalyzer.GetParagraph(url, "Good morning, Tom!");
+            var paragraphs = GetParagraph(url, "Good morning, Tom!");
             await serving;
             listener.Stop();
 
             Assert.Equal(new[] { "Good", " ", "morning", ", ", "Tom", "!" }, paragraphs.Select(p => p.Content));
-            Assert.Equal(new[] { OralAssessmentAnalyzer.GoodColor, OralAssessmentAnalyzer.PlainColor, OralAssessmentAnalyzer.FairColor, OralAssessmentAnalyzer.PlainColor, OralAssessmentAnalyzer.PoorColor, OralAssessmentAnalyzer.PlainColor }, paragraphs.Select(p => p.Color));
+            Assert.Equal(new[] { GoodColor, PlainColor, FairColor, PlainColor, PoorColor, PlainColor }, paragraphs.Select(p => p.Color));
             // The server is gone: the second reading comes from the cache, until it is deleted.
-            Assert.Equal(6, OralAssessmentAnalyzer.GetParagraph(url, "Good morning, Tom!").Count);
-            OralAssessmentAnalyzer.DeleteXMLFile();
-            Assert.False(Directory.Exists(OralAssessmentAnalyzer.CacheDir));
+            Assert.Equal(6, GetParagraph(url, "Good morning, Tom!").Count);
+            DeleteXMLFile();
+            Assert.False(Directory.Exists(CacheDir));
         }
 
         [Fact]
         public void WithoutAResultTheTextIsOnePlainPiece()
         {
-            var paragraph = Assert.Single(OralAssessmentAnalyzer.GetParagraph("", "Good morning"));
-            Assert.Equal("Good morning", paragraph.Content);
-            Assert.Equal(OralAssessmentAnalyzer.PlainColor, paragraph.Color);
+            var paragraph = Assert.Single(GetParagraph("", "Good morning"));
+            Assert.Equal(("Good morning", PlainColor), (paragraph.Content, paragraph.Color));
         }
     }
 }

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace CaltaTo.Tests
 {
-    /// <summary>The rights the roles are granted, the class and lock-screen state on entry and the log upload.</summary>
+    /// <summary>The roles' rights, the class and lock-screen state on entry and the log upload.</summary>
     [Collection("Backend")]
     public class RightsAndStartTests : IDisposable
     {
@@ -59,7 +59,7 @@ namespace CaltaTo.Tests
             Assert.InRange(RoomInfo.BeginClassRemainTime, 595, 600);
             Assert.Equal(RecordStatus.WaitingClass, AppStatus.RecordStatus);
 
-            // WhiteBoardViewModel.StartClass starts recording; the teacher leaves and enters again.
+            // WhiteBoardViewModel.StartClass; the teacher enters again.
             Assert.True(TestBackend.Wait<bool>(done => HttpRequest.onlineRecordStart("TEACHER", done)));
             AppStatus.RecordStatus = RecordStatus.WaitingClass;
             TeacherInit();

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace CaltaTo.Tests
 {
-    /// <summary>SdkManager and IMManager as the view models take them, with the far side played through ClassroomRemote.</summary>
+    /// <summary>SdkManager and IMManager, with the far side played through ClassroomRemote.</summary>
     [Collection("ClassroomSdk")]
     public class SdkAndImTests
     {
@@ -65,7 +65,7 @@ namespace CaltaTo.Tests
             Assert.False(string.IsNullOrEmpty(received[0][2]) || string.IsNullOrEmpty(received[0][3]));
         }
 
-        /// <summary>Sends one command and hands the group's copy back in as MainViewModel.3 receives it.</summary>
+        /// <summary>Sends one command; the group's copy as MainViewModel.3 receives it.</summary>
         private static dynamic SendGroupCommand(Handlers handlers, Action send)
         {
             int before = Classroom.SentMessages.Count;
@@ -88,10 +88,7 @@ namespace CaltaTo.Tests
 
             dynamic ban = SendGroupCommand(handlers, () => IMManager.SendingShutupStudentInfo("s3003", "Lily", true));
             Assert.Equal("CMD$V1$BAN_SPEECH_STUDENT_INFO", Ext(ban));
-            string userId = ban["actionData"]["userId"];
-            string userName = ban["actionData"]["userName"];
-            bool status = ban["actionData"]["status"];
-            Assert.Equal(new object[] { "s3003", "Lily", true }, new object[] { userId, userName, status });
+            Assert.Equal(("s3003", "Lily", true), ((string)ban["actionData"]["userId"], (string)ban["actionData"]["userName"], (bool)ban["actionData"]["status"]));
 
             bool sent = false;
             dynamic groupBan = SendGroupCommand(handlers, () => IMManager.SendGroupShutupImMsg(true, () => sent = true));
@@ -123,7 +120,6 @@ namespace CaltaTo.Tests
             var sent = Classroom.SentMessages.Skip(before).ToList();
             Assert.Equal(new[] { "s3003", "s3003", "a2002" }, sent.Select(m => m.ToUserId));
             sent.ForEach(m => ClassroomRemote.SendC2C(RoomInfo.UserId, m.Data));
-            Assert.Equal(3, handlers.C2CCommands.Count);
             Assert.All(handlers.C2CCommands, c => Assert.Equal("t1001", c.Key));
             var exts = handlers.C2CCommands.Select(c => c.Value["actionData"]["ext"] as string).ToList();
             Assert.Equal(new[] { "CMD$V1$CHANGE_C2C_BAN_SPEECH", "CMD$V1$CLOSE_MIC", "CMD$V1$OFFLINE_MSG_PROCESSED" }, exts);

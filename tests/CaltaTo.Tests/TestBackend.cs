@@ -26,7 +26,7 @@ namespace CaltaTo.Tests
             return port;
         }
 
-        /// <summary>Starts the backend stand-in on a free loopback port and points the program's requests at it.</summary>
+        /// <summary>Starts the backend stand-in and points the program's requests at it.</summary>
         public static BackendServer Start(Action onAuthExpired = null)
         {
             int port = FreePort();
@@ -45,7 +45,7 @@ namespace CaltaTo.Tests
             return server;
         }
 
-        /// <summary>Starts a call and waits (at most 5 s) for the value its callback hands over.</summary>
+        /// <summary>Starts a call; the value its callback hands over within 5 s.</summary>
         public static T Wait<T>(Action<Action<T>> call)
         {
             var done = new TaskCompletionSource<T>();

@@ -3,7 +3,7 @@ using System.Text;
 
 namespace CaltaTo.Tests
 {
-    /// <summary>Media files that the tests make: the bytes of a minimal MP4 with one video track.</summary>
+    /// <summary>A minimal MP4 with one video track.</summary>
     internal static class TestMedia
     {
         /// <summary>An MP4 of width x height, frames frames at fps (one byte of mdat each); it lasts frames * 1000 / fps ms.</summary>

@@ -78,7 +78,7 @@ namespace CaltaTo.Tests
 
         private static string WriteFile(int size)
         {
-            string path = Path.Combine(Path.GetTempPath(), "caltato-upload-" + Guid.NewGuid().ToString("N") + ".pdf");
+            string path = Path.Combine(Path.GetTempPath(), "caltato-upload-" + Guid.NewGuid() + ".pdf");
             var bytes = new byte[size];
             new Random(size).NextBytes(bytes);
             File.WriteAllBytes(path, bytes);
