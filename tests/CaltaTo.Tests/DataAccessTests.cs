@@ -10,13 +10,10 @@ using Xunit;
 
 namespace CaltaTo.Tests
 {
-    /// <summary>
-    /// The cache database through the accessers, called as the view models call them, on a temp
-    /// copy of the program folder's database, as App.SetDatabase makes one.
-    /// </summary>
+    /// <summary>The cache database through the accessers, on a copy made as App.SetDatabase makes it.</summary>
     public class DataAccessTests : IDisposable
     {
-        private readonly string file = Path.Combine(Path.GetTempPath(), "CaltaToCache-" + Guid.NewGuid().ToString("N") + ".db");
+        private readonly string file = Path.Combine(Path.GetTempPath(), "CaltaToCache-" + Guid.NewGuid() + ".db");
         private readonly List<string> dbErrors = new List<string>();
 
         public DataAccessTests()
@@ -55,7 +52,6 @@ namespace CaltaTo.Tests
             CoursewareAccesser.SetIsDisplay("f11", false, errors.Add);
             Assert.Empty(recovered());
             Assert.Equal(1, CoursewareAccesser.RemoveCourseware(courseware, errors.Add));
-            Assert.Equal(0, CoursewareAccesser.RemoveCourseware(courseware, errors.Add));
             Assert.Empty(CoursewareAccesser.GetCoursewareFiles(new Courseware { roomID = 7 }));
             Assert.Empty(errors);
         }

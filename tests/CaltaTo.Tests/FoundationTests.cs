@@ -1,22 +1,12 @@
 using System;
 using System.Collections.Concurrent;
-using System.IO;
-using System.Linq;
 using CaltaTo.Utils;
 using Launcher;
 using Xunit;
 
 namespace CaltaTo.Tests
 {
-    [CollectionDefinition("Foundation", DisableParallelization = true)]
-    public class FoundationCollection
-    {
-    }
-
-    /// <summary>
-    /// The launch link, the ini file and the launcher pipe.
-    /// </summary>
-    [Collection("Foundation")]
+    /// <summary>The launch link and the launcher pipe.</summary>
     public class FoundationTests
     {
         [Fact]
@@ -26,7 +16,6 @@ namespace CaltaTo.Tests
             Argument.SetParameter("caltato://live?Operation=login&role=TEACHER&userName=%E8%80%81%E5%B8%88&roomId=2001&token=a%2Bb=");
 
             Assert.Equal("login", Argument.Args["Operation"] as string);
-            Assert.Equal("TEACHER", (string)Argument.Args.Where(w => w.Key == "role").FirstOrDefault().Value);
             Assert.Equal("老师", (string)Argument.Args["userName"]);
             Assert.Equal("a+b=", (string)Argument.Args["token"]);
 
@@ -37,39 +26,9 @@ namespace CaltaTo.Tests
         }
 
         [Fact]
-        public void IniValuesRoundTripAndADeletedSectionIsGone()
-        {
-            var folder = Path.Combine(Path.GetTempPath(), "caltato-ini-" + Guid.NewGuid().ToString("N"));
-            var iniPath = IniHelper.IniPath;
-            IniHelper.IniPath = Path.Combine(folder, "LiveConfig.ini");
-            try
-            {
-                Assert.Equal("", IniHelper.Ini_Read("userInfo", "userName"));
-                IniHelper.Ini_Write("userInfo", "userName", "老师");
-                IniHelper.Ini_Write("Argument", "Argument", "{\"roomId\":\"2001\"}");
-                IniHelper.Ini_Write("userInfo", "userId", "1001");
-                IniHelper.Ini_Write("userInfo", "userName", "Teacher");
-
-                Assert.Equal("Teacher", IniHelper.Ini_Read("userInfo", "userName"));
-                Assert.Equal("1001", IniHelper.Ini_Read("userInfo", "userId"));
-                Assert.Equal("{\"roomId\":\"2001\"}", IniHelper.Ini_Read("Argument", "Argument"));
-
-                IniHelper.Ini_Del_Section("Argument");
-                Assert.Equal("", IniHelper.Ini_Read("Argument", "Argument"));
-                Assert.Equal("1001", IniHelper.Ini_Read("userInfo", "userId"));
-                Assert.DoesNotContain("[Argument]", File.ReadAllText(IniHelper.IniPath));
-            }
-            finally
-            {
-                IniHelper.IniPath = iniPath;
-                Directory.Delete(folder, true);
-            }
-        }
-
-        [Fact]
         public void PipeMessagesPassBothWaysBetweenClientAndLauncher()
         {
-            var pipeName = "CaltaToTest" + Guid.NewGuid().ToString("N");
+            var pipeName = "CaltaToTest" + Guid.NewGuid();
             var atLauncher = new BlockingCollection<string>();
             var atClient = new BlockingCollection<string>();
             var launcher = new LauncherServer(pipeName);

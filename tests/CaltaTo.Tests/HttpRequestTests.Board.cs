@@ -8,14 +8,15 @@ using CaltaTo.BLL;
 using CaltaTo.Model;
 using CaltaTo.Utils;
 using CaltaTo.Utils.Http;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace CaltaTo.Tests
 {
-    /// <summary>Courseware upload and list, the restore of the tabs and the AI study tab.</summary>
+    /// <summary>Courseware upload and list, the restore of the tabs, AI study and its atlas tab.</summary>
     public partial class HttpRequestTests
     {
-        /// <summary>Waits (at most 5 s) until the stand-in has received count requests of the route.</summary>
+        /// <summary>Waits until the stand-in has count requests of the route.</summary>
         private void Received(string route, int count)
         {
             Assert.True(SpinWait.SpinUntil(() => server.Requests(route).Count == count, 5000));
@@ -55,7 +56,7 @@ namespace CaltaTo.Tests
             string fileId = WhiteboardManager.AddTranscodeFile(tsfRet["h5Url"], "lesson.pdf", tsfRet["resolution"], (int)tsfRet["pages"]);
             Assert.Equal(2, WhiteboardManager.GetFileBoardList(fileId).Count);
 
-            // A courseware the server no longer has answers without a result; the callback still runs.
+            // A courseware the server no longer has: no result, but the callback runs.
             Assert.Equal("", Wait<string>(done => HttpRequest.GetCoursewareTransferResult("gone", (ok, msg) => done(ok ? msg : null))));
         }
 
@@ -85,7 +86,7 @@ namespace CaltaTo.Tests
         [Fact]
         public void EnteringAgainRestoresTheCoursewarePageAndTheQuestionBoard()
         {
-            // UpdatePage saves the page a deck was left on (twice here), AddExamItem the board of a question.
+            // UpdatePage saves a deck's page (twice), AddExamItem a question's board.
             HttpRequest.saveWhiteBoardCourseware("1_deck", 1, err => { });
             Received(RequestUrl.BoardCourseware, 1);
             HttpRequest.saveWhiteBoardCourseware("1_deck", 2, err => { });
@@ -93,7 +94,7 @@ namespace CaltaTo.Tests
             HttpRequest.saveWhiteBoardRelationList(new List<CoursewarePageRelation> { new CoursewarePageRelation { whiteBoardId = "5_#DEFAULT", resourceId = "p1_t1" } }, ResourceType.Topic);
             Received(RequestUrl.BoardRelationList, 1);
 
-            // UpdatePageInfo: RecoverCourseware sets the deck's page, RecoverExamTab finds the question's board.
+            // UpdatePageInfo: RecoverCourseware, RecoverExamTab.
             RecoverData recoverData = Wait<RecoverData>(done => HttpRequest.restoreWhiteBoardDataList(done, err => done(null)));
             var deck = new Courseware { whiteboardList = new List<string> { "1_deck", "2_deck", "3_deck" } };
             foreach (CoursewareData item in recoverData.result.coursewares.Where(w => deck.whiteboardList.Contains(w.whiteBoardId)))
@@ -105,9 +106,7 @@ namespace CaltaTo.Tests
         [Fact]
         public void AiStudyOpensItsAtlasTabOnTheStudyPageAndKeepsItForTheNextEntry()
         {
-            string dir = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "stubs", "Backend", "seed.json"))) dir = Path.GetDirectoryName(dir);
-            server.SeedFile(Path.Combine(dir, "stubs", "Backend", "seed.json"));
+            server.Seeded();
             TEuBoardWrapper.CreateBoardController();
 
             // WhiteBoardListViewModel.OpenAiStudyAtlas
@@ -121,6 +120,27 @@ namespace CaltaTo.Tests
             // RecoverAiStudeyAtlas reopens the room's AiStudy board.
             List<Whiteboard> boards = Wait<List<Whiteboard>>(done => HttpRequest.getWhiteBoardList(done, err => done(null)));
             Assert.Equal((pageId, "图谱课件"), (boards.Single(w => w.Type == WhiteboardType.AiStudy).PageId, boards.Single().Name));
+        }
+
+        [Fact]
+        public void AiStudyStartsShowsItsPageAndSplitsTheProgress()
+        {
+            server.Seed(RequestUrl.AiStartStudy, 0);
+            server.Seed(RequestUrl.AiTrainingProgress, JArray.Parse("[{userId: 's1', userName: 'Ann', finished: true}, {userId: 's2', userName: 'Bob'}]"));
+            server.Seed(RequestUrl.AiKnowledgeCourseware, JObject.Parse("{knowledgeCoursewares: [{resourceId: 'r1', h5Url: 'k.html', whiteBoardId: 'w1'}]}"));
+
+            // AiStudyPanelViewModel.StartAiStudy
+            Assert.Equal(0, Wait<int>(done => HttpRequest.startAiStudy(done, err => done(-1))));
+
+            // AiStudyStaticsViewModel.StartTimer
+            var progress = Wait<List<KeyValue>>(done => HttpRequest.getTrainingProgress(done, err => done(null)));
+            Assert.Equal("Bob", progress.Single(w => w.Data == "False").Value);
+            Assert.Equal("Ann", progress.Single(w => w.Data == "True").Value);
+
+            // AiExeriseListViewModel.RefreshAiAtlas
+            string json = Wait<string>(done => HttpRequest.getKnowledgeCourseware(done, err => done(null)));
+            var atlasResult = JsonConverter.Deserialize<dynamic>(json)["result"]["knowledgeCoursewares"];
+            Assert.Equal(("r1", "w1"), ((string)atlasResult[0]["resourceId"], (string)atlasResult[0]["whiteBoardId"]));
         }
     }
 }

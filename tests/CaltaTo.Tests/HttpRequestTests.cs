@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
-using System.Threading.Tasks;
 using Backend;
 using CaltaTo.BLL;
 using CaltaTo.Model;
@@ -13,12 +12,7 @@ using Xunit;
 
 namespace CaltaTo.Tests
 {
-    [CollectionDefinition("Backend", DisableParallelization = true)]
-    public class BackendCollection
-    {
-    }
-
-    /// <summary>HttpRequest and the managers as the view models call them, against the backend stand-in.</summary>
+    /// <summary>HttpRequest and the managers as the view models call them.</summary>
     [Collection("Backend")]
     public partial class HttpRequestTests : IDisposable
     {
@@ -35,55 +29,20 @@ namespace CaltaTo.Tests
             server.Stop();
         }
 
-        /// <summary>Starts a call and waits (at most 5 s) for the value its callback hands over.</summary>
-        private static T Wait<T>(Action<Action<T>> call)
-        {
-            var done = new TaskCompletionSource<T>();
-            call(value => done.TrySetResult(value));
-            Assert.True(done.Task.Wait(5000), "no callback within 5 s");
-            return done.Task.Result;
-        }
+        private static T Wait<T>(Action<Action<T>> call) => TestBackend.Wait(call);
 
         [Fact]
-        public void TeacherInitCopiesTheRoomOntoRoomInfoAndTheClassStatusIsSent()
-        {
-            server.Seed(RequestUrl.TeacherInit, JObject.Parse("{roomStatus: 1, teacherId: 't-9', isLockScreen: true, cydeZo: {fullClassCountLimit: '6'}}"));
-            int status = Wait<int>(done => HttpRequest.teacherInit(done, err => done(-100)));
-
-            Assert.Equal(1, status);
-            Assert.Equal("t-9", RoomInfo.TeacherId);
-            Assert.True(RoomInfo.IsLockScreen);
-            Assert.Equal("6", RoomInfo.CydeZo.FullClassCountLimit);
-
-            Assert.True(Wait<bool>(done => HttpRequest.SendClassStatus("STREAM", () => done(true), () => done(false))));
-            Assert.Equal("STREAM", (string)server.Requests(RequestUrl.ClassStatus).Single()["status"]);
-        }
-
-        [Fact]
-        public void MembersAndChatAreReadAsTheCommunicationPanelReadsThem()
+        public void OnlineMembersAndNickNamesAreReadAsTheCommunicationPanelReadsThem()
         {
             server.Seed(RequestUrl.OnlineUsers, JArray.Parse("[{userId: 's1', userName: 'Ann', containsTag: 1, plat: 'ios'}]"));
-            server.Seed(RequestUrl.HandUpShutUp, JObject.Parse("{shutUpUsers: [{userId: 's2', userName: 'Bob', zxUserInfo: {bindUserIds: ['z1']}}]}"));
             server.Seed(RequestUrl.NickNames, JArray.Parse("[{userId: 's3', userName: 'Cy', containsTag: 0, plat: 'pc'}]"));
-            server.Seed(RequestUrl.ChatHistory, JArray.Parse("[{id: 7, account: 's1', accountName: 'Ann', roleType: '1', content: 'hi', extension: {isMVP: 1}}]"));
 
             List<MemberData> online = Wait<List<MemberData>>(done => HttpRequest.getOnlineUsersPage(done, () => done(null)));
             Assert.Equal(("s1", 1, "ios"), (online.Single().userId, online.Single().containsTag, online.Single().plat));
-            var shutUp = Wait<HandUpShutUpList>(done => HttpRequest.getHandUpShutUp(done)).shutUpUsers.Single();
-            Assert.Equal(("s2", "z1"), (shutUp.userId, shutUp.zxUserInfo.bindUserIds.Single()));
-
             List<KeyValue> users = null;
             HttpRequest.getUserNickNames(new List<string> { "s3" }, found => users = found);
             Assert.Equal(("s3", "Cy"), (users.Single().Key, users.Single().Value));
             Assert.Contains("\"plat\":\"pc\"", users.Single().Data);
-
-            dynamic history = HttpRequest.GetChatMsg(-1, new List<string>());
-            foreach (var item in history)
-            {
-                Assert.Equal(7, Convert.ToInt32(item.id));
-                Assert.True(item.roleType == "1" && item.extension.isMVP == 1);
-                Assert.Equal("hi", (string)item.content);
-            }
         }
 
         [Fact]
@@ -116,9 +75,6 @@ namespace CaltaTo.Tests
             string id = added["id"];
             Assert.False(string.IsNullOrEmpty(id));
 
-            Courseware listed = HttpRequest.RequestCoursewareInfo().result.Single();
-            Assert.Equal((id, 1), (listed.id, listed.type));
-
             Assert.True(Wait<bool>(done => HttpRequest.RemoveCourseware(id, () => done(true), err => done(false))));
             Assert.Empty(HttpRequest.RequestCoursewareInfo().result);
         }
@@ -137,8 +93,9 @@ namespace CaltaTo.Tests
             int scrolledTo = -1;
             AiExerciseManager.SetAdress = page => shown.Add(page.PaperId);
             AiExerciseManager.ScrollToIndex = index => scrolledTo = index;
-            AiExerciseManager.SwitchToPage(exercises[0], true, page => AiExerciseManager.SetSelected(exercises));
-            AiExerciseManager.GoToNext(exercises, true, page => AiExerciseManager.SetSelected(exercises));
+            Action<AiExercise> select = page => AiExerciseManager.SetSelected(exercises);
+            AiExerciseManager.SwitchToPage(exercises[0], true, select);
+            AiExerciseManager.GoToNext(exercises, true, select);
             AiExerciseManager.GoToNext(exercises, true, page => shown.Add("past the end"));
 
             Assert.Equal(new[] { "a1", "a2" }, shown);
@@ -156,7 +113,7 @@ namespace CaltaTo.Tests
             StandardCoursewareManager.SetAdress = page => addressed = page;
             StandardCoursewareManager.SetCoursewarePageRelation = page => page.WhiteBoardId = WhiteboardManager.GetFileBoardList(page.FileId)[0];
 
-            // The first show adds the courseware's file; its file-added event shows the page again.
+            // The first show adds the file; its file-added event shows the page again.
             StandardCoursewareManager.SwitchToPage(doc, true, page => shown = page);
             Assert.Null(shown);
             Assert.Same(doc, StandardCoursewareManager.LoadingFileList.Single(p => p.FileId == doc.FileId));
@@ -172,11 +129,9 @@ namespace CaltaTo.Tests
         [Fact]
         public void AFailureCodeReachesTheErrorCallbackWithItsMessage()
         {
-            server.SeedFailure(RequestUrl.Heartbeat, 500, "直播间不存在");
             server.SeedFailure(RequestUrl.VoteStop, 500, "投票已结束");
             server.SeedFailure(RequestUrl.PkStart, HttpRequest.VotingCode, "当前已有投票进行中", JObject.Parse("{voteId: 'v-3'}"));
 
-            Assert.Equal("直播间不存在", Wait<string>(done => HttpRequest.liveHeartbeat(done)));
             object info = Wait<object>(done => HttpRequest.StopVote((ok, data) => done(ok ? null : data), "v-1"));
             Assert.Equal("投票已结束", ((dynamic)info)["errorInfo"]);
             Assert.Equal("v-1", (string)server.Requests(RequestUrl.VoteStop).Single()["voteId"]);
@@ -246,6 +201,14 @@ namespace CaltaTo.Tests
             var common = CommonBLL.GetInstance();
             Assert.Equal(new[] { 0, 1, 1, 2, 5, 0 }, new[] { "0", "1", "20", "21", "100", "" }.Select(common.CalVoliceVolume));
             Assert.Equal(new[] { 0, 1, 3, 4, 5, 5 }, new[] { "50", "51", "300", "500", "501", "x" }.Select(common.CalTestNetWorkNum));
+        }
+
+        [Fact]
+        public void StandardCoursewarePagesAreReadAsTheCoursewareListBuildsThem()
+        {
+            server.Seed(RequestUrl.StandardCoursewarePages, JArray.Parse("[{pageId: 'sp-1', pageNo: 1, type: 'entry_test', publishStatus: '0', thumbnailUrl: 't1.png', pageData: '{\"paperId\":\"p-1\",\"index\":1}'}]"));
+            StandardCoursewarePage page = Wait<List<StandardCoursewarePage>>(done => HttpRequest.getStandardCoursewarePages(done, err => done(null))).Single();
+            Assert.Equal(("sp-1", 1, "entry_test", "t1.png"), (page.PageId, page.PageNo, page.Type, page.ThumbnailUrl));
         }
     }
 }

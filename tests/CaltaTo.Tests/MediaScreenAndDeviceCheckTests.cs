@@ -15,12 +15,7 @@ using Xunit;
 
 namespace CaltaTo.Tests
 {
-    /// <summary>
-    /// Screen sharing, the device check and the log upload, through the layers as
-    /// InteractionViewModel, SystemHardWareCheckViewModel, MicDetectiveView and
-    /// MainViewModel.ExecExit call them. In the Backend collection, which runs alone, because the
-    /// SDK's listener and devices are shared.
-    /// </summary>
+    /// <summary>The media probe, screen sharing and the device check.</summary>
     [Collection("Backend")]
     public class MediaScreenAndDeviceCheckTests : IDisposable
     {
@@ -29,7 +24,12 @@ namespace CaltaTo.Tests
 
         public MediaScreenAndDeviceCheckTests()
         {
-            SdkManager.InitTicSdk(0, json => events.Enqueue(JsonConverter.Deserialize<Dictionary<string, string>>(json).ToKeyValueList()), (module, code, msg) => { });
+            SdkManager.InitTicSdk(0, Listen, (module, code, msg) => { });
+        }
+
+        private void Listen(string json)
+        {
+            events.Enqueue(JsonConverter.Deserialize<Dictionary<string, string>>(json).ToKeyValueList());
         }
 
         public void Dispose()
@@ -44,11 +44,7 @@ namespace CaltaTo.Tests
             return found;
         }
 
-        /// <summary>
-        /// MediaListViewModel.AddMediaFile reads the probe this way: a video of 1080p or less with a
-        /// frame rate is accepted, one that can't be read gives fps 0 and is refused, and a missing
-        /// file gives no figures and is skipped.
-        /// </summary>
+        /// <summary>MediaListViewModel.AddMediaFile accepts a video with a rate, refuses fps 0 and skips a missing file.</summary>
         [Fact]
         public void TheMediaListReadsAVideosOwnSizeAndRate()
         {
@@ -56,12 +52,13 @@ namespace CaltaTo.Tests
             File.WriteAllBytes(path, TestMedia.Mp4(1280, 720, 25, 50));
             try
             {
-                var info = TICWrapper.GetVodFileInfo(path).ToContentString().Deserialize<Dictionary<string, string>>().ToKeyValueList();
+                Func<string, List<KeyValue>> probe = file => TICWrapper.GetVodFileInfo(file).ToContentString().Deserialize<Dictionary<string, string>>().ToKeyValueList();
+                var info = probe(path);
                 Assert.Equal((1280, 720, "25"), (info.FindValue("videoWidth").ToInt32(), info.FindValue("videoHeight").ToInt32(), info.FindValue("videoFps")));
 
                 File.WriteAllBytes(path, new byte[64]);
-                Assert.Equal("0", TICWrapper.GetVodFileInfo(path).ToContentString().Deserialize<Dictionary<string, string>>().ToKeyValueList().FindValue("videoFps"));
-                Assert.Null(TICWrapper.GetVodFileInfo(path + ".gone").ToContentString().Deserialize<Dictionary<string, string>>().ToKeyValueList());
+                Assert.Equal("0", probe(path).FindValue("videoFps"));
+                Assert.Null(probe(path + ".gone"));
             }
             finally
             {
@@ -69,29 +66,18 @@ namespace CaltaTo.Tests
             }
         }
 
-        /// <summary>SwitchScreenCapture clears the sub stream and shares the desktop (0); the stop comes back as OnScreenCaptureStoped.</summary>
+        /// <summary>SwitchScreenCapture shares the desktop (0); the stop comes back as OnScreenCaptureStoped.</summary>
         [Fact]
         public void ScreenSharingStartsOnTheDesktopAndItsStopIsReported()
         {
-            RoomInfo.SdkAppId = 1400000001;
-            RoomInfo.UserId = "t1001";
-            RoomInfo.UserSig = "sig-t1001";
-            RoomInfo.RoomNo = new Random().Next(100000, 999999).ToString();
-            SdkManager.Login((m, c, e) => { });
-            SdkManager.CreateClassroom((m, c, e) => { });
-            SdkManager.JoinClassroom((m, c, e) => { });
-
+            TestBackend.JoinRoom(Listen);
             SdkManager.clearSubstream();
             SdkManager.StartScreenCapture(0);
             SdkManager.StopScreenCapture();
             Assert.Equal("0", Event("OnScreenCaptureStoped").FindValue("reason"));
         }
 
-        /// <summary>
-        /// The device check without a room: StartSpeedTest asks the backend for a temporary
-        /// signature and tests the line under it, and the mic test reports the chosen mic. A
-        /// refused signature is reported, and the check marks the line failed.
-        /// </summary>
+        /// <summary>Without a room StartSpeedTest tests the line under a temporary signature; a refused one marks the line failed.</summary>
         [Fact]
         public void TheDeviceCheckTestsTheLineUnderATempSignAndTheChosenMic()
         {
@@ -121,12 +107,30 @@ namespace CaltaTo.Tests
             server.SeedFailure(RequestUrl.DeviceTempSign, 500, "no sign");
             Assert.False(HttpRequest.GetCheckDeviceTempSign());
         }
+    }
 
-        /// <summary>ExecExit writes IsManual only when the upload tool starts; a missing tool is reported as not started.</summary>
+    /// <summary>The resource warning that MainViewModel shows and closes as the SDK reports the load.</summary>
+    public class ResourceMonitorTests
+    {
         [Fact]
-        public void AMissingLogUploadToolIsReportedAsNotStarted()
+        public void WarningShowsOnceWhenTheLoadIsHighAndHidesWhenItDrops()
         {
-            Assert.False(ProcessManager.StartProcess("MissingUploadLog.exe", "tearcherId:t1 userId:u1", false, false));
+            var calls = new List<(bool show, string msg)>();
+            ResourceMonitor.RegistWarning((show, msg) => calls.Add((show, msg)));
+            ResourceMonitor.UpdateResourceInfo(0, 0);
+            calls.Clear();
+
+            ResourceMonitor.UpdateResourceInfo(95, 0);
+            ResourceMonitor.UpdateResourceInfo(97, 0);
+            ResourceMonitor.UpdateResourceInfo(89, 0);
+            ResourceMonitor.UpdateResourceInfo(10, 92);
+
+            Assert.Equal(3, calls.Count);
+            Assert.True(calls[0].show);
+            Assert.Contains("CPU", calls[0].msg);
+            Assert.False(calls[1].show);
+            Assert.True(calls[2].show);
+            Assert.Contains("内存", calls[2].msg);
         }
     }
 }

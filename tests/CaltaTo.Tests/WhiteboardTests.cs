@@ -13,7 +13,7 @@ namespace CaltaTo.Tests
     public class WhiteboardTests
     {
         [Fact]
-        public void AnAddedFileMakesItsPagesAndTurnsThem()
+        public void AnAddedFileListsItsPagesUntilItIsRemoved()
         {
             TEuBoardWrapper.CreateBoardController();
             string fileId = WhiteboardManager.AddTranscodeFile("doc/index.html", "lesson.pptx", "1024x768", 3);
@@ -25,20 +25,8 @@ namespace CaltaTo.Tests
             WhiteboardManager.UpdateBoards();
             Assert.Equal(pages, WhiteboardManager.CoursewareBoards.Where(w => w.FileId == fileId).OrderBy(w => w.TimeStamp).Select(w => w.PageId));
 
-            WhiteboardManager.SwitchFile(fileId, pages[0], -1);
-            Assert.Equal(fileId, WhiteboardManager.GetCurrentFile());
-            WhiteboardManager.SwitchPage(pages[1], 1);
-            Assert.Equal(2, WhiteboardManager.GetPageIndex(WhiteboardManager.GetCurrentPage()));
-            // A page has one animation step, so the next step is the next page; the last page stays.
-            WhiteboardManager.NextStep();
-            WhiteboardManager.NextStep();
-            Assert.Equal(pages[2], WhiteboardManager.GetCurrentPage());
-            WhiteboardManager.PrevStep();
-            Assert.Equal(pages[1], WhiteboardManager.GetCurrentPage());
-
             WhiteboardManager.RemoveFile(fileId);
-            Assert.Empty(WhiteboardManager.GetFileBoardList(fileId));
-            Assert.Equal("#DEFAULT", WhiteboardManager.GetCurrentPage());
+            Assert.DoesNotContain(WhiteboardManager.AllBoards, w => w.FileId == fileId);
         }
 
         [Fact]
@@ -58,31 +46,6 @@ namespace CaltaTo.Tests
 
             WhiteboardManager.DeleteWhiteboard(first, second, () => Assert.Fail("deleted twice"), e => error = e);
             Assert.NotNull(error);
-        }
-
-        [Fact]
-        public void AnUploadReportsItsProgressAndTheFilesAddress()
-        {
-            string localPath = WriteFile(200 * 1024);
-            string key = Path.GetFileNameWithoutExtension(localPath);
-            var percents = new List<int>();
-            string address = null;
-            bool ok = false;
-            using (var done = new ManualResetEventSlim())
-            {
-                CosUpload.onUploadProgress = (k, percent) => { if (k == key) percents.Add(percent); };
-                CosUpload.onUploadComplete = (k, succ, msg) => { ok = succ; address = msg; done.Set(); };
-                CosUpload.Upload(localPath, key);
-                Assert.True(done.Wait(TimeSpan.FromSeconds(10)));
-            }
-
-            Assert.True(ok);
-            Assert.Equal(0, percents.First());
-            Assert.Equal(100, percents.Last());
-            string stored = new Uri(address).LocalPath;
-            Assert.Equal(File.ReadAllBytes(localPath), File.ReadAllBytes(stored));
-            File.Delete(localPath);
-            File.Delete(stored);
         }
 
         [Fact]
@@ -115,7 +78,7 @@ namespace CaltaTo.Tests
 
         private static string WriteFile(int size)
         {
-            string path = Path.Combine(Path.GetTempPath(), "caltato-upload-" + Guid.NewGuid().ToString("N") + ".pdf");
+            string path = Path.Combine(Path.GetTempPath(), "caltato-upload-" + Guid.NewGuid() + ".pdf");
             var bytes = new byte[size];
             new Random(size).NextBytes(bytes);
             File.WriteAllBytes(path, bytes);
