@@ -16,7 +16,7 @@ namespace CaltaTo.Utils
         /// <summary>
         /// The ini file's path.
         /// </summary>
-        public static string IniPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.DoNotVerify), "CaltaTo", "LiveConfig.ini");
+        public static readonly string IniPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.DoNotVerify), "CaltaTo", "LiveConfig.ini");
 
         /// <summary>
         /// The value of key in section, or "" if there is none.
