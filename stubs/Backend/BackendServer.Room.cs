@@ -24,7 +24,7 @@ namespace Backend
         /// <summary>
         /// The seeded room with the roomStatus of the last class status received (see
         /// WithRoomStatus), the seconds left before its beginTime (Unix seconds), none once it has
-        /// passed, and, once recording has been asked for, the class state (recordStatus) and the
+        /// passed, a roll call still running (userSignId, and signInfo's leftTime), and, once recording has been asked for, the class state (recordStatus) and the
         /// seconds since recording started (liveTime).
         /// </summary>
         private JToken Room(JToken seeded)
@@ -34,6 +34,13 @@ namespace Backend
             long now = DateTimeOffset.Now.ToUnixTimeSeconds();
             if (fields["beginTime"] != null)
                 fields["beginClassRemainTime"] = Math.Max(0, (long)fields["beginTime"] - now);
+            if (SignRunning())
+            {
+                // The roll call still running, and its seconds left, for RecoverCallOver.
+                fields["userSignId"] = sign["userSignId"];
+                long left = ((long)sign["beginTime"] + 1000 * (long)sign["seconds"] - Now()) / 1000;
+                fields["signInfo"] = new JArray(new JObject { ["Key"] = "leftTime", ["Value"] = left.ToString() });
+            }
             var records = Items("record");
             if (records.Count > 0)
             {
