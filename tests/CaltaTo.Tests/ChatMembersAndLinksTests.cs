@@ -144,7 +144,7 @@ namespace CaltaTo.Tests
         }
     }
 
-    /// <summary>The signed chat message: what SendMsg sends and OnTICRecvGroupTextMessage checks and reads.</summary>
+    /// <summary>The signed chat message: what SendMsg sends and OnTICRecvGroupTextMessage checks.</summary>
     public class ChatSignTests
     {
         [Fact]

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace CaltaTo.Tests
 {
-    /// <summary>Quiz cards, the word test, oral questions and multi-question quizzes, with the students' answers handed in.</summary>
+    /// <summary>Quiz cards, word tests, oral questions and multi-question quizzes, with students' answers handed in.</summary>
     public partial class HttpRequestTests
     {
         private static bool HandIn(object answer) => (bool)TestBackend.Student("student/answer", answer)["accepted"];

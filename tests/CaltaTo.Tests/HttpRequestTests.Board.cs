@@ -22,7 +22,7 @@ namespace CaltaTo.Tests
             Assert.True(SpinWait.SpinUntil(() => server.Requests(route).Count == count, 5000));
         }
 
-        /// <summary>A two-page PDF uploaded as UploadCourseware and OnFileUploadResult do; the courseware's id.</summary>
+        /// <summary>A two-page PDF uploaded as UploadCourseware and OnFileUploadResult do; its id.</summary>
         private static string Upload(string name)
         {
             string local = Path.Combine(Path.GetTempPath(), DateTime.Now.Ticks + ".pdf");

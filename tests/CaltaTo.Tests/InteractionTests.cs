@@ -13,7 +13,7 @@ using static CaltaTo.Tests.TestBackend;
 
 namespace CaltaTo.Tests
 {
-    /// <summary>Roll call, red packets, coins and the small-class PK against the shipped seed.</summary>
+    /// <summary>Roll call, red packets, coins and the small-class PK on the shipped seed.</summary>
     [Collection("Backend")]
     public class InteractionTests : IDisposable
     {
@@ -43,11 +43,11 @@ namespace CaltaTo.Tests
             foreach (string userId in new[] { "3001", "3001", "9999" })
                 Student("sign/studentSign", new { userSignId = RoomInfo.UserSignId, userId });
             Assert.Equal((1, 3), Wait<(int, int)>(done => HttpRequest.getSignResult((signed, total) => done((signed, total)))));
-            // MainViewModel.RecoverCallOver, after entering again while the roll call runs
+            // MainViewModel.RecoverCallOver on entering again
             RoomInfo.UserSignId = null;
             Wait<int>(done => HttpRequest.teacherInit(done, err => done(-1)));
             Assert.Equal((string)ret["userSignId"], RoomInfo.UserSignId);
-            Assert.InRange(Convert.ToDouble(RoomInfo.SignInfo.FindValue("leftTime")), 28, 30);
+            Assert.InRange(RoomInfo.SignInfo.FindValue("leftTime").ToInt32(), 28, 30);
             dynamic count = HttpRequest.GetUserCount();
             Assert.Equal((3, 1), ((int)count["students"], (int)count["studentSigns"]));
 

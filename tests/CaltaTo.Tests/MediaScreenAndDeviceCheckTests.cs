@@ -77,7 +77,7 @@ namespace CaltaTo.Tests
             Assert.Equal("0", Event("OnScreenCaptureStoped").FindValue("reason"));
         }
 
-        /// <summary>Without a room StartSpeedTest tests the line under a temporary signature; a refused one marks the line failed.</summary>
+        /// <summary>Without a room StartSpeedTest tests the line under a temporary signature; a refused one fails it.</summary>
         [Fact]
         public void TheDeviceCheckTestsTheLineUnderATempSignAndTheChosenMic()
         {

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading.Tasks;
-using CaltaTo.BLL;
 using Xunit;
 using static CaltaTo.BLL.OralAssessmentAnalyzer;
 

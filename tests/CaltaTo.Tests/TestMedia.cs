@@ -6,7 +6,7 @@ namespace CaltaTo.Tests
     /// <summary>A minimal MP4 with one video track.</summary>
     internal static class TestMedia
     {
-        /// <summary>An MP4 of width x height, frames frames at fps (one byte of mdat each); it lasts frames * 1000 / fps ms.</summary>
+        /// <summary>An MP4 of width x height, frames frames at fps (one mdat byte each), lasting frames * 1000 / fps ms.</summary>
         public static byte[] Mp4(int width, int height, int fps, int frames)
         {
             long duration = frames * 1000L / fps;
