@@ -272,7 +272,9 @@ namespace CaltaTo.Pages
                                     member.NetworkQuality = 0;
                                 else
                                     member.NetworkQuality = item.Value.ToInt32();
-                                ShowBadNetworkHint(member);
+                                // The hint is for a student linked now.
+                                if (ConnectInfo.Connecting.Any(c => c.UserId == member.ID))
+                                    ShowBadNetworkHint(member);
                                 if (member.ConnectStatus == ConnectStatus.ConnectMicroPhone)
                                 {
                                     member.IsNetworkQualityDisplay = true;

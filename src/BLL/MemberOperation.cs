@@ -129,17 +129,21 @@ namespace CaltaTo.BLL
             var members = Ordered();
             pageIndex = Math.Max(0, Math.Min(pageIndex, (members.Count - 1) / PageSize));
             list.Clear();
-            if (pageIndex > 0) list.Add(new Member { Name = "上一页", ListItemType = ListItemType.PrevPage });
+            // The page rows are no members: their role opens no member menu.
+            if (pageIndex > 0) list.Add(new Member { Name = "上一页", ListItemType = ListItemType.PrevPage, Role = MemberRoles.普通成员 });
             foreach (var member in members.Skip(pageIndex * PageSize).Take(PageSize)) list.Add(member);
-            if ((pageIndex + 1) * PageSize < members.Count) list.Add(new Member { Name = "下一页", ListItemType = ListItemType.NextPage });
+            if ((pageIndex + 1) * PageSize < members.Count) list.Add(new Member { Name = "下一页", ListItemType = ListItemType.NextPage, Role = MemberRoles.普通成员 });
         }
 
-        /// <summary>The online teacher, assistants, then students in the order they entered.</summary>
+        /// <summary>
+        /// The online teacher, the assistants (the newest first, as the member list puts each new
+        /// one just after the teacher), then the students in the order they entered.
+        /// </summary>
         private static List<Member> Ordered()
         {
             return RoomInfo.MemberDictionary.Values.Where(m => m.IsOnline)
                 .OrderBy(m => m.Role == MemberRoles.Teacher ? 0 : m.Role == MemberRoles.Assistant ? 1 : 2)
-                .ThenBy(m => m.EnterClassTime).ToList();
+                .ThenBy(m => m.Role == MemberRoles.Assistant ? -m.EnterClassTime.Ticks : m.EnterClassTime.Ticks).ToList();
         }
     }
 }

@@ -63,7 +63,7 @@ namespace CaltaTo.Model
         Assistant,
         TRAMP,
         HOST,
-        /// <summary>Given to no member that AddMember makes (students are Student).</summary>
+        /// <summary>Given to no member that AddMember makes (students are Student); the member list's page rows have it.</summary>
         普通成员
     }
 
