@@ -105,7 +105,7 @@ namespace CaltaTo.Pages
             {
                 CommunicateViewModel.GetInstance().ChatBoxVisible = false;
             }
-            MessegeList.SelectedIndex = MessegeList.Items.Count - 1;
+            MessegeList.SelectedIndex = MessegeList.Items.Count;
             ChatBox.Focus();
             // Focus is requested again at Background priority, so keyboard focus lands on ChatBox
             // after the tab switch has finished.
