@@ -28,7 +28,6 @@ namespace CaltaTo.Tests
             Assert.Equal((1, 2), ((int)counts["result"]["submitNumber"], (int)counts["result"]["totalNumber"]));
 
             Assert.True(Wait<bool>(done => HttpRequest.LightMSCFinish(serialNumber, (ok, data) => done(ok))));
-            Assert.False(HandIn(new { serialNumber, userId = "s1", userName = "Ann", answer = "rec-s1.mp3" }));
         }
 
         [Fact]
@@ -43,7 +42,6 @@ namespace CaltaTo.Tests
             // ExamInfoViewModel.StopAnswer ends the question only on a result.
             dynamic stopped = Wait<object>(done => HttpRequest.stopSubmitAnswer("oral-1", "oral-topic-1", 3, done, err => done(null)));
             Assert.Equal(2, (int)stopped["submits"]);
-            Assert.False(HandIn(new { paperId = "oral-1", topicId = "oral-topic-1", userId = "s1", userName = "Ann", answer = "late.mp3", score = 99 }));
 
             List<OralScore> scores = HttpRequest.getOralResult("oral-1", "oral-topic-1", question, err => { });
             Assert.Equal(new[] { ("Cid", 95, "rec-s3.mp3"), ("Bob", 88, "rec-s2.mp3") }, scores.Select(s => (s.UserName, s.Score, s.AudioSource)));

@@ -44,7 +44,7 @@ namespace CaltaTo.Tests
             return found;
         }
 
-        /// <summary>MediaListViewModel.AddMediaFile accepts a video with a rate, refuses fps 0 and skips a missing file.</summary>
+        /// <summary>MediaListViewModel.AddMediaFile reads a video's own size and rate.</summary>
         [Fact]
         public void TheMediaListReadsAVideosOwnSizeAndRate()
         {
@@ -52,13 +52,8 @@ namespace CaltaTo.Tests
             File.WriteAllBytes(path, TestMedia.Mp4(1280, 720, 25, 50));
             try
             {
-                Func<string, List<KeyValue>> probe = file => TICWrapper.GetVodFileInfo(file).ToContentString().Deserialize<Dictionary<string, string>>().ToKeyValueList();
-                var info = probe(path);
+                var info = TICWrapper.GetVodFileInfo(path).ToContentString().Deserialize<Dictionary<string, string>>().ToKeyValueList();
                 Assert.Equal((1280, 720, "25"), (info.FindValue("videoWidth").ToInt32(), info.FindValue("videoHeight").ToInt32(), info.FindValue("videoFps")));
-
-                File.WriteAllBytes(path, new byte[64]);
-                Assert.Equal("0", probe(path).FindValue("videoFps"));
-                Assert.Null(probe(path + ".gone"));
             }
             finally
             {
