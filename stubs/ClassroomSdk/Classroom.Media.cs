@@ -73,7 +73,6 @@ namespace ClassroomSdk
             { DeviceType.Speaker, "spk-builtin" },
             { DeviceType.Camera, "cam-integrated" },
         };
-        private static readonly Dictionary<string, int> remoteVolumes = new Dictionary<string, int>();
         private static string cameraInUse;
         private static string micInUse;
         private static bool micMuted;
@@ -315,7 +314,7 @@ namespace ClassroomSdk
             int rtt;
             lock (sync)
             {
-                if (sdkAppId == 0 || string.IsNullOrEmpty(user) || string.IsNullOrEmpty(sig) || expiredSigs.Contains(sig))
+                if (sdkAppId == 0 || string.IsNullOrEmpty(user) || string.IsNullOrEmpty(sig))
                     return ErrorCode.InvalidParameter;
                 rtt = rttMs;
             }
@@ -390,7 +389,8 @@ namespace ClassroomSdk
                     return;
                 var mic = micInUse == null || micMuted ? null : FindDevice(micInUse);
                 local = mic?.Level ?? 0;
-                voiceList = KeyValueJson(remoteVolumes.Select(v => new KeyValuePair<string, string>(v.Key, v.Value.ToString())));
+                // No remote member's stream is played here: their volumes stay unreported.
+                voiceList = KeyValueJson(new KeyValuePair<string, string>[0]);
             }
             Raise("onUserVoiceVolume", new Dictionary<string, string> { { "voiceQuality", local.ToString() }, { "voiceList", voiceList } });
         }

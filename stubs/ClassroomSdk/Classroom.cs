@@ -30,7 +30,6 @@ namespace ClassroomSdk
         public const int RoomNotFound = 10010;
         public const int RoomUsedByOther = 10021;
         public const int RoomUsedBySelf = 10025;
-        public const int UserSigExpired = 70001;
 
         public static string Describe(int code)
         {
@@ -48,7 +47,6 @@ namespace ClassroomSdk
                 case RoomNotFound: return "classroom does not exist";
                 case RoomUsedByOther: return "classroom id is used by another user";
                 case RoomUsedBySelf: return "classroom already created by this user";
-                case UserSigExpired: return "user signature expired";
                 default: return "error " + code;
             }
         }
@@ -72,13 +70,11 @@ namespace ClassroomSdk
         private static readonly object sync = new object();
         private static readonly object logSync = new object();
         private static readonly Dictionary<string, Room> rooms = new Dictionary<string, Room>();
-        private static readonly HashSet<string> expiredSigs = new HashSet<string>();
         private static readonly Dictionary<SdkModule, string> logPaths = new Dictionary<SdkModule, string>();
         private static bool initialized;
         private static Action<string, IDictionary<string, string>> eventListener;
         private static Action<string, string, string, string> messageListener;
         private static string userId;
-        private static string userSig;
         private static Room room;
 
         /// <summary>The logged-in user, or null.</summary>
@@ -112,14 +108,11 @@ namespace ClassroomSdk
                     code = ErrorCode.NotInitialized;
                 else if (string.IsNullOrEmpty(user) || string.IsNullOrEmpty(sig))
                     code = ErrorCode.InvalidParameter;
-                else if (expiredSigs.Contains(sig))
-                    code = ErrorCode.UserSigExpired;
                 else
                 {
                     if (userId != user)
                         LeaveRoom();
                     userId = user;
-                    userSig = sig;
                     code = ErrorCode.Ok;
                 }
             }
@@ -226,18 +219,14 @@ namespace ClassroomSdk
 
         // What the far side (ClassroomRemote) reaches; used under Sync.
         internal static object Sync { get { return sync; } }
-        internal static Dictionary<string, Room> Rooms { get { return rooms; } }
         internal static Room CurrentRoom { get { return room; } }
         internal static Action<string, string, string, string> MessageListener { get { return messageListener; } }
-        internal static Dictionary<string, int> RemoteVolumes { get { return remoteVolumes; } }
         internal static List<Device> Devices { get { return devices; } }
         internal static Dictionary<DeviceType, string> CurrentDevices { get { return currentDevices; } }
 
         /// <summary>Signs the local user out from the service's side. Called under the lock.</summary>
-        internal static void ForceSignOut(bool sigExpired)
+        internal static void ForceSignOut()
         {
-            if (sigExpired && userSig != null)
-                expiredSigs.Add(userSig);
             SignOut();
         }
 
@@ -267,7 +256,6 @@ namespace ClassroomSdk
             room.Members.Remove(userId);
             room = null;
             screenSource = null;
-            remoteVolumes.Clear();
         }
 
         /// <summary>Called under the lock.</summary>
@@ -275,7 +263,6 @@ namespace ClassroomSdk
         {
             LeaveRoom();
             userId = null;
-            userSig = null;
         }
 
         private static void Answer(Action<int, int, string> done, SdkModule module, int code)
