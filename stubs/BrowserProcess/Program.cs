@@ -1,7 +1,7 @@
 // Stand-in for the browser render process that CaltaTo starts and drives by window name. It renders
-// nothing: it keeps its named windows (address, size, parent window, visibility, scripts run in
-// them, whether their developer tools were asked for) and answers the commands BrowserClientManager
-// sends, one JSON object a line, over the named pipe given as its first argument.
+// nothing: it keeps its named windows and their addresses and answers the commands
+// BrowserClientManager sends, one JSON object a line, over the named pipe given as its first
+// argument; showing, sizing, scripts and developer tools change nothing it keeps.
 //   dotnet BrowserProcess.dll [pipe name]
 using System;
 using System.Collections.Generic;
@@ -17,12 +17,6 @@ namespace BrowserProcess
         private class BrowserWindow
         {
             public string Url;
-            public int Width;
-            public int Height;
-            public long Parent;
-            public bool Visible;
-            public bool DevTools;
-            public JsonArray Scripts = new JsonArray();
         }
 
         private static readonly Dictionary<string, BrowserWindow> windows = new Dictionary<string, BrowserWindow>();
@@ -68,14 +62,7 @@ namespace BrowserProcess
             string name = (string)request["name"];
             if (cmd == "create")
             {
-                windows[name] = new BrowserWindow
-                {
-                    Url = (string)request["url"],
-                    Width = (int)request["width"],
-                    Height = (int)request["height"],
-                    Parent = (long)request["parent"],
-                    Visible = true
-                };
+                windows[name] = new BrowserWindow { Url = (string)request["url"] };
                 return Ok();
             }
             if (cmd == "exists")
@@ -106,33 +93,14 @@ namespace BrowserProcess
                     window.Url = (string)request["url"];
                     return Ok();
                 case "show":
-                    window.Visible = (bool)request["show"];
-                    return Ok();
                 case "exec":
-                    window.Scripts.Add(new JsonObject { ["method"] = (string)request["method"], ["args"] = request["args"]?.DeepClone() });
-                    return Ok();
                 case "script":
-                    window.Scripts.Add(new JsonObject { ["script"] = (string)request["script"] });
-                    return Ok();
                 case "size":
-                    window.Width = (int)request["width"];
-                    window.Height = (int)request["height"];
-                    return Ok();
                 case "devtools":
-                    window.DevTools = true;
                     return Ok();
                 case "get":
                     var answer = Ok();
-                    answer["window"] = new JsonObject
-                    {
-                        ["url"] = window.Url,
-                        ["width"] = window.Width,
-                        ["height"] = window.Height,
-                        ["parent"] = window.Parent,
-                        ["visible"] = window.Visible,
-                        ["devTools"] = window.DevTools,
-                        ["scripts"] = window.Scripts.DeepClone()
-                    };
+                    answer["window"] = new JsonObject { ["url"] = window.Url };
                     return answer;
                 default:
                     return new JsonObject { ["ok"] = false, ["error"] = "unknown command " + cmd };

@@ -8,7 +8,7 @@ using System.Threading;
 
 namespace PlayerEngine
 {
-    public enum TrackState
+    internal enum TrackState
     {
         Stopped,
         Playing,
@@ -49,8 +49,8 @@ namespace PlayerEngine
         }
 
         public string Path { get; private set; }
-        public TrackState State { get; private set; }
-        public long Position { get; private set; }
+        private TrackState State { get; set; }
+        private long Position { get; set; }
         public long Duration { get; private set; }
         public int Volume { get; set; } = 100;
         public bool Mute { get; set; }
