@@ -1,7 +1,6 @@
 // Stand-in for the outside classroom SDK: the audio/video side. It holds a few named mics,
 // speakers and cameras, what is captured and shared, the volume and mic-test timers and the
 // speed test, checks the remote-view and mixing calls, and raises the events that follow.
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

@@ -4,7 +4,6 @@
 // changes the stand-in's state and raises the events the SDK would raise.
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.Json;
 
 namespace ClassroomSdk
 {
