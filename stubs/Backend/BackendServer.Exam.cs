@@ -132,6 +132,7 @@ namespace Backend
             {
                 var test = (JObject)body?.DeepClone() ?? new JObject();
                 test["serialNumber"] = "msc-" + nextId++;
+                test["publishedAt"] = DateTimeOffset.Now.ToUnixTimeSeconds();
                 Items("wordTests").Add(test);
                 return new JObject { ["serialNumber"] = test["serialNumber"] };
             };
@@ -206,6 +207,18 @@ namespace Backend
             if (body?["questionId"] != null) return "questionnaire:" + body["questionId"];
             if (body?["topicId"] != null) return $"topic:{body["paperId"]}/{body["topicId"]}";
             return "serial:" + body?["serialNumber"];
+        }
+
+        /// <summary>The word test still running, as the room's lightMSCInfo carries it for RestartRecovery; null without one.</summary>
+        private JObject RunningWordTest()
+        {
+            var test = Items("wordTests").LastOrDefault(t => !Items("stopped").Any(s => (string)s["activity"] == "serial:" + t["serialNumber"]));
+            return test == null ? null : new JObject
+            {
+                ["publishStatus"] = 0,
+                ["publishTime"] = DateTimeOffset.Now.ToUnixTimeSeconds() - (long)test["publishedAt"],
+                ["serialNumber"] = test["serialNumber"]
+            };
         }
 
         private JToken Stop(JObject body)

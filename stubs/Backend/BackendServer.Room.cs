@@ -24,7 +24,8 @@ namespace Backend
         /// <summary>
         /// The seeded room with the roomStatus of the last class status received (see
         /// WithRoomStatus), the seconds left before its beginTime (Unix seconds), none once it has
-        /// passed, a roll call still running (userSignId, and signInfo's leftTime), and, once recording has been asked for, the class state (recordStatus) and the
+        /// passed, a roll call still running (userSignId, and signInfo's leftTime), a word test still
+        /// running (lightMSCInfo), and, once recording has been asked for, the class state (recordStatus) and the
         /// seconds since recording started (liveTime).
         /// </summary>
         private JToken Room(JToken seeded)
@@ -41,6 +42,7 @@ namespace Backend
                 long left = ((long)sign["beginTime"] + 1000 * (long)sign["seconds"] - Now()) / 1000;
                 fields["signInfo"] = new JArray(new JObject { ["Key"] = "leftTime", ["Value"] = left.ToString() });
             }
+            if (RunningWordTest() is JObject wordTest) fields["lightMSCInfo"] = wordTest;
             var records = Items("record");
             if (records.Count > 0)
             {

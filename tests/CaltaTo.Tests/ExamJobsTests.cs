@@ -26,6 +26,10 @@ namespace CaltaTo.Tests
             HandIn(new { serialNumber, userId = "s2", userName = "Bob", answer = "rec-s2.mp3" });
             dynamic counts = Wait<object>(done => HttpRequest.LightMSCGetSubmitStatistics(serialNumber, (ok, data) => done(data)));
             Assert.Equal((1, 2), ((int)counts["result"]["submitNumber"], (int)counts["result"]["totalNumber"]));
+            // LightMSCViewModel.RestartRecovery on entering again
+            server.Seed(RequestUrl.TeacherInit, new JObject());
+            Wait<int>(done => HttpRequest.teacherInit(done, err => done(-1)));
+            Assert.Equal((0, serialNumber), (RoomInfo.lightMSCInfo.publishStatus, RoomInfo.lightMSCInfo.serialNumber));
 
             Assert.True(Wait<bool>(done => HttpRequest.LightMSCFinish(serialNumber, (ok, data) => done(ok))));
         }
