@@ -262,6 +262,7 @@ namespace CaltaTo.Pages
             UpdateWindow();
 
             //更新口语提交人数和口语提交率
+            examination.Static.NotifyOfPropertyChange(nameof(ExamStatics.MemberJoin));
             examination.Static.NotifyOfPropertyChange(nameof(ExamStatics.SubmitedCount));
             Console.WriteLine($"examination.Static.SubmitedCount：{examination.Static.SubmitedCount}");
             // The unsubmitted count is whatever remains of the participants after the submitted
