@@ -46,6 +46,11 @@ namespace CaltaTo.Pages
                     {
                         examination.PageId = examPage.Whiteboard.PageId;
                     }
+                    // A question of a multi-question quiz is presented again through its quiz.
+                    if (RoomInfo.MultiExamHistory.Any(w => w.BaseInfo.ToExamCourseware().GetIndex(examination) >= 0))
+                    {
+                        examination.WhiteboardType = WhiteboardType.Questionnaire;
+                    }
 
                     list.Add(examination);
                 }

@@ -217,6 +217,7 @@ namespace CaltaTo.Pages
                 RefreshExamInfo(tabPage.BaseInfo.ToExamCourseware());
                 WhiteBoardViewModel.GetInstance().CoursewarePageIndex = exam.CurrentIndex + 1;
                 tabPage.Whiteboard = exam.CurrentWhiteBoard;
+                WhiteboardManager.SwitchPage(tabPage.Whiteboard.PageId, 1);
                 // Zoom levels are kept per tab name; one stored under the page index string is
                 // moved to the page id key, so the page keeps its zoom from then on.
                 if (WhiteBoardViewModel.GetInstance().TabPageScaleSizes.ContainsKey(tabPage.PageName))
@@ -249,6 +250,7 @@ namespace CaltaTo.Pages
                 RefreshExamInfo(exam);
                 WhiteBoardViewModel.GetInstance().CoursewarePageIndex = exam.CurrentIndex + 1;
                 tabPage.Whiteboard = exam.CurrentWhiteBoard;
+                WhiteboardManager.SwitchPage(tabPage.Whiteboard.PageId, 1);
                 return true;
             }
             return false;
@@ -277,6 +279,7 @@ namespace CaltaTo.Pages
                 }
                 WhiteBoardViewModel.GetInstance().CoursewarePageIndex = exam.CurrentIndex + 1;
                 tabPage.Whiteboard = exam.CurrentWhiteBoard;
+                WhiteboardManager.SwitchPage(tabPage.Whiteboard.PageId, 1);
                 return true;
             }
             return false;

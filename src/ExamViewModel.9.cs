@@ -89,6 +89,7 @@ namespace CaltaTo.Pages
                 // The page index shown is 1-based.
                 WhiteBoardViewModel.GetInstance(null).CoursewarePageIndex = examCourseware.CurrentIndex + 1;
                 tabPage.Whiteboard = examCourseware.CurrentWhiteBoard;
+                WhiteboardManager.SwitchPage(tabPage.Whiteboard.PageId, 1);
             }
         }
 
@@ -101,6 +102,7 @@ namespace CaltaTo.Pages
                 CommonExamControlViewModel.GetInstance().ShowAnswer();
                 WhiteBoardViewModel.GetInstance(null).CoursewarePageIndex = examCourseware.CurrentIndex + 1;
                 tabPage.Whiteboard = examCourseware.CurrentWhiteBoard;
+                WhiteboardManager.SwitchPage(tabPage.Whiteboard.PageId, 1);
             }
         }
 
