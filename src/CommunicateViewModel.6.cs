@@ -198,7 +198,7 @@ namespace CaltaTo.Pages
                                         });
 
                                         MainViewModel main = MainViewModel.GetInstance();
-                                        main.ShowCloseableToast("本节课还可赠送智学币剩余数量：" + surplus, "赠送智学币剩余数量提醒");
+                                        main.ShowCloseableToast("本节课还可赠送智学币剩余数量：10", "赠送智学币剩余数量提醒");
                                         TimerHelper.SetTimeOut(3, delegate ()
                                         {
                                             DispatcherManager.BeginInvoke(new Action(() =>

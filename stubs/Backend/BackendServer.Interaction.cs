@@ -108,7 +108,8 @@ namespace Backend
                 int single = (int?)coin["singleZXCoinCount"] ?? 0, left = (int?)coin["teacherSendCnt"] ?? 0;
                 string userId = (string)body?["userId"];
                 string name = (string)Students().FirstOrDefault(s => (string)s["userId"] == userId)?["userName"] ?? userId;
-                string code = (int?)coin["canSendZXCoin"] != 1 ? "3" : left < single ? "4" : left - single < single ? "2" : "1";
+                // Code 2 is the reminder of the award that leaves 10 coins or fewer.
+                string code = (int?)coin["canSendZXCoin"] != 1 ? "3" : left < single ? "4" : left > 10 && left - single <= 10 ? "2" : "1";
                 if (code == "1" || code == "2")
                 {
                     left -= single;
