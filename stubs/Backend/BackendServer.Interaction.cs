@@ -52,7 +52,9 @@ namespace Backend
                 return new JObject { ["studentList"] = new JArray(Students().Where(s => !signed.Contains((string)s["userId"])).Select(s => s["userName"])) };
             };
 
-            handlers["smallClass/list"] = body => new JArray(SmallClasses().Select(c => new JObject { ["classCode"] = c["classCode"], ["className"] = c["className"] }));
+            handlers["smallClass/list"] = body => ClassList();
+            // What the assistant reads on entry: whether the room has small classes, and which.
+            handlers["smallClass/info"] = body => new JObject { ["smallClass"] = (bool?)Room()?["smallClass"]?["isContainsSmclass"] ?? false, ["smallClassList"] = ClassList() };
 
             // The words of the room's redPacketBlockedWords that the message holds.
             handlers["redPacket/checkWords"] = body =>
@@ -169,6 +171,8 @@ namespace Backend
 
         /// <summary>The seeded room's small classes [{classCode, className, students [{userId, userName}]}].</summary>
         private List<JToken> SmallClasses() => (Room()?["smallClass"]?["smallClassList"] as JArray ?? new JArray()).ToList();
+
+        private JArray ClassList() => new JArray(SmallClasses().Select(c => new JObject { ["classCode"] = c["classCode"], ["className"] = c["className"] }));
 
         private List<JToken> Students() => SmallClasses().SelectMany(c => (JArray)c["students"] ?? new JArray()).ToList();
 
