@@ -1,5 +1,5 @@
 // Board area of the backend stand-in: the transcoding of uploaded courseware and the courseware
-// list, the restore of a room's boards, and the AI study page and knowledge map. Each answer is
+// list, the restore of a room's boards, and the AI study page, progress and knowledge map. Each answer is
 // computed from what the program sent before (courseware/add, the whiteboard saves) and the seeds.
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -37,6 +37,14 @@ namespace Backend
             handlers["ai/knowledgeCourseware"] = body => KnowledgeAtlas();
             // The AI study page is the page of the (first) knowledge map.
             handlers["ai/h5Url"] = body => new JObject { ["h5Url"] = KnowledgeAtlas()?["knowledgeCoursewares"]?.FirstOrDefault()?["h5Url"] };
+            // Once AI study started, the room's students (member/onlinePage), each finished once the
+            // far side reported it as the student's client would (ai/finish {userId}).
+            handlers["ai/trainingProgress"] = body => new JArray(Requests("ai/startStudy").Count == 0 ? new JObject[0] : OnlineSeed().Select(s => new JObject
+            {
+                ["userId"] = s["userId"],
+                ["userName"] = s["userName"],
+                ["finished"] = Requests("ai/finish").Any(f => (string)f?["userId"] == (string)s["userId"])
+            }));
         }
 
         private List<JObject> StoredCoursewares()

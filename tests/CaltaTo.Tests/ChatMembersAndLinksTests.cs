@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -69,6 +70,17 @@ namespace CaltaTo.Tests
 
             HttpRequest.SetUserShutup("CancelUserShutup", "1001", "3002");
             Assert.Empty(MuteList().shutUpUsers);
+        }
+
+        [Fact]
+        public void AnOfflineStudentWaitsInThePendingListUntilHandled()
+        {
+            TestBackend.Student("offline/leave", new { userId = "3001" });
+            // PendingListViewModel.GetPendingMsgs, then ProcessOfflineStudent
+            var pending = TestBackend.Wait<(ConcurrentDictionary<string, OfflineStudentInfo>, int)>(done => HttpRequest.getPendingMsgs((list, count) => done((list, count))));
+            Assert.Equal((1, "3001"), (pending.Item2, pending.Item1.Single().Value.UserId));
+            TestBackend.Wait<bool>(done => HttpRequest.handleMsg("3001", () => done(true), err => done(false)));
+            Assert.Equal(0, TestBackend.Wait<int>(done => HttpRequest.getPendingMsgs((list, count) => done(count))));
         }
     }
 

@@ -126,11 +126,12 @@ namespace CaltaTo.Tests
         public void AiStudyStartsShowsItsPageAndSplitsTheProgress()
         {
             server.Seed(RequestUrl.AiStartStudy, 0);
-            server.Seed(RequestUrl.AiTrainingProgress, JArray.Parse("[{userId: 's1', userName: 'Ann', finished: true}, {userId: 's2', userName: 'Bob'}]"));
+            server.Seed(RequestUrl.OnlineUsers, JArray.Parse("[{userId: 's1', userName: 'Ann'}, {userId: 's2', userName: 'Bob'}]"));
             server.Seed(RequestUrl.AiKnowledgeCourseware, JObject.Parse("{knowledgeCoursewares: [{resourceId: 'r1', h5Url: 'k.html', whiteBoardId: 'w1'}]}"));
 
             // AiStudyPanelViewModel.StartAiStudy
             Assert.Equal(0, Wait<int>(done => HttpRequest.startAiStudy(done, err => done(-1))));
+            TestBackend.Student("ai/finish", new { userId = "s1" });
 
             // AiStudyStaticsViewModel.StartTimer
             var progress = Wait<List<KeyValue>>(done => HttpRequest.getTrainingProgress(done, err => done(null)));

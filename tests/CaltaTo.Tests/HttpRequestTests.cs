@@ -34,11 +34,10 @@ namespace CaltaTo.Tests
         [Fact]
         public void OnlineMembersAndNickNamesAreReadAsTheCommunicationPanelReadsThem()
         {
-            server.Seed(RequestUrl.OnlineUsers, JArray.Parse("[{userId: 's1', userName: 'Ann', containsTag: 1, plat: 'ios'}]"));
-            server.Seed(RequestUrl.NickNames, JArray.Parse("[{userId: 's3', userName: 'Cy', containsTag: 0, plat: 'pc'}]"));
+            server.Seed(RequestUrl.OnlineUsers, JArray.Parse("[{userId: 's1', userName: 'Ann', containsTag: 1, plat: 'ios'}, {userId: 's3', userName: 'Cy', containsTag: 0, plat: 'pc'}]"));
 
             List<MemberData> online = Wait<List<MemberData>>(done => HttpRequest.getOnlineUsersPage(done, () => done(null)));
-            Assert.Equal(("s1", 1, "ios"), (online.Single().userId, online.Single().containsTag, online.Single().plat));
+            Assert.Equal(("s1", 1, "ios"), (online[0].userId, online[0].containsTag, online[0].plat));
             List<KeyValue> users = null;
             HttpRequest.getUserNickNames(new List<string> { "s3" }, found => users = found);
             Assert.Equal(("s3", "Cy"), (users.Single().Key, users.Single().Value));
