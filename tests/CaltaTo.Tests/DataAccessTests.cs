@@ -33,7 +33,7 @@ namespace CaltaTo.Tests
         [Fact]
         public void AnUploadedCoursewareIsRecoveredOnceLoadedUntilHiddenOrRemoved()
         {
-            var courseware = new Courseware { id = "11", roomID = 7, fileId = "f11", descript = "lesson.pptx", h5Url = "http://127.0.0.1/h5", maxPage = 12, type = 2 };
+            var courseware = new Courseware { id = "11", roomID = 7, fileId = "f11", descript = "lesson.pptx", h5Url = "doc/h5", maxPage = 12, type = 2 };
             var errors = new List<string>();
             // CoursewareListViewModel.AddToCoursewareList
             courseware.isActive = true;
@@ -46,7 +46,7 @@ namespace CaltaTo.Tests
             Assert.False(CoursewareAccesser.GetCoursewareFiles(new Courseware { fileId = "f11" }).Single().isLoaded);
             CoursewareAccesser.SetIsLoad("f11", true, errors.Add);
             var read = recovered().Single();
-            Assert.Equal(new object[] { "11", "lesson.pptx", "http://127.0.0.1/h5", 12, 2 }, new object[] { read.id, read.descript, read.h5Url, read.maxPage, read.type });
+            Assert.Equal(new object[] { "11", "lesson.pptx", "doc/h5", 12, 2 }, new object[] { read.id, read.descript, read.h5Url, read.maxPage, read.type });
 
             // Closing a ready courseware hides it; deleting it removes the row.
             CoursewareAccesser.SetIsDisplay("f11", false, errors.Add);
@@ -99,14 +99,14 @@ namespace CaltaTo.Tests
         public void TheRoomsLastTestPaperCarriesTheTimeAddedWhenItEnded()
         {
             Assert.Null(TestPaperAccesser.GetTestPaperInfo(7));
-            TestPaperAccesser.AddTestPaper(new TestPaper { RoomId = 7, Url = "http://127.0.0.1/s?serialNumber=1" }, dbErrors.Add);
-            TestPaperAccesser.AddTestPaper(new TestPaper { RoomId = 7, Url = "http://127.0.0.1/s?serialNumber=2" }, dbErrors.Add);
-            TestPaperAccesser.AddTestPaper(new TestPaper { RoomId = 8, Url = "http://127.0.0.1/s?serialNumber=3" }, dbErrors.Add);
+            TestPaperAccesser.AddTestPaper(new TestPaper { RoomId = 7, Url = "doc/s?serialNumber=1" }, dbErrors.Add);
+            TestPaperAccesser.AddTestPaper(new TestPaper { RoomId = 7, Url = "doc/s?serialNumber=2" }, dbErrors.Add);
+            TestPaperAccesser.AddTestPaper(new TestPaper { RoomId = 8, Url = "doc/s?serialNumber=3" }, dbErrors.Add);
 
             TestPaperAccesser.UpdateTestPaper(new TestPaper { RoomId = 7, Url = "&time=90" }, dbErrors.Add);
 
-            Assert.Equal("http://127.0.0.1/s?serialNumber=2&time=90", TestPaperAccesser.GetTestPaperInfo(7));
-            Assert.Equal("http://127.0.0.1/s?serialNumber=3", TestPaperAccesser.GetTestPaperInfo(8));
+            Assert.Equal("doc/s?serialNumber=2&time=90", TestPaperAccesser.GetTestPaperInfo(7));
+            Assert.Equal("doc/s?serialNumber=3", TestPaperAccesser.GetTestPaperInfo(8));
             Assert.Empty(dbErrors);
         }
 

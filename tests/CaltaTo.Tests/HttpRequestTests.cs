@@ -105,8 +105,8 @@ namespace CaltaTo.Tests
         public void StandardCoursewarePagesLoadTheirFileThenShowTheirBoards()
         {
             TEuBoardWrapper.CreateBoardController();
-            var doc = new StandardCoursewarePage { PageNo = 1, Type = "h5Doc", PageData = "{courseware: {id: 'c1', h5Url: 'http://127.0.0.1/doc', resolution: '1024x768', maxPage: 2}, index: 1}" };
-            var test = new StandardCoursewarePage { PageNo = 2, Type = "class_in_test", PageData = "{paperId: 'p1', h5Url: 'http://127.0.0.1/test'}" };
+            var doc = new StandardCoursewarePage { PageNo = 1, Type = "h5Doc", PageData = "{courseware: {id: 'c1', h5Url: 'doc/doc', resolution: '1024x768', maxPage: 2}, index: 1}" };
+            var test = new StandardCoursewarePage { PageNo = 2, Type = "class_in_test", PageData = "{paperId: 'p1', h5Url: 'doc/test'}" };
             var pages = new ObservableCollection<StandardCoursewarePage> { doc, test };
             StandardCoursewarePage shown = null, addressed = null;
             StandardCoursewareManager.SetAdress = page => addressed = page;

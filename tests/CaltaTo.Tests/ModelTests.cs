@@ -46,8 +46,8 @@ namespace CaltaTo.Tests
 
         [Theory]
         [InlineData(1, "", CoursewareFileType.standard)]
-        [InlineData(0, "http://127.0.0.1/a/slides.PNG?sign=1", CoursewareFileType.Img)]
-        [InlineData(0, "http://127.0.0.1/a/page.html", CoursewareFileType.HTML)]
+        [InlineData(0, "doc/a/slides.PNG?sign=1", CoursewareFileType.Img)]
+        [InlineData(0, "doc/a/page.html", CoursewareFileType.HTML)]
         public void CoursewareIsTypedByKindOrFileExtension(int type, string url, CoursewareFileType expected)
         {
             var courseware = new Courseware { type = type, url = url };
