@@ -38,11 +38,6 @@ namespace CaltaTo.Tests
             return TestBackend.Wait<HandUpShutUpList>(HttpRequest.getHandUpShutUp);
         }
 
-        private void Sent(string route)
-        {
-            Assert.True(SpinWait.SpinUntil(() => server.Requests(route).Count == 1, 5000));
-        }
-
         [Fact]
         public void AWithdrawnMessageIsGoneFromTheHistoryAndADeleteTakesTheRest()
         {
@@ -51,12 +46,12 @@ namespace CaltaTo.Tests
 
             // MenuClick "WithDrawMsg" parses the selected message's MsgSeq and withdraws it.
             HttpRequest.WithDrawMsg(int.Parse(seqs[0]));
-            Sent("chat/withdraw");
+            server.Received("chat/withdraw");
             Assert.Equal(seqs.Skip(1), History());
 
             // ActiveDelMsg deletes the room's history.
             HttpRequest.DeleteMsg();
-            Sent("chat/delete");
+            server.Received("chat/delete");
             Assert.Empty(History());
         }
 

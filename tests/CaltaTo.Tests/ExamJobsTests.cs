@@ -76,7 +76,7 @@ namespace CaltaTo.Tests
             Assert.False(string.IsNullOrEmpty(exams[1].H5imgstr));
 
             HttpRequest.saveWhiteBoardRelationList(exams.Select(e => new CoursewarePageRelation { resourceId = e.PaperId + "_" + e.TopicId, whiteBoardId = e.PageId, whiteboardName = name }).ToList(), ResourceType.MultiTopic);
-            Received(RequestUrl.BoardRelationList, 1);
+            server.Received(RequestUrl.BoardRelationList);
             Wait<int>(done => HttpRequest.teacherInit(done, err => done(-1)));
             Assert.True(RoomInfo.HasPublishSelectedTopics);
             dynamic records = Wait<object>(done => HttpRequest.getSelectedTopicRecords(done, err => done(null)));

@@ -16,12 +16,6 @@ namespace CaltaTo.Tests
     /// <summary>Courseware upload and list, the restore of the tabs, AI study and its atlas tab.</summary>
     public partial class HttpRequestTests
     {
-        /// <summary>Waits until the stand-in has count requests of the route.</summary>
-        private void Received(string route, int count)
-        {
-            Assert.True(SpinWait.SpinUntil(() => server.Requests(route).Count == count, 5000));
-        }
-
         /// <summary>A two-page PDF uploaded as UploadCourseware and OnFileUploadResult do; its id.</summary>
         private static string Upload(string name)
         {
@@ -88,11 +82,11 @@ namespace CaltaTo.Tests
         {
             // UpdatePage saves a deck's page (twice), AddExamItem a question's board.
             HttpRequest.saveWhiteBoardCourseware("1_deck", 1, err => { });
-            Received(RequestUrl.BoardCourseware, 1);
+            server.Received(RequestUrl.BoardCourseware);
             HttpRequest.saveWhiteBoardCourseware("1_deck", 2, err => { });
-            Received(RequestUrl.BoardCourseware, 2);
+            server.Received(RequestUrl.BoardCourseware, 2);
             HttpRequest.saveWhiteBoardRelationList(new List<CoursewarePageRelation> { new CoursewarePageRelation { whiteBoardId = "5_#DEFAULT", resourceId = "p1_t1" } }, ResourceType.Topic);
-            Received(RequestUrl.BoardRelationList, 1);
+            server.Received(RequestUrl.BoardRelationList);
 
             // UpdatePageInfo: RecoverCourseware, RecoverExamTab.
             RecoverData recoverData = Wait<RecoverData>(done => HttpRequest.restoreWhiteBoardDataList(done, err => done(null)));

@@ -161,7 +161,7 @@ namespace CaltaTo.Tests
             UserActionManager.posturl = RequestUrl.adress + "useraction/report";
             UserActionManager.StartAnswerSheet("1001", "c-1", "l-1", 1, 2);
 
-            SpinWait.SpinUntil(() => server.Requests("useraction/report").Count > 0, 5000);
+            server.Received("useraction/report");
             var report = server.Requests("useraction/report").Single();
             Assert.Equal(("StartAnswerSheet", "c-1", 2), ((string)report["eventType"], (string)report["courseId"], (int)report["values"]["optType"]));
         }

@@ -124,7 +124,7 @@ namespace CaltaTo.Tests
             Assert.Equal(praise.Whiteboard.PageId, pages[0].PageId);
 
             // RecoverPraiseTab: the same boards by page number.
-            for (int i = 0; i < 50 && server.Requests(RequestUrl.BoardRelationList).Count == 0; i++) Thread.Sleep(100);
+            server.Received(RequestUrl.BoardRelationList);
             var relations = Wait<List<CoursewarePageRelation>>(done => HttpRequest.getPraiseWhiteBoardRelations(done, err => done(null)));
             var keyValues = relations.Select(r => new KeyValue { Key = r.whiteboardName, Value = r.whiteBoardId }).ToList();
             var recovered = SmallClassPkViewModel.GetInstance().GeneratePraiseBoard(winners, keyValues).BaseInfo.ToCustomCourseware().WhiteboardList;

@@ -71,7 +71,7 @@ namespace CaltaTo.Tests
         {
             // InteractionViewModel.IsLockScreen, then MainViewModel.InitLivingRoomStatus.
             HttpRequest.LockScreenAll(true);
-            for (int i = 0; i < 50 && server.Requests(RequestUrl.LockScreen).Count == 0; i++) Thread.Sleep(100);
+            server.Received(RequestUrl.LockScreen);
             Assert.Equal(1101, TestBackend.Wait<Dictionary<string, int>>(HttpRequest.getLivingRoomStatus)["11"]);
         }
 

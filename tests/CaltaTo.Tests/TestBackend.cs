@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Backend;
 using CaltaTo.BLL;
@@ -43,6 +44,12 @@ namespace CaltaTo.Tests
             while (!File.Exists(Path.Combine(dir, "stubs", "Backend", "seed.json"))) dir = Path.GetDirectoryName(dir);
             server.SeedFile(Path.Combine(dir, "stubs", "Backend", "seed.json"));
             return server;
+        }
+
+        /// <summary>Waits (at most 5 s) until the server has count requests of the route.</summary>
+        public static void Received(this BackendServer server, string route, int count = 1)
+        {
+            Assert.True(SpinWait.SpinUntil(() => server.Requests(route).Count == count, 5000));
         }
 
         /// <summary>Starts a call; the value its callback hands over within 5 s.</summary>
