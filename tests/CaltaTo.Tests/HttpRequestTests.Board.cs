@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using CaltaTo.BLL;
 using CaltaTo.Model;
 using CaltaTo.Utils;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Threading;
 using Backend;
 using CaltaTo.BLL;
 using CaltaTo.Model;
