@@ -218,8 +218,8 @@ namespace CaltaTo.Pages
         }
 
         /// <summary>
-        /// Resets every member whose status is neither None nor Invite. Invited members are handled
-        /// by ClearApplyConnectStatus.
+        /// Resets every member whose status is neither None nor ApplyingAudio (a raised hand). Raised
+        /// hands are handled by ClearApplyConnectStatus.
         /// </summary>
         public void RefreshConnectStatus()
         {
@@ -227,7 +227,7 @@ namespace CaltaTo.Pages
             {
                 foreach (var member in RoomInfo.MemberDictionary)
                 {
-                    if ((member.Value.ConnectStatus != ConnectStatus.None) && (member.Value.ConnectStatus != ConnectStatus.Invite))
+                    if ((member.Value.ConnectStatus != ConnectStatus.None) && (member.Value.ConnectStatus != ConnectStatus.ApplyingAudio))
                     {
                         // UI-bound fields are reset on the dispatcher, while ConnectStatus is set
                         // directly on the background thread.
@@ -249,7 +249,7 @@ namespace CaltaTo.Pages
         }
 
         /// <summary>
-        /// Resets only members whose status is Invite.
+        /// Resets only members whose status is ApplyingAudio (a raised hand).
         /// </summary>
         public void ClearApplyConnectStatus()
         {
@@ -257,7 +257,7 @@ namespace CaltaTo.Pages
             {
                 foreach (var member in RoomInfo.MemberDictionary)
                 {
-                    if (member.Value.ConnectStatus == ConnectStatus.Invite)
+                    if (member.Value.ConnectStatus == ConnectStatus.ApplyingAudio)
                     {
                         DispatcherManager.BeginInvoke((Action)(() =>
                         {

@@ -240,12 +240,13 @@ namespace CaltaTo.Pages
                                         break;
                                     }
                                 }
-                                // For Image boards Right turns to the next page. For WordDoc
+                                // For Image and Courseware boards Right turns to the next page. For WordDoc
                                 // boards it seeks forward in the player. Other board types do
                                 // nothing.
                                 var whiteboardType = WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type;
                                 switch (whiteboardType)
                                 {
+                                    case WhiteboardType.Courseware:
                                     case WhiteboardType.Image:
                                         WhiteBoardViewModel.GetInstance().GoToNextPage();
                                         break;
@@ -284,6 +285,7 @@ namespace CaltaTo.Pages
                                 var whiteboardType = WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type;
                                 switch (whiteboardType)
                                 {
+                                    case WhiteboardType.Courseware:
                                     case WhiteboardType.Image:
                                         WhiteBoardViewModel.GetInstance().GoToLastPage();
                                         break;
@@ -319,10 +321,11 @@ namespace CaltaTo.Pages
                                     }
                                 }
                                 var whiteboardType = WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type;
-                                // For Image boards Down and Up move through steps, not pages. For
+                                // For Image and Courseware boards Down and Up move through steps, not pages. For
                                 // WordDoc boards they change the volume.
                                 switch (whiteboardType)
                                 {
+                                    case WhiteboardType.Courseware:
                                     case WhiteboardType.Image:
                                         WhiteBoardViewModel.GetInstance().NextStep();
                                         break;
@@ -359,6 +362,7 @@ namespace CaltaTo.Pages
                                 var whiteboardType = WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type;
                                 switch (whiteboardType)
                                 {
+                                    case WhiteboardType.Courseware:
                                     case WhiteboardType.Image:
                                         WhiteBoardViewModel.GetInstance().PrevStep();
                                         break;

@@ -96,6 +96,7 @@ namespace CaltaTo.Pages
             }
             switch (WhiteBoardListViewModel.GetInstance().selectedItem.Whiteboard.Type)
             {
+                case WhiteboardType.Courseware:
                 case WhiteboardType.Image:
                     WhiteBoardViewModel.GetInstance(null).GoToLastPage();
                     break;

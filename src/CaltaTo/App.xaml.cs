@@ -59,6 +59,7 @@ namespace CaltaTo
                     case "login":
                         SetSplashScreen(e);
                         InitDumpService();
+                        InitCrashServer();
                         SetDatabase();
                         InitRender();
                         DeleteImConfig();

@@ -151,7 +151,13 @@ namespace CaltaTo.Model
         public int UnSubmitCount { get; set; }
         public int CorrectCount { get; set; }
         public string SubmitRateStr { get; set; } = "0%";
-        public ObservableCollection<OralScore> OralScores { get; set; } = new ObservableCollection<OralScore>();
+        private ObservableCollection<OralScore> oralScores = new ObservableCollection<OralScore>();
+        /// <summary>The oral ranking; ending an oral question puts a new list here.</summary>
+        public ObservableCollection<OralScore> OralScores
+        {
+            get { return oralScores; }
+            set { oralScores = value; NotifyOfPropertyChange(); }
+        }
         public List<AnswersheetStaticsItem> AnswersheetStaticsItems { get; set; } = new List<AnswersheetStaticsItem>();
 
         /// <summary>

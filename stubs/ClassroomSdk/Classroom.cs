@@ -52,13 +52,17 @@ namespace ClassroomSdk
         }
     }
 
-    /// <summary>A classroom on the service: its owner, members (id to nickname) and the IM group's next sequence number.</summary>
+    /// <summary>
+    /// A classroom on the service: its owner, members (id to nickname) and the IM group's next
+    /// sequence number. The group numbers its messages on from the Unix second it was made here,
+    /// past those of the messages sent before then (the room's chat history).
+    /// </summary>
     public sealed class Room
     {
         public string Id { get; internal set; }
         public string OwnerId { get; internal set; }
         internal readonly Dictionary<string, string> Members = new Dictionary<string, string>();
-        internal int NextSeq = 1;
+        internal int NextSeq = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
     }
 
     public static partial class Classroom

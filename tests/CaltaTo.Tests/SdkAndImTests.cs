@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
 using CaltaTo.BLL;
 using CaltaTo.Model;
@@ -62,7 +63,15 @@ namespace CaltaTo.Tests
             Assert.Equal(0, sendCode);
             Assert.Equal(new[] { "s3003" }, received.Select(r => r[0]));
             Assert.Equal("{\"msg\":\"hi\"}", received[0][1]);
-            Assert.False(string.IsNullOrEmpty(received[0][2]) || string.IsNullOrEmpty(received[0][3]));
+            Assert.False(string.IsNullOrEmpty(received[0][3]));
+
+            // The chat lists it after the room's seeded history (InitMessageList, then AddMsg).
+            var server = TestBackend.Start().Seeded();
+            var chat = new ObservableCollection<Message>();
+            foreach (var item in HttpRequest.GetChatMsg(-1, new List<string>())) chat.AddMsg(new Message { MsgSeq = item.msgSeq.ToString() });
+            server.Stop();
+            chat.AddMsg(new Message { MsgSeq = received[0][2] });
+            Assert.Equal(received[0][2], chat.Last().MsgSeq);
         }
 
         /// <summary>Sends one command; the group's copy as MainViewModel.3 receives it.</summary>
