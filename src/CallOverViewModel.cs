@@ -213,6 +213,8 @@ namespace CaltaTo.Pages
             }
             lastExecTime = DateTime.Now;
             string adress = H5Resources.NotSignupStudentList + "?userSignId=" + RoomInfo.UserSignId;
+            // The page's messages (module CallOverNotSignupList) need its view model, also for a roll call recovered on entering.
+            CalloverDetailViewModel.GetInstance();
             CalloverDetailView.GetInstance().SetAdress(adress);
         }
         #endregion

@@ -1480,12 +1480,13 @@ namespace CaltaTo.Pages
             }
         }
         /// <summary>
-        /// Raises a change notification even when the status was already this value.
+        /// Raises a change notification, here and on the cover, even when the status was already this value.
         /// </summary>
         public void SetRecordStatus(RecordStatus status)
         {
             RecordStatus = status;
             NotifyOfPropertyChange(() => RecordStatus);
+            CoverViewModel.GetInstance().NotifyOfPropertyChange(nameof(RecordStatus));
         }
         /// <summary>
         /// 用于控制防抖

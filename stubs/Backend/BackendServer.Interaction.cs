@@ -132,6 +132,7 @@ namespace Backend
             handlers["pk/praiseList"] = body =>
             {
                 if (pk == null || (string)pk["pkId"] != (string)body?["pkId"]) return new JArray();
+                pk["ended"] = Now();
                 var since = coinsGiven.Where(g => g.Time >= (long)pk["startTime"]).ToList();
                 return new JArray(SmallClasses()
                     .Select(c => (Name: (string)c["className"], Coins: since.Where(g => ((JArray)c["students"] ?? new JArray()).Any(s => (string)s["userId"] == g.UserId)).Sum(g => g.Coins)))

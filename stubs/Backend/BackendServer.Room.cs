@@ -25,8 +25,9 @@ namespace Backend
         /// The seeded room with the roomStatus of the last class status received (see
         /// WithRoomStatus), the seconds left before its beginTime (Unix seconds), none once it has
         /// passed, a roll call still running (userSignId, and signInfo's leftTime), a word test still
-        /// running (lightMSCInfo), and, once recording has been asked for, the class state (recordStatus) and the
-        /// seconds since recording started (liveTime).
+        /// running (lightMSCInfo), the small-class PK, the group mute and the mic requests, and, once
+        /// recording has been asked for, the class state (recordStatus) and the seconds since
+        /// recording started (liveTime).
         /// </summary>
         private JToken Room(JToken seeded)
         {
@@ -43,6 +44,17 @@ namespace Backend
                 fields["signInfo"] = new JArray(new JObject { ["Key"] = "leftTime", ["Value"] = left.ToString() });
             }
             if (RunningWordTest() is JObject wordTest) fields["lightMSCInfo"] = wordTest;
+            if (pk != null)
+            {
+                // The small-class PK: running (1) after pk/start, ended (2) once its praise list was asked.
+                if (!(fields["smallClass"] is JObject smallClass)) fields["smallClass"] = smallClass = new JObject();
+                smallClass["isSmallClassPK"] = pk["ended"] != null ? 2 : 1;
+                smallClass["smallClassPkId"] = pk["pkId"];
+            }
+            // The group mute and the mic requests as the last chat/shutup (of the group) and room/linkMic left them.
+            if (Requests("chat/shutup").LastOrDefault(r => ((string)r?["op"])?.EndsWith("GroupShutup") == true) is JObject mute)
+                fields["isRoomShutup"] = (string)mute["op"] == "GroupShutup";
+            if (Requests("room/linkMic").LastOrDefault() is JObject linkMic) fields["isAllowLinkMic"] = linkMic["isAllow"];
             var records = Items("record");
             if (records.Count > 0)
             {

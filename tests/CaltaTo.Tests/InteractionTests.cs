@@ -98,6 +98,31 @@ namespace CaltaTo.Tests
             Assert.Contains("Ann", text);
         }
 
+        /// <summary>The PK state that the small-class PK and RecoverPraiseTab read after entering again.</summary>
+        private static SmPkStatus EnterAgain()
+        {
+            string pkId = RoomInfo.SmallClass.SmallClassPkId;
+            RoomInfo.SmallClass.SmallClassPkId = null;
+            Wait<int>(done => HttpRequest.teacherInit(done, err => done(-1)));
+            Assert.Equal(pkId, RoomInfo.SmallClass.SmallClassPkId);
+            return RoomInfo.SmallClass.IsSmallClassPK;
+        }
+
+        [Fact]
+        public void TheGroupMuteAndTheMicRequestsComeBackOnEnteringAgain()
+        {
+            // CommunicateViewModel.6 全员禁言, InteractionViewModel.IsAllowMic; MainViewModel.InitLive reads them.
+            HttpRequest.SetUserShutup("GroupShutup", "1001", "");
+            HttpRequest.toggleLinkMic(true);
+            server.Received(RequestUrl.LinkMic);
+            Wait<int>(done => HttpRequest.teacherInit(done, err => done(-1)));
+            Assert.True(RoomInfo.IsRoomShutup && RoomInfo.IsAllowLinkMic);
+
+            HttpRequest.SetUserShutup("CancelGroupShutup", "1001", "");
+            Wait<int>(done => HttpRequest.teacherInit(done, err => done(-1)));
+            Assert.False(RoomInfo.IsRoomShutup);
+        }
+
         [Fact]
         public void SmallClassPkPraisesTheClassesWhoseStudentsGotCoinsOnBoardsKeptByPage()
         {
@@ -107,6 +132,7 @@ namespace CaltaTo.Tests
             // SmallClassPkViewModel.SmallClassPkClicked
             dynamic started = Wait<object>(done => HttpRequest.startSmclassPK((ok, data) => done(ok ? data : null)));
             RoomInfo.SmallClass.SmallClassPkId = started["result"]["pkId"];
+            Assert.Equal(SmPkStatus.KaiQiZhong, EnterAgain());
 
             Wait<object>(done => HttpRequest.AwardStudentZXCoin((ok, data) => done(data), "3003"));
             dynamic packet = Wait<object>(done => HttpRequest.SendRedPacket("sc-1", "好好学习，天天向上", false, 2, (ok, info) => done(info)));
@@ -115,6 +141,7 @@ namespace CaltaTo.Tests
             // EndSmallClassPK
             List<string> winners = Wait<List<string>>(done => HttpRequest.getPraiseList(done, err => done(null)));
             Assert.Equal(new[] { "二班", "一班" }, winners);
+            Assert.Equal(SmPkStatus.JieShu, EnterAgain());
             TEuBoardWrapper.CreateBoardController();
             TabPage praise = SmallClassPkViewModel.GetInstance().GeneratePraiseBoard(winners);
             var pages = praise.BaseInfo.ToCustomCourseware().WhiteboardList;
