@@ -437,7 +437,7 @@ namespace CaltaTo.Pages
                                                                            {
                                                                                LogHelper.Info("再次设置文件id" + JsonConverter.Serialize(courseware, null) + errMsg);
                                                                            });
-                            var boardIds = WhiteboardManager.GetFileBoardList(item.BaseInfo.ToCourseware().fileId);
+                            var boardIds = WhiteboardManager.GetFileBoardList(courseware.fileId);
                             item.Whiteboard = new Whiteboard(boardIds[0])
                                               {
                                                   Type = WhiteboardType.Courseware,

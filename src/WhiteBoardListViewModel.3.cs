@@ -22,6 +22,8 @@ namespace CaltaTo.Pages
             RoomInfo.WhiteboardList.FindAll(w => w.Type == WhiteboardType.NormalWhiteboard).ToList()
                 .ForEach(item =>
                 {
+                    // A blank board is on the board's default file, as AddWhiteBoard marks a new one.
+                    item.FileId = "#DEFAULT";
                     // Only the tab creation goes to the dispatcher. The name sync below runs at
                     // once on the calling thread.
                     DispatcherManager.BeginInvoke(new Action(() =>

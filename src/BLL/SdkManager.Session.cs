@@ -120,12 +120,15 @@ namespace CaltaTo.BLL
             Classroom.Logout(callback);
         }
 
-        /// <summary>Starts the whiteboard in its window; OnTEBInit follows.</summary>
+        /// <summary>
+        /// Starts the whiteboard in its window for the joined classroom RoomInfo.RoomNo; OnTEBInit
+        /// follows, then OnTEBHistroyDataSyncCompleted once the room's boards are synced back.
+        /// </summary>
         public static void InitBoardSdk(int hwnd)
         {
             if (Classroom.InitBoard(hwnd) == ErrorCode.Ok)
             {
-                TEuBoardWrapper.Controller.Init(hwnd);
+                TEuBoardWrapper.Controller.Init(hwnd, RoomInfo.RoomNo);
             }
         }
 

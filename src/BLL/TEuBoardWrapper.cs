@@ -9,7 +9,7 @@ namespace CaltaTo.BLL
     /// </summary>
     public static class TEuBoardWrapper
     {
-        /// <summary>The board controller made by CreateBoardController; SdkManager.InitBoardSdk binds it to its window with Init(hwnd).</summary>
+        /// <summary>The board controller made by CreateBoardController; SdkManager.InitBoardSdk binds it to its window and classroom with Init(hwnd, roomId).</summary>
         internal static BoardController Controller { get; private set; }
 
         /// <summary>

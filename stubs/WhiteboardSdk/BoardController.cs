@@ -3,10 +3,14 @@
 // files and their pages, the current page, the zoom and the animation steps, answers from them,
 // and reports each change through Callback under the SDK's event names ("GotoBoard",
 // "AddTranscodeFile", "StatusChanged", ...), on a worker thread and in order, as the SDK reports
-// to its host.
+// to its host. As the SDK syncs a classroom's boards, it keeps each room's files, boards, current
+// page and board counter in a file, <room>.json in the CALTATO_BOARD_DIR folder or CaltaTo.Board
+// under the temp folder: Init loads them, each change saves them.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.Json;
 using System.Threading.Tasks;
 
 namespace WhiteboardSdk
@@ -24,6 +28,7 @@ namespace WhiteboardSdk
         private Task events = Task.CompletedTask;
         private int boardCounter;
         private int scale = MinScale;
+        private string roomFile;
 
         public BoardController()
         {
@@ -75,9 +80,30 @@ namespace WhiteboardSdk
             }
         }
 
-        /// <summary>Binds the board to its window; the stored boards are then ready.</summary>
-        public void Init(int hwnd)
+        /// <summary>The folder of the rooms' board files from the setting, or the default one in the temp folder.</summary>
+        private static string Folder
         {
+            get
+            {
+                string folder = Environment.GetEnvironmentVariable("CALTATO_BOARD_DIR");
+                return string.IsNullOrEmpty(folder) ? Path.Combine(Path.GetTempPath(), "CaltaTo.Board") : folder;
+            }
+        }
+
+        /// <summary>
+        /// Binds the board to its window and to the classroom roomId: the room's files, boards and
+        /// current page as last kept are synced back, then HistroyDataSyncCompleted says they are ready.
+        /// </summary>
+        public void Init(int hwnd, string roomId)
+        {
+            lock (sync)
+            {
+                roomFile = Path.Combine(Folder, roomId + ".json");
+                if (File.Exists(roomFile))
+                {
+                    Load(JsonSerializer.Deserialize<KeptRoom>(File.ReadAllText(roomFile)));
+                }
+            }
             Raise("Init");
             Raise("HistroyDataSyncCompleted");
         }
@@ -98,6 +124,7 @@ namespace WhiteboardSdk
             {
                 boardCounter++;
                 id = AddBoardTo(files[0], boardCounter + "_" + DefaultFile).Id;
+                Save();
             }
             Raise("AddBoard", "boardId", id);
             return id;
@@ -119,6 +146,7 @@ namespace WhiteboardSdk
                 {
                     GoTo(DefaultFile, true);
                 }
+                Save();
                 return true;
             }
         }
@@ -149,6 +177,7 @@ namespace WhiteboardSdk
                 {
                     AddBoardTo(file, i + "_" + file.Id);
                 }
+                Save();
             }
             Raise("AddTranscodeFile", "fileId", file.Id);
             return file.Id;
@@ -200,6 +229,7 @@ namespace WhiteboardSdk
                 {
                     GoTo(DefaultFile, true);
                 }
+                Save();
                 return true;
             }
         }
@@ -238,12 +268,12 @@ namespace WhiteboardSdk
         {
         }
 
-        /// <summary>Clears the current page's drawings (only the selected ones if selectedOnly), and its background if asked.</summary>
+        /// <summary>Nothing is drawn, so there is nothing to clear, neither drawings nor background.</summary>
         public void Clear(bool clearBackground, bool selectedOnly)
         {
         }
 
-        /// <summary>Drops every drawing and all undo/redo history on every board.</summary>
+        /// <summary>Nothing is drawn, so it only reports that there is nothing to undo or redo.</summary>
         public void Reset()
         {
             lock (sync)
@@ -291,12 +321,63 @@ namespace WhiteboardSdk
             {
                 board.CurrentStep = 0;
             }
+            Save();
             Raise("GotoBoard", "boardId", boardId, "fileId", board.FileId);
             if (board.FileId != DefaultFile)
             {
                 RaiseStep(board);
             }
             RaiseHistory();
+        }
+
+        /// <summary>Writes what is kept to the room's file, once Init has named the room.</summary>
+        private void Save()
+        {
+            if (roomFile == null)
+            {
+                return;
+            }
+            var kept = new KeptRoom
+            {
+                Files = files.Select(f => new KeptFile { Id = f.Id, DownloadUrl = f.DownloadUrl, Boards = f.BoardIds.Select(id => boards[id]).ToList() }).ToList(),
+                CurrentBoard = CurrentBoard,
+                BoardCounter = boardCounter
+            };
+            Directory.CreateDirectory(Path.GetDirectoryName(roomFile));
+            File.WriteAllText(roomFile, JsonSerializer.Serialize(kept));
+        }
+
+        private void Load(KeptRoom kept)
+        {
+            files.Clear();
+            boards.Clear();
+            foreach (KeptFile keptFile in kept.Files)
+            {
+                var file = new BoardFile(keptFile.Id, keptFile.DownloadUrl);
+                files.Add(file);
+                foreach (Board board in keptFile.Boards)
+                {
+                    boards[board.Id] = board;
+                    file.BoardIds.Add(board.Id);
+                }
+            }
+            CurrentBoard = kept.CurrentBoard;
+            boardCounter = kept.BoardCounter;
+        }
+
+        /// <summary>A room's board state as its file keeps it: the files with their pages in order.</summary>
+        private class KeptRoom
+        {
+            public List<KeptFile> Files { get; set; }
+            public string CurrentBoard { get; set; }
+            public int BoardCounter { get; set; }
+        }
+
+        private class KeptFile
+        {
+            public string Id { get; set; }
+            public string DownloadUrl { get; set; }
+            public List<Board> Boards { get; set; }
         }
 
         private void RaiseStep(Board board)

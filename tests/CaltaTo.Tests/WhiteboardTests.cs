@@ -13,20 +13,34 @@ namespace CaltaTo.Tests
     public class WhiteboardTests
     {
         [Fact]
-        public void AnAddedFileListsItsPagesUntilItIsRemoved()
+        public void ASecondStartSyncsTheRoomsFilesBoardsAndPageBack()
         {
+            string folder = Path.Combine(Path.GetTempPath(), "caltato-board-" + Guid.NewGuid());
+            Environment.SetEnvironmentVariable("CALTATO_BOARD_DIR", folder);
+            TestBackend.JoinRoom(json => { });
             TEuBoardWrapper.CreateBoardController();
+            SdkManager.InitBoardSdk(0);
             string fileId = WhiteboardManager.AddTranscodeFile("doc/index.html", "lesson.pptx", "1024x768", 3);
             List<string> pages = WhiteboardManager.GetFileBoardList(fileId);
-            Assert.Equal(3, pages.Count);
+            string blank = WhiteboardManager.AddWhiteboard(string.Empty);
+            WhiteboardManager.SwitchFile(fileId, pages[1], -1);
+
+            // The next entry: a new process, its controller synced for the room before HistroyDataSyncCompleted.
+            WhiteboardManager.AllBoards.Clear();
+            TEuBoardWrapper.CreateBoardController();
+            SdkManager.InitBoardSdk(0);
+            Assert.Equal(pages[1], WhiteboardManager.GetCurrentPage());
             var files = JsonConverter.Deserialize<List<BoardFileInfo>>(WhiteboardManager.GetFileInfoList());
             Assert.Equal(fileId, files.Single(f => f.DownloadUrl == "doc/index.html").FileId);
-
             WhiteboardManager.UpdateBoards();
             Assert.Equal(pages, WhiteboardManager.CoursewareBoards.Where(w => w.FileId == fileId).OrderBy(w => w.TimeStamp).Select(w => w.PageId));
+            Assert.NotEqual(blank, WhiteboardManager.AddWhiteboard(string.Empty));
+            WhiteboardManager.DeleteWhiteboard("#DEFAULT", blank, () => { }, e => Assert.Fail(e));
 
             WhiteboardManager.RemoveFile(fileId);
             Assert.DoesNotContain(WhiteboardManager.AllBoards, w => w.FileId == fileId);
+            Environment.SetEnvironmentVariable("CALTATO_BOARD_DIR", null);
+            Directory.Delete(folder, true);
         }
 
         [Fact]
