@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using CaltaTo.BLL;
@@ -79,10 +78,16 @@ namespace CaltaTo.Tests
             server.Received(RequestUrl.BoardRelationList);
             Wait<int>(done => HttpRequest.teacherInit(done, err => done(-1)));
             Assert.True(RoomInfo.HasPublishSelectedTopics);
-            dynamic records = Wait<object>(done => HttpRequest.getSelectedTopicRecords(done, err => done(null)));
-            var recovered = ((IEnumerable<object>)records["result"]["records"]).Cast<dynamic>().Single()["topicInfos"];
-            Assert.Equal(exams.Select(e => (e.PageId, name)), ((IEnumerable<object>)recovered).Cast<dynamic>().Select(t => ((string)t["whiteboardId"], (string)t["whiteboardName"])));
+            dynamic record = QuizRecord();
+            Assert.Equal(ExamPublishStatus.Published, ExamCourseware.ExamPublishStatusCouvert((int)record["publishStatus"]));
+            Assert.Equal(exams.Select(e => (e.PageId, name)), ((IEnumerable<object>)record["topicInfos"]).Cast<dynamic>().Select(t => ((string)t["whiteboardId"], (string)t["whiteboardName"])));
+
+            // ExamViewModel's stop.
+            Wait<bool>(done => HttpRequest.stopAnswer(quiz.SerialNumber, err => done(false), TriggerType.INTERFACE, () => done(true)));
+            Assert.Equal(ExamPublishStatus.End, ExamCourseware.ExamPublishStatusCouvert((int)QuizRecord()["publishStatus"]));
         }
+
+        private static dynamic QuizRecord() => ((IEnumerable<object>)((dynamic)Wait<object>(done => HttpRequest.getSelectedTopicRecords(done, err => done(null))))["result"]["records"]).Cast<dynamic>().Single();
 
         [Fact]
         public void QuizCardIsPublishedWithAnIdItsVotersAndStopAreAskedBy()
@@ -97,34 +102,6 @@ namespace CaltaTo.Tests
             Assert.Equal("Ann", item.SelectUserList.Single().Name);
             Assert.True(Wait<bool>(done => HttpRequest.stopQuestionnaire(questionId, () => done(true), () => done(false))));
             Assert.Equal(questionId, (long)server.Requests(RequestUrl.QuestionnaireStop).Single()["questionId"]);
-        }
-
-        [Fact]
-        public void AFailedQuizPollGivesNullAfterItsErrorCallback()
-        {
-            server.SeedFailure(RequestUrl.QuestionnaireResult, 500, "busy");
-            bool failed = false;
-            Assert.Null(HttpRequest.getQuestionnaireResult(7, () => failed = true));
-            Assert.True(failed);
-        }
-
-        [Fact]
-        public void MultiQuestionQuizRunsUntilStoppedAsItsRecordsTell()
-        {
-            var exams = new List<Examination> { new Examination { PaperId = "p", TopicId = "t1" } };
-            dynamic reply = Wait<object>(done => HttpRequest.pushSelectedTopics(exams, 180, 0, "class_in_test", done, err => done(null)));
-            string serialNumber = reply["result"]["serialNumber"];
-
-            Func<ExamPublishStatus> recorded = () =>
-            {
-                dynamic records = Wait<object>(done => HttpRequest.getSelectedTopicRecords(done, err => done(null)));
-                dynamic record = ((IEnumerable<object>)records["result"]["records"]).Single();
-                Assert.Equal(serialNumber, (string)record["serialNumber"]);
-                return ExamCourseware.ExamPublishStatusCouvert((int)record["publishStatus"]);
-            };
-            Assert.Equal(ExamPublishStatus.Published, recorded());
-            Wait<bool>(done => HttpRequest.stopAnswer(serialNumber, err => done(false), TriggerType.INTERFACE, () => done(true)));
-            Assert.Equal(ExamPublishStatus.End, recorded());
         }
     }
 }

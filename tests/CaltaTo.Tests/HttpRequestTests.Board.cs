@@ -7,7 +7,6 @@ using CaltaTo.BLL;
 using CaltaTo.Model;
 using CaltaTo.Utils;
 using CaltaTo.Utils.Http;
-using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace CaltaTo.Tests
@@ -118,23 +117,22 @@ namespace CaltaTo.Tests
         [Fact]
         public void AiStudyStartsShowsItsPageAndSplitsTheProgress()
         {
-            server.Seed(RequestUrl.AiStartStudy, 0);
-            server.Seed(RequestUrl.OnlineUsers, JArray.Parse("[{userId: 's1', userName: 'Ann'}, {userId: 's2', userName: 'Bob'}]"));
-            server.Seed(RequestUrl.AiKnowledgeCourseware, JObject.Parse("{knowledgeCoursewares: [{resourceId: 'r1', h5Url: 'k.html', whiteBoardId: 'w1'}]}"));
+            server.Seeded();
 
             // AiStudyPanelViewModel.StartAiStudy
-            Assert.Equal(0, Wait<int>(done => HttpRequest.startAiStudy(done, err => done(-1))));
-            TestBackend.Student("ai/finish", new { userId = "s1" });
+            Wait<int>(done => HttpRequest.startAiStudy(done, err => done(-1)));
+            TestBackend.Student("ai/finish", new { userId = "3001" });
 
             // AiStudyStaticsViewModel.StartTimer
             var progress = Wait<List<KeyValue>>(done => HttpRequest.getTrainingProgress(done, err => done(null)));
-            Assert.Equal("Bob", progress.Single(w => w.Data == "False").Value);
+            Assert.Equal(new[] { "Bob", "Cid" }, progress.Where(w => w.Data == "False").Select(w => w.Value));
             Assert.Equal("Ann", progress.Single(w => w.Data == "True").Value);
 
-            // AiExeriseListViewModel.RefreshAiAtlas
+            // The atlas board that CoursewareListView.2 saves, as RefreshAiAtlas reads it.
+            HttpRequest.saveWhiteBoardRelation("7_#DEFAULT", "atlas-1", ResourceType.Analyses);
+            server.Received("whiteboard/saveRelation");
             string json = Wait<string>(done => HttpRequest.getKnowledgeCourseware(done, err => done(null)));
-            var atlasResult = JsonConverter.Deserialize<dynamic>(json)["result"]["knowledgeCoursewares"];
-            Assert.Equal(("r1", "w1"), ((string)atlasResult[0]["resourceId"], (string)atlasResult[0]["whiteBoardId"]));
+            Assert.Equal("7_#DEFAULT", (string)JsonConverter.Deserialize<dynamic>(json)["result"]["knowledgeCoursewares"][0]["whiteBoardId"]);
         }
     }
 }

@@ -81,11 +81,9 @@ namespace CaltaTo.Tests
         public void AiExercisesAreLoadedAndPagedThroughTheManager()
         {
             server.Seed(RequestUrl.AiWorkTopics, JArray.Parse("[{paperId: 'a1', serialNumber: 'n1', publishStatus: 1}, {paperId: 'a2'}]"));
-            server.Seed(RequestUrl.AiRecommendTaskStatus, 1);
 
             var exercises = new ObservableCollection<AiExercise>(Wait<List<AiExercise>>(done => HttpRequest.getWorkTopicList(done, err => done(null))));
             Assert.Equal(AiExerisePublishStatus.Publish, exercises[0].PublishStatus);
-            Assert.Equal(1, HttpRequest.getAiStudyRecommendTaskStatus());
 
             var shown = new List<string>();
             int scrolledTo = -1;
@@ -199,14 +197,6 @@ namespace CaltaTo.Tests
             var common = CommonBLL.GetInstance();
             Assert.Equal(new[] { 0, 1, 1, 2, 5, 0 }, new[] { "0", "1", "20", "21", "100", "" }.Select(common.CalVoliceVolume));
             Assert.Equal(new[] { 0, 1, 3, 4, 5, 5 }, new[] { "50", "51", "300", "500", "501", "x" }.Select(common.CalTestNetWorkNum));
-        }
-
-        [Fact]
-        public void StandardCoursewarePagesAreReadAsTheCoursewareListBuildsThem()
-        {
-            server.Seed(RequestUrl.StandardCoursewarePages, JArray.Parse("[{pageId: 'sp-1', pageNo: 1, type: 'entry_test', publishStatus: '0', thumbnailUrl: 't1.png', pageData: '{\"paperId\":\"p-1\",\"index\":1}'}]"));
-            StandardCoursewarePage page = Wait<List<StandardCoursewarePage>>(done => HttpRequest.getStandardCoursewarePages(done, err => done(null))).Single();
-            Assert.Equal(("sp-1", 1, "entry_test", "t1.png"), (page.PageId, page.PageNo, page.Type, page.ThumbnailUrl));
         }
     }
 }

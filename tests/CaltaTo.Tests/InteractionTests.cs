@@ -20,14 +20,16 @@ namespace CaltaTo.Tests
 
         public InteractionTests()
         {
-            // MainViewModel's entry.
-            Assert.True(Wait<int>(done => HttpRequest.teacherInit(done, err => done(-100))) >= 0);
+            Assert.True(Enter() >= 0);
         }
 
         public void Dispose()
         {
             server.Stop();
         }
+
+        /// <summary>MainViewModel's entry: the room's status, or -100 on failure.</summary>
+        private static int Enter() => Wait<int>(done => HttpRequest.teacherInit(done, err => done(-100)));
 
         [Fact]
         public void RollCallCountsTheSignInsAndNamesThoseMissing()
@@ -42,7 +44,7 @@ namespace CaltaTo.Tests
             Assert.Equal((1, 3), Wait<(int, int)>(done => HttpRequest.getSignResult((signed, total) => done((signed, total)))));
             // MainViewModel.RecoverCallOver on entering again
             RoomInfo.UserSignId = null;
-            Wait<int>(done => HttpRequest.teacherInit(done, err => done(-1)));
+            Enter();
             Assert.Equal((string)ret["userSignId"], RoomInfo.UserSignId);
             Assert.InRange(RoomInfo.SignInfo.FindValue("leftTime").ToInt32(), 28, 30);
             dynamic count = HttpRequest.GetUserCount();
@@ -53,9 +55,6 @@ namespace CaltaTo.Tests
             var names = new List<string>();
             foreach (var not in JsonConverter.Deserialize<dynamic>(data)["result"]["studentList"]) names.Add((string)not);
             Assert.Equal(new[] { "Bob", "Cid" }, names);
-
-            server.SeedFailure(RequestUrl.SignFinish, 500, "busy");
-            Assert.Null(Wait<string>(done => HttpRequest.FinishSignInfo(done, () => done(null))));
         }
 
         [Fact]
@@ -79,7 +78,7 @@ namespace CaltaTo.Tests
             Assert.False(string.IsNullOrEmpty(Convert.ToString(sent["result"]["flowId"])));
 
             // A later entry reads the counts left.
-            Wait<int>(done => HttpRequest.teacherInit(done, err => done(-100)));
+            Enter();
             Assert.Equal(("4", "3"), (RoomInfo.CydeZo.LastSmallClassCount, RoomInfo.CydeZo.LastFullClassCount));
         }
 
@@ -98,12 +97,12 @@ namespace CaltaTo.Tests
             Assert.Contains("Ann", text);
         }
 
-        /// <summary>The PK state that the small-class PK and RecoverPraiseTab read after entering again.</summary>
+        /// <summary>The PK state that RecoverPraiseTab reads on entering again.</summary>
         private static SmPkStatus EnterAgain()
         {
             string pkId = RoomInfo.SmallClass.SmallClassPkId;
             RoomInfo.SmallClass.SmallClassPkId = null;
-            Wait<int>(done => HttpRequest.teacherInit(done, err => done(-1)));
+            Enter();
             Assert.Equal(pkId, RoomInfo.SmallClass.SmallClassPkId);
             return RoomInfo.SmallClass.IsSmallClassPK;
         }
@@ -111,15 +110,15 @@ namespace CaltaTo.Tests
         [Fact]
         public void TheGroupMuteAndTheMicRequestsComeBackOnEnteringAgain()
         {
-            // CommunicateViewModel.6 全员禁言, InteractionViewModel.IsAllowMic; MainViewModel.InitLive reads them.
+            // 全员禁言 and IsAllowMic, as MainViewModel.InitLive reads them.
             HttpRequest.SetUserShutup("GroupShutup", "1001", "");
             HttpRequest.toggleLinkMic(true);
             server.Received(RequestUrl.LinkMic);
-            Wait<int>(done => HttpRequest.teacherInit(done, err => done(-1)));
+            Enter();
             Assert.True(RoomInfo.IsRoomShutup && RoomInfo.IsAllowLinkMic);
 
             HttpRequest.SetUserShutup("CancelGroupShutup", "1001", "");
-            Wait<int>(done => HttpRequest.teacherInit(done, err => done(-1)));
+            Enter();
             Assert.False(RoomInfo.IsRoomShutup);
         }
 

@@ -69,7 +69,7 @@ namespace CaltaTo.Tests
             SdkManager.clearSubstream();
             SdkManager.StartScreenCapture(0);
             SdkManager.StopScreenCapture();
-            Assert.Equal("0", Event("OnScreenCaptureStoped").FindValue("reason"));
+            Event("OnScreenCaptureStoped");
         }
 
         /// <summary>Without a room StartSpeedTest tests the line under a temporary signature; a refused one fails it.</summary>

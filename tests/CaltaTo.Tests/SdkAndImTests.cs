@@ -65,7 +65,7 @@ namespace CaltaTo.Tests
             Assert.Equal("{\"msg\":\"hi\"}", received[0][1]);
             Assert.False(string.IsNullOrEmpty(received[0][3]));
 
-            // The chat lists it after the room's seeded history (InitMessageList, then AddMsg).
+            // The chat lists it after the seeded history (InitMessageList, then AddMsg).
             var server = TestBackend.Start().Seeded();
             var chat = new ObservableCollection<Message>();
             foreach (var item in HttpRequest.GetChatMsg(-1, new List<string>())) chat.AddMsg(new Message { MsgSeq = item.msgSeq.ToString() });

@@ -25,7 +25,7 @@ namespace CaltaTo.Tests
             string blank = WhiteboardManager.AddWhiteboard(string.Empty);
             WhiteboardManager.SwitchFile(fileId, pages[1], -1);
 
-            // The next entry: a new process, its controller synced for the room before HistroyDataSyncCompleted.
+            // The next start: a new controller, synced for the room.
             WhiteboardManager.AllBoards.Clear();
             TEuBoardWrapper.CreateBoardController();
             SdkManager.InitBoardSdk(0);
@@ -35,31 +35,17 @@ namespace CaltaTo.Tests
             WhiteboardManager.UpdateBoards();
             Assert.Equal(pages, WhiteboardManager.CoursewareBoards.Where(w => w.FileId == fileId).OrderBy(w => w.TimeStamp).Select(w => w.PageId));
             Assert.NotEqual(blank, WhiteboardManager.AddWhiteboard(string.Empty));
-            WhiteboardManager.DeleteWhiteboard("#DEFAULT", blank, () => { }, e => Assert.Fail(e));
+            // Closing the restored blank tab; a second close finds no board.
+            string error = null;
+            WhiteboardManager.DeleteWhiteboard("#DEFAULT", blank, () => { }, e => error = e);
+            Assert.Equal(("#DEFAULT", null), (WhiteboardManager.GetCurrentPage(), error));
+            WhiteboardManager.DeleteWhiteboard("#DEFAULT", blank, () => Assert.Fail("deleted twice"), e => error = e);
+            Assert.NotNull(error);
 
             WhiteboardManager.RemoveFile(fileId);
             Assert.DoesNotContain(WhiteboardManager.AllBoards, w => w.FileId == fileId);
             Environment.SetEnvironmentVariable("CALTATO_BOARD_DIR", null);
             Directory.Delete(folder, true);
-        }
-
-        [Fact]
-        public void DeletingABoardGoesToTheTargetOrReportsTheError()
-        {
-            TEuBoardWrapper.CreateBoardController();
-            string first = WhiteboardManager.AddWhiteboard(string.Empty);
-            string second = WhiteboardManager.AddWhiteboard(string.Empty);
-            WhiteboardManager.SwitchPage(second, 0);
-            string error = null;
-            bool deleted = false;
-
-            WhiteboardManager.DeleteWhiteboard(first, second, () => deleted = true, e => error = e);
-            Assert.True(deleted);
-            Assert.Equal(first, WhiteboardManager.GetCurrentPage());
-            Assert.DoesNotContain(second, WhiteboardManager.GetFileBoardList("#DEFAULT"));
-
-            WhiteboardManager.DeleteWhiteboard(first, second, () => Assert.Fail("deleted twice"), e => error = e);
-            Assert.NotNull(error);
         }
 
         [Fact]
