@@ -550,6 +550,8 @@ namespace CaltaTo.Pages
             });
             task.Start();
 
+            // The room's setting is no click: the switch's 3-s throttle from its creation lets it through.
+            InteractionViewModel.GetInstance().LastSwitchMicTime = DateTime.MinValue;
             InteractionViewModel.GetInstance().IsAllowMic = RoomInfo.IsAllowLinkMic;
             InteractionViewModel.GetInstance().LockScreen = RoomInfo.IsLockScreen ? "开启锁屏" : "关闭锁屏";
             InteractionViewModel.GetInstance().UpdateLockScreenUI();

@@ -110,7 +110,7 @@ namespace CaltaTo.Tests
         [Fact]
         public void TheGroupMuteAndTheMicRequestsComeBackOnEnteringAgain()
         {
-            // 全员禁言 and IsAllowMic, as MainViewModel.InitLive reads them.
+            // 全员禁言 and 允许要麦, as IsGroupBanSpeech and MainViewModel.InitLive read them.
             HttpRequest.SetUserShutup("GroupShutup", "1001", "");
             HttpRequest.toggleLinkMic(true);
             server.Received(RequestUrl.LinkMic);
