@@ -27,7 +27,7 @@ namespace CaltaTo.Tests
             Assert.Equal((1, 2), ((int)counts["result"]["submitNumber"], (int)counts["result"]["totalNumber"]));
             // LightMSCViewModel.RestartRecovery on entering again
             server.Seed(RequestUrl.TeacherInit, new JObject());
-            Wait<int>(done => HttpRequest.teacherInit(done, err => done(-1)));
+            TestBackend.TeacherInit();
             Assert.Equal((0, serialNumber), (RoomInfo.lightMSCInfo.publishStatus, RoomInfo.lightMSCInfo.serialNumber));
 
             Assert.True(Wait<bool>(done => HttpRequest.LightMSCFinish(serialNumber, (ok, data) => done(ok))));
@@ -76,7 +76,7 @@ namespace CaltaTo.Tests
 
             HttpRequest.saveWhiteBoardRelationList(exams.Select(e => new CoursewarePageRelation { resourceId = e.PaperId + "_" + e.TopicId, whiteBoardId = e.PageId, whiteboardName = name }).ToList(), ResourceType.MultiTopic);
             server.Received(RequestUrl.BoardRelationList);
-            Wait<int>(done => HttpRequest.teacherInit(done, err => done(-1)));
+            TestBackend.TeacherInit();
             Assert.True(RoomInfo.HasPublishSelectedTopics);
             dynamic record = QuizRecord();
             Assert.Equal(ExamPublishStatus.Published, ExamCourseware.ExamPublishStatusCouvert((int)record["publishStatus"]));

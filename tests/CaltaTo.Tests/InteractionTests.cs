@@ -20,16 +20,13 @@ namespace CaltaTo.Tests
 
         public InteractionTests()
         {
-            Assert.True(Enter() >= 0);
+            Assert.True(TeacherInit() >= 0);
         }
 
         public void Dispose()
         {
             server.Stop();
         }
-
-        /// <summary>MainViewModel's entry: the room's status, or -100 on failure.</summary>
-        private static int Enter() => Wait<int>(done => HttpRequest.teacherInit(done, err => done(-100)));
 
         [Fact]
         public void RollCallCountsTheSignInsAndNamesThoseMissing()
@@ -44,7 +41,7 @@ namespace CaltaTo.Tests
             Assert.Equal((1, 3), Wait<(int, int)>(done => HttpRequest.getSignResult((signed, total) => done((signed, total)))));
             // MainViewModel.RecoverCallOver on entering again
             RoomInfo.UserSignId = null;
-            Enter();
+            TeacherInit();
             Assert.Equal((string)ret["userSignId"], RoomInfo.UserSignId);
             Assert.InRange(RoomInfo.SignInfo.FindValue("leftTime").ToInt32(), 28, 30);
             dynamic count = HttpRequest.GetUserCount();
@@ -78,7 +75,7 @@ namespace CaltaTo.Tests
             Assert.False(string.IsNullOrEmpty(Convert.ToString(sent["result"]["flowId"])));
 
             // A later entry reads the counts left.
-            Enter();
+            TeacherInit();
             Assert.Equal(("4", "3"), (RoomInfo.CydeZo.LastSmallClassCount, RoomInfo.CydeZo.LastFullClassCount));
         }
 
@@ -102,7 +99,7 @@ namespace CaltaTo.Tests
         {
             string pkId = RoomInfo.SmallClass.SmallClassPkId;
             RoomInfo.SmallClass.SmallClassPkId = null;
-            Enter();
+            TeacherInit();
             Assert.Equal(pkId, RoomInfo.SmallClass.SmallClassPkId);
             return RoomInfo.SmallClass.IsSmallClassPK;
         }
@@ -114,11 +111,11 @@ namespace CaltaTo.Tests
             HttpRequest.SetUserShutup("GroupShutup", "1001", "");
             HttpRequest.toggleLinkMic(true);
             server.Received(RequestUrl.LinkMic);
-            Enter();
+            TeacherInit();
             Assert.True(RoomInfo.IsRoomShutup && RoomInfo.IsAllowLinkMic);
 
             HttpRequest.SetUserShutup("CancelGroupShutup", "1001", "");
-            Enter();
+            TeacherInit();
             Assert.False(RoomInfo.IsRoomShutup);
         }
 

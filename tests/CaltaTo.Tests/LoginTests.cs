@@ -20,11 +20,6 @@ namespace CaltaTo.Tests
             server.Stop();
         }
 
-        private static int TeacherInit()
-        {
-            return Wait<int>(done => HttpRequest.teacherInit(done, err => done(-100)));
-        }
-
         [Fact]
         public void TheSeededTeacherCreatesTheRoomThenRejoinsIt()
         {

@@ -44,25 +44,20 @@ namespace CaltaTo.Tests
             Assert.False(PermissionExtend.HasPermission(teacher, PermissionType.WhiteboardTool));
         }
 
-        private static void TeacherInit()
-        {
-            TestBackend.Wait<int>(done => HttpRequest.teacherInit(done, err => done(-100)));
-        }
-
         [Fact]
         public void ReenteringAStartedClassFindsItStartedAndTheTimeBeforeClassComesFromTheRoom()
         {
             long beginTime = DateTimeOffset.Now.ToUnixTimeSeconds() + 600;
             server.Seed(RequestUrl.TeacherInit, JObject.FromObject(new { roomStatus = 0, beginTime }));
             AppStatus.RecordStatus = RecordStatus.WaitingClass;
-            TeacherInit();
+            TestBackend.TeacherInit();
             Assert.InRange(RoomInfo.BeginClassRemainTime, 595, 600);
             Assert.Equal(RecordStatus.WaitingClass, AppStatus.RecordStatus);
 
             // WhiteBoardViewModel.StartClass; the teacher enters again.
             Assert.True(TestBackend.Wait<bool>(done => HttpRequest.onlineRecordStart("TEACHER", done)));
             AppStatus.RecordStatus = RecordStatus.WaitingClass;
-            TeacherInit();
+            TestBackend.TeacherInit();
             Assert.Equal(RecordStatus.BeginClassed, AppStatus.RecordStatus);
         }
 

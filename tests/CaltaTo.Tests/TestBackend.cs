@@ -61,6 +61,9 @@ namespace CaltaTo.Tests
             return done.Task.Result;
         }
 
+        /// <summary>MainViewModel's entry (LoginViewModel.Submit): the room's status, or -100 on failure.</summary>
+        public static int TeacherInit() => Wait<int>(done => HttpRequest.teacherInit(done, err => done(-100)));
+
         /// <summary>What a student's client posts to the route: the answer's result.</summary>
         public static JToken Student(string route, object body)
         {
