@@ -51,9 +51,10 @@ namespace Backend
             handlers["member/nickNames"] = body => new JArray(OnlineSeed()
                 .Where(m => (body?["userIds"] as JArray ?? new JArray()).Any(id => (string)id == (string)m["userId"])).Select(m => m.DeepClone()));
             // The students who went offline with messages waiting, as the far side reports them
-            // (offline/leave {userId}), until the assistant handles them (offline/handle).
+            // (offline/leave {userId}, once a student), until the assistant handles them (offline/handle).
             handlers["offline/leave"] = body =>
             {
+                Items("offline").RemoveAll(s => (string)s["userId"] == (string)body?["userId"]);
                 Items("offline").Add(new JObject { ["userId"] = body?["userId"], ["offlineTime"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") });
                 return null;
             };

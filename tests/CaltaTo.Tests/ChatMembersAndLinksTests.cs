@@ -70,6 +70,7 @@ namespace CaltaTo.Tests
         public void AnOfflineStudentWaitsInThePendingListUntilHandled()
         {
             TestBackend.Student("offline/leave", new { userId = "3001" });
+            TestBackend.Student("offline/leave", new { userId = "3001" });
             // PendingListViewModel.GetPendingMsgs, then ProcessOfflineStudent
             var pending = TestBackend.Wait<(ConcurrentDictionary<string, OfflineStudentInfo>, int)>(done => HttpRequest.getPendingMsgs((list, count) => done((list, count))));
             Assert.Equal((1, "3001"), (pending.Item2, pending.Item1.Single().Value.UserId));
