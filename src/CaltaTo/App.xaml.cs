@@ -270,10 +270,16 @@ namespace CaltaTo
                             break;
                         }
                     }
+                    if (string.IsNullOrEmpty(logFilePath))
+                    {
+                        logFilePath = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "\\CaltaTo\\";
+                        IniHelper.Ini_Write("LogFilePathConfig", "LogFilePath", logFilePath);
+                    }
                 }
                 else if (drives.Length == 1)
                 {
                     logFilePath = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "\\CaltaTo\\";
+                    IniHelper.Ini_Write("LogFilePathConfig", "LogFilePath", logFilePath);
                 }
                 else
                 {
