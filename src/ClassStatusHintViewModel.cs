@@ -128,7 +128,7 @@ namespace CaltaTo.Pages
             get
             {
                 // In "check" mode the getter always returns false, whatever flag is stored. The
-                // setter compares against this getter, not the stored field.
+                // setter compares against the stored field, not this getter.
                 if (RoomInfo.Mode == "check")
                 {
                     return false;
@@ -140,7 +140,7 @@ namespace CaltaTo.Pages
             }
             set
             {
-                if (ClassStatusHintDisplay == value) return;
+                if (_ClassStatusHintDisplay == value) return;
                 _ClassStatusHintDisplay = value;
                 // The bubble is opened and closed by the title "课程提醒". Both branches must use the
                 // same key, or the close call will not find the open bubble.
