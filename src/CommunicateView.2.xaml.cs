@@ -151,6 +151,7 @@ namespace CaltaTo.Pages
                     if (member != null)
                     {
                         var userName = member.Name;
+                        MemberOperation.OfflineMember(userId);
                         // The list removal is queued to the UI thread. The name is read first so
                         // the log line does not touch the member later.
                         DispatcherManager.BeginInvoke(new Action(() =>
