@@ -66,7 +66,7 @@ namespace CaltaTo.Pages
                     }
                 }
 
-                System.Console.WriteLine("视频 " + userId + " " + available.ToString() + " " + member.ConnectStatus.ToString() + " " + member.ConnectType.ToString());
+                System.Console.WriteLine("视频 " + userId + " " + available.ToString() + " " + member?.ConnectStatus.ToString() + " " + member?.ConnectType.ToString());
                 if (available)
                 {
                     LogHelper.Info("主路视频触发 开" + JsonConverter.Serialize(retList));
@@ -117,11 +117,14 @@ namespace CaltaTo.Pages
                 else
                 {
                     // A pending mic-request tag survives video going off. Any other tag is reset.
-                    if (member.Tag != MemberTagType.RequestMic)
+                    if (member != null && member.Tag != MemberTagType.RequestMic)
                     {
                         member.Tag = MemberTagType.None;
                     }
-                    member.VoiceQuality = 0;
+                    if (member != null)
+                    {
+                        member.VoiceQuality = 0;
+                    }
                     MultiConnectView.GetInstance().VideoOff(userId);
                 }
             }
