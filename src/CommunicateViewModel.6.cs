@@ -294,7 +294,7 @@ namespace CaltaTo.Pages
                 {
                     waitMemberSelectItem.IsWaitMic = false;
                     IMManager.SendingCloseMicMsg(waitMemberSelectItem.ID);
-                    CancelMemberStatus(memberSelectItem, waitMemberSelectItem.Status);
+                    CancelMemberStatus(waitMemberSelectItem, waitMemberSelectItem.Status);
                     IMManager.SendAllowRequestMicMsg(ConnectInfo.IsAllowConnect);
                     // Detaching the handler together with the reset to 5 makes the countdown run
                     // once per wait; the next wait has to attach the handler again.
@@ -342,6 +342,8 @@ namespace CaltaTo.Pages
                 }
                 else
                 {
+                    addMsg.SubText = "全员禁言已关闭";
+
                     Task.Run(() =>
                     {
                         HttpRequest.SetUserShutup("CancelGroupShutup", RoomInfo.TeacherId, "");
