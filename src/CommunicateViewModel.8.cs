@@ -64,8 +64,9 @@ namespace CaltaTo.Pages
                         {
                             // Each match runs from the word's first char to its last char. For msg
                             // "abcxyz" and word "bc", j = 4, so 6 - 4 = 2 stars give "a**xyz".
-                            int j = Regex.Replace(dc["msg"], $"{w[0].ToString()}(.*?){w[w.Length - 1].ToString()}", string.Empty).Length;
-                            dc["msg"] = Regex.Replace(dc["msg"], $"{w[0].ToString()}(.*?){w[w.Length - 1].ToString()}", "".PadRight(dc["msg"].Length - j, '*'));
+                            string p = w.Length == 1 ? w : $"{w[0].ToString()}(.*?){w[w.Length - 1].ToString()}";
+                            int j = Regex.Replace(dc["msg"], p, string.Empty).Length;
+                            dc["msg"] = Regex.Replace(dc["msg"], p, "".PadRight(dc["msg"].Length - j, '*'));
                         }
 
                         // The masked text is rebuilt as type 3 and sent again, so this callback
