@@ -93,6 +93,7 @@ namespace CaltaTo.Pages
 		#region 变量
 		public Action showConfirmAction;
 		long lastmsgId;
+		int memberSearchVersion;
 		DateTime lastRefreshMemberTime;
 		int refreshMemberInterval = 5;
 		bool ClickOnRefreshMember = true;
@@ -774,6 +775,8 @@ namespace CaltaTo.Pages
             // Earlier results are cleared before every keystroke's search, so the list holds only
             // matches for the current text.
             SearchStudentList.Clear();
+            int searchVersion = ++memberSearchVersion;
+            string searchText = memberSearchInputStr;
             if (!string.IsNullOrWhiteSpace(memberSearchInputStr))
             {
                 IsSearchMember = true;
@@ -784,11 +787,12 @@ namespace CaltaTo.Pages
                 {
                     foreach (var member in RoomInfo.MemberDictionary)
                     {
-                        if (member.Value.Name.Contains(memberSearchInputStr))
+                        if (member.Value.Name.Contains(searchText))
                         {
                             DispatcherManager.BeginInvoke((Action)(() =>
                             {
-                                SearchStudentList.Add(member.Value);
+                                if (searchVersion == memberSearchVersion)
+                                    SearchStudentList.Add(member.Value);
                             }));
                         }
                     }
@@ -912,7 +916,7 @@ namespace CaltaTo.Pages
                 {
                     // Only the first returned item's id is recorded, because the loop breaks at
                     // once. An empty result leaves lastmsgId unchanged.
-                    lastmsgId = Convert.ToInt32(item.id);
+                    lastmsgId = Convert.ToInt64(item.id);
                     break;
                 }
                 foreach (var item in data)
