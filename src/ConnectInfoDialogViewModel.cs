@@ -299,6 +299,7 @@ namespace CaltaTo.Pages
                         {
                             //发送广播消息
                             IMManager.SendConnectionBroadcastMsg(Member.ConnectType);
+                            timer.Stop();
                             GetInstance().Close();
                         }
                     }
