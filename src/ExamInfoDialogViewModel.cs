@@ -227,9 +227,10 @@ namespace CaltaTo.Pages
                         DispatcherManager.BeginInvoke(() =>
                         {
                             dynamic rdata = JsonConverter.Deserialize<dynamic>(json);
-                            // An unparsable response adds no rows. Rows are appended, and nothing
-                            // here clears the list first.
+                            // An unparsable response adds no rows. The list is cleared before the
+                            // rows are added.
                             if (rdata == null) return;
+                            answersheetStaticsItem.SelectUserList.Clear();
                             foreach (var item in rdata["result"]["studentList"])
                             {
                                 answersheetStaticsItem.SelectUserList.Add(new Member
