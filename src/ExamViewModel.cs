@@ -263,7 +263,7 @@ namespace CaltaTo.Pages
                 return;
             }
             // The flag is set before the background load starts, so a second call returns at once
-            // even while the first load is still running or after it has failed.
+            // while the first load is still running. A failed load clears it so a later call retries.
             IsControlLoaded = true;
             // Loading runs on a thread-pool thread, so the selection and list properties below are
             // assigned off the UI thread.
@@ -293,7 +293,11 @@ namespace CaltaTo.Pages
                     // The first oral package is always the one shown after loading.
                     RefreshOralItemList(OralPackageList[0].PaperId);
                 }
-            });
+            }).ContinueWith(t =>
+            {
+                LogHelper.Warn("试卷列表加载异常 异常信息：" + t.Exception.ToString());
+                IsControlLoaded = false;
+            }, TaskContinuationOptions.OnlyOnFaulted);
         }
 
         /// <summary>
