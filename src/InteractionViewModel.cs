@@ -1047,7 +1047,7 @@ namespace CaltaTo.Pages
                 //刷新"已经在连麦"或者"同意"连麦学生的状态
                 CommunicateViewModel.GetInstance().RefreshConnectStatus();
 
-                multiConnectVM.RequestClose();
+                multiConnectVM?.RequestClose();
                 UserActionManager.StopAllMicConnectAction(1); //结束连麦
             });
         }
