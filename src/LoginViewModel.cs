@@ -77,6 +77,7 @@ namespace CaltaTo.Pages
         private IWindowManager windowManager;
         private DispatcherTimer _loginTimer;
         private bool _isJoinClassroom;
+        private bool _joinRetried;
         private bool IsJoinClassroom
         {
             get => _isJoinClassroom;
@@ -560,9 +561,10 @@ namespace CaltaTo.Pages
                              LogHelper.Info(errMsg);
                              JoinClassRoom();
                              break;
-                        // Other codes only log and clear IsLogining. No hint is shown here.
+                        // Other codes log, show a hint and clear IsLogining.
                         default:
                             LogHelper.Error("登录流程：教室创建失败：" + errCode + "-" + errMsg);
+                            ShowHint(errCode + "-" + errMsg);
                             IsLogining = false;
                             break;
 
@@ -651,10 +653,18 @@ namespace CaltaTo.Pages
                     else
                     {
                         LogHelper.Error("登录流程：加入教室失败:" + errCode + "-" + errMsg);
-                        // A failed join goes back to CreateClassroom, which joins again on 0,
-                        // 10021 or 10025. The create/join cycle keeps repeating while join fails
-                        // and create returns one of those codes.
-                        CreateClassroom();
+                        // A first failed join goes back to CreateClassroom, which joins again on 0,
+                        // 10021 or 10025. A second failed join shows a hint and stops.
+                        if (!_joinRetried)
+                        {
+                            _joinRetried = true;
+                            CreateClassroom();
+                        }
+                        else
+                        {
+                            ShowHint(errCode + "-" + errMsg);
+                            IsLogining = false;
+                        }
                     }
 
                 });
