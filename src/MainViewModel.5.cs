@@ -64,7 +64,7 @@ namespace CaltaTo.Pages
                                     var msgBoxInfo = new MessageBoxInfo()
                                     {
                                         MessageType = MessageType.Toast,
-                                        ShowText = $"[{member.Name}]拒绝了连麦",
+                                        ShowText = $"[{member?.Name}]拒绝了连麦",
                                     };
                                     // The toast is shown on the dispatcher at Send priority, so it
                                     // runs ahead of other queued work.
