@@ -145,9 +145,9 @@ namespace CaltaTo.Pages
                 }
 
                 var addList = new List<KeyValue>();
-                // Entries are added and member levels updated only when more than one entry
+                // Entries are added and member levels updated when at least one entry
                 // arrives. A single entry still updates values and removes missing members above.
-                if (VoiceList.Count > 1)
+                if (VoiceList.Count > 0)
                 {
                     foreach (var item in VoiceList)
                     {
