@@ -311,6 +311,11 @@ namespace CaltaTo.Pages
                 IsOpenCamera = true;
                 SdkManager.SwitchCamera(keyValue.Key);
                 phoneCmrActived = SdkManager.OpenCamera(true);
+                if (!phoneCmrActived)
+                {
+                    IsOpenCamera = false;
+                    MainViewModel.GetInstance().EnableCustomVideoCapture(true);
+                }
                 Utils.Logger.LogHelper.Info("打开摄像头");
                 MainViewModel.GetInstance().vedioPanelVisible = true;
             }
