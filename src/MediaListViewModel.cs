@@ -235,7 +235,7 @@ namespace CaltaTo.Pages
                 var info = TICWrapper.GetVodFileInfo(path).ToContentString().Deserialize<Dictionary<string, string>>().ToKeyValueList();
                 if (info == null)
                 {//解析不出时 不添加
-                    return;
+                    continue;
                 }
                 int videoWidth = info.FindValue("videoWidth").ToInt32();
                 int videoHeight = info.FindValue("videoHeight").ToInt32();
