@@ -774,6 +774,7 @@ namespace CaltaTo.Pages
                         timer.Interval = TimeSpan.FromSeconds(3);
                         timer.Tick += (sender, e) =>
                         {
+                            timer.Stop();
                             this.RequestClose();
                         };
                         timer.Start();
@@ -786,6 +787,7 @@ namespace CaltaTo.Pages
                         timer.Interval = TimeSpan.FromSeconds(2);
                         timer.Tick += (sender, e) =>
                         {
+                            timer.Stop();
                             this.RequestClose();
                         };
                         timer.Start();
@@ -910,7 +912,7 @@ namespace CaltaTo.Pages
             }
             else
             {
-                HideWindow("MessageWindow");
+                CloseWindow("MessageWindow");
             }
         }
 
