@@ -157,7 +157,7 @@ namespace CaltaTo.Pages
             List<string> devNameList = MicDetectiveViewModel.GetInstance().GetMicDeviceNameList();
             if (currentIndex >= 0 && devNameList != null && devNameList.Count > 0)
             {
-                devName = MicDetectiveViewModel.GetInstance().GetMicDeviceByIndex(currentIndex).Value;
+                devName = MicDetectiveViewModel.GetInstance().GetMicDeviceByIndex(currentIndex)?.Value;
             }
 
             // Both the Update and the plain properties receive the same result and name.
