@@ -152,7 +152,7 @@ namespace CaltaTo.Pages
             foreach (var keyValue in ConnectList)
             {
                 // The switch button shows if any connected member uses the Video connect type.
-                if (RoomInfo.MemberDictionary.GetMember(keyValue.Key).ConnectType == Model.ConnectType.Video)
+                if (RoomInfo.MemberDictionary.GetMember(keyValue.Key)?.ConnectType == Model.ConnectType.Video)
                 {
                     (this.DataContext as MultiConnectViewModel).IsShowSwitchButton = true;
                 }
@@ -197,7 +197,7 @@ namespace CaltaTo.Pages
         /// <param name="userId">连主播userId</param>
         public void VideoOn(string userId)
         {
-            GetConnectView(userId).OnVideoOn();
+            GetConnectView(userId)?.OnVideoOn();
         }
 
         /// <summary>
@@ -220,7 +220,7 @@ namespace CaltaTo.Pages
         /// <param name="userId">连主播userId</param>
         public void AudioOn(string userId)
         {
-            GetConnectView(userId).OnAudioOn();
+            GetConnectView(userId)?.OnAudioOn();
         }
 
         /// <summary>
