@@ -361,6 +361,8 @@ namespace CaltaTo.Pages
             }
             // The Interval set next decides the tick, one second, so each tick takes one second
             // off PublishRemainTime.
+            timer.Stop();
+            timer.Dispose();
             timer = new System.Timers.Timer(PublishTotalTime);
             timer.Interval = 1000;
             // Elapsed runs on a thread-pool thread, so these property changes and the stop
