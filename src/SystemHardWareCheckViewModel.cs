@@ -285,11 +285,12 @@ namespace CaltaTo.Pages
         {
             initCheckStatus();
             
+            IsNetWork = false;
             StartSpeedTest();
 
             // Fallback for when no speed result has arrived by the time this timer fires.
-            // IsNetWork is set only in OnSpeedTest and initCheckStatus does not reset it, so after
-            // the first result this fallback never applies again.
+            // IsNetWork is cleared on each render before the speed test starts and set in
+            // OnSpeedTest, so the fallback applies whenever this render gets no result in time.
             TimerHelper.SetTimeOut(10, (() =>
             {
                 if (!IsNetWork)
