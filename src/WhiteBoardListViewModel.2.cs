@@ -101,7 +101,11 @@ namespace CaltaTo.Pages
                                 }
                                 // Oral topic numbers come only from the topics of the first oral
                                 // package, matched by TopicId.
-                                oralQuestion.TopicNumber = topicList.Where(w => w.TopicId == oralQuestion.TopicId).FirstOrDefault().TopicNumber;
+                                var matchedTopic = topicList.Where(w => w.TopicId == oralQuestion.TopicId).FirstOrDefault();
+                                if (matchedTopic != null)
+                                {
+                                    oralQuestion.TopicNumber = matchedTopic.TopicNumber;
+                                }
                                 question = oralQuestion;
                             }
                             break;
