@@ -79,7 +79,7 @@ namespace CaltaTo.Tests
         }
     }
 
-    /// <summary>The connect broadcast after the link states that CommunicateViewModel.4 sets.</summary>
+    /// <summary>The connect broadcast after the link states that CommunicateViewModel.ExecConnectOperation sets.</summary>
     [Collection("ClassroomSdk")]
     public class ConnectBroadcastTests : IDisposable
     {

@@ -128,7 +128,7 @@ namespace CaltaTo.Tests
             Assert.Equal(new[] { "Bob", "Cid" }, progress.Where(w => w.Data == "False").Select(w => w.Value));
             Assert.Equal("Ann", progress.Single(w => w.Data == "True").Value);
 
-            // The atlas board that CoursewareListView.2 saves, as RefreshAiAtlas reads it.
+            // The atlas board that CoursewareListViewModel saves, as RefreshAiAtlas reads it.
             HttpRequest.saveWhiteBoardRelation("7_#DEFAULT", "atlas-1", ResourceType.Analyses);
             server.Received("whiteboard/saveRelation");
             string json = Wait<string>(done => HttpRequest.getKnowledgeCourseware(done, err => done(null)));

@@ -82,9 +82,9 @@ namespace CaltaTo.Tests
         [Fact]
         public void ACoinAwardLowersWhatTheTeacherHasLeft()
         {
-            // CommunicateViewModel.5: the coin item shows for a student.
+            // CommunicateViewModel.ContextMenuOpening: the coin item shows for a student.
             Assert.Equal(1, RoomInfo.CydeZo.CanSendZXCoin);
-            // CommunicateViewModel.6 MenuClick "AddZXCoin"
+            // CommunicateViewModel.MenuClick "AddZXCoin"
             dynamic award = Wait<object>(done => HttpRequest.AwardStudentZXCoin((ok, data) => done(ok ? data : null), "3001"));
             string code = award["result"]["code"];
             string text = award["result"]["msg"];

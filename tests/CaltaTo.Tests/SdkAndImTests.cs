@@ -74,7 +74,7 @@ namespace CaltaTo.Tests
             Assert.Equal(received[0][2], chat.Last().MsgSeq);
         }
 
-        /// <summary>Sends one command; the group's copy as MainViewModel.3 receives it.</summary>
+        /// <summary>Sends one command; the group's copy as MainViewModel.OnTICRecvGroupCustomMessage receives it.</summary>
         private static dynamic SendGroupCommand(Handlers handlers, Action send)
         {
             int before = Classroom.SentMessages.Count;
@@ -91,7 +91,7 @@ namespace CaltaTo.Tests
         }
 
         [Fact]
-        public void GroupCommandsReadBackAsMainViewModel3ReadsThem()
+        public void GroupCommandsReadBackAsMainViewModelReadsThem()
         {
             var handlers = Start();
 
@@ -116,7 +116,7 @@ namespace CaltaTo.Tests
         }
 
         [Fact]
-        public void OneToOneCommandsReadBackAsMainViewModel5ReadsThem()
+        public void OneToOneCommandsReadBackAsMainViewModelReadsThem()
         {
             var handlers = Start();
             Const.AssistantList["a2002"] = "Assistant";
