@@ -60,19 +60,19 @@ namespace CaltaTo.Pages
                 LogHelper.Info("右键菜单无连麦" + Const.PermissionList.Serialize());
             }
         }
-        private DateTime afb;
+        private DateTime execRightMenuClickTime;
         DateTime ExecRightMenuClickTime//右键菜单操作 时间点
         {
             get
             {
-                return afb;
+                return execRightMenuClickTime;
             }
             set
             {
                 // Equal values return early so no change notification fires.
-                if(DateTime.Equals(afb,value))
+                if(DateTime.Equals(execRightMenuClickTime,value))
                     return;
-                afb = value;
+                execRightMenuClickTime = value;
                 OnPropertyChanged(nameof(ExecRightMenuClickTime));
             }
         }

@@ -267,16 +267,16 @@ namespace CaltaTo.Pages
             CommunicateView.GetInstance().RightMenu.IsOpen = false;
         }
 
-        private int afc;
+        private int waitMicTime;
         private int WaitMicTime
         {
-            get { return afc; }
+            get { return waitMicTime; }
             set
             {
                 // Change notification is raised only when the value actually differs.
-                if (afc != value)
+                if (waitMicTime != value)
                 {
-                    afc = value;
+                    waitMicTime = value;
                     OnPropertyChanged("WaitMicTime");
                 }
             }

@@ -228,38 +228,38 @@ namespace CaltaTo.Pages
             get { return ExaminationList.Any(w => w.IsMultiSelected); }
         }
 
-        private bool ayq;
+        private bool isManulEnd;
         public bool IsManulEnd
         {
-            get { return ayq; }
+            get { return isManulEnd; }
             set
             {
-                if (ayq == value) return;
-                ayq = value;
+                if (isManulEnd == value) return;
+                isManulEnd = value;
                 OnPropertyChanged(nameof(IsManulEnd));
             }
         }
 
-        private long ayr;
+        private long publishTotalTime;
         public long PublishTotalTime
         {
-            get { return ayr; }
+            get { return publishTotalTime; }
             set
             {
-                if (ayr == value) return;
-                ayr = value;
+                if (publishTotalTime == value) return;
+                publishTotalTime = value;
                 OnPropertyChanged(nameof(PublishTotalTime));
             }
         }
 
-        private bool ays;
+        private bool isMultiSelectedAll;
         private bool _IsMultiSelectedAll
         {
-            get { return ays; }
+            get { return isMultiSelectedAll; }
             set
             {
-                if (ays == value) return;
-                ays = value;
+                if (isMultiSelectedAll == value) return;
+                isMultiSelectedAll = value;
                 OnPropertyChanged(nameof(IsMultiSelectedAll));
                 // The private setter also raises the public name so the bound select-all box
                 // updates.

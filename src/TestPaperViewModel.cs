@@ -14,7 +14,7 @@ namespace CaltaTo.Pages
     /// </summary>
     public class TestPaperViewModel : Stylet.Screen
     {
-        string cmk;
+        string serialNumber;
         /// <summary>
         /// The constructor also assigns _instance, so this returns the most recently constructed
         /// screen, not necessarily the first.
@@ -32,31 +32,31 @@ namespace CaltaTo.Pages
         }
         public string SerialNumber { 
             get {
-                return cmk;
+                return serialNumber;
             }
             set {
-                if (string.Equals(cmk, value, StringComparison.Ordinal))
+                if (string.Equals(serialNumber, value, StringComparison.Ordinal))
                 {
                     return;
                 }
-                cmk = value;
+                serialNumber = value;
                 OnPropertyChanged(nameof(SerialNumber));
             } 
         }
-        StandardCoursewareInfoViewModel cml = StandardCoursewareInfoViewModel.GetInstance();
+        StandardCoursewareInfoViewModel standardCoursewareExamInfo = StandardCoursewareInfoViewModel.GetInstance();
         public StandardCoursewareInfoViewModel StandardCoursewareExamInfo
         {
             get
             {
-                return cml;
+                return standardCoursewareExamInfo;
             }
             set
             {
-                if (Equals(cml, value))
+                if (Equals(standardCoursewareExamInfo, value))
                 {
                     return;
                 }
-                cml = value;
+                standardCoursewareExamInfo = value;
                 OnPropertyChanged(nameof(StandardCoursewareExamInfo));
             }
         }

@@ -19,7 +19,7 @@ namespace CaltaTo.Pages
             return _instance;
         }
 
-        string cmv;
+        string userName;
 
         /// <summary>
         /// 老师是否可以移到顶层，遮住组合课件或观看状态判断
@@ -39,51 +39,51 @@ namespace CaltaTo.Pages
         /// </summary>
         public string UserName
         {
-            get => cmv;
+            get => userName;
             set
             {
-                if (string.Equals(cmv, value, StringComparison.Ordinal))
+                if (string.Equals(userName, value, StringComparison.Ordinal))
                 {
                     return;
                 }
-                cmv = value;
+                userName = value;
                 OnPropertyChanged(nameof(UserName));
             }
         }
 
-        string cmw;
+        string userId;
 
         public string UserId
         {
-            get => cmw;
+            get => userId;
             set
             {
-                if (string.Equals(cmw, value, StringComparison.Ordinal))
+                if (string.Equals(userId, value, StringComparison.Ordinal))
                 {
                     return;
                 }
-                cmw = value;
+                userId = value;
                 OnPropertyChanged(nameof(UserId));
             }
         }
         /// <summary>
         /// Quality starts at 1, the same value CloseVideoConnect resets it to.
         /// </summary>
-        int cmx = 1;
+        int networkQuality = 1;
 
         /// <summary>
         /// 监测保存网络质量(针对老师网速慢不看学生视频，后增加的私有对象)
         /// </summary>
         private int _NetworkQuality
         {
-            get => cmx;
+            get => networkQuality;
             set
             {
-                if (cmx == value)
+                if (networkQuality == value)
                 {
                     return;
                 }
-                cmx = value;
+                networkQuality = value;
                 // Changing the backing value also notifies NetworkQuality, so setting either
                 // property refreshes bindings to the public one.
                 OnPropertyChanged(nameof(NetworkQuality));
@@ -110,21 +110,21 @@ namespace CaltaTo.Pages
             }
         }
 
-        bool cmy;
+        bool isShowNetError;
 
         /// <summary>
         /// 是否显示连接状态
         /// </summary>
         public bool IsShowNetError
         {
-            get => cmy;
+            get => isShowNetError;
             set
             {
-                if (cmy == value)
+                if (isShowNetError == value)
                 {
                     return;
                 }
-                cmy = value;
+                isShowNetError = value;
                 OnPropertyChanged(nameof(IsShowNetError));
             }
         }
