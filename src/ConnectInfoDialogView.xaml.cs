@@ -27,7 +27,6 @@ namespace CaltaTo.Pages
         public ConnectInfoDialogView()
         {
             InitializeComponent();
-            var window = MainView.GetInstance();
             this.Topmost = true;
             this.Owner = MainView.GetInstance();
             // Uses only the main window's width and height, not its Left or Top. For example, a

@@ -74,8 +74,8 @@ namespace CaltaTo.Pages
                 if (Argument.Args.Where(w => w.Key == "beginTime").Count() > 0)
                 {
                     // 将时间戳转换为DateTime
-                    DateTime beginTime = TimeConversion.ToDateTime((double)Convert.ToDouble(Argument.Args["beginTime"]) * 1000);
-                    DateTime endTime = TimeConversion.ToDateTime((double)Convert.ToDouble(Argument.Args["endTime"]) * 1000);
+                    DateTime beginTime = TimeConversion.ToDateTime(Convert.ToDouble(Argument.Args["beginTime"]) * 1000);
+                    DateTime endTime = TimeConversion.ToDateTime(Convert.ToDouble(Argument.Args["endTime"]) * 1000);
                     var times = endTime - beginTime;
                     // Reading ClassTimeInfo also sets the whiteboard's ClassTotalTime. Hours come
                     // from the floored TotalHours, so they do not wrap at a day: 1 day 2 h 5 min

@@ -424,7 +424,7 @@ namespace CaltaTo.Pages
                     }
                 }));
             });
-            DateTime endTime = TimeConversion.ToDateTime((double)Convert.ToDouble(Argument.Args["endTime"]) * 1000);
+            DateTime endTime = TimeConversion.ToDateTime(Convert.ToDouble(Argument.Args["endTime"]) * 1000);
             // Before the scheduled end, the dismissal sits behind the cancel button. OK is
             // labelled 继续上课 and gets an empty action, while 立即下课 is the cancel text and
             // canClassDismiss is passed in the cancel slot. Swapping the labels without swapping
@@ -544,7 +544,7 @@ namespace CaltaTo.Pages
             {
                 // Same conversion as in ClassDismiss, so both methods agree on when the class is
                 // over.
-                DateTime endTime = TimeConversion.ToDateTime((double)Convert.ToDouble(Argument.Args["endTime"]) * 1000);
+                DateTime endTime = TimeConversion.ToDateTime(Convert.ToDouble(Argument.Args["endTime"]) * 1000);
                 // Past the end time the roles flip the same way. 去下课 (OK) does nothing here, and
                 // 暂时离开 (cancel) runs canClose, which leaves without sending CLOSE to the backend.
                 // At exactly endTime, this check (>=) and the one in ClassDismiss (<) both treat

@@ -79,9 +79,9 @@ namespace CaltaTo.Pages
         /// text is built once with the instance and rebuilt only after a successful send.
         /// </summary>
         private string _RedPacketInfoArticle5 = $"5、本节课已发送全班红包：" +
-            $"{Convert.ToString(Convert.ToInt32((System.Object)RoomInfo.CydeZo.FullClassCountLimit) - Convert.ToInt32((System.Object)RoomInfo.CydeZo.LastFullClassCount))}次" +
+            $"{Convert.ToString(Convert.ToInt32(RoomInfo.CydeZo.FullClassCountLimit) - Convert.ToInt32(RoomInfo.CydeZo.LastFullClassCount))}次" +
             $"；小班红包：" +
-            $"{Convert.ToString(Convert.ToInt32((System.Object)RoomInfo.CydeZo.SmallClassCountLimit) - Convert.ToInt32((System.Object)RoomInfo.CydeZo.LastSmallClassCount))}次。";
+            $"{Convert.ToString(Convert.ToInt32(RoomInfo.CydeZo.SmallClassCountLimit) - Convert.ToInt32(RoomInfo.CydeZo.LastSmallClassCount))}次。";
         private bool _ConfirmRedPacketStatus;   //红包的确认状态
 
         /// <summary>
@@ -148,7 +148,7 @@ namespace CaltaTo.Pages
                 // again through Stylet's expression overload.
                 _LoadSmallClassList = value;
                 this.OnPropertyChanged("LoadSmallClassList");
-                this.NotifyOfPropertyChange<bool>((System.Linq.Expressions.Expression<Func<bool>>)(() => this.LoadSmallClassList));
+                this.NotifyOfPropertyChange(() => this.LoadSmallClassList);
             }
         }
 
@@ -165,7 +165,7 @@ namespace CaltaTo.Pages
                     return;
                 this._RemainFullClassRedPacketNumber = value;
                 this.OnPropertyChanged("RemainFullClassRedPacketNumber");
-                this.NotifyOfPropertyChange<string>((System.Linq.Expressions.Expression<Func<string>>)(() => this.RemainFullClassRedPacketNumber));
+                this.NotifyOfPropertyChange(() => this.RemainFullClassRedPacketNumber);
             }
         }
 
@@ -181,7 +181,7 @@ namespace CaltaTo.Pages
                     return;
                 this._RemainSmallClassRedPacketNumber = value;
                 this.OnPropertyChanged("RemainSmallClassRedPacketNumber");
-                this.NotifyOfPropertyChange<string>((System.Linq.Expressions.Expression<Func<string>>)(() => this.RemainSmallClassRedPacketNumber));
+                this.NotifyOfPropertyChange(() => this.RemainSmallClassRedPacketNumber);
             }
         }
 
@@ -198,7 +198,7 @@ namespace CaltaTo.Pages
                     return;
                 this._LeaveMessageNumber = value;
                 this.OnPropertyChanged("LeaveMessageNumber");
-                this.NotifyOfPropertyChange<string>((System.Linq.Expressions.Expression<Func<string>>)(() => this.LeaveMessageNumber));
+                this.NotifyOfPropertyChange(() => this.LeaveMessageNumber);
             }
         }
 
@@ -216,7 +216,7 @@ namespace CaltaTo.Pages
                     return;
                 this._IsCheckedSmallClass = value;
                 this.OnPropertyChanged("IsCheckedSmallClass");
-                this.NotifyOfPropertyChange<bool>((System.Linq.Expressions.Expression<Func<bool>>)(() => this.IsCheckedSmallClass));
+                this.NotifyOfPropertyChange(() => this.IsCheckedSmallClass);
             }
         }
         public int CydeZoNumber
@@ -231,7 +231,7 @@ namespace CaltaTo.Pages
                     return;
                 this._CydeZoNumber = value;
                 this.OnPropertyChanged("CydeZoNumber");
-                this.NotifyOfPropertyChange<int>((System.Linq.Expressions.Expression<Func<int>>)(() => this.CydeZoNumber));
+                this.NotifyOfPropertyChange(() => this.CydeZoNumber);
             }
         }
 
@@ -249,7 +249,7 @@ namespace CaltaTo.Pages
                 if (object.Equals((object)this.RedPacketClassList, (object)value))
                     return;
                 this._RedPacketClassList = value;
-                this.NotifyOfPropertyChange<ObservableCollection<RedPacketSmallClass>>((System.Linq.Expressions.Expression<Func<ObservableCollection<RedPacketSmallClass>>>)(() => this.RedPacketClassList));
+                this.NotifyOfPropertyChange(() => this.RedPacketClassList);
                 this.OnPropertyChanged("RedPacketClassList");
             }
         }
@@ -266,7 +266,7 @@ namespace CaltaTo.Pages
                     return;
                 this._IsCheckedAllClass = value;
                 this.OnPropertyChanged("IsCheckedAllClass");
-                this.NotifyOfPropertyChange<bool>((System.Linq.Expressions.Expression<Func<bool>>)(() => this.IsCheckedAllClass));
+                this.NotifyOfPropertyChange(() => this.IsCheckedAllClass);
             }
         }
 
@@ -282,7 +282,7 @@ namespace CaltaTo.Pages
                     return;
                 this._IsShowFirstSmallClassName = value;
                 this.OnPropertyChanged("IsShowFirstSmallClassName");
-                this.NotifyOfPropertyChange<bool>((System.Linq.Expressions.Expression<Func<bool>>)(() => this.IsShowFirstSmallClassName));
+                this.NotifyOfPropertyChange(() => this.IsShowFirstSmallClassName);
             }
         }
 
@@ -298,7 +298,7 @@ namespace CaltaTo.Pages
                     return;
                 this._FirstSmallClassName = value;
                 this.OnPropertyChanged("FirstSmallClassName");
-                this.NotifyOfPropertyChange<string>((System.Linq.Expressions.Expression<Func<string>>)(() => this.FirstSmallClassName));
+                this.NotifyOfPropertyChange(() => this.FirstSmallClassName);
             }
         }
 
@@ -314,7 +314,7 @@ namespace CaltaTo.Pages
                     return;
                 this._IsShowSelectedSmallClassNumber = value;
                 this.OnPropertyChanged("IsShowSelectedSmallClassNumber");
-                this.NotifyOfPropertyChange<bool>((System.Linq.Expressions.Expression<Func<bool>>)(() => this.IsShowSelectedSmallClassNumber));
+                this.NotifyOfPropertyChange(() => this.IsShowSelectedSmallClassNumber);
             }
         }
 
@@ -330,7 +330,7 @@ namespace CaltaTo.Pages
                     return;
                 this._SelectedSmallClassNumber = value;
                 this.OnPropertyChanged("SelectedSmallClassNumber");
-                this.NotifyOfPropertyChange<string>((System.Linq.Expressions.Expression<Func<string>>)(() => this.SelectedSmallClassNumber));
+                this.NotifyOfPropertyChange(() => this.SelectedSmallClassNumber);
             }
         }
 
@@ -346,7 +346,7 @@ namespace CaltaTo.Pages
                     return;
                 this._RedPacketInfoArticle3 = value;
                 this.OnPropertyChanged("RedPacketInfoArticle3");
-                this.NotifyOfPropertyChange<string>((System.Linq.Expressions.Expression<Func<string>>)(() => this.RedPacketInfoArticle3));
+                this.NotifyOfPropertyChange(() => this.RedPacketInfoArticle3);
             }
         }
 
@@ -362,7 +362,7 @@ namespace CaltaTo.Pages
                     return;
                 this._RedPacketInfoArticle5 = value;
                 this.OnPropertyChanged("RedPacketInfoArticle5");
-                this.NotifyOfPropertyChange<string>((System.Linq.Expressions.Expression<Func<string>>)(() => this.RedPacketInfoArticle5));
+                this.NotifyOfPropertyChange(() => this.RedPacketInfoArticle5);
             }
         }
 
@@ -443,9 +443,9 @@ namespace CaltaTo.Pages
                                                 // limit of 6 and smallClassCnt of 4, it shows 2
                                                 // sent.
                                                 RedPacketInfoArticle5 = $"5、本节课已发送全班红包：" +
-                                            $"{Convert.ToString(Convert.ToInt32((System.Object)RoomInfo.CydeZo.FullClassCountLimit) - Convert.ToInt32((System.Object)RoomInfo.CydeZo.LastFullClassCount))}次" +
+                                            $"{Convert.ToString(Convert.ToInt32(RoomInfo.CydeZo.FullClassCountLimit) - Convert.ToInt32(RoomInfo.CydeZo.LastFullClassCount))}次" +
                                             $"；小班红包：" +
-                                            $"{Convert.ToString(Convert.ToInt32((System.Object)RoomInfo.CydeZo.SmallClassCountLimit) - Convert.ToInt32((System.Object)RoomInfo.CydeZo.LastSmallClassCount))}次。";
+                                            $"{Convert.ToString(Convert.ToInt32(RoomInfo.CydeZo.SmallClassCountLimit) - Convert.ToInt32(RoomInfo.CydeZo.LastSmallClassCount))}次。";
 
                                                 MainViewModel.GetInstance().ShowToast("红包发送成功");
 
@@ -707,7 +707,7 @@ namespace CaltaTo.Pages
                     return;
                 this._ConfirmRedPacketStatus = value;
                 this.OnPropertyChanged("ConfirmRedPacketStatus");
-                this.NotifyOfPropertyChange<bool>((System.Linq.Expressions.Expression<Func<bool>>)(() => this.ConfirmRedPacketStatus));
+                this.NotifyOfPropertyChange(() => this.ConfirmRedPacketStatus);
             }
         }
     }

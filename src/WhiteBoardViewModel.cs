@@ -397,7 +397,7 @@ namespace CaltaTo.Pages
             {
                 Interval = 1000,
             };
-            DateTime endTime = ((double)Convert.ToDouble(Argument.Args["endTime"]) * 1000.0).ToDateTime();
+            DateTime endTime = (Convert.ToDouble(Argument.Args["endTime"]) * 1000.0).ToDateTime();
             MainViewModel.GetInstance().timer.Elapsed += new ElapsedEventHandler((object s, ElapsedEventArgs e) =>
             {
                 // beginTime is held in seconds and is scaled by 1000 to compare with the Unix
