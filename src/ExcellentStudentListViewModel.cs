@@ -43,10 +43,6 @@ namespace CaltaTo.Pages
         {
             string action = socketData.action;
             MethodInfo method = typeof(ExcellentStudentListViewModel).GetMethod(action, new System.Type[] { typeof(SocketData) });
-            if (method != null && method.Name == nameof(OnMessage))
-            {
-                method = null;
-            }
             object[] parameters = new object[] { socketData };
             try
             {

@@ -96,10 +96,9 @@ namespace CaltaTo.Pages
         {
             string methodName = socketData.action;
             // The action name picks a public instance method of this class that takes exactly one
-            // SocketData, such as HideFrame or EndSmallClassPK, other than OnMessage. With no
-            // match, method is null and Invoke throws inside the try, so unknown actions are only
-            // logged as unhandled.
-            MethodInfo method = methodName == nameof(OnMessage) ? null : typeof(SmallClassPkViewModel).GetMethod(methodName, new[] { typeof(SocketData) });
+            // SocketData, such as HideFrame or EndSmallClassPK. With no match, method is null and
+            // Invoke throws inside the try, so unknown actions are only logged as unhandled.
+            MethodInfo method = typeof(SmallClassPkViewModel).GetMethod(methodName, new[] { typeof(SocketData) });
             object[] parameters = new object[] { socketData };
             try
             {

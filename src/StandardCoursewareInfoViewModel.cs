@@ -212,15 +212,15 @@ namespace CaltaTo.Pages
 
         /// <summary>
         /// Dispatch is by reflection: the message's action must name a public instance method
-        /// taking exactly one SocketData, other than OnMessage. For an unknown action methodInfo is
-        /// null, so Invoke throws. That exception, like any thrown by the handler (wrapped in
+        /// taking exactly one SocketData. For an unknown action GetMethod returns null, so Invoke
+        /// throws. That exception, like any thrown by the handler (wrapped in
         /// TargetInvocationException), is caught and logged as a warning with the whole message.
         /// </summary>
         public void OnMessage(SocketData socketData)
         {
             var action = socketData.action;
 
-            var methodInfo = action == nameof(OnMessage) ? null : typeof(StandardCoursewareInfoViewModel).GetMethod(action, new Type[] { typeof(SocketData) });
+            var methodInfo = typeof(StandardCoursewareInfoViewModel).GetMethod(action, new Type[] { typeof(SocketData) });
 
             var param = new object[] { socketData };
 

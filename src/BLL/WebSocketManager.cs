@@ -155,6 +155,13 @@ namespace CaltaTo.BLL
                 LogHelper.Warn("未注册的WebSocket消息：" + text);
                 return "unknown module: " + data?.module;
             }
+            // Each handler dispatches on the action by reflection; an action naming the handler
+            // itself would call it again and again.
+            if (data.action == handler.Method.Name)
+            {
+                LogHelper.Warn("WebSocket消息不能调用分发方法本身：" + text);
+                return "unknown action: " + data.action;
+            }
             try
             {
                 handler(data);
