@@ -270,20 +270,16 @@ namespace CaltaTo
                             break;
                         }
                     }
-                    if (string.IsNullOrEmpty(logFilePath))
-                    {
-                        logFilePath = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "\\CaltaTo\\";
-                        IniHelper.Ini_Write("LogFilePathConfig", "LogFilePath", logFilePath);
-                    }
                 }
-                else if (drives.Length == 1)
+                if (drives.Length == 0)
+                {
+                    LogHelper.Error("读取分区列表错误");
+                }
+                // One drive, or no second fixed drive with room: the documents folder.
+                else if (string.IsNullOrEmpty(logFilePath))
                 {
                     logFilePath = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "\\CaltaTo\\";
                     IniHelper.Ini_Write("LogFilePathConfig", "LogFilePath", logFilePath);
-                }
-                else
-                {
-                    LogHelper.Error("读取分区列表错误");
                 }
             }
             var cachePath = $@"{logFilePath}\{DateTime.Now:yyyyMMdd}";
