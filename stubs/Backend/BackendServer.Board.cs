@@ -21,8 +21,8 @@ namespace Backend
 
         partial void BoardRoutes()
         {
-            handlers["courseware/transcode"] = body => Transcode(StoredCoursewares().FirstOrDefault(c => (string)c["id"] == (string)body?["id"]));
-            handlers["courseware/list"] = body => new JArray(StoredCoursewares().Select(Listed));
+            handlers["courseware/transcode"] = body => Transcode(Items("courseware").FirstOrDefault(c => (string)c["id"] == (string)body?["id"]));
+            handlers["courseware/list"] = body => new JArray(Items("courseware").Select(Listed));
             handlers["whiteboard/restore"] = body => new JObject
             {
                 // The page each courseware board was last left on, and the boards the questions
@@ -45,11 +45,6 @@ namespace Backend
                 ["userName"] = s["userName"],
                 ["finished"] = Requests("ai/finish").Any(f => (string)f?["userId"] == (string)s["userId"])
             }));
-        }
-
-        private List<JObject> StoredCoursewares()
-        {
-            return collections.TryGetValue("courseware", out var items) ? items : new List<JObject>();
         }
 
         private static JObject Topic(JToken relation)

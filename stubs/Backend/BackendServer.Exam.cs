@@ -31,7 +31,7 @@ namespace Backend
         {
             handlers["student/answer"] = body =>
             {
-                if (Items("stopped").Any(a => (string)a["activity"] == Activity(body))) return new JObject { ["accepted"] = false };
+                if (Stopped(Activity(body))) return new JObject { ["accepted"] = false };
                 Items("answers").Add((JObject)body.DeepClone());
                 return new JObject { ["accepted"] = true };
             };
@@ -209,10 +209,16 @@ namespace Backend
             return "serial:" + body?["serialNumber"];
         }
 
+        /// <summary>Whether a stop (exam/stop and the like) ended that activity.</summary>
+        private bool Stopped(string activity)
+        {
+            return Items("stopped").Any(s => (string)s["activity"] == activity);
+        }
+
         /// <summary>The word test still running, as the room's lightMSCInfo carries it for RestartRecovery; null without one.</summary>
         private JObject RunningWordTest()
         {
-            var test = Items("wordTests").LastOrDefault(t => !Items("stopped").Any(s => (string)s["activity"] == "serial:" + t["serialNumber"]));
+            var test = Items("wordTests").LastOrDefault(t => !Stopped("serial:" + t["serialNumber"]));
             return test == null ? null : new JObject
             {
                 ["publishStatus"] = 0,

@@ -73,7 +73,7 @@ namespace Backend
                 var codes = ((string)body?["codes"] ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries);
                 string countKey = isAll ? "lastFullClassCount" : "lastSmallClassCount";
                 int left = (int?)coin[countKey] ?? 0, needed = isAll ? 1 : codes.Length;
-                string code = classStatus == "CLOSE" ? "5" : left <= 0 ? "2" : needed > left ? "3" : "1";
+                string code = ClassStatus() == "CLOSE" ? "5" : left <= 0 ? "2" : needed > left ? "3" : "1";
                 var answer = new JObject { ["code"] = code };
                 if (code == "1")
                 {
@@ -142,7 +142,7 @@ namespace Backend
             // the last board saved for each page.
             handlers["pk/praiseRelations"] = body =>
             {
-                var saves = requests.TryGetValue("whiteboard/saveRelationList", out var list) ? list : new List<JToken>();
+                var saves = Requests("whiteboard/saveRelationList");
                 return new JArray(saves.Where(r => (string)r?["type"] == "表扬榜").SelectMany(r => r["relations"] as JArray ?? new JArray())
                     .GroupBy(r => (string)r["whiteboardName"]).Select(page => page.Last().DeepClone()));
             };

@@ -73,10 +73,19 @@ namespace Backend
         private JToken WithRoomStatus(JToken room)
         {
             var answer = room?.DeepClone();
-            int status = Array.IndexOf(new[] { "ACTIVATE", "STREAM", "CLOSE" }, classStatus) + 1;
-            if (answer is JObject fields && status > 0) fields["roomStatus"] = status;
-            if (answer is JObject quizRoom) quizRoom["hasPublishSelectedTopics"] = Items("examRecords").Count > 0;
+            int status = Array.IndexOf(new[] { "ACTIVATE", "STREAM", "CLOSE" }, ClassStatus()) + 1;
+            if (answer is JObject fields)
+            {
+                if (status > 0) fields["roomStatus"] = status;
+                fields["hasPublishSelectedTopics"] = Items("examRecords").Count > 0;
+            }
             return answer;
+        }
+
+        /// <summary>The status of the last room/classStatus received; null before any.</summary>
+        private string ClassStatus()
+        {
+            return (string)Requests("room/classStatus").LastOrDefault()?["status"];
         }
 
         /// <summary>Keeps the class state that a recording request leaves (the records of "record").</summary>

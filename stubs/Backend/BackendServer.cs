@@ -17,7 +17,7 @@ namespace Backend
     /// this order: a failure seeded for the route ({code, msg, result}), what the route's handler
     /// computes (the area files BackendServer.*.cs), a result seeded for it,
     /// the route's collection (courseware and whiteboards: add/modify store the body, remove drops
-    /// it, list returns them), the server's clock for common/timestamp, else null.
+    /// it; the whiteboards' list returns them), the server's clock for common/timestamp, else null.
     /// Test routes: __seed {route, result} or {route, code, msg, result}; __requests?route=.
     /// </summary>
     public partial class BackendServer
@@ -27,7 +27,6 @@ namespace Backend
             {
                 ["courseware/add"] = ("add", "courseware", "id"),
                 ["courseware/remove"] = ("remove", "courseware", "id"),
-                ["courseware/list"] = ("list", "courseware", "id"),
                 ["whiteboard/add"] = ("add", "whiteboard", "pageId"),
                 ["whiteboard/modify"] = ("add", "whiteboard", "pageId"),
                 ["whiteboard/list"] = ("list", "whiteboard", "pageId"),
@@ -40,7 +39,6 @@ namespace Backend
         private readonly Dictionary<string, List<JObject>> collections = new Dictionary<string, List<JObject>>();
         private readonly Dictionary<string, Func<JObject, JToken>> handlers = new Dictionary<string, Func<JObject, JToken>>();
         private int nextId = 1;
-        private string classStatus;
         private HttpListener listener;
 
         public BackendServer()
@@ -152,7 +150,6 @@ namespace Backend
             {
                 if (!requests.ContainsKey(route)) requests[route] = new List<JToken>();
                 requests[route].Add(body);
-                if (route == "room/classStatus") classStatus = (string)body?["status"];
                 if (failures.TryGetValue(route, out JObject failure)) return (JObject)failure.DeepClone();
                 if (handlers.TryGetValue(route, out var handler)) return Envelope(handler(body as JObject));
                 if (results.TryGetValue(route, out JToken result)) return Envelope(result?.DeepClone());
