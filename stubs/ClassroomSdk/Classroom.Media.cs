@@ -380,7 +380,6 @@ namespace ClassroomSdk
         private static void RaiseVolumes()
         {
             int local;
-            string voiceList;
             lock (sync)
             {
                 // Volumes are those of the joined classroom's streams.
@@ -388,10 +387,9 @@ namespace ClassroomSdk
                     return;
                 var mic = micInUse == null || micMuted ? null : FindDevice(micInUse);
                 local = mic?.Level ?? 0;
-                // No remote member's stream is played here: their volumes stay unreported.
-                voiceList = KeyValueJson(new KeyValuePair<string, string>[0]);
             }
-            Raise("onUserVoiceVolume", new Dictionary<string, string> { { "voiceQuality", local.ToString() }, { "voiceList", voiceList } });
+            // No remote member's stream is played here: their volumes stay unreported.
+            Raise("onUserVoiceVolume", new Dictionary<string, string> { { "voiceQuality", local.ToString() }, { "voiceList", "[]" } });
         }
 
         private static void RaiseMicTest()
@@ -404,12 +402,6 @@ namespace ClassroomSdk
                 level = FindDevice(CurrentId(DeviceType.Mic))?.Level ?? 0;
             }
             Raise("OnTestMicVolume", new Dictionary<string, string> { { "volume", level.ToString() } });
-        }
-
-        /// <summary>A list of {Key, Value} objects, the shape in which list fields travel in events.</summary>
-        internal static string KeyValueJson(IEnumerable<KeyValuePair<string, string>> pairs)
-        {
-            return JsonSerializer.Serialize(pairs.Select(p => new Dictionary<string, string> { { "Key", p.Key }, { "Value", p.Value } }));
         }
     }
 }

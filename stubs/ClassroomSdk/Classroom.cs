@@ -228,12 +228,6 @@ namespace ClassroomSdk
         internal static List<Device> Devices { get { return devices; } }
         internal static Dictionary<DeviceType, string> CurrentDevices { get { return currentDevices; } }
 
-        /// <summary>Signs the local user out from the service's side. Called under the lock.</summary>
-        internal static void ForceSignOut()
-        {
-            SignOut();
-        }
-
         internal static void SetNetwork(int rtt)
         {
             lock (sync) { rttMs = rtt; }
@@ -262,8 +256,8 @@ namespace ClassroomSdk
             screenSource = null;
         }
 
-        /// <summary>Called under the lock.</summary>
-        private static void SignOut()
+        /// <summary>Signs the local user out, also from the service's side. Called under the lock.</summary>
+        internal static void SignOut()
         {
             LeaveRoom();
             userId = null;

@@ -103,26 +103,21 @@ namespace ClassroomSdk
         /// <summary>The same account signs in elsewhere: the local user is signed out.</summary>
         public static void KickOut()
         {
-            SignOut("OnTICForceOffline");
-        }
-
-        /// <summary>Raises any event as the SDK would.</summary>
-        public static void Raise(string action, IDictionary<string, string> fields)
-        {
-            Classroom.Raise(action, fields);
-        }
-
-        private static void SignOut(string action)
-        {
             string user;
             lock (Sync)
             {
                 user = Classroom.UserId;
                 if (user == null)
                     return;
-                Classroom.ForceSignOut();
+                Classroom.SignOut();
             }
-            Classroom.Raise(action, new Dictionary<string, string> { { "userId", user } });
+            Classroom.Raise("OnTICForceOffline", new Dictionary<string, string> { { "userId", user } });
+        }
+
+        /// <summary>Raises any event as the SDK would.</summary>
+        public static void Raise(string action, IDictionary<string, string> fields)
+        {
+            Classroom.Raise(action, fields);
         }
 
         private static object Sync { get { return Classroom.Sync; } }

@@ -31,12 +31,7 @@ namespace Stylet.Xaml
                 control.Content = null;
                 return;
             }
-            var view = WindowManager.CreateView(e.NewValue);
-            if (view is FrameworkElement element)
-                element.DataContext = e.NewValue;
-            if (e.NewValue is Screen screen)
-                screen.AttachView(view);
-            control.Content = view;
+            control.Content = WindowManager.CreateView(e.NewValue);
         }
     }
 }

@@ -39,27 +39,29 @@ namespace Stylet
         }
 
         /// <summary>
-        /// Makes the view of viewModel. OptionalParamBinding: a view whose only constructor takes
-        /// optional parameters (MessageView(MessageViewModel viewModel = null)) is made with their
-        /// defaults.
+        /// Makes the view of viewModel, with viewModel as its DataContext and, for a Screen, as its
+        /// View. OptionalParamBinding: a view whose only constructor takes optional parameters
+        /// (MessageView(MessageViewModel viewModel = null)) is made with their defaults.
         /// </summary>
         internal static UIElement CreateView(object viewModel)
         {
-            return (UIElement)Activator.CreateInstance(LocateView(viewModel.GetType()),
+            var view = (UIElement)Activator.CreateInstance(LocateView(viewModel.GetType()),
                 BindingFlags.Public | BindingFlags.Instance | BindingFlags.CreateInstance | BindingFlags.OptionalParamBinding, null, null, null);
+            if (view is FrameworkElement element)
+                element.DataContext = viewModel;
+            if (viewModel is Screen screen)
+                screen.AttachView(view);
+            return view;
         }
 
         private Window CreateWindow(object viewModel)
         {
             var element = CreateView(viewModel);
             Window window = element as Window ?? new Window { Content = element, SizeToContent = SizeToContent.WidthAndHeight };
-            if (element is FrameworkElement view)
-                view.DataContext = viewModel;
             window.DataContext = viewModel;
             if (viewModel is Screen screen)
             {
                 screen.Parent = window;
-                screen.AttachView(element);
                 screen.closeRequested = result =>
                 {
                     try
