@@ -46,8 +46,6 @@ namespace CaltaTo.Pages
 
         private static readonly object _Lock = new object();
 
-        private bool _isGroupBanSpeech = false;
-
         #endregion
 
         #region 公开属性
@@ -245,12 +243,6 @@ namespace CaltaTo.Pages
         {
             // The state is the room's (CommunicateViewModel.IsGroupBanSpeech raises the change here).
             get => RoomInfo.IsRoomShutup;
-            set
-            {
-                if (_isGroupBanSpeech == value) return;
-                _isGroupBanSpeech = value;
-                OnPropertyChanged("IsGroupBanSpeech");
-            }
         }
 
         /// <summary>
