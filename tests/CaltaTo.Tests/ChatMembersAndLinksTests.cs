@@ -13,7 +13,6 @@ using Xunit;
 namespace CaltaTo.Tests
 {
     /// <summary>The chat's withdraw, delete and mute as a reload reads them back.</summary>
-    [Collection("Backend")]
     public class ChatReloadTests : IDisposable
     {
         private readonly BackendServer server = TestBackend.Start().Seeded();
@@ -24,7 +23,7 @@ namespace CaltaTo.Tests
         }
 
         /// <summary>The msgSeq of each message, as InitMessageList reads the history.</summary>
-        private static List<string> History()
+        internal static List<string> History()
         {
             var seqs = new List<string>();
             foreach (var item in HttpRequest.GetChatMsg(-1, new List<string>()))
@@ -80,7 +79,6 @@ namespace CaltaTo.Tests
     }
 
     /// <summary>The connect broadcast after the link states that CommunicateViewModel.ExecConnectOperation sets.</summary>
-    [Collection("ClassroomSdk")]
     public class ConnectBroadcastTests : IDisposable
     {
         private readonly List<Member> members = new List<Member>();

@@ -12,7 +12,6 @@ using Xunit;
 namespace CaltaTo.Tests
 {
     /// <summary>HttpRequest and the managers as the view models call them.</summary>
-    [Collection("Backend")]
     public partial class HttpRequestTests : IDisposable
     {
         private readonly BackendServer server;

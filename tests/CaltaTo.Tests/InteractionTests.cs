@@ -13,7 +13,6 @@ using static CaltaTo.Tests.TestBackend;
 namespace CaltaTo.Tests
 {
     /// <summary>Roll call, red packets, coins and the small-class PK on the shipped seed.</summary>
-    [Collection("Backend")]
     public class InteractionTests : IDisposable
     {
         private readonly BackendServer server = TestBackend.Start().Seeded();

@@ -10,7 +10,6 @@ using static CaltaTo.Tests.TestBackend;
 namespace CaltaTo.Tests
 {
     /// <summary>The login chain as App and LoginViewModel take it.</summary>
-    [Collection("Backend")]
     public class LoginTests : IDisposable
     {
         private readonly BackendServer server = Start();

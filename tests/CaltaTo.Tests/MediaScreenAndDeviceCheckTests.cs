@@ -16,7 +16,6 @@ using Xunit;
 namespace CaltaTo.Tests
 {
     /// <summary>The media probe, screen sharing and the device check.</summary>
-    [Collection("Backend")]
     public class MediaScreenAndDeviceCheckTests : IDisposable
     {
         private readonly BackendServer server = TestBackend.Start();

@@ -14,7 +14,6 @@ using Xunit;
 namespace CaltaTo.Tests
 {
     /// <summary>The roles' rights, the class and lock-screen state on entry and the log upload.</summary>
-    [Collection("Backend")]
     public class RightsAndStartTests : IDisposable
     {
         private readonly BackendServer server = TestBackend.Start();

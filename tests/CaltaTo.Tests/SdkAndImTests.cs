@@ -11,7 +11,6 @@ using Xunit;
 namespace CaltaTo.Tests
 {
     /// <summary>SdkManager and IMManager, with the far side played through ClassroomRemote.</summary>
-    [Collection("ClassroomSdk")]
     public class SdkAndImTests
     {
         /// <summary>A listener of MainViewModel.ListenerCallBack's shape: the JSON's "Action" names the method taking List&lt;KeyValue&gt;.</summary>
@@ -68,7 +67,7 @@ namespace CaltaTo.Tests
             // The chat lists it after the seeded history (InitMessageList, then AddMsg).
             var server = TestBackend.Start().Seeded();
             var chat = new ObservableCollection<Message>();
-            foreach (var item in HttpRequest.GetChatMsg(-1, new List<string>())) chat.AddMsg(new Message { MsgSeq = item.msgSeq.ToString() });
+            foreach (var seq in ChatReloadTests.History()) chat.AddMsg(new Message { MsgSeq = seq });
             server.Stop();
             chat.AddMsg(new Message { MsgSeq = received[0][2] });
             Assert.Equal(received[0][2], chat.Last().MsgSeq);
