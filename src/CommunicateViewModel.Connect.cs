@@ -29,6 +29,7 @@ namespace CaltaTo.Pages
                     case ConnectStatus.None:
                     case ConnectStatus.CanConnect:
                     case ConnectStatus.Applying:
+                    case ConnectStatus.Disallowed:
                         if (member.IsOnline)
                         {
                             rightMenu.Add(new ControlModel.MenuItem { Header = "语音连麦", Tag = "RequestAudioConnect" });
@@ -41,7 +42,6 @@ namespace CaltaTo.Pages
                         break;
                     // Allow items are shown only for online members.
                     case ConnectStatus.ApplyingAudio:
-                    case ConnectStatus.Allow:
                         if (member.IsOnline)
                         {
                             rightMenu.Add(new ControlModel.MenuItem { Header = "允许语音连麦", Tag = "AllowAudioConnect" });
@@ -49,8 +49,8 @@ namespace CaltaTo.Pages
                         }
                         break;
                     // End is offered regardless of whether the member is online.
+                    case ConnectStatus.Allow:
                     case ConnectStatus.AudioConnecting:
-                    case ConnectStatus.Disallowed:
                         rightMenu.Add(new ControlModel.MenuItem { Header = "结束连麦", Tag = "CloseConnect" });
                         break;
                 }
@@ -311,9 +311,9 @@ namespace CaltaTo.Pages
             // The teacher's own id is never fetched as a missing member.
             if(member==null&& userId != RoomInfo.TeacherId)
             {
-                // The nickname lookup is asynchronous, so the member is assigned inside the
-                // callback.
-                HttpRequest.getUserNickNamesAsync(new List<string> { userId }, (userInfos) =>
+                // The nickname lookup waits, so the member is assigned before it is used below;
+                // a user the lookup does not find is left alone.
+                HttpRequest.getUserNickNames(new List<string> { userId }, (userInfos) =>
                 {
                     foreach (var userInfo in userInfos)
                     {
@@ -325,6 +325,7 @@ namespace CaltaTo.Pages
                         LogHelper.Info("音频 成员为空 恢复成员信息成功" + userId + " " + available + " " + member.ConnectStatus + " " + member.ConnectType);
                     }
                 });
+                if (member == null) return;
                 member.ConnectType = ConnectType.Audio;
             }
             if (available)

@@ -15,11 +15,10 @@ namespace CaltaTo.Pages
         public void OnRecvConnectBroadcast(dynamic msgData)
         {
             // Any type other than "Video" yields Connecting. The state is computed once and
-            // applied to every member in all three lists.
+            // applied to the invited and allowed members; disconnected members get None.
             ConnectType connectType = msgData["actionData"]["type"] == "Video" ? ConnectType.PreConnect : ConnectType.Connecting;
 
-            // A member named in more than one list still ends with the same state, so list order
-            // does not matter.
+            // A member named in more than one list ends with the state of the last list it is in.
             foreach (dynamic inviteMember in msgData["actionData"]["invite"])
             {
                 // Ids that are not in the room are skipped, so the dictionary indexer never runs
@@ -42,7 +41,7 @@ namespace CaltaTo.Pages
             {
                 if (RoomInfo.MemberDictionary.ContainsKey(disconnectMember["userId"]))
                 {
-                    ((Member)RoomInfo.MemberDictionary[disconnectMember["userId"]]).ConnectType = connectType;
+                    ((Member)RoomInfo.MemberDictionary[disconnectMember["userId"]]).ConnectType = ConnectType.None;
                 }
             }
         }

@@ -276,13 +276,13 @@ namespace CaltaTo.Pages
                                 switch (result.Role)
                                 {
                                     // Teacher at position 0, assistant at position 1 directly
-                                    // after, students appended: for example [teacher, assistant,
-                                    // student A, student B].
+                                    // after (at 0 while the list is empty), students appended:
+                                    // for example [teacher, assistant, student A, student B].
                                     case MemberRoles.Teacher:
                                         NormalStudentList.Insert(0, member);
                                         break;
                                     case MemberRoles.Assistant:
-                                        NormalStudentList.Insert(1, member);
+                                        NormalStudentList.Insert(Math.Min(1, NormalStudentList.Count), member);
                                         break;
                                     case MemberRoles.Student:
                                         NormalStudentList.Add(member);

@@ -208,7 +208,7 @@ namespace CaltaTo.Pages
                          if (coursewares == null)
                          {
                              MainViewModel.GetInstance().ShowAlert("课件列表更新失败，请重试");
-
+                             IsRefreshingList = false;
                              return;
                          }
                          foreach (var item in coursewares)
@@ -453,10 +453,11 @@ namespace CaltaTo.Pages
                         courseware.fileId = WhiteboardManager.AddTranscodeFile(courseware.h5Url, courseware.descript, courseware.resolution,Convert.ToInt32(courseware.maxPage));
                     }
 
-                    // The resolved id is written to both the tab info and SelectedCourseware, so
-                    // the next open of this courseware finds this tab by fileId and selects it
-                    // instead of adding a second tab. The cache record gets the id through the
-                    // SetCourseware call at the end.
+                    // The resolved id is written to the tab's board, the tab info and
+                    // SelectedCourseware, so the next open of this courseware finds this tab by
+                    // fileId and selects it instead of adding a second tab. The cache record gets
+                    // the id through the SetCourseware call at the end.
+                    item.Whiteboard.FileId              = courseware.fileId;
                     item.BaseInfo.ToCourseware().fileId = courseware.fileId;
                     SelectedCourseware.fileId           = courseware.fileId;
                 }
@@ -656,6 +657,14 @@ namespace CaltaTo.Pages
                 HttpRequest.RemoveCourseware(SelectedCourseware.id.ToString(),
                     () =>
                     {
+                        MainViewModel.GetInstance().ShowCloseableToast("课件删除成功", "删除课件成功提醒");
+                        TimerHelper.SetTimeOut(3, () =>
+                                                  {
+                                                      DispatcherManager.BeginInvoke(() =>
+                                                                                    {
+                                                                                        MainViewModel.GetInstance().CloseCloseableToast("删除课件成功提醒");
+                                                                                    }, DispatcherPriority.Normal);
+                                                  });
                         //成功之后 删除本地文件和记录
                         int findCount = CoursewareAccesser.RemoveCourseware(SelectedCourseware, msg =>
                         {
@@ -681,14 +690,6 @@ namespace CaltaTo.Pages
                         MainViewModel.GetInstance().ShowAlert("网络异常，请重试");
                     });
                 LogHelper.Info("删除课件：" + JsonConverter.Serialize(SelectedCourseware, null));
-                MainViewModel.GetInstance().ShowCloseableToast("课件删除成功", "删除课件成功提醒");
-                TimerHelper.SetTimeOut(3, () =>
-                                          {
-                                              DispatcherManager.BeginInvoke(() =>
-                                                                            {
-                                                                                MainViewModel.GetInstance().CloseCloseableToast("删除课件成功提醒");
-                                                                            }, DispatcherPriority.Normal);
-                                          });
                 // Resyncs the list and cache with the server after the delete request.
                 UpdateList();
                 // Closes the right-click menu the delete was started from.

@@ -29,7 +29,8 @@ namespace CaltaTo.Pages
         }
 
         /// <summary>
-        /// A checked radio yields its parameter as an int, so "5" gives 5. Unchecking yields 2.
+        /// A checked radio yields its parameter as an int, so "5" gives 5. Unchecking leaves the
+        /// source as it is, so the radio checked in its place keeps its value.
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
@@ -40,7 +41,7 @@ namespace CaltaTo.Pages
             }
             else
             {
-                return 2;
+                return Binding.DoNothing;
             }
         }
     }

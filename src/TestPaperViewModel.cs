@@ -210,8 +210,9 @@ namespace CaltaTo.Pages
 
         public void StartTestPaperTimer()
         {
-            // Replaces the field with a fresh timer. EndTest stops only the timer held in the
-            // field at that moment.
+            // Stops the timer in the field and replaces it with a fresh one, so only one runs
+            // and EndTest stops it.
+            timer.Stop();
             timer = new System.Timers.Timer();
             timer.Interval = 1000;
             // Elapsed fires about once a second on a thread-pool thread, not on the UI thread.

@@ -362,11 +362,16 @@ namespace CaltaTo.Pages
                 }
                 catch (Exception e)
                 {
-                    // Any failure in registration removes the tab and its queue entry.
+                    // Any failure in registration removes the tab and its queue entry, then the
+                    // next queued file is uploaded.
                     MainViewModel.GetInstance().ShowAlert("上传文件失败,请重新上传");
                     LogHelper.Info($"文件上传：上传失败 {e.Message}");
                     DeleteTab(timeStamp);
                     RemoveFromUploadingList(timeStamp);
+                    if (RoomInfo.UploadingFileList.Any())
+                    {
+                        CosUpload.Upload(RoomInfo.UploadingFileList[0].Value, RoomInfo.UploadingFileList[0].Key);
+                    }
                 }
             }
         }

@@ -212,13 +212,13 @@ namespace CaltaTo.Pages
                 {
                     LogHelper.Info("课件加载完成回调：归位上传时间戳");
                 }
-
-                //取消上传的课件删除在上传loading状态中的上传
-                //上传队列中仍有未上传的非上传取消课件
-                LogHelper.Info("课件加载完成回调：执行取消上传的课件删除逻辑");
-                // This has no effect unless the tab is in DeleteFileList.
-                this.DeletePageFromTempList(tab);
             }
+
+            //取消上传的课件删除在上传loading状态中的上传
+            LogHelper.Info("课件加载完成回调：执行取消上传的课件删除逻辑");
+            // This has no effect unless the tab is in DeleteFileList. It runs whether or not
+            // other files are still queued.
+            this.DeletePageFromTempList(tab);
         }
 
         /// <summary>

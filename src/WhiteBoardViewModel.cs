@@ -1253,6 +1253,8 @@ namespace CaltaTo.Pages
                     else
                     {
                         var tab = WhiteBoardListViewModel.GetInstance().tabList.FirstOrDefault(w => w.Whiteboard.PageId == boardId);
+                        // As above: a board that no tab owns is scaled but not recorded.
+                        if (tab == null) return;
                         var maps2 = new Dictionary<string, int> { { boardId, realscale } };
                         if (TabPageScaleSizes.ContainsKey(tab.PageName))
                         {

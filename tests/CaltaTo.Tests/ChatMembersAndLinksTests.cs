@@ -147,6 +147,59 @@ namespace CaltaTo.Tests
             ConnectInfo.SetConnectStatus(ended, ConnectStatus.CanConnect, ConnectType.None);
             Assert.Empty(Broadcast()["disconnect"]);
         }
+
+        [Fact]
+        public void AReceivedBroadcastLeavesTheAllowedStudentConnectingAndTheEndedOneUnlinked()
+        {
+            ConnectInfo.SetConnectStatus(Student("allow"), ConnectStatus.Allow, ConnectType.Video);
+            ConnectInfo.SetConnectStatus(Student("ended"), ConnectStatus.Disallowed, ConnectType.None);
+            int before = Classroom.SentMessages.Count;
+            IMManager.SendMultiConnectBroadcastMsg();
+
+            // The other client's members, both still linked, as MainViewModel.OnTICRecvGroupCustomMessage hands the message on.
+            var allow = new Member { ID = "allow", ConnectType = ConnectType.Audio };
+            var ended = new Member { ID = "ended", ConnectType = ConnectType.Audio };
+            RoomInfo.MemberDictionary[allow.ID] = allow;
+            RoomInfo.MemberDictionary[ended.ID] = ended;
+            try
+            {
+                Pages.CommunicateViewModel.GetInstance().OnRecvConnectBroadcast(JsonConverter.ToDictionary(Classroom.SentMessages.Skip(before).Single().Data));
+            }
+            finally
+            {
+                RoomInfo.MemberDictionary.TryRemove(allow.ID, out _);
+                RoomInfo.MemberDictionary.TryRemove(ended.ID, out _);
+            }
+            Assert.Equal((ConnectType.Connecting, ConnectType.None), (allow.ConnectType, ended.ConnectType));
+        }
+
+        [Fact]
+        public void TheTeachersMenuEndsAnAllowedLinkAndOffersNoEndOnceEnded()
+        {
+            // The teacher's rights of App.SetClientInfo; CommunicateViewModel.ContextMenuOpening adds the link items.
+            var rights = Const.PermissionList;
+            Const.PermissionList = new Dictionary<PermissionType, bool>();
+            PermissionExtend.AddPermission(Const.PermissionList, PermissionType.FullMode, true);
+            var communicate = Pages.CommunicateViewModel.GetInstance();
+            List<string> Menu(Member member)
+            {
+                communicate.rightMenu.Clear();
+                communicate.AddConnectRightMenu(member);
+                return communicate.rightMenu.Select(item => item.Tag).ToList();
+            }
+            try
+            {
+                var student = Student("s1");
+                ConnectInfo.SetConnectStatus(student, ConnectStatus.Allow, ConnectType.Audio);
+                Assert.Equal(new[] { "CloseConnect" }, Menu(student));
+                ConnectInfo.SetConnectStatus(student, ConnectStatus.Disallowed, ConnectType.None);
+                Assert.DoesNotContain("CloseConnect", Menu(student));
+            }
+            finally
+            {
+                Const.PermissionList = rights;
+            }
+        }
     }
 
     /// <summary>The signed chat message: what SendMsg sends and OnTICRecvGroupTextMessage checks.</summary>
